@@ -1,0 +1,13 @@
+using Welletec.Cloud.UI.Resource.Resources;
+
+namespace ReactiveUI
+{
+    /// <summary>
+    /// Declares no members, so instances hold no state.
+    /// </summary>
+    public class ImagesResourceManager
+    {
+        #region Constructors
+        #endregion
+    }
+}

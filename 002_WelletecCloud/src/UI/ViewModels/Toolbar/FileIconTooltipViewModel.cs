@@ -1,0 +1,19 @@
+using System.Reactive.Disposables;
+using ReactiveUI;
+using Welletec.Cloud.SharedModel;
+using Welletec.Cloud.UI.Localization;
+using Welletec.Cloud.UI.Models;
+using Splat;
+
+namespace Welletec.Cloud.UI.ViewModels.Toolbar
+{
+    /// <summary>
+    /// Uses the base Next and Skip behaviour unchanged.
+    /// </summary>
+    public class FileIconTooltipViewModel : BaseTooltipViewModel
+    {
+        public FileIconTooltipViewModel(TooltipManager tooltipManager) : base(tooltipManager)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Welletec.Cloud.UI.Views;
+
+public partial class ContinueToDalradexView : UserControl
+{
+    public ContinueToDalradexView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Welletec.Cloud.UI.Views
+{
+    public partial class EditNickNameView : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent builds the control from its XAML. All content is declared there.
+        /// </summary>
+        public EditNickNameView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

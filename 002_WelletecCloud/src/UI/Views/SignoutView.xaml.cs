@@ -1,0 +1,18 @@
+using System.Windows;
+
+using Welletec.Cloud.Data;
+using Welletec.Cloud.UI.Common;
+
+namespace Welletec.Cloud.UI.Views
+{
+    public partial class SignoutView : Window
+    {
+        /// <summary>
+        /// InitializeComponent loads the window's XAML and must run before its elements are used.
+        /// </summary>
+        public SignoutView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}
