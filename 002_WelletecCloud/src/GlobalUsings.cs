@@ -1,0 +1,2 @@
+global using ReactiveUI;
+global using Splat;
