@@ -1,6 +1,7 @@
 using Serilog.Core;
 using Serilog.Events;
 using Welletec.Cloud.Abstractions;
+using Constants = Welletec.Cloud.Abstractions.Constants;
 
 namespace Welletec.Cloud.Metrics
 {

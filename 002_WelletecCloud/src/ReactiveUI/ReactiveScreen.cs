@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using static Caliburn.Micro.Constants;
 using Welletec.Cloud.SharedModel.ViewModels;
 using System.Dynamic;
 using System.Windows.Controls;
@@ -28,7 +27,7 @@ namespace ReactiveUI
     /// Implements Caliburn's screen lifecycle on a ReactiveUI base. It also opens, hides and raises
     /// windows and records open/close metrics.
     /// </summary>
-    public class ReactiveScreen : ReactiveViewAware, IScreen, IChild, INotifyPropertyChangedEx, IEnableMetricsEventManager
+    public class ReactiveScreen : ReactiveViewAware, Caliburn.Micro.IScreen, IChild, INotifyPropertyChangedEx, IEnableMetricsEventManager
     {
         #region Fields
 

@@ -1,4 +1,5 @@
 using Welletec.Cloud.SharedModel.Services;
+using Welletec.Cloud.UI.ViewModels.Pwa;
 
 namespace Welletec.Cloud.SharedModel;
 

@@ -17,7 +17,6 @@ using Welletec.Cloud.UI.Controls.Helpers;
 using Welletec.Cloud.UI.Devices;
 using Welletec.Cloud.UI.IntuneHelper;
 using Welletec.Cloud.UI.Models;
-using Welletec.Cloud.UI.Notification;
 using Welletec.Cloud.UI.Platform;
 using Welletec.Cloud.UI.Resources;
 using Welletec.Cloud.UI.Services;

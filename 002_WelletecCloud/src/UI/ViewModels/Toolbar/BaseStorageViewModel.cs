@@ -15,6 +15,9 @@ using Welletec.CrossCutting;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Analytics;
 using Welletec.Cloud.SharedModel.ViewModels.Helpers;
+using Welletec.Cloud.SharedModel;
+using Splat;
+using System.Security.Principal;
 
 namespace Welletec.Cloud.UI.ViewModels.Toolbar
 {
@@ -287,7 +290,7 @@ namespace Welletec.Cloud.UI.ViewModels.Toolbar
         {
             _toolbarManager.CloseToolbar();
             CloseBacktrackWindow();
-            _vmWindowManager.DisplayConductorViewFor<SettingsViewModel, UI.ViewModels.Toolbar.UserManagementViewModel>();
+            _vmWindowManager.DisplayConductorViewFor<SettingsViewModel, UI.ViewModels.UserManagementViewModel>();
         }
 
         /// <summary>
@@ -302,4 +305,23 @@ namespace Welletec.Cloud.UI.ViewModels.Toolbar
             }
         }
     }
+
+    /// <summary>
+    /// The three storage view models add nothing to the base; they exist as separate types so each can
+    /// be resolved and bound to its own view while sharing the same constructor dependencies.
+    /// </summary>
+    public class NonVDriveStorageViewModel(SyncDataContext syncDataContext, AppSettings appSettings, IStoragePlanProvider plansProvider, IInviteService inviteService, ToolbarManager toolbarManager, IWindowViewManager vmWindowManager)
+        : BaseStorageViewModel(syncDataContext, appSettings, plansProvider, inviteService, toolbarManager, vmWindowManager);
+
+    /// <summary>
+    /// Same constructor and behaviour as the base, kept as a distinct type for separate registration.
+    /// </summary>
+    public class NonShareableStorageViewModel(SyncDataContext syncDataContext, AppSettings appSettings, IStoragePlanProvider plansProvider, IInviteService inviteService, ToolbarManager toolbarManager, IWindowViewManager vmWindowManager)
+        : BaseStorageViewModel(syncDataContext, appSettings, plansProvider, inviteService, toolbarManager, vmWindowManager);
+
+    /// <summary>
+    /// Same constructor and behaviour as the base, kept as a distinct type for separate registration.
+    /// </summary>
+    public class ShareableStorageViewModel(SyncDataContext syncDataContext, AppSettings appSettings, IStoragePlanProvider plansProvider, IInviteService inviteService, ToolbarManager toolbarManager, IWindowViewManager vmWindowManager)
+        : BaseStorageViewModel(syncDataContext, appSettings, plansProvider, inviteService, toolbarManager, vmWindowManager);
 }
