@@ -115,7 +115,7 @@ namespace Welletec.Cloud.UI.Models
                     if (_updateStatesManager.IsFrom242 && !string.IsNullOrEmpty(currentLocationUri))
                     {
                         NetworkConfig.UpdateLocationUriFromLoginResponse(currentLocationUri);
-                        await _networkConfigUpdater.UpdateLocalSettingsAsync(updateLocationUri: true);
+                        await _networkConfigUpdater.UpdateLocalSettingsAsync(alwaysReload: true);
                     }
 
                     try

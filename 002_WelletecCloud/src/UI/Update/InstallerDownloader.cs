@@ -26,7 +26,7 @@ namespace Welletec.Cloud.UI.Update
         private string InstallDirectory => System.IO.Path.Combine(CrossSolutionSettings.AppDataPath, FOLDER_NAME);
 
 
-        public (string, Version) GetLatestInstaller()
+        public (string InstallerPath, Version AvailableSemanticVersion) GetLatestInstaller()
         {
             (string, Version) latestVersion = GetFilesFromInstallerFolder()
                 .Where(x => x.Item2 != null && x.Item2 > new Version("0.0.0.0"))

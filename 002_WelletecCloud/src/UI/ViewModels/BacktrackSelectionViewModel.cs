@@ -402,7 +402,7 @@ public class BacktrackSelectionViewModel : BacktrackChildViewBase
     {
         // The leave task is not awaited, so the metric and the window close happen without waiting
         // for it.
-        _ = LeaveBacktrack(_backtrackService);
+        LeaveBacktrack(_backtrackService);
         PublishMetricsEvent(MetricsEvent.SelectDate, MetricsEventOperationResult.Failure, true,
                 ($"{MetricsEventProperties.SELECTION}",
                     string.IsNullOrEmpty(Selection) ? "cancel" : Selection));

@@ -782,10 +782,10 @@ namespace Welletec.Cloud.UI.ViewModels
         private void UpdateCommandImpl()
         {
             // Silent update is only ever enabled from here, never disabled. The metrics call and
-            // installer then receive silentUpdateEnabled true whatever the setting is.
+            // installer then receive true whatever the setting is.
             if (SilentAutoUpdateEnabled) _updateStatesManager.EnableSilentUpdate(SilentAutoUpdateEnabled);
-            _updateMetrics.PublishUpdateViewUpdate(updateState: "available", silentUpdateEnabled: true);
-            _updateInstaller.UpdateWithProgressBar(processType: "available", silentUpdateEnabled: true);
+            _updateMetrics.PublishUpdateViewUpdate(originatesFrom: "available", updateOrDismiss: true);
+            _updateInstaller.UpdateWithProgressBar(updateOrigin: "available", restartAfterUpdate: true);
         }
         private void ShowReleaseNotes(string releaseNotesScreen)
         {

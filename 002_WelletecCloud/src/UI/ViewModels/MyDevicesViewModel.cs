@@ -370,7 +370,7 @@ public class MyDevicesViewModel : ReactiveViewModel, IEnableMetricsEventManager,
     {
         // The spinner stays on across both awaits below and is turned off only after
         // InitializeDevices returns.
-        ShowGlobalSpinner(on: true);
+        ShowGlobalSpinner(isShow: true);
         base.OnActivate();
         var myEventInfo = this.GetStartEventInfo(MetricsEvent.UserSettings);
         int attachcount;
@@ -422,7 +422,7 @@ public class MyDevicesViewModel : ReactiveViewModel, IEnableMetricsEventManager,
         // AllocationSizeDeviceWiseList is computed from StorageDevicewiseList, so the view is told
         // to re-read it after InitializeDevices replaces that dictionary.
         this.RaisePropertyChanged(nameof(AllocationSizeDeviceWiseList));
-        ShowGlobalSpinner(on: false);
+        ShowGlobalSpinner(isShow: false);
     }
 
     private async Task InitializeDevices(IList<DeviceViewModel> devices)

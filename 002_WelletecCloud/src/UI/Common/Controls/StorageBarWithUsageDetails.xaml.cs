@@ -203,7 +203,7 @@ public partial class StorageBarWithUsageDetails : UserControl
             {
                 // Overage shows used against total without drawing a bar, and the error brush is
                 // not applied.
-                RightLabel.Text = StorageBarHelper.GetRightLabelText(SBUsedStorage, SBTotalStorage, showGigabyte: false);
+                RightLabel.Text = StorageBarHelper.GetRightLabelText(SBUsedStorage, SBTotalStorage, isdecimalused: false);
                 return;
             }
             if (StorageBarContainer.ActualWidth == 0.0)

@@ -37,7 +37,7 @@ public class InitialBackupViewModel : BaseNotificationViewModel , IEnableMetrics
         // re-read on the main scheduler so the button state updates on the UI thread.
         var executeIf = this.WhenAnyValue(x => x._pwaFeature.IsPwaEnabled).ObserveOnMainScheduler();
         ViewFilesCommand = new CommandItem("ViewFiles", "View files", OnViewFiles,
-            executeIf: executeIf);
+            canExecute: executeIf);
     }
     
     protected override void OnDismiss()
