@@ -7,7 +7,6 @@ using Welletec.Cloud.UI.ViewModels.Pwa;
 using Welletec.Cloud.SharedModel.Services;
 using Welletec.Cloud.UI.Metrics;
 using Welletec.Cloud.Abstractions;
-using Welletec.Cloud.Localization;
 using Welletec.Cloud.UI.Services.Analytics;
 
 namespace Welletec.Cloud.UI.ViewModels.Toolbar

@@ -1,6 +1,5 @@
 using ReactiveUI;
 using Welletec.Cloud.Abstractions;
-using Welletec.Cloud.Localization;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Models;
 using Splat;
