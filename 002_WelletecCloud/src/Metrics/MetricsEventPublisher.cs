@@ -9,7 +9,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using ReactiveUI;
-using Welletec.Lightning.Base.Abstractions;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Extensions;
 using Welletec.Cloud.Core;

@@ -3,7 +3,6 @@ using System;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 using System.Runtime.Serialization;
 
 namespace ReactiveUI

@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using static Caliburn.Micro.Constants;
 using Welletec.Cloud.SharedModel.ViewModels;
 using System.Dynamic;
 using System.Windows.Controls;

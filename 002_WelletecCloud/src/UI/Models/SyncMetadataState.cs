@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Microsoft.Fluent.Security;
-using Microsoft.Fluent.Service;
 
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Nab;

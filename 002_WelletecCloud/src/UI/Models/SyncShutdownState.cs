@@ -1,13 +1,11 @@
 using System;
 using System.Threading.Tasks;
-using Microsoft.Fluent.Service;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Plans;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.Core.Json.Rest;
 using Welletec.Cloud.Core.Json.Rest.Types;
 using Welletec.Cloud.SharedModel.Functions;
-using Welletec.Cloud.Syncing;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.CrossCutting;
 

@@ -1,6 +1,5 @@
 using Welletec.Cloud.Abstractions.Backtrack;
 using TimeZoneConverter;
-using TimeZoneNames;
 
 namespace Welletec.Cloud.UI.Platform;
 

@@ -4,7 +4,6 @@ using Welletec.Cloud.SharedModel.Models;
 using Welletec.Cloud.UI.Models;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.CrossCutting;
-using Welletec.Updater.Logic;
 using Newtonsoft.Json;
 using Splat;
 using System;

@@ -4,7 +4,6 @@ using Splat;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.Data.Database;
-using Welletec.Cloud.Supportability;
 using Welletec.Cloud.UI.Models;
 using Welletec.CrossSolution;
 using Welletec.CrossCutting;

@@ -5,7 +5,6 @@ using Welletec.Cloud.Abstractions.Backtrack;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Models;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 
 namespace Welletec.Cloud.UI.ViewModels;
 

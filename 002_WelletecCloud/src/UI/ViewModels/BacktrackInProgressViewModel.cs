@@ -6,7 +6,6 @@ using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Models;
 using System.Threading.Tasks;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 
 namespace Welletec.Cloud.UI.ViewModels;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Reactive;
-using ReactiveUI.Fody.Helpers;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Backtrack;
 using Welletec.Cloud.UI.Models;

@@ -11,7 +11,6 @@ using Welletec.Cloud.Abstractions.Nab;
 using Welletec.Cloud.Abstractions.UserManagement;
 using Welletec.Cloud.SharedModel;
 using Welletec.Cloud.Tools;
-using Welletec.Cloud.Tools.HighLevelPages;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Models;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using Welletec.Cloud.Resources;
 
 namespace Welletec.Cloud.UI.Common.Converters
 {
