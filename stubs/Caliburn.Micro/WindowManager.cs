@@ -136,6 +136,7 @@ namespace Caliburn.Micro
             if (view is FrameworkElement element)
             {
                 element.DataContext = model;
+                ConventionBinder.BindActions(model, element);
             }
 
             if (model is IViewAware viewAware)
