@@ -17,7 +17,7 @@ namespace Welletec.Cloud.Abstractions
         private readonly T _state;
         private readonly Timer _timer;
         private readonly object _lock = new object();
-        private int _running;
+        private readonly SemaphoreSlim _running = new SemaphoreSlim(1, 1);
         private bool _started;
         private bool _disposed;
 
@@ -27,7 +27,7 @@ namespace Welletec.Cloud.Abstractions
             _period = period;
             _action = action;
             _state = state;
-            _timer = new Timer(_ => _ = RunAsync(_state), null, Timeout.Infinite, Timeout.Infinite);
+            _timer = new Timer(_ => _ = OnTickAsync(), null, Timeout.Infinite, Timeout.Infinite);
         }
 
         /// <summary>
@@ -70,11 +70,20 @@ namespace Welletec.Cloud.Abstractions
         }
 
         /// <summary>
-        /// Calls the action at once with the given state, outside the schedule.
+        /// Calls the action with the given state outside the schedule and returns when it is done; waits for a
+        /// scheduled call that is running.
         /// </summary>
-        public Task ExecuteNow(T state)
+        public void ExecuteNow(T state)
         {
-            return RunAsync(state);
+            _running.Wait();
+            try
+            {
+                _action(state).GetAwaiter().GetResult();
+            }
+            finally
+            {
+                _running.Release();
+            }
         }
 
         public void Dispose()
@@ -89,13 +98,13 @@ namespace Welletec.Cloud.Abstractions
             }
         }
 
-        private async Task RunAsync(T state)
+        private async Task OnTickAsync()
         {
-            if (Interlocked.CompareExchange(ref _running, 1, 0) != 0)
+            if (!_running.Wait(0))
                 return;
             try
             {
-                await _action(state).ConfigureAwait(false);
+                await _action(_state).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -103,7 +112,7 @@ namespace Welletec.Cloud.Abstractions
             }
             finally
             {
-                Interlocked.Exchange(ref _running, 0);
+                _running.Release();
             }
         }
     }
