@@ -11,5 +11,7 @@ namespace Welletec.Cloud.UI.Views
         {
             this.InitializeComponent();
         }
+
+        private void NoTransitionView_Loaded(object sender, System.Windows.RoutedEventArgs e) => (DataContext as ViewModels.NoTransitionViewModel)?.OnLoaded();
     }
 }

@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace Welletec.Cloud.UI.Views.StoragePlans
+namespace Welletec.Cloud.UI.Views
 {
     /// <summary>
     /// Interaction logic for OverrageView.xaml

@@ -34,6 +34,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
 
         public ToolbarView()
         {
+            InitializeComponent();
         }
 
         /// <summary>
@@ -44,6 +45,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
         {
             _notifyIcon = notifyIcon;
             _mouseHook = mouseHook;
+            InitializeComponent();
         }
 
         protected override void OnActivated(EventArgs e)
