@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for BacktrackNotificationView.xaml
     /// </summary>
-    public partial class BacktrackNotificationView : UserControl, IViewFor<BacktrackNotificationViewModel>
+    public partial class BacktrackNotificationView : System.Windows.Controls.UserControl, IViewFor<BacktrackNotificationViewModel>
     {
         public BacktrackNotificationView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for BacktrackToolbarView.xaml
     /// </summary>
-    public partial class BacktrackToolbarView : UserControl, IViewFor<BacktrackToolbarViewModel>
+    public partial class BacktrackToolbarView : System.Windows.Controls.UserControl, IViewFor<BacktrackToolbarViewModel>
     {
         public BacktrackToolbarView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for ContactsOnlyUserView.xaml
     /// </summary>
-    public partial class ContactsOnlyUserView : UserControl, IViewFor<ContactsOnlyUserViewModel>
+    public partial class ContactsOnlyUserView : System.Windows.Controls.UserControl, IViewFor<ContactsOnlyUserViewModel>
     {
         public ContactsOnlyUserView()
         {

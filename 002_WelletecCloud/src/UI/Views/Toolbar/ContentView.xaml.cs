@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for ContentView.xaml
     /// </summary>
-    public partial class ContentView : UserControl, IViewFor<ContentViewModel>
+    public partial class ContentView : System.Windows.Controls.UserControl, IViewFor<ContentViewModel>
     {
         public ContentView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for DownloadCancelView.xaml
     /// </summary>
-    public partial class DownloadCancelView : UserControl, IViewFor<DownloadCancelViewModel>
+    public partial class DownloadCancelView : System.Windows.Controls.UserControl, IViewFor<DownloadCancelViewModel>
     {
         public DownloadCancelView()
         {

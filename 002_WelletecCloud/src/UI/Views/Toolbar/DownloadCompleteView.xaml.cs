@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for DownloadCompleteView.xaml
     /// </summary>
-    public partial class DownloadCompleteView : UserControl, IViewFor<DownloadCompleteViewModel>
+    public partial class DownloadCompleteView : System.Windows.Controls.UserControl, IViewFor<DownloadCompleteViewModel>
     {
         public DownloadCompleteView()
         {

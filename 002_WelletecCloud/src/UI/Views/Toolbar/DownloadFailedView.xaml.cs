@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for DownloadFailedView.xaml
     /// </summary>
-    public partial class DownloadFailedView : UserControl, IViewFor<DownloadFailedViewModel>
+    public partial class DownloadFailedView : System.Windows.Controls.UserControl, IViewFor<DownloadFailedViewModel>
     {
         public DownloadFailedView()
         {

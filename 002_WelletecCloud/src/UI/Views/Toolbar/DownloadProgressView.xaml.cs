@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for DownloadProgressView.xaml
     /// </summary>
-    public partial class DownloadProgressView : UserControl, IViewFor<DownloadProgressViewModel>
+    public partial class DownloadProgressView : System.Windows.Controls.UserControl, IViewFor<DownloadProgressViewModel>
     {
         public DownloadProgressView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for EmptyFileListView.xaml
     /// </summary>
-    public partial class EmptyFileListView : UserControl, IViewFor<EmptyFileListViewModel>
+    public partial class EmptyFileListView : System.Windows.Controls.UserControl, IViewFor<EmptyFileListViewModel>
     {
         public EmptyFileListView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for EmptyRecentView.xaml
     /// </summary>
-    public partial class EmptyRecentView : UserControl, IViewFor<EmptyRecentViewModel>
+    public partial class EmptyRecentView : System.Windows.Controls.UserControl, IViewFor<EmptyRecentViewModel>
     {
         public EmptyRecentView()
         {

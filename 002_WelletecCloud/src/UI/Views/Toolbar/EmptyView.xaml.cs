@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for EmptyView.xaml
     /// </summary>
-    public partial class EmptyView : UserControl, IViewFor<EmptyViewModel>
+    public partial class EmptyView : System.Windows.Controls.UserControl, IViewFor<EmptyViewModel>
     {
         public EmptyView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for ErrorView.xaml
     /// </summary>
-    public partial class ErrorView : UserControl, IViewFor<ErrorViewModel>
+    public partial class ErrorView : System.Windows.Controls.UserControl, IViewFor<ErrorViewModel>
     {
         public ErrorView()
         {

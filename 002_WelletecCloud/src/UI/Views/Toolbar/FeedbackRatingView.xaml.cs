@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for FeedbackRatingView.xaml
     /// </summary>
-    public partial class FeedbackRatingView : UserControl, IViewFor<FeedbackRatingViewModel>
+    public partial class FeedbackRatingView : System.Windows.Controls.UserControl, IViewFor<FeedbackRatingViewModel>
     {
         public FeedbackRatingView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for FileConflictView.xaml
     /// </summary>
-    public partial class FileConflictView : UserControl, IViewFor<FileConflictViewModel>
+    public partial class FileConflictView : System.Windows.Controls.UserControl, IViewFor<FileConflictViewModel>
     {
         public FileConflictView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for FiosUserChangedPlanView.xaml
     /// </summary>
-    public partial class FiosUserChangedPlanView : UserControl, IViewFor<FiosUserChangedPlanViewModel>
+    public partial class FiosUserChangedPlanView : System.Windows.Controls.UserControl, IViewFor<FiosUserChangedPlanViewModel>
     {
         public FiosUserChangedPlanView()
         {

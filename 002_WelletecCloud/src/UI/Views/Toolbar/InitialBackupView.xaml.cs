@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for InitialBackupView.xaml
     /// </summary>
-    public partial class InitialBackupView : UserControl, IViewFor<InitialBackupViewModel>
+    public partial class InitialBackupView : System.Windows.Controls.UserControl, IViewFor<InitialBackupViewModel>
     {
         public InitialBackupView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for MandatoryUpdateAvailableView.xaml
     /// </summary>
-    public partial class MandatoryUpdateAvailableView : UserControl, IViewFor<MandatoryUpdateAvailableViewModel>
+    public partial class MandatoryUpdateAvailableView : System.Windows.Controls.UserControl, IViewFor<MandatoryUpdateAvailableViewModel>
     {
         public MandatoryUpdateAvailableView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for MonthlyUploadLimitBreachedView.xaml
     /// </summary>
-    public partial class MonthlyUploadLimitBreachedView : UserControl, IViewFor<MonthlyUploadLimitBreachedViewModel>
+    public partial class MonthlyUploadLimitBreachedView : System.Windows.Controls.UserControl, IViewFor<MonthlyUploadLimitBreachedViewModel>
     {
         public MonthlyUploadLimitBreachedView()
         {

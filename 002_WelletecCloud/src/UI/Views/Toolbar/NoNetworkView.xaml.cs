@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for NoNetworkView.xaml
     /// </summary>
-    public partial class NoNetworkView : UserControl, IViewFor<NoNetworkViewModel>
+    public partial class NoNetworkView : System.Windows.Controls.UserControl, IViewFor<NoNetworkViewModel>
     {
         public NoNetworkView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for NonShareableStorageView.xaml
     /// </summary>
-    public partial class NonShareableStorageView : UserControl, IViewFor<NonShareableStorageViewModel>
+    public partial class NonShareableStorageView : System.Windows.Controls.UserControl, IViewFor<NonShareableStorageViewModel>
     {
         public NonShareableStorageView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for NonUpgradeUserView.xaml
     /// </summary>
-    public partial class NonUpgradeUserView : UserControl, IViewFor<NonUpgradeUserViewModel>
+    public partial class NonUpgradeUserView : System.Windows.Controls.UserControl, IViewFor<NonUpgradeUserViewModel>
     {
         public NonUpgradeUserView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for NonVDriveRecentView.xaml
     /// </summary>
-    public partial class NonVDriveRecentView : UserControl, IViewFor<NonVDriveRecentViewModel>
+    public partial class NonVDriveRecentView : System.Windows.Controls.UserControl, IViewFor<NonVDriveRecentViewModel>
     {
         public NonVDriveRecentView()
         {

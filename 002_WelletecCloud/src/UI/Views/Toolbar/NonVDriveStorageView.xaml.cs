@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for NonVDriveStorageView.xaml
     /// </summary>
-    public partial class NonVDriveStorageView : UserControl, IViewFor<NonVDriveStorageViewModel>
+    public partial class NonVDriveStorageView : System.Windows.Controls.UserControl, IViewFor<NonVDriveStorageViewModel>
     {
         public NonVDriveStorageView()
         {

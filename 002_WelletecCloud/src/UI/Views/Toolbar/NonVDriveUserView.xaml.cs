@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for NonVDriveUserView.xaml
     /// </summary>
-    public partial class NonVDriveUserView : UserControl, IViewFor<NonVDriveUserViewModel>
+    public partial class NonVDriveUserView : System.Windows.Controls.UserControl, IViewFor<NonVDriveUserViewModel>
     {
         public NonVDriveUserView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for PauseNotificationView.xaml
     /// </summary>
-    public partial class PauseNotificationView : UserControl, IViewFor<PauseNotificationViewModel>
+    public partial class PauseNotificationView : System.Windows.Controls.UserControl, IViewFor<PauseNotificationViewModel>
     {
         public PauseNotificationView()
         {

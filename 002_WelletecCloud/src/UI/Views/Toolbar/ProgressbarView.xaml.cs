@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for ProgressbarView.xaml
     /// </summary>
-    public partial class ProgressbarView : UserControl, IViewFor<ProgressBarViewModel>
+    public partial class ProgressbarView : System.Windows.Controls.UserControl, IViewFor<ProgressBarViewModel>
     {
         public ProgressbarView()
         {

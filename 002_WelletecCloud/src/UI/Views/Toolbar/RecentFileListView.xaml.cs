@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for RecentFileListView.xaml
     /// </summary>
-    public partial class RecentFileListView : UserControl, IViewFor<RecentFileListViewModel>
+    public partial class RecentFileListView : System.Windows.Controls.UserControl, IViewFor<RecentFileListViewModel>
     {
         public RecentFileListView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for RecentView.xaml
     /// </summary>
-    public partial class RecentView : UserControl, IViewFor<RecentViewModel>
+    public partial class RecentView : System.Windows.Controls.UserControl, IViewFor<RecentViewModel>
     {
         public RecentView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for RestoreNotificationView.xaml
     /// </summary>
-    public partial class RestoreNotificationView : UserControl, IViewFor<RestoreNotificationViewModel>
+    public partial class RestoreNotificationView : System.Windows.Controls.UserControl, IViewFor<RestoreNotificationViewModel>
     {
         public RestoreNotificationView()
         {

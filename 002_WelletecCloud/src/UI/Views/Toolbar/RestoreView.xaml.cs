@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for RestoreView.xaml
     /// </summary>
-    public partial class RestoreView : UserControl, IViewFor<RestoreViewModel>
+    public partial class RestoreView : System.Windows.Controls.UserControl, IViewFor<RestoreViewModel>
     {
         public RestoreView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for ShareableStorageView.xaml
     /// </summary>
-    public partial class ShareableStorageView : UserControl, IViewFor<ShareableStorageViewModel>
+    public partial class ShareableStorageView : System.Windows.Controls.UserControl, IViewFor<ShareableStorageViewModel>
     {
         public ShareableStorageView()
         {

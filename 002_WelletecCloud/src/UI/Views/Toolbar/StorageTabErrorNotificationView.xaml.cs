@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for StorageTabErrorNotificationView.xaml
     /// </summary>
-    public partial class StorageTabErrorNotificationView : UserControl, IViewFor<StorageTabErrorNotificationViewModel>
+    public partial class StorageTabErrorNotificationView : System.Windows.Controls.UserControl, IViewFor<StorageTabErrorNotificationViewModel>
     {
         public StorageTabErrorNotificationView()
         {

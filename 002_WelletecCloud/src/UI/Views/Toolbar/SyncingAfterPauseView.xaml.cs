@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for SyncingAfterPauseView.xaml
     /// </summary>
-    public partial class SyncingAfterPauseView : UserControl, IViewFor<SyncingAfterPauseViewModel>
+    public partial class SyncingAfterPauseView : System.Windows.Controls.UserControl, IViewFor<SyncingAfterPauseViewModel>
     {
         public SyncingAfterPauseView()
         {

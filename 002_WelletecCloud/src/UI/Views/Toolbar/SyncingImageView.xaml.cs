@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for SyncingImageView.xaml
     /// </summary>
-    public partial class SyncingImageView : UserControl, IViewFor<SyncingImageViewModel>
+    public partial class SyncingImageView : System.Windows.Controls.UserControl, IViewFor<SyncingImageViewModel>
     {
         public SyncingImageView()
         {

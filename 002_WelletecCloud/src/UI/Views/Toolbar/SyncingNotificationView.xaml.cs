@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for SyncingNotificationView.xaml
     /// </summary>
-    public partial class SyncingNotificationView : UserControl, IViewFor<SyncingNotificationViewModel>
+    public partial class SyncingNotificationView : System.Windows.Controls.UserControl, IViewFor<SyncingNotificationViewModel>
     {
         public SyncingNotificationView()
         {

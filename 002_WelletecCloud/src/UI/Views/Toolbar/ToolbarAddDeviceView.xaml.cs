@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for ToolbarAddDeviceView.xaml
     /// </summary>
-    public partial class ToolbarAddDeviceView : UserControl, IViewFor<ToolbarAddDeviceViewModel>
+    public partial class ToolbarAddDeviceView : System.Windows.Controls.UserControl, IViewFor<ToolbarAddDeviceViewModel>
     {
         public ToolbarAddDeviceView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for UpdateNotificationView.xaml
     /// </summary>
-    public partial class UpdateNotificationView : UserControl, IViewFor<UpdateNotificationViewModel>
+    public partial class UpdateNotificationView : System.Windows.Controls.UserControl, IViewFor<UpdateNotificationViewModel>
     {
         public UpdateNotificationView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for UploadWarningView.xaml
     /// </summary>
-    public partial class UploadWarningView : UserControl, IViewFor<UploadWarningViewModel>
+    public partial class UploadWarningView : System.Windows.Controls.UserControl, IViewFor<UploadWarningViewModel>
     {
         public UploadWarningView()
         {

@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for UserInGracePeriodView.xaml
     /// </summary>
-    public partial class UserInGracePeriodView : UserControl, IViewFor<UserInGracePeriodViewModel>
+    public partial class UserInGracePeriodView : System.Windows.Controls.UserControl, IViewFor<UserInGracePeriodViewModel>
     {
         public UserInGracePeriodView()
         {

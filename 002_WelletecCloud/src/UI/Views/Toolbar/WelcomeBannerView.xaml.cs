@@ -9,7 +9,7 @@ namespace Welletec.Cloud.UI.Views.Toolbar
     /// <summary>
     /// Interaction logic for WelcomeBannerView.xaml
     /// </summary>
-    public partial class WelcomeBannerView : UserControl, IViewFor<WelcomeBannerViewModel>
+    public partial class WelcomeBannerView : System.Windows.Controls.UserControl, IViewFor<WelcomeBannerViewModel>
     {
         public WelcomeBannerView()
         {
