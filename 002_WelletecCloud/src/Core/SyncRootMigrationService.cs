@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Splat;
 using Welletec.Cloud.Abstractions;
-using Welletec.Cloud.Core.Json.Rest.Types;
 using Welletec.Cloud.Data;
 using Welletec.Cloud.Net;
 using Welletec.Cloud.UI.ViewModels;

@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ReactiveUI;
 using Welletec.Cloud.Abstractions;
-using Welletec.Cloud.Abstractions.Extensions;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.SharedModel;
 using Welletec.Cloud.SharedModel.Metrics.ApmDataModel;

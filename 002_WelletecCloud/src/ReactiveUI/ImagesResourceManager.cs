@@ -1,4 +1,3 @@
-using Welletec.Cloud.UI.Resource.Resources;
 
 namespace ReactiveUI
 {

@@ -14,17 +14,11 @@ using System.Reactive.Linq;
 using Welletec.Cloud.UI.Common;
 using System.Windows.Controls.Primitives;
 using Welletec.Cloud.SharedModel;
-using Welletec.Cloud.UI.Shell;
 using System.Windows.Media.Effects;
-using Welletec.Cloud.UI.Resource;
-using Welletec.Cloud.SharedModel.Models;
 using Welletec.Cloud.Abstractions;
 using ByteSizeLib;
 using Welletec.Cloud.UI.Common.Controls;
-using Welletec.Cloud.UI.Features.Download;
-using Welletec.Cloud.UI.Features.Download.ViewModels;
 using Newtonsoft.Json;
-using Welletec.Cloud.Net.Configurations;
 using Welletec.Cloud.Core;
 
 namespace ReactiveUI

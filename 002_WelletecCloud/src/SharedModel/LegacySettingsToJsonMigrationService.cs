@@ -1,7 +1,6 @@
 using Plugin.Settings;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Net;
-using Welletec.Cloud.Net.Helpers;
 using Welletec.Cloud.SharedModel.Services;
 using Welletec.Cloud.UI.ViewModels.SysTray.Update;
 using Welletec.CrossCutting;

@@ -1,7 +1,6 @@
 using Welletec.Cloud.Core;
 using Welletec.Cloud.Core.Data;
 using Welletec.Cloud.Net;
-using Welletec.Cloud.Net.Helpers;
 using Welletec.Cloud.UI.Models;
 using Splat;
 using System;

@@ -1,5 +1,4 @@
 using Welletec.CrossSolution;
-using Welletec.Cloud.UI.Extensions;
 using System;
 using System.IO;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System.Threading;
 using Welletec.Cloud;
 using Welletec.Cloud.Core;
-using Welletec.Cloud.Core.CloudProxies;
 using Welletec.Cloud.Net;
 using Welletec.Cloud.Abstractions;
 using Welletec.CrossCutting;

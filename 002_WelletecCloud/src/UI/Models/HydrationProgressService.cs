@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.CloudSyncEngine;
 using Welletec.CrossCutting;
-using Welletec.CrossCutting.Serialization;
 using System;
 using System.IO;
 using System.Net.Http;

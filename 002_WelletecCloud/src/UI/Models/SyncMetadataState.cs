@@ -9,17 +9,12 @@ using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Nab;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.Core.Data;
-using Welletec.Cloud.Core.Json.Rest;
-using Welletec.Cloud.Core.Json.Rest.Types;
-using Welletec.Cloud.Core.Naming;
 using Welletec.Cloud.Data;
 using Welletec.Cloud.Net;
-using Welletec.Cloud.UI.Api;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Update;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.Cloud.SharedModel;
-using Welletec.Cloud.SharedModel.Functions;
 using Welletec.Cloud.SharedModel.Services;
 
 using Welletec.CrossCutting;

@@ -3,9 +3,6 @@ using System.Threading.Tasks;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Plans;
 using Welletec.Cloud.Core;
-using Welletec.Cloud.Core.Json.Rest;
-using Welletec.Cloud.Core.Json.Rest.Types;
-using Welletec.Cloud.SharedModel.Functions;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.CrossCutting;
 

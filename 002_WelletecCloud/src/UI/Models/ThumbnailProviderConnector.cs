@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.IO;
 using Welletec.Cloud.Net;
 using NLog.Fluent;
-using Welletec.Cloud.Data.Manager.Interfaces;
 using Splat;
 
 namespace Welletec.Cloud.UI.Models

@@ -1,6 +1,5 @@
 using Welletec.Cloud.Core;
 using Serilog;
-using Welletec.Cloud.Data.Manager.Interfaces;
 using Splat;
 using Welletec.CrossCutting;
 using System;

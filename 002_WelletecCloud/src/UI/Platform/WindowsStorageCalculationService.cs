@@ -2,7 +2,6 @@ using NLog;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.CrossCutting;
-using Welletec.CrossCutting.Serilog;
 using Splat;
 using System;
 using System.Collections.Concurrent;

@@ -1,7 +1,6 @@
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Backtrack;
 using Welletec.Cloud.Core;
-using Welletec.Cloud.SharedModel.Models;
 using Welletec.Cloud.UI.Models;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.CrossCutting;

@@ -1,6 +1,5 @@
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Core;
-using Welletec.Cloud.SharedModel.Models;
 using Welletec.Cloud.UI.Models;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.CrossCutting;

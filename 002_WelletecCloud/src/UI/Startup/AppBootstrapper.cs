@@ -5,9 +5,6 @@ using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Net;
 using Welletec.Cloud.UI.Models;
 using Welletec.Cloud.UI.Devices;
-using Welletec.Cloud.UI.Domains;
-using Welletec.Cloud.UI.Seedwork.Shell;
-using Welletec.Cloud.UI.Views.Shell;
 using Welletec.Cloud.UI.Views;
 
 namespace Welletec.Cloud.UI.Startup;

@@ -1,4 +1,3 @@
-using Welletec.CrossCutting.Logging;
 using System. Runtime.InteropServices;
 using System;
 using System.IO;

@@ -10,7 +10,6 @@ using Welletec.Cloud.Tools;
 using System.Collections.Generic;
 using Welletec.Cloud.SharedModel.Services;
 using System.Diagnostics;
-using Welletec.Cloud.UI.Migration;
 
 namespace Welletec.Cloud.UI.Update;
 

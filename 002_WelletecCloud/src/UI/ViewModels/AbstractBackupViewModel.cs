@@ -3,7 +3,6 @@ using ReactiveUI;
 using Splat;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Core;
-using Welletec.Cloud.Data.Database;
 using Welletec.Cloud.UI.Models;
 using Welletec.CrossSolution;
 using Welletec.CrossCutting;

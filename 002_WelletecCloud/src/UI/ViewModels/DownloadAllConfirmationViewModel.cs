@@ -1,15 +1,11 @@
 using ReactiveUI;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Core;
-using Welletec.Cloud.Net.Clients;
-using Welletec.Cloud.Net.Core;
 using Welletec.Cloud.SharedModel;
 using Welletec.Cloud.UI.Models;
 using Welletec.Cloud.UI.Services;
 using Welletec.Cloud.UI.Views;
-using Welletec.Cloud.UI.Views.Controls;
 using Welletec.Cloud.Tools;
-using Welletec.Cloud.UI.Tools;
 using System;
 using System.Collections.Generic;
 using System.IO;

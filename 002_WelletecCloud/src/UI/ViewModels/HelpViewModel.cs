@@ -13,7 +13,6 @@ using System.Reactive.Linq;
 using DynamicData;
 using ByteSizeLib;
 using Serilog.Events;
-using Welletec.Cloud.Core.Managers;
 using Welletec.CrossCutting;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.Net;

@@ -1,7 +1,6 @@
 using ReactiveUI;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.SharedModel;
-using Welletec.Cloud.UI.Configuration;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Models;
 using System.Reactive;

@@ -13,7 +13,6 @@ using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.SharedModel;
 using Welletec.Cloud.Abstractions.Nab;
 using Welletec.Cloud.SharedModel.ViewModels.Helpers;
-using Welletec.Cloud.UI.Extensions;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Models;
 using Welletec.Cloud.Abstractions.Plans;

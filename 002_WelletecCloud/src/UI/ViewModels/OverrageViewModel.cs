@@ -3,7 +3,6 @@ using ReactiveUI;
 using Welletec.Cloud.Abstractions.Plans;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Models;
-using Welletec.Cloud.UI.Tools;
 using System;
 using System.Collections.Generic;
 using System.Reactive;

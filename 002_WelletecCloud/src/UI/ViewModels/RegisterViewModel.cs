@@ -1,4 +1,3 @@
-using Welletec.Cloud.Net.Http;
 using Welletec.Cloud.UI.Models;
 using ReactiveUI;
 using System.Diagnostics;

@@ -2,7 +2,6 @@ using ReactiveUI;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Net;
 using Welletec.Cloud.UI.Models;
-using Welletec.Cloud.UI.Util;
 using Welletec.CrossCutting;
 using Splat;
 using System.Reactive;

@@ -21,7 +21,6 @@ using Welletec.Cloud.Abstractions;
 using Welletec.CrossCutting;
 using Welletec.Cloud.SharedModel.Services;
 using Welletec.Cloud.SharedModel.ViewModels;
-using Welletec.Cloud.Abstractions.Enums;
 using Welletec.Cloud.Net;
 
 namespace Welletec.Cloud.UI.ViewModels

@@ -20,8 +20,6 @@ using Caliburn.Micro;
 
 using Welletec.Cloud.SharedModel;
 using Welletec.Cloud.SharedModel.Services;
-using Welletec.Cloud.UI.Controls;
-using Welletec.Cloud.UI.Controls.Converters;
 using Welletec.Cloud.UI.Helpers;
 using Welletec.Cloud.UI.Models;
 using Welletec.Cloud.UI.Services;

@@ -1,8 +1,5 @@
 using Welletec.Cloud.Core;
-using Welletec.Cloud.Core.Background;
 using Welletec.Cloud.Core.Data;
-using Welletec.Cloud.Core.Operations;
-using Welletec.Cloud.Core.States;
 using Welletec.Cloud.UI.Models;
 using Welletec.CrossCutting;
 using System.Reactive.Disposables;

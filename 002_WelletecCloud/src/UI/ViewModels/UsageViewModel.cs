@@ -1,9 +1,7 @@
 using ReactiveUI;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Plans;
-using Welletec.Cloud.Core.Managers;
 using Welletec.Cloud.Data;
-using Welletec.Cloud.SharedModel.Models;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Models;
 using Splat;
@@ -11,12 +9,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Windows;
 using Caliburn.Micro;
-using Welletec.Cloud.Abstractions.Messages;
-using Welletec.Cloud.UI.Converters;
-using Welletec.Cloud.UI.ViewModels.Modals;
-using Welletec.Cloud.UI.ViewModels.MyAccount.Interface;
-using Welletec.Cloud.UI.ViewModels.Xceed;
-using Welletec.Cloud.UI.Views.Modals;
 
 namespace Welletec.Cloud.UI.ViewModels;
 

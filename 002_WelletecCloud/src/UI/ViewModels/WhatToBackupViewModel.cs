@@ -14,7 +14,6 @@ using ReactiveUI;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Plans;
 using Welletec.Cloud.Core;
-using Welletec.Cloud.Core.Enum;
 using Welletec.Cloud.UI.Models;
 using Welletec.Cloud.UI.Platform;
 using Welletec.Cloud.SharedModel.ViewModels;

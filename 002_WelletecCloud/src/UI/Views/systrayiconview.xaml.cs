@@ -1,5 +1,4 @@
 using Welletec.Cloud.Abstractions;
-using Welletec.Cloud.Data.Core;
 using Welletec.Cloud.SharedModel;
 using Welletec.Cloud.UI.Models;
 using Welletec.Cloud.UI.Platform;

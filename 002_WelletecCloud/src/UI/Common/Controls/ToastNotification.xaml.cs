@@ -1,6 +1,5 @@
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Data;
-using Welletec.Cloud.UI.Common.Animations;
 using Welletec.Cloud.UI.Localization;
 using System;
 using System.Windows;

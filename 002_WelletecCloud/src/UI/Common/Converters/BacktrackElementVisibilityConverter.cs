@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Data;
-using Welletec.Cloud.UI.Base.Helpers;
 using Welletec.Cloud.UI.ViewModels;
 using Serilog;
 

@@ -1,7 +1,6 @@
 using ReactiveUI;
 using Serilog;
 using Welletec.Cloud.Abstractions;
-using Welletec.Cloud.UI.Analytics;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Models;
 using System.Reactive.Disposables;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using Welletec.Cloud.Abstractions;
-using Welletec.Cloud.UI.Extensions;
 using Welletec.Cloud.UI.Models;
 using Welletec.CrossCutting;
 using DynamicData;

@@ -51,7 +51,7 @@ public class InitialBackupViewModel : BaseNotificationViewModel , IEnableMetrics
     /// </summary>
     private void OnViewFiles()
     {
-        CreateSingleEventInfo(MetricsEvent.CloudToolbar, (MetricsEventProperties.SELECTION, Constants.VIEW_FILES));
+        this.CreateSingleEventInfo(MetricsEvent.CloudToolbar, (MetricsEventProperties.SELECTION, Constants.VIEW_FILES));
         _toolbarManager.DisplayPWA("toolbar");
         DismissAndClose();
     }

@@ -5,9 +5,7 @@ using Welletec.Cloud.UI.ViewModels.SysTray.Update;
 using Splat;
 using Welletec.Cloud.UI.ViewModels.Pwa;
 using Welletec.Cloud.SharedModel.Services;
-using Welletec.Cloud.UI.Metrics;
 using Welletec.Cloud.Abstractions;
-using Welletec.Cloud.UI.Services.Analytics;
 
 namespace Welletec.Cloud.UI.ViewModels.Toolbar
 {

@@ -2,7 +2,6 @@ using System.Reactive.Disposables;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Plans;
 using Welletec.Cloud.UI.Models;
-using Welletec.Cloud.UI.ViewModels.Devices;
 using Splat;
 
 namespace Welletec.Cloud.UI.ViewModels.Toolbar;

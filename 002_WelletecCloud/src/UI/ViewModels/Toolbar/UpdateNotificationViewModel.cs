@@ -139,7 +139,7 @@ public class UpdateNotificationViewModel : BaseUpdateNotificationViewModel
     /// </summary>
     private void OnFailedRetry()
     {
-        CreateSingleEventInfo(MetricsEvent.UpdateFailedShown, (MetricsEventProperties.ACTION, Constants.RETRY));
+        this.CreateSingleEventInfo(MetricsEvent.UpdateFailedShown, (MetricsEventProperties.ACTION, Constants.RETRY));
         _updateMetrics.PublishFailedViewDismissOrUpdate(true);
         _updateInstaller.UpdateManually("fallback", true);
     }

@@ -14,7 +14,6 @@ using System.Text.Json;
 using ReactiveUI;
 using Splat;
 using Welletec.Cloud.Abstractions;
-using Welletec.Cloud.Abstractions.Pwa;
 using Newtonsoft.Json;
 using Welletec.Cloud.UI.Common;
 using System.Windows.Interop;

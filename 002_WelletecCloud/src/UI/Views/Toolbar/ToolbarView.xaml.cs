@@ -11,7 +11,6 @@ using Welletec.Cloud.UI.Common;
 using Welletec.Cloud.UI.Common.Interop;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.Cloud.UI.ViewModels.Toolbar;
-using Welletec.CrossCutting.Extensions;
 
 using Splat;
 
