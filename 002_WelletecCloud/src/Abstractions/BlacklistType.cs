@@ -1,0 +1,7 @@
+namespace Welletec.Cloud.Abstractions
+{
+    public enum BlacklistType
+    {
+        Upload,
+    }
+}

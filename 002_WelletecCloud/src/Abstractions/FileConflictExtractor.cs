@@ -1,0 +1,6 @@
+namespace Welletec.Cloud.Abstractions
+{
+    public class FileConflictExtractor : IFileConflictExtractor
+    {
+    }
+}

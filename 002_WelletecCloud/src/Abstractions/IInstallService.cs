@@ -1,0 +1,9 @@
+namespace Welletec.Cloud.Abstractions
+{
+    public interface IInstallService
+    {
+        bool Install();
+
+        bool RunExternalCleanups(string devicePath);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Welletec.Cloud.Abstractions
+{
+    public enum SystemEvent
+    {
+        Logoff,
+        Shutdown,
+        Sleep,
+        Wakeup,
+    }
+}

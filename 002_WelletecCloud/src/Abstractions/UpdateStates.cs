@@ -1,0 +1,12 @@
+namespace Welletec.Cloud.Abstractions
+{
+    public enum UpdateStates
+    {
+        None,
+        Started,
+        InProgress,
+        Completed,
+        Failed,
+        Dismissed,
+    }
+}
