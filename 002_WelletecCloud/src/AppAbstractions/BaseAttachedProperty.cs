@@ -1,0 +1,44 @@
+using System;
+using System.Windows;
+
+namespace Welletec.Cloud.Abstractions
+{
+    /// <summary>
+    /// Base of an attached property named "Value" of type <typeparamref name="TProperty"/>, owned by
+    /// <typeparamref name="TParent"/>; a change calls <see cref="OnValueChanged"/> on the parent's
+    /// single instance and raises <see cref="ValueChanged"/>.
+    /// </summary>
+    public abstract class BaseAttachedProperty<TParent, TProperty>
+        where TParent : BaseAttachedProperty<TParent, TProperty>, new()
+    {
+        public event Action<DependencyObject, DependencyPropertyChangedEventArgs> ValueChanged = (sender, e) => { };
+
+        public static TParent Instance { get; } = new TParent();
+
+        public static readonly DependencyProperty ValueProperty = DependencyProperty.RegisterAttached(
+            "Value",
+            typeof(TProperty),
+            typeof(BaseAttachedProperty<TParent, TProperty>),
+            new UIPropertyMetadata(default(TProperty), OnValuePropertyChanged));
+
+        public static TProperty GetValue(DependencyObject d)
+        {
+            return (TProperty)d.GetValue(ValueProperty);
+        }
+
+        public static void SetValue(DependencyObject d, TProperty value)
+        {
+            d.SetValue(ValueProperty, value);
+        }
+
+        public virtual void OnValueChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+        }
+
+        private static void OnValuePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            Instance.OnValueChanged(d, e);
+            Instance.ValueChanged(d, e);
+        }
+    }
+}
