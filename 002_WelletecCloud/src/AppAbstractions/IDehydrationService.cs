@@ -12,10 +12,6 @@ namespace Welletec.Cloud.Abstractions
     /// </summary>
     public interface IDehydrationService
     {
-        TimeSpan LastAccessCutoff { get; }
-
-        TimeSpan LastWriteCutoff { get; }
-
         void Start();
 
         void Shutdown();
