@@ -9,6 +9,6 @@ namespace Welletec.Cloud.Abstractions
     {
         public DateTime Date { get; set; }
 
-        public int Count { get; set; }
+        public long Count { get; set; }
     }
 }
