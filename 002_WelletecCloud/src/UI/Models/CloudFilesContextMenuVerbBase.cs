@@ -1,3 +1,4 @@
+using Welletec.Cloud.CloudSyncEngine;
 using static Welletec.Cloud.CloudSyncEngine.CseShell32;
 using System;
 using System.Collections.Generic;

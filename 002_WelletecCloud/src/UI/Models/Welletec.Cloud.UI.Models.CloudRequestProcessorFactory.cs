@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Welletec.Cloud.CloudSyncEngine;
 using Welletec.Cloud.UI.Helpers;
-using static Welletec.Cloud.Helpers.PlaceHolderExtended;
+using static Welletec.Cloud.UI.Models.PlaceHolderExtended;
 using static Welletec.Cloud.CloudSyncEngine.CseApi;
 using static Welletec.Cloud.CloudSyncEngine.CseApi.WIN32_FIND_DATA;
 using static System.IO.Path;
