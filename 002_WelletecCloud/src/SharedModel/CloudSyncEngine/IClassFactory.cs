@@ -7,7 +7,7 @@ namespace Welletec.Cloud.SharedModel.CloudSyncEngine
     /// COM class factory (unknwn.h).
     /// </summary>
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("00000001-0000-0000-C000-000000000046")]
-    internal interface IClassFactory
+    public interface IClassFactory
     {
         void CreateInstance([MarshalAs(UnmanagedType.Interface)] object pUnkOuter, ref Guid riid, out IntPtr ppvObject);
 
