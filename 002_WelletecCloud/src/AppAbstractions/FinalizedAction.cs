@@ -1,0 +1,9 @@
+namespace Welletec.Cloud.Abstractions
+{
+    public enum FinalizedAction
+    {
+        Added,
+        Moved,
+        Failed
+    }
+}

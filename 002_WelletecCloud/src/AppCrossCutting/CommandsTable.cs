@@ -1,0 +1,37 @@
+using SQLite;
+using Welletec.Cloud.Core.Data;
+using Welletec.Cloud.UI.Models;
+
+namespace Welletec.CrossCutting
+{
+    /// <summary>
+    /// The server items of all repositories.
+    /// </summary>
+    public class CommandsTable : DbTable<CommandRecord>
+    {
+        public CommandsTable(SQLiteAsyncConnection connection) : base(connection)
+        {
+        }
+
+        /// <summary>
+        /// The item at <paramref name="relativePath"/> of the repository named or identified by
+        /// <paramref name="repository"/>; null when not known.
+        /// </summary>
+        public async Task<Command> FindByRepositoryPath(string repository, string relativePath)
+        {
+            var record = await FindRecord(repository, relativePath).ConfigureAwait(false);
+            return record?.ToCommand();
+        }
+
+        public Task<CommandRecord> FindRecord(string repositoryName, string serverPath)
+        {
+            var key = CommandRecord.MakeKey(repositoryName, serverPath);
+            return Connection.Table<CommandRecord>().Where(c => c.Key == key).FirstOrDefaultAsync();
+        }
+
+        public Task<List<CommandRecord>> ByRepository(string repositoryName)
+        {
+            return Connection.Table<CommandRecord>().Where(c => c.RepositoryName == repositoryName).ToListAsync();
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Welletec.Cloud.Abstractions;
+
+namespace Welletec.Cloud.Core
+{
+    /// <summary>
+    /// A repository known to the client, stored or about to be stored.
+    /// </summary>
+    public class Repository : RepositoryRecord
+    {
+        public Repository()
+        {
+        }
+
+        public Repository(RepositoryRecord record) : base(record)
+        {
+        }
+
+        public bool IsStored()
+        {
+            return !string.IsNullOrEmpty(ETag);
+        }
+
+        public bool IsVDrive(string machineName)
+        {
+            return string.Equals(DeviceType, Welletec.Cloud.Abstractions.Constants.DEVICE_TYPE_VDRIVE, StringComparison.OrdinalIgnoreCase)
+                && !string.Equals(Name, machineName, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Welletec.Cloud.Core
+{
+    public enum UpdateFrequency
+    {
+        None,
+        EveryFileChange,
+        EveryFiveMinutes
+    }
+}

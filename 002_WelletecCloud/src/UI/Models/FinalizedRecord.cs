@@ -1,0 +1,38 @@
+using SQLite;
+
+namespace Welletec.Cloud.UI.Models
+{
+    /// <summary>
+    /// A file whose transfer completed; uploaded ones feed the recent-files list.
+    /// </summary>
+    [Table("FinalizedRecord")]
+    public class FinalizedRecord
+    {
+        [PrimaryKey, Column("Path")]
+        public string Path { get; set; }
+
+        [Column("Checksum")]
+        public string Checksum { get; set; }
+
+        [Column("IsUpload")]
+        public bool IsUpload { get; set; }
+
+        [Column("RecordLastModified")]
+        public DateTimeOffset RecordLastModified { get; set; }
+
+        [Column("Size")]
+        public long Size { get; set; }
+
+        [Column("RepositoryName")]
+        public string RepositoryName { get; set; }
+
+        [Column("ServerPath")]
+        public string ServerPath { get; set; }
+
+        [Ignore]
+        public string Name => System.IO.Path.GetFileName(Path);
+
+        [Ignore]
+        public string ParentPath => System.IO.Path.GetDirectoryName(Path);
+    }
+}
