@@ -24,7 +24,7 @@ namespace Welletec.Cloud.Abstractions
         [Column("HydratedTime")]
         public DateTime HydratedTime { get; set; }
 
-        public static HydratedCommandRecord FromCommand(Command command)
+        public static HydratedCommandRecord FromCommand(Welletec.Cloud.UI.Models.Command command)
         {
             return new HydratedCommandRecord
             {

@@ -51,9 +51,9 @@ namespace Welletec.CrossCutting
             return repositoryName + ":" + serverPath;
         }
 
-        public Command ToCommand()
+        public Welletec.Cloud.UI.Models.Command ToCommand()
         {
-            return new Command
+            return new Welletec.Cloud.UI.Models.Command
             {
                 ServerPath = ServerPath,
                 ActualServerPath = ServerPath,

@@ -17,7 +17,7 @@ namespace Welletec.CrossCutting
         /// The item at <paramref name="relativePath"/> of the repository named or identified by
         /// <paramref name="repository"/>; null when not known.
         /// </summary>
-        public async Task<Command> FindByRepositoryPath(string repository, string relativePath)
+        public async Task<Welletec.Cloud.UI.Models.Command> FindByRepositoryPath(string repository, string relativePath)
         {
             var record = await FindRecord(repository, relativePath).ConfigureAwait(false);
             return record?.ToCommand();

@@ -36,7 +36,7 @@ namespace Welletec.CrossCutting
             return name != null && _cache.TryGetValue(name, out var repository) ? repository : null;
         }
 
-        public async Task<Repository> GetOrCreateRepositoryRecord(Abstractions.RepositoryRecord record)
+        public async Task<Repository> GetOrCreateRepositoryRecord(Welletec.Cloud.Abstractions.RepositoryRecord record)
         {
             var existing = Get(record.Name);
             if (existing != null && existing.IsStored())

@@ -1,0 +1,10 @@
+namespace Welletec.Cloud.Abstractions
+{
+    public enum DownloadServiceStatus
+    {
+        Success,
+        Completed,
+        Failed,
+        Cancelled
+    }
+}

@@ -1,0 +1,275 @@
+using Splat;
+using Welletec.Cloud.Core;
+using Welletec.Cloud.UI.Models;
+using Welletec.CrossCutting;
+
+namespace Welletec.Cloud.Abstractions
+{
+    /// <summary>
+    /// The server side as last listed: repositories (repository cache) and their items (commands
+    /// table), refreshed from the digital vault by <see cref="SynchronizeRepositoriesMetadata"/>.
+    /// </summary>
+    public class ServerMetadataProvider : IServerMetadataProvider, IEnableLogger
+    {
+        private readonly IDigitalVaultClient _client;
+        private readonly RepoDbProvider _repoDbProvider;
+        private readonly IPathMetadataProvider _pathMetadataProvider;
+        private readonly IObserver<ISyncProgressBase> _syncProgress;
+        private readonly IBlacklistProvider _blacklistProvider;
+        private readonly string _backupRepositoryName;
+
+        private RepositoryCache Repositories => _repoDbProvider.RepositoryCache;
+
+        private CommandsTable Commands => _repoDbProvider.CommandsTable;
+
+        public ServerMetadataProvider(IDigitalVaultClient client, RepoDbProvider repoDbProvider,
+            IPathMetadataProvider pathMetadataProvider, IObserver<ISyncProgressBase> syncProgress,
+            IBlacklistProvider blacklistProvider, string backupRepositoryName)
+        {
+            _client = client;
+            _repoDbProvider = repoDbProvider;
+            _pathMetadataProvider = pathMetadataProvider;
+            _syncProgress = syncProgress;
+            _blacklistProvider = blacklistProvider;
+            _backupRepositoryName = backupRepositoryName;
+        }
+
+        public List<Repository> GetRepositories()
+        {
+            return Repositories.All();
+        }
+
+        public Repository GetRepositoryByName(string repositoryName)
+        {
+            return Repositories.Get(repositoryName);
+        }
+
+        public Repository GetRepositoryById(Guid uniqueId)
+        {
+            return GetRepositories().FirstOrDefault(r => PathMetadataProvider.RepositoryId(r.Name) == uniqueId);
+        }
+
+        public Repository GetOrCreateRepositoryByName(string repositoryName)
+        {
+            return GetRepositoryByName(repositoryName) ?? new Repository { Name = repositoryName, DisplayName = repositoryName };
+        }
+
+        /// <summary>
+        /// The repositories the server lists; known ones keep their local fields (batch ETag).
+        /// </summary>
+        public async Task<List<Repository>> GetRepositoriesFromServer(CancellationToken cancellationToken = default)
+        {
+            var serverRepositories = await _client.GetRepositoriesFromServer(cancellationToken).ConfigureAwait(false);
+            var result = new List<Repository>();
+            foreach (var serverRepository in serverRepositories)
+            {
+                var repository = GetRepositoryByName(serverRepository.Name) ?? new Repository { Name = serverRepository.Name };
+                repository.DisplayName = serverRepository.DisplayName;
+                repository.DeviceType = serverRepository.DeviceType;
+                repository.Platform = serverRepository.Platform;
+                repository.TotalUsage = serverRepository.TotalUsage;
+                repository.IsBacktrackEnabled = serverRepository.IsBacktrackEnabled;
+                result.Add(repository);
+            }
+            return result;
+        }
+
+        public async Task<string> GetRepositoryPlatform(Repository repository, CancellationToken cancellationToken)
+        {
+            if (!string.IsNullOrEmpty(repository.Platform))
+            {
+                return repository.Platform;
+            }
+            var serverRepository = (await GetRepositoriesFromServer(cancellationToken).ConfigureAwait(false))
+                .FirstOrDefault(r => r.Name == repository.Name);
+            return serverRepository?.Platform;
+        }
+
+        public Task<List<Command>> GetRepositoryChangesFromServer(Repository repository, CancellationToken cancellationToken)
+        {
+            return _client.GetRepositoryItems(repository.Name, cancellationToken);
+        }
+
+        /// <summary>
+        /// Lists each repository on the server and replaces the stored items with the listing;
+        /// an item keeps its local content state while its checksum is unchanged.
+        /// </summary>
+        public async Task SynchronizeRepositoriesMetadata(List<Repository> repositories, CancellationToken cancellationToken)
+        {
+            foreach (var repository in repositories)
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                var items = await _client.GetRepositoryItems(repository.Name, cancellationToken).ConfigureAwait(false);
+                var stored = (await Commands.ByRepository(repository.Name).ConfigureAwait(false))
+                    .ToDictionary(c => c.Key);
+                var records = items.Select(item =>
+                {
+                    var key = CommandRecord.MakeKey(repository.Name, item.ServerPath);
+                    stored.TryGetValue(key, out var previous);
+                    var unchanged = previous != null && previous.Checksum == item.Checksum;
+                    return new CommandRecord
+                    {
+                        Key = key,
+                        RepositoryName = repository.Name,
+                        ServerPath = item.ServerPath,
+                        ItemUniqueId = string.IsNullOrEmpty(item.ItemUniqueId) ? ItemId(repository.Name, item.ServerPath) : item.ItemUniqueId,
+                        ParentUniqueId = ParentId(repository.Name, item.ServerPath),
+                        Checksum = item.Checksum,
+                        ContentToken = item.ContentToken,
+                        Size = item.Size,
+                        VersionCreated = item.VersionCreated,
+                        FileState = unchanged ? previous.FileState : FileState.Dehydrated,
+                        PendingRestore = previous?.PendingRestore ?? false
+                    };
+                }).ToList();
+                await Commands.DeleteWhere(c => c.RepositoryName == repository.Name).ConfigureAwait(false);
+                await Commands.AddRange(records, true).ConfigureAwait(false);
+                await Repositories.Save(repository).ConfigureAwait(false);
+                this.Log().Info($"Repository {repository.Name}: {records.Count} items listed");
+            }
+        }
+
+        public async Task UpdateBatchETag(string repositoryName, string batchETag)
+        {
+            var repository = GetOrCreateRepositoryByName(repositoryName);
+            repository.BatchETag = batchETag;
+            repository.ETag = batchETag;
+            await Repositories.Save(repository).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// The top-level folders of the repository.
+        /// </summary>
+        public Task<List<Command>> GetRepositoryRootFolders(RepositoryRecord repository)
+        {
+            return Select(repository.Name, c => c.Checksum == null && c.ServerPath != PathMetadataProvider.ServerSeparator
+                                                && PathMetadataProvider.ParentOf(c.ServerPath) == PathMetadataProvider.ServerSeparator);
+        }
+
+        public Task<List<Command>> GetChildItems(RepositoryRecord repository, string serverPath)
+        {
+            return GetChildItems(repository.Name, serverPath);
+        }
+
+        public Task<List<Command>> GetChildItems(string repositoryName, string serverPath)
+        {
+            var parent = serverPath.Length > 1 ? serverPath.TrimEnd('/') : serverPath;
+            return Select(repositoryName, c => c.ServerPath != parent && PathMetadataProvider.ParentOf(c.ServerPath) == parent);
+        }
+
+        public async Task<List<Command>> GetChildrenByUniqueId(Guid uniqueId)
+        {
+            var repository = GetRepositoryById(uniqueId);
+            if (repository != null)
+            {
+                return await GetChildItems(repository.Name, PathMetadataProvider.ServerSeparator).ConfigureAwait(false);
+            }
+            var id = uniqueId.ToString();
+            var folder = await Commands.AsQuery().Where(c => c.ItemUniqueId == id).FirstOrDefaultAsync().ConfigureAwait(false);
+            return folder == null
+                ? new List<Command>()
+                : await GetChildItems(folder.RepositoryName, folder.ServerPath).ConfigureAwait(false);
+        }
+
+        public Task<List<Command>> GetDescendantCommandRecordsByRepositoryPath(RepositoryRecord repository, string serverPath)
+        {
+            return GetDescendantCommandRecordsByRepositoryPath(repository.Name, serverPath);
+        }
+
+        public Task<List<Command>> GetDescendantCommandRecordsByRepositoryPath(string repositoryName, string serverPath)
+        {
+            var prefix = serverPath.TrimEnd('/') + PathMetadataProvider.ServerSeparator;
+            return Select(repositoryName, c => c.ServerPath.StartsWith(prefix, StringComparison.Ordinal));
+        }
+
+        public async Task<(bool, Command metaOperationData)> GetStoredItem(string repositoryName, string serverPath)
+        {
+            var record = await Commands.FindRecord(repositoryName, serverPath).ConfigureAwait(false);
+            return (record != null, record?.ToCommand());
+        }
+
+        public async Task<(bool, Command)> GetStoredItemByUniqueId(Guid uniqueId)
+        {
+            var id = uniqueId.ToString();
+            var record = await Commands.AsQuery().Where(c => c.ItemUniqueId == id).FirstOrDefaultAsync().ConfigureAwait(false);
+            return (record != null, record?.ToCommand());
+        }
+
+        public async Task<List<Command>> GetStoredItemByFileState(FileState fileState)
+        {
+            var records = await Commands.AsQuery().Where(c => c.FileState == fileState).ToListAsync().ConfigureAwait(false);
+            return records.Select(r => r.ToCommand()).ToList();
+        }
+
+        public async Task SetStoreFileState(Command command, FileState fileState)
+        {
+            var id = command.ItemUniqueId;
+            var record = await Commands.AsQuery().Where(c => c.ItemUniqueId == id).FirstOrDefaultAsync().ConfigureAwait(false);
+            if (record == null)
+            {
+                return;
+            }
+            record.FileState = fileState;
+            command.FileState = fileState;
+            await Commands.Update(record).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Forgets the stored items below the root's folder.
+        /// </summary>
+        public async Task RemoveFolderReferences(SyncRoot syncRoot)
+        {
+            if (string.IsNullOrEmpty(syncRoot.ServerPath))
+            {
+                return;
+            }
+            var folder = syncRoot.ServerPath.TrimEnd('/');
+            var prefix = folder + PathMetadataProvider.ServerSeparator;
+            await Commands.DeleteWhere(c => c.RepositoryName == syncRoot.RepositoryName
+                                            && (c.ServerPath == folder || c.ServerPath.StartsWith(prefix))).ConfigureAwait(false);
+        }
+
+        public async Task AddPendingRestoreItems(SyncRootRecord syncRoot, IEnumerable<Command> folders)
+        {
+            var keys = folders.Select(f => CommandRecord.MakeKey(syncRoot.RepositoryName, f.ServerPath))
+                .Append(CommandRecord.MakeKey(syncRoot.RepositoryName, syncRoot.ServerPath))
+                .ToHashSet();
+            var records = (await Commands.ByRepository(syncRoot.RepositoryName).ConfigureAwait(false))
+                .Where(r => keys.Contains(r.Key)).ToList();
+            records.ForEach(r => r.PendingRestore = true);
+            await Commands.UpdateRange(records).ConfigureAwait(false);
+        }
+
+        public async Task RemovePendingRestoreItems(SyncRoot syncRoot)
+        {
+            var records = (await Commands.ByRepository(syncRoot.RepositoryName).ConfigureAwait(false))
+                .Where(r => r.PendingRestore && r.ServerPath.StartsWith(syncRoot.ServerPath ?? PathMetadataProvider.ServerSeparator, StringComparison.Ordinal))
+                .ToList();
+            records.ForEach(r => r.PendingRestore = false);
+            await Commands.UpdateRange(records).ConfigureAwait(false);
+        }
+
+        public static string ItemId(string repositoryName, string serverPath)
+        {
+            return PathMetadataProvider.RepositoryId(repositoryName + ":" + serverPath).ToString();
+        }
+
+        private static string ParentId(string repositoryName, string serverPath)
+        {
+            var parent = PathMetadataProvider.ParentOf(serverPath);
+            return parent == PathMetadataProvider.ServerSeparator
+                ? PathMetadataProvider.RepositoryId(repositoryName).ToString()
+                : ItemId(repositoryName, parent);
+        }
+
+        private async Task<List<Command>> Select(string repositoryName, Func<CommandRecord, bool> predicate)
+        {
+            var records = await Commands.ByRepository(repositoryName).ConfigureAwait(false);
+            return records.Where(predicate).Select(r => r.ToCommand()).ToList();
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

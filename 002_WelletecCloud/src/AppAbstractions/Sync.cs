@@ -1,0 +1,56 @@
+using Welletec.Cloud.Core;
+using Welletec.Cloud.UI.Models;
+using Welletec.CrossCutting;
+
+namespace Welletec.Cloud.Abstractions
+{
+    /// <summary>
+    /// One regular sync pass: upload the queued local changes to the backup repository, then list
+    /// the other devices' repositories again so their placeholders under the devices folder
+    /// follow the server.
+    /// </summary>
+    public class Sync
+    {
+        private readonly ISyncServiceFactory _factory;
+        private readonly IServerMetadataProvider _serverMetadata;
+        private readonly IClientMetadataProvider _clientMetadata;
+        private readonly IVirtualFilesystem _virtualFilesystem;
+        private readonly string _backupRepositoryName;
+        private readonly ICloudFileVerifier _cloudFileVerifier;
+        private readonly IUpstreamLimiter _upstreamLimiter;
+        private readonly IObserver<ITransferProgress> _transferProgress;
+        private readonly bool _projectedFileSystemEnabled;
+
+        public bool IsUploadSyncPerformed { get; private set; }
+
+        public Sync(ISyncServiceFactory factory, IServerMetadataProvider serverMetadata, IClientMetadataProvider clientMetadata,
+            IVirtualFilesystem virtualFilesystem, string backupRepositoryName, ICloudFileVerifier cloudFileVerifier,
+            IUpstreamLimiter upstreamLimiter, IObserver<ITransferProgress> transferProgress, bool projectedFileSystemEnabled)
+        {
+            _factory = factory;
+            _serverMetadata = serverMetadata;
+            _clientMetadata = clientMetadata;
+            _virtualFilesystem = virtualFilesystem;
+            _backupRepositoryName = backupRepositoryName;
+            _cloudFileVerifier = cloudFileVerifier;
+            _upstreamLimiter = upstreamLimiter;
+            _transferProgress = transferProgress;
+            _projectedFileSystemEnabled = projectedFileSystemEnabled;
+        }
+
+        public async Task Execute(CancellationToken cancellationToken)
+        {
+            IsUploadSyncPerformed = await UploadPass.Run(_factory, _clientMetadata, _upstreamLimiter, cancellationToken)
+                .ConfigureAwait(false);
+
+            var devices = (await _serverMetadata.GetRepositoriesFromServer(cancellationToken).ConfigureAwait(false))
+                .Where(r => r.Name != _backupRepositoryName)
+                .ToList();
+            await _serverMetadata.SynchronizeRepositoriesMetadata(devices, cancellationToken).ConfigureAwait(false);
+            if (_projectedFileSystemEnabled)
+            {
+                await _virtualFilesystem.UpdateBackingDataStore().ConfigureAwait(false);
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using Splat;
+using Welletec.Cloud.Abstractions;
+using Welletec.Cloud.UI.Models;
+
+namespace Welletec.Cloud.Core
+{
+    /// <summary>
+    /// Refreshes the used space shown for the user from the repositories the server lists.
+    /// </summary>
+    public class UserInfoTask : IWorkflowTask, IEnableLogger
+    {
+        private readonly SyncDataContext _syncDataContext;
+
+        public UserInfoTask()
+            : this(Locator.Current.GetService<SyncDataContext>())
+        {
+        }
+
+        public UserInfoTask(SyncDataContext syncDataContext)
+        {
+            _syncDataContext = syncDataContext;
+        }
+
+        public async Task Execute(CancellationToken cancellationToken)
+        {
+            var repositories = await _syncDataContext.ServerMetadata.GetRepositoriesFromServer(cancellationToken).ConfigureAwait(false);
+            var used = repositories.Sum(r => r.TotalUsage);
+            _syncDataContext.ClientStatus.UserInfo.TotalUsedSpace = used;
+            this.Log().Debug($"User info: {repositories.Count} repositories, {used} bytes used");
+        }
+    }
+}

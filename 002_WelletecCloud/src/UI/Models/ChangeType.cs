@@ -1,0 +1,9 @@
+namespace Welletec.Cloud.UI.Models
+{
+    public enum ChangeType
+    {
+        ClientUpload,
+        ClientMove,
+        ServerDownload
+    }
+}
