@@ -5,6 +5,7 @@ namespace Welletec.Cloud.Core
     /// <summary>
     /// A repository known to the client, stored or about to be stored.
     /// </summary>
+    [SQLite.Table("RepositoryCache")]
     public class Repository : RepositoryRecord
     {
         public Repository()
