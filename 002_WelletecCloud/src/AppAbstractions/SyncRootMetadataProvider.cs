@@ -1,3 +1,4 @@
+using System.IO;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.Core.Data;
 using Welletec.CrossCutting;

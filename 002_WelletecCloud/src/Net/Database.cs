@@ -1,3 +1,4 @@
+using System.IO;
 using SQLite;
 
 namespace Welletec.Cloud.Net
