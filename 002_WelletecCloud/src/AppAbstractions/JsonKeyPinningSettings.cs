@@ -5,6 +5,6 @@ namespace Welletec.Cloud.Abstractions
     /// </summary>
     public class JsonKeyPinningSettings
     {
-        public string SerializedPins { get; set; }
+        public string SerializedPins { get; set; } = string.Empty;
     }
 }

@@ -306,7 +306,7 @@ namespace Welletec.CrossCutting
                 IsUpload = true,
                 Size = upload.FileSize,
                 RecordLastModified = DateTimeOffset.Now,
-                RepositoryName = upload.RepositoryName,
+                Repository = upload.RepositoryName,
                 ServerPath = upload.ServerPath
             };
             await _syncDbProvider.FinalizedTable.AddOrUpdate(record).ConfigureAwait(false);
@@ -329,7 +329,7 @@ namespace Welletec.CrossCutting
                 IsUpload = false,
                 Size = size,
                 RecordLastModified = DateTimeOffset.Now,
-                RepositoryName = repositoryName,
+                Repository = repositoryName,
                 ServerPath = serverPath
             };
             await _syncDbProvider.FinalizedTable.AddOrUpdate(record).ConfigureAwait(false);
@@ -349,7 +349,7 @@ namespace Welletec.CrossCutting
             {
                 ClientPath = upload.ClientPath,
                 FileSize = upload.FileSize,
-                RepositoryName = upload.RepositoryName,
+                Repository = upload.RepositoryName,
                 ServerPath = upload.ServerPath,
                 RecordLastModified = now,
                 RecordFailedTime = now,

@@ -14,12 +14,18 @@ namespace Welletec.CrossCutting
         }
 
         /// <summary>
-        /// The item at <paramref name="relativePath"/> of the repository named or identified by
-        /// <paramref name="repository"/>; null when not known.
+        /// The item at <paramref name="relativePath"/> of the repository named, or identified by
+        /// its unique id, by <paramref name="repository"/>; null when not known.
         /// </summary>
         public async Task<Welletec.Cloud.UI.Models.Command> FindByRepositoryPath(string repository, string relativePath)
         {
             var record = await FindRecord(repository, relativePath).ConfigureAwait(false);
+            if (record == null && Guid.TryParse(repository, out var repositoryId))
+            {
+                var candidates = await Connection.Table<CommandRecord>().Where(c => c.ServerPath == relativePath)
+                    .ToListAsync().ConfigureAwait(false);
+                record = candidates.FirstOrDefault(c => Welletec.Cloud.Abstractions.PathMetadataProvider.RepositoryId(c.RepositoryName) == repositoryId);
+            }
             return record?.ToCommand();
         }
 

@@ -23,8 +23,8 @@ namespace Welletec.Cloud.UI.Models
         [Column("Size")]
         public long Size { get; set; }
 
-        [Column("RepositoryName")]
-        public string RepositoryName { get; set; }
+        [Column("Repository")]
+        public string Repository { get; set; }
 
         [Column("ServerPath")]
         public string ServerPath { get; set; }
@@ -34,5 +34,13 @@ namespace Welletec.Cloud.UI.Models
 
         [Ignore]
         public string ParentPath => System.IO.Path.GetDirectoryName(Path);
+
+        /// <summary>
+        /// Folders are recorded without content, so without a checksum.
+        /// </summary>
+        public bool IsFolder()
+        {
+            return Checksum == null;
+        }
     }
 }
