@@ -9,13 +9,11 @@ namespace Welletec.Cloud.Abstractions
     /// </summary>
     public class CloudFileVerifier : ICloudFileVerifier
     {
-        private readonly IDigitalVaultClient _client;
         private readonly IClientMetadataProvider _clientMetadata;
         private readonly IServerMetadataProvider _serverMetadata;
 
         public CloudFileVerifier(IDigitalVaultClient client, IClientMetadataProvider clientMetadata, IServerMetadataProvider serverMetadata)
         {
-            _client = client;
             _clientMetadata = clientMetadata;
             _serverMetadata = serverMetadata;
         }

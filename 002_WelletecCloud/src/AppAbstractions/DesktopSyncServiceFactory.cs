@@ -12,36 +12,22 @@ namespace Welletec.Cloud.Abstractions
     /// </summary>
     public class DesktopSyncServiceFactory : ISyncServiceFactory
     {
-        private readonly SyncDbProvider _syncDbProvider;
-        private readonly RepoDbProvider _repoDbProvider;
         private readonly IDigitalVaultClient _client;
         private readonly IClientMetadataProvider _clientMetadata;
         private readonly IServerMetadataProvider _serverMetadata;
         private readonly IVirtualFilesystem _virtualFilesystem;
-        private readonly NetworkConfig _networkConfig;
-        private readonly IObserver<ITransferProgress> _transferProgress;
         private readonly IPathMetadataProvider _pathMetadataProvider;
-        private readonly ISysTrayNotifications _sysTrayNotifications;
-        private readonly IFileConflictExtractor _fileConflictExtractor;
-        private readonly IHashingHelper _hashingHelper;
 
         public DesktopSyncServiceFactory(SyncDbProvider syncDbProvider, RepoDbProvider repoDbProvider, IDigitalVaultClient client,
             IClientMetadataProvider clientMetadata, IServerMetadataProvider serverMetadata, IVirtualFilesystem virtualFilesystem,
             NetworkConfig networkConfig, IObserver<ITransferProgress> transferProgress, IPathMetadataProvider pathMetadataProvider,
             ISysTrayNotifications sysTrayNotifications, IFileConflictExtractor fileConflictExtractor, IHashingHelper hashingHelper)
         {
-            _syncDbProvider = syncDbProvider;
-            _repoDbProvider = repoDbProvider;
             _client = client;
             _clientMetadata = clientMetadata;
             _serverMetadata = serverMetadata;
             _virtualFilesystem = virtualFilesystem;
-            _networkConfig = networkConfig;
-            _transferProgress = transferProgress;
             _pathMetadataProvider = pathMetadataProvider;
-            _sysTrayNotifications = sysTrayNotifications;
-            _fileConflictExtractor = fileConflictExtractor;
-            _hashingHelper = hashingHelper;
         }
 
         public IWorkflowTask CreateUploadFileTask(Change change)

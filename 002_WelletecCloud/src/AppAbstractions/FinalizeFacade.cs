@@ -10,13 +10,11 @@ namespace Welletec.Cloud.Abstractions
     /// </summary>
     public class FinalizeFacade : IEnableLogger
     {
-        private readonly ISyncServiceFactory _factory;
         private readonly IClientMetadataProvider _clientMetadata;
         private readonly IServerMetadataProvider _serverMetadata;
 
         public FinalizeFacade(ISyncServiceFactory factory, IClientMetadataProvider clientMetadata, IServerMetadataProvider serverMetadata)
         {
-            _factory = factory;
             _clientMetadata = clientMetadata;
             _serverMetadata = serverMetadata;
         }

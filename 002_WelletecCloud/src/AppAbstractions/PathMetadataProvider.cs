@@ -15,17 +15,13 @@ namespace Welletec.Cloud.Abstractions
         public const string ServerSeparator = "/";
 
         private readonly SyncRootMetadataProvider _syncRoots;
-        private readonly RepoDbProvider _repoDbProvider;
         private readonly ClientInfo _clientInfo;
-        private readonly NetworkConfig _networkConfig;
 
         public PathMetadataProvider(SyncRootMetadataProvider syncRoots, RepoDbProvider repoDbProvider,
             ClientInfo clientInfo, NetworkConfig networkConfig)
         {
             _syncRoots = syncRoots;
-            _repoDbProvider = repoDbProvider;
             _clientInfo = clientInfo;
-            _networkConfig = networkConfig;
         }
 
         public ServerPathInfo GetServerPath(string clientPath)

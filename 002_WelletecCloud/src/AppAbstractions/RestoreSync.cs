@@ -9,13 +9,11 @@ namespace Welletec.Cloud.Abstractions
     public class RestoreSync
     {
         private readonly IServerMetadataProvider _serverMetadata;
-        private readonly IClientMetadataProvider _clientMetadata;
         private readonly IWorkflowTask _userInfoTask;
 
         public RestoreSync(IServerMetadataProvider serverMetadata, IClientMetadataProvider clientMetadata, IWorkflowTask userInfoTask)
         {
             _serverMetadata = serverMetadata;
-            _clientMetadata = clientMetadata;
             _userInfoTask = userInfoTask;
         }
 

@@ -13,10 +13,6 @@ namespace Welletec.Cloud.Abstractions
     {
         private readonly IDigitalVaultClient _client;
         private readonly RepoDbProvider _repoDbProvider;
-        private readonly IPathMetadataProvider _pathMetadataProvider;
-        private readonly IObserver<ISyncProgressBase> _syncProgress;
-        private readonly IBlacklistProvider _blacklistProvider;
-        private readonly string _backupRepositoryName;
 
         private RepositoryCache Repositories => _repoDbProvider.RepositoryCache;
 
@@ -28,10 +24,6 @@ namespace Welletec.Cloud.Abstractions
         {
             _client = client;
             _repoDbProvider = repoDbProvider;
-            _pathMetadataProvider = pathMetadataProvider;
-            _syncProgress = syncProgress;
-            _blacklistProvider = blacklistProvider;
-            _backupRepositoryName = backupRepositoryName;
         }
 
         public List<Repository> GetRepositories()

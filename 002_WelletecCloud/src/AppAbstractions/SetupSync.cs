@@ -8,13 +8,9 @@ namespace Welletec.Cloud.Abstractions
     /// </summary>
     public class SetupSync
     {
-        private readonly IServerMetadataProvider _serverMetadata;
         private readonly IClientMetadataProvider _clientMetadata;
         private readonly IUpstreamLimiter _upstreamLimiter;
-        private readonly ICloudFileVerifier _cloudFileVerifier;
         private readonly ISyncServiceFactory _factory;
-        private readonly IObserver<ITransferProgress> _transferProgress;
-        private readonly string _backupRepositoryName;
 
         public bool IsUploadSyncPerformed { get; private set; }
 
@@ -22,13 +18,9 @@ namespace Welletec.Cloud.Abstractions
             ICloudFileVerifier cloudFileVerifier, ISyncServiceFactory factory, IObserver<ITransferProgress> transferProgress,
             string backupRepositoryName)
         {
-            _serverMetadata = serverMetadata;
             _clientMetadata = clientMetadata;
             _upstreamLimiter = upstreamLimiter;
-            _cloudFileVerifier = cloudFileVerifier;
             _factory = factory;
-            _transferProgress = transferProgress;
-            _backupRepositoryName = backupRepositoryName;
         }
 
         public async Task Execute(CancellationToken cancellationToken)

@@ -16,9 +16,7 @@ namespace Welletec.Cloud.Abstractions
         private readonly IClientMetadataProvider _clientMetadata;
         private readonly IVirtualFilesystem _virtualFilesystem;
         private readonly string _backupRepositoryName;
-        private readonly ICloudFileVerifier _cloudFileVerifier;
         private readonly IUpstreamLimiter _upstreamLimiter;
-        private readonly IObserver<ITransferProgress> _transferProgress;
         private readonly bool _projectedFileSystemEnabled;
 
         public bool IsUploadSyncPerformed { get; private set; }
@@ -32,9 +30,7 @@ namespace Welletec.Cloud.Abstractions
             _clientMetadata = clientMetadata;
             _virtualFilesystem = virtualFilesystem;
             _backupRepositoryName = backupRepositoryName;
-            _cloudFileVerifier = cloudFileVerifier;
             _upstreamLimiter = upstreamLimiter;
-            _transferProgress = transferProgress;
             _projectedFileSystemEnabled = projectedFileSystemEnabled;
         }
 

@@ -8,14 +8,10 @@ namespace Welletec.Cloud.Abstractions
     /// </summary>
     public class SynchronizeFacade
     {
-        private readonly ISyncServiceFactory _factory;
-        private readonly IClientMetadataProvider _clientMetadata;
         private readonly IServerMetadataProvider _serverMetadata;
 
         public SynchronizeFacade(ISyncServiceFactory factory, IClientMetadataProvider clientMetadata, IServerMetadataProvider serverMetadata)
         {
-            _factory = factory;
-            _clientMetadata = clientMetadata;
             _serverMetadata = serverMetadata;
         }
 

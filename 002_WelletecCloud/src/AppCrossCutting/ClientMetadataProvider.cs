@@ -19,19 +19,10 @@ namespace Welletec.CrossCutting
     public class ClientMetadataProvider : IClientMetadataProvider, IEnableLogger
     {
         private readonly SyncDbProvider _syncDbProvider;
-        private readonly RepoDbProvider _repoDbProvider;
-        private readonly IObserver<ISyncProgressBase> _syncProgress;
-        private readonly PathHelper.IsInstance _devicesFolder;
         private readonly SyncRootMetadataProvider _syncRootMetadataProvider;
         private readonly IPathMetadataProvider _pathMetadataProvider;
-        private readonly UserSettings _userSettings;
-        private readonly AppSettings _appSettings;
-        private readonly IHashingHelper _hashingHelper;
-        private readonly IPlatform _platform;
         private readonly IUpstreamLimitEnforcer _limitEnforcer;
         private readonly SyncRootStatusCache _syncRootStatusCache;
-        private readonly FileDropWaitingRoom _fileDropWaitingRoom;
-        private readonly Subject<NotifyCloud> _notifyCloud;
         private readonly ChangesProvider _changesQueue = new ChangesProvider();
         private readonly Subject<FinalizedRecordChange> _finalizeItemChange = new Subject<FinalizedRecordChange>();
         private readonly List<FileDropped> _queuedDrops = new List<FileDropped>();
@@ -52,20 +43,11 @@ namespace Welletec.CrossCutting
             FileDropWaitingRoom fileDropWaitingRoom, Subject<NotifyCloud> notifyCloud)
         {
             _syncDbProvider = syncDbProvider;
-            _repoDbProvider = repoDbProvider;
-            _syncProgress = syncProgress;
-            _devicesFolder = devicesFolder;
             _syncRootMetadataProvider = syncRootMetadataProvider;
             _pathMetadataProvider = pathMetadataProvider;
             ClientInfo = clientInfo;
-            _userSettings = userSettings;
-            _appSettings = appSettings;
-            _hashingHelper = hashingHelper;
-            _platform = platform;
             _limitEnforcer = limitEnforcer;
             _syncRootStatusCache = syncRootStatusCache;
-            _fileDropWaitingRoom = fileDropWaitingRoom;
-            _notifyCloud = notifyCloud;
         }
 
         public void Start()

@@ -12,25 +12,17 @@ namespace Welletec.CrossCutting
     public class SyncRootStatusCache
     {
         private readonly ConcurrentDictionary<string, FileStatus> _monitoredPathsCache = new(StringComparer.OrdinalIgnoreCase);
-        private readonly IPathMetadataProvider _pathMetadataProvider;
         private readonly SyncRootMetadataProvider _syncRootMetadataProvider;
-        private readonly RepoDbProvider _repoDbProvider;
-        private readonly PathHelper.IsInstance _devicesFolder;
         private readonly Subject<string> _pathsForIconOverlay;
         private readonly string _backupRepositoryName;
-        private readonly Subject<NotifyCloud> _notifyCloud;
 
         public SyncRootStatusCache(IPathMetadataProvider pathMetadataProvider, SyncRootMetadataProvider syncRootMetadataProvider,
             RepoDbProvider repoDbProvider, PathHelper.IsInstance devicesFolder, Subject<string> pathsForIconOverlay,
             string backupRepositoryName, Subject<NotifyCloud> notifyCloud)
         {
-            _pathMetadataProvider = pathMetadataProvider;
             _syncRootMetadataProvider = syncRootMetadataProvider;
-            _repoDbProvider = repoDbProvider;
-            _devicesFolder = devicesFolder;
             _pathsForIconOverlay = pathsForIconOverlay;
             _backupRepositoryName = backupRepositoryName;
-            _notifyCloud = notifyCloud;
         }
 
         public FileStatus GetStatus(string path)
