@@ -33,13 +33,13 @@ namespace Welletec.Cloud.Abstractions
 
         /// <summary>
         /// A repository counts as changed when the server lists one not stored locally, or one
-        /// whose usage differs from the stored value.
+        /// whose ETag differs from the stored one.
         /// </summary>
         public async Task Execute(CancellationToken cancellationToken)
         {
-            var known = _serverMetadata.GetRepositories().ToDictionary(r => r.Name, r => r.TotalUsage);
+            var known = _serverMetadata.GetRepositories().ToDictionary(r => r.Name, r => r.ETag);
             _serverRepositories = await _serverMetadata.GetRepositoriesFromServer(cancellationToken).ConfigureAwait(false);
-            HasAnyRepositoryChanges = _serverRepositories.Any(r => !known.TryGetValue(r.Name, out var usage) || usage != r.TotalUsage);
+            HasAnyRepositoryChanges = _serverRepositories.Any(r => !known.TryGetValue(r.Name, out var eTag) || eTag != r.ETag);
         }
 
         /// <summary>

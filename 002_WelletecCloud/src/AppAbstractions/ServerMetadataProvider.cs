@@ -47,7 +47,8 @@ namespace Welletec.Cloud.Abstractions
         }
 
         /// <summary>
-        /// The repositories the server lists; known ones keep their local fields (batch ETag).
+        /// The repositories the server lists, as new objects: the stored ones change only when
+        /// synchronized. Known ones keep their local fields (batch ETag).
         /// </summary>
         public async Task<List<Repository>> GetRepositoriesFromServer(CancellationToken cancellationToken = default)
         {
@@ -55,12 +56,15 @@ namespace Welletec.Cloud.Abstractions
             var result = new List<Repository>();
             foreach (var serverRepository in serverRepositories)
             {
-                var repository = GetRepositoryByName(serverRepository.Name) ?? new Repository { Name = serverRepository.Name };
+                var known = GetRepositoryByName(serverRepository.Name);
+                var repository = known == null ? new Repository { Name = serverRepository.Name } : new Repository(known);
                 repository.DisplayName = serverRepository.DisplayName;
                 repository.DeviceType = serverRepository.DeviceType;
                 repository.Platform = serverRepository.Platform;
                 repository.TotalUsage = serverRepository.TotalUsage;
                 repository.IsBacktrackEnabled = serverRepository.IsBacktrackEnabled;
+                repository.ETag = serverRepository.ETag;
+                repository.BatchETag ??= serverRepository.ETag;
                 result.Add(repository);
             }
             return result;
