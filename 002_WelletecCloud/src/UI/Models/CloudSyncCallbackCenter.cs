@@ -9,7 +9,6 @@ using Welletec.Cloud.CloudSyncEngine;
 using static Welletec.Cloud.CloudSyncEngine.CseApi;
 using static Welletec.Cloud.CloudSyncEngine.CseApi.WIN32_FIND_DATA;
 using Welletec.Cloud.SharedModel.CloudSyncEngine;
-using Welletec.Cloud.UI.CrossCutting;
 using Welletec.CrossCutting;
 using Splat;
 
