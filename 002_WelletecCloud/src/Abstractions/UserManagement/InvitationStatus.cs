@@ -1,0 +1,8 @@
+namespace Welletec.Cloud.Abstractions.UserManagement
+{
+    public enum InvitationStatus
+    {
+        Accepted,
+        Invited
+    }
+}

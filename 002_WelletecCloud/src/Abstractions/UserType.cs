@@ -1,0 +1,8 @@
+namespace Welletec.Cloud.Abstractions
+{
+    public enum UserType
+    {
+        Primary,
+        Member
+    }
+}
