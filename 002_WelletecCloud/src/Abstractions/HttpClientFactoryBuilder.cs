@@ -5,6 +5,7 @@ namespace Welletec.Cloud.Abstractions
     /// <summary>Builds the factory that hands out HTTP clients sharing one connection pool.</summary>
     public class HttpClientFactoryBuilder
     {
+        private static readonly List<WeakReference<HttpClientFactory>> _factories = new List<WeakReference<HttpClientFactory>>();
         private TimeSpan _timeout = TimeSpan.FromSeconds(100);
 
         public HttpClientFactoryBuilder WithTimeout(TimeSpan timeout)
@@ -13,11 +14,36 @@ namespace Welletec.Cloud.Abstractions
             return this;
         }
 
-        public HttpClientFactory Build() => new HttpClientFactory(_timeout);
+        public HttpClientFactory Build()
+        {
+            var factory = new HttpClientFactory(_timeout);
+            lock (_factories)
+            {
+                _factories.RemoveAll(f => !f.TryGetTarget(out _));
+                _factories.Add(new WeakReference<HttpClientFactory>(factory));
+            }
+
+            return factory;
+        }
+
+        /// <summary>Cancels every request still running through any factory built, e.g. on sign-out.</summary>
+        public static void CancelAllPendingRequests()
+        {
+            lock (_factories)
+            {
+                foreach (var reference in _factories)
+                {
+                    if (reference.TryGetTarget(out var factory))
+                    {
+                        factory.CancelPendingRequests();
+                    }
+                }
+            }
+        }
 
         /// <summary>
         /// Hands out clients for an endpoint; a client may be disposed after use, the pooled connections stay.
-        /// Requests still running can be cancelled all at once (see <see cref="Abstractions.HttpClientFactory"/>).
+        /// Requests still running can be cancelled all at once (<see cref="CancelAllPendingRequests"/>).
         /// </summary>
         public class HttpClientFactory
         {
@@ -28,7 +54,6 @@ namespace Welletec.Cloud.Abstractions
             internal HttpClientFactory(TimeSpan timeout)
             {
                 _timeout = timeout;
-                Abstractions.HttpClientFactory.Register(this);
             }
 
             /// <summary>A client whose requests to <paramref name="endpoint"/> go through the shared pool.</summary>

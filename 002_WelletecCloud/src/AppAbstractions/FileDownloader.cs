@@ -1,3 +1,4 @@
+using System.IO;
 using System.Net.Http;
 using Welletec.Cloud.Net;
 using Welletec.Cloud.UI.Models;

@@ -1,3 +1,4 @@
+using System.IO;
 using Welletec.Cloud.Net;
 using Welletec.Cloud.UI.Models;
 

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using Welletec.Cloud.Abstractions.UserManagement;
 using Welletec.CrossCutting;
 
@@ -57,6 +59,7 @@ namespace Welletec.Cloud.Abstractions
                 DisplayName = displayName;
             }
 
+            [JsonConverter(typeof(StringEnumConverter))]
             public AccountType AccountType { get; }
             public string UserId { get; }
             public string DisplayName { get; }
@@ -64,6 +67,7 @@ namespace Welletec.Cloud.Abstractions
 
         private class NicknameBody
         {
+            [JsonConverter(typeof(StringEnumConverter))]
             public AccountType AccountType { get; set; }
             public string UserId { get; set; }
             public string Nickname { get; set; }

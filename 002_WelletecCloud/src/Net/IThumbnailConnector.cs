@@ -1,3 +1,4 @@
+using System.IO;
 namespace Welletec.Cloud.Net
 {
     public interface IThumbnailConnector

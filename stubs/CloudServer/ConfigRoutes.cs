@@ -1,0 +1,98 @@
+// Stand-in for the network configuration service, the update manifest, the installer download and the web pages
+// the configuration links to. Every URL in the configuration names this server (taken from the request's host).
+namespace Welletec.Stubs.CloudServer
+{
+    public static class ConfigRoutes
+    {
+        public static void Map(WebApplication app)
+        {
+            app.MapGet("/network-config/global", (HttpRequest request, string opco) => Results.Json(NetworkConfig(request, opco, "global")));
+            app.MapGet("/network-config/local", (HttpRequest request, string opco) => Results.Json(NetworkConfig(request, opco, "local")));
+
+            app.MapGet("/network-config/update", (HttpRequest request, ServerState state) => Results.Json(new
+            {
+                updateVersion = state.UpdateVersion,
+                latestMandatoryVersion = state.LatestMandatoryVersion,
+                updateUrl = $"{CloudServerApp.BaseUrl(request)}/downloads/installer.msi",
+                isMandatory = Version.Parse(state.LatestMandatoryVersion) >= Version.Parse(state.UpdateVersion)
+            }));
+
+            app.MapGet("/downloads/installer.msi", (ServerState state) =>
+                Results.File(System.Text.Encoding.UTF8.GetBytes($"Dalradex Cloud installer {state.UpdateVersion}\n"),
+                    "application/x-msi", $"DalradexCloud-{state.UpdateVersion}.msi"));
+
+            app.MapGet("/web/{page}", (string page) =>
+                Results.Content($"<html><body><h1>{System.Net.WebUtility.HtmlEncode(page)}</h1></body></html>", "text/html"));
+        }
+
+        private static object NetworkConfig(HttpRequest request, string opco, string scope)
+        {
+            var b = CloudServerApp.BaseUrl(request);
+            return new
+            {
+                scope,
+                opco,
+                carriers = new
+                {
+                    serviceUrl = b,
+                    atpUrl = $"{b}/atp",
+                    nabUrl = $"{b}/nab",
+                    desktopUpdateUrl = $"{b}/network-config/update",
+                    apmUrl = $"{b}/apm/intake/v2/events",
+                    apmAuthToken = "apm-intake",
+                    stagingApmUrl = $"{b}/apm/intake/v2/events",
+                    stagingApmAuthToken = "apm-intake",
+                    disableMetricsHeartBeats = false,
+                    authMode = "OAUTH",
+                    samlEnabled = false,
+                    samlLoginUrlPath = "/web/saml-login",
+                    samlResponseUrlPath = "/web/saml-response",
+                    ssoLoginUrl = $"{b}/web/sso-login",
+                    ssoRedirectUrl = $"{b}/web/sso-redirect",
+                    oAuthLoginUrl = $"{b}/web/oauth-login",
+                    oAuthResponseUrl = $"{b}/web/oauth-response",
+                    ottLoginUrl = $"{b}/web/ott-login",
+                    ottRegistrationUrl = $"{b}/web/ott-registration",
+                    ottRegistrationUrlPath = "/web/ott-registration",
+                    qrLoginUrl = $"{b}/web/qr-login",
+                    micrositeLoginUrl = $"{b}/web/microsite-login",
+                    registerAccountUrl = $"{b}/web/register",
+                    createAccountUrl = $"{b}/web/create-account",
+                    pwaUrl = $"{b}/web/dashboard",
+                    isPwaEnabled = true,
+                    downloadFilesUrl = $"{b}/web/download-files",
+                    backtrackRecoverURL = $"{b}/web/backtrack-recover",
+                    backtrackRestoreURL = $"{b}/web/backtrack-restore",
+                    termsAndConditionUrl = $"{b}/web/terms",
+                    privacyPolicyUrl = $"{b}/web/privacy",
+                    californiaPrivacyURL = $"{b}/web/privacy-california",
+                    healthPrivacyURL = $"{b}/web/privacy-health",
+                    supportUrl = $"{b}/web/support",
+                    faqUrl = $"{b}/web/faq",
+                    learnMoreUrl = $"{b}/web/learn-more",
+                    gotoMyDalradexURL = $"{b}/web/my-account",
+                    vzCloudWebPageUrl = $"{b}/web/cloud",
+                    customerCareContactNumber = "000-000-0000",
+                    releaseNotesEnabled = true,
+                    windowsReleaseNotesURL = $"{b}/web/release-notes-windows",
+                    macReleaseNotesURL = $"{b}/web/release-notes-mac",
+                    keyPinning = new { maxAge = 0, pins = Array.Empty<object>() }
+                },
+                config = new
+                {
+                    dvEndpointPrefix = "dv/",
+                    updateCheckPeriodMinutes = 240,
+                    maxUploadSize = 10L * 1024 * 1024 * 1024,
+                    dailyUploadLimit = 200L * 1024 * 1024 * 1024,
+                    dailyUploadWarningLimit = 150L * 1024 * 1024 * 1024,
+                    dailyUploadLimitAfterMonthlyLimit = 20L * 1024 * 1024 * 1024,
+                    dailyUploadWarningLimitAfterMonthlyLimit = 15L * 1024 * 1024 * 1024,
+                    monthlyUploadLimit = 2000L * 1024 * 1024 * 1024,
+                    monthlyUploadWarningLimit = 1500L * 1024 * 1024 * 1024,
+                    feedBackResetDays = 90,
+                    fileListRefreshTime = 300
+                }
+            };
+        }
+    }
+}

@@ -1,0 +1,261 @@
+// Stand-in for the account service: account tokens and properties, plans and usage (purchases answer unpaid),
+// members and invitations, nickname, captured contact e-mail and user preferences.
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+
+namespace Welletec.Stubs.CloudServer
+{
+    public static class NabRoutes
+    {
+        public record PlanRequest(string PlanCode, bool IsManageAction);
+        public record InviteRequest(string AccountType, string UserId, string DisplayName);
+        public record NicknameRequest(string AccountType, string UserId, string Nickname);
+        public record EmailRequest(string Email);
+
+        private static readonly Regex EmailPattern = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+
+        public static void Map(WebApplication app)
+        {
+            app.MapGet("/nab/tokens", (HttpRequest r, ServerState s) => With(r, s, a => Results.Json(new
+            {
+                isSuccessful = true,
+                nabToken = s.IssueToken("nab", a.UserId),
+                dvToken = Auth.Token(r),
+                locationUri = CloudServerApp.BaseUrl(r)
+            })));
+
+            app.MapGet("/nab/account/properties", (HttpRequest r, ServerState s) => With(r, s, a => Results.Json(new
+            {
+                isSuccessful = true,
+                betaFeature = string.Empty,
+                apmAuthToken = "apm-intake"
+            })));
+
+            app.MapDelete("/nab/account", (HttpRequest r, ServerState s) => With(r, s, a =>
+            {
+                s.Accounts.Remove(a.UserId);
+                foreach (var token in s.TokenOwners.Where(t => t.Value == a.UserId).Select(t => t.Key).ToList())
+                {
+                    s.TokenOwners.Remove(token);
+                }
+
+                return Results.Ok(new { isSuccessful = true });
+            }));
+
+            app.MapGet("/nab/plans", (HttpRequest r, ServerState s) => With(r, s, a => Results.Json(AccountResponse(s, a))));
+
+            app.MapGet("/nab/plans/archived", (HttpRequest r, ServerState s) => With(r, s, a => Results.Json(a.ArchivedUsage is long usage
+                ? new { status = Status(true, "0", "Archived account"), dvUsage = usage }
+                : new { status = Status(false, "404", "No archived account"), dvUsage = 0L })));
+
+            app.MapPost("/nab/plans", (PlanRequest body, HttpRequest r, ServerState s) => With(r, s, a => ChangePlan(s, a, body.PlanCode)));
+            app.MapPut("/nab/plans", (PlanRequest body, HttpRequest r, ServerState s) => With(r, s, a => ChangePlan(s, a, body.PlanCode)));
+
+            app.MapGet("/nab/invites", (HttpRequest r, ServerState s) => With(r, s, a => Results.Json(UsersInfo(a))));
+
+            app.MapGet("/nab/invites/wireless-members", (HttpRequest r, ServerState s) => With(r, s, a =>
+                Results.Json(a.WirelessLines.Select(m => UserJson(m, 0, 0)).ToList())));
+
+            app.MapPost("/nab/invites", (InviteRequest body, HttpRequest r, ServerState s) => With(r, s, a =>
+            {
+                if (string.IsNullOrWhiteSpace(body.UserId) || string.Equals(body.UserId, a.UserId, StringComparison.OrdinalIgnoreCase))
+                {
+                    return CloudServerApp.Error(400, 3001, "Invalid invitee");
+                }
+
+                if (!s.FindPlan(a.PlanCode).AllowsMembers)
+                {
+                    return CloudServerApp.Error(403, 3002, "The plan does not allow members");
+                }
+
+                if (a.Members.Any(m => string.Equals(m.UserId, body.UserId, StringComparison.OrdinalIgnoreCase)))
+                {
+                    return CloudServerApp.Error(409, 3003, "Already a member or invited");
+                }
+
+                if (a.Members.Count + 1 >= ServerState.MaxMembers)
+                {
+                    return CloudServerApp.Error(403, 3004, "No seats left");
+                }
+
+                var isWireless = string.Equals(body.AccountType, "Barnum", StringComparison.OrdinalIgnoreCase);
+                a.WirelessLines.RemoveAll(m => string.Equals(m.UserId, body.UserId, StringComparison.OrdinalIgnoreCase));
+                a.Members.Add(new MemberEntry
+                {
+                    UserId = body.UserId,
+                    AccountType = body.AccountType ?? "Dalradex",
+                    DisplayName = body.DisplayName,
+                    InviteStatus = isWireless ? "Accepted" : "Invited",
+                    SentAt = DateTime.UtcNow
+                });
+                return Results.Ok(new { isSuccessful = true });
+            }));
+
+            app.MapPost("/nab/invites/{userId}/resend", (string userId, HttpRequest r, ServerState s) => With(r, s, a =>
+            {
+                var invite = FindMember(a, userId, "Invited");
+                if (invite == null)
+                {
+                    return CloudServerApp.Error(404, 3005, "No such invitation");
+                }
+
+                invite.SentAt = DateTime.UtcNow;
+                invite.Resent++;
+                return Results.Ok(new { isSuccessful = true });
+            }));
+
+            app.MapDelete("/nab/invites/{userId}", (string userId, HttpRequest r, ServerState s) => With(r, s, a =>
+                a.Members.Remove(FindMember(a, userId, "Invited")) ? Results.Ok(new { isSuccessful = true }) : CloudServerApp.Error(404, 3005, "No such invitation")));
+
+            app.MapDelete("/nab/members/{userId}", (string userId, HttpRequest r, ServerState s) => With(r, s, a =>
+            {
+                var member = FindMember(a, userId, "Accepted");
+                if (member == null)
+                {
+                    return CloudServerApp.Error(404, 3006, "No such member");
+                }
+
+                a.Members.Remove(member);
+                if (member.AccountType == "Barnum")
+                {
+                    member.InviteStatus = null;
+                    a.WirelessLines.Add(member);
+                }
+
+                return Results.Ok(new { isSuccessful = true });
+            }));
+
+            app.MapGet("/nab/nickname", (HttpRequest r, ServerState s) => With(r, s, a => Results.Json(new { nickname = a.Nickname })));
+
+            app.MapPut("/nab/nickname", (NicknameRequest body, HttpRequest r, ServerState s) => With(r, s, a =>
+            {
+                if (string.IsNullOrWhiteSpace(body.Nickname))
+                {
+                    return CloudServerApp.Error(400, 3007, "Empty nickname");
+                }
+
+                a.Nickname = body.Nickname.Trim();
+                return Results.Ok(new { isSuccessful = true });
+            }));
+
+            app.MapPost("/nab/email/validate", (EmailRequest body, HttpRequest r, ServerState s) => With(r, s, a =>
+            {
+                if (string.IsNullOrWhiteSpace(body.Email) || !EmailPattern.IsMatch(body.Email))
+                {
+                    return Results.Json(new { result = "Action_Not_Allowed" });
+                }
+
+                if (s.Accounts.Values.Any(o => o != a && string.Equals(o.Email, body.Email, StringComparison.OrdinalIgnoreCase)))
+                {
+                    return Results.Json(new { result = "EmailExists" });
+                }
+
+                a.Email = body.Email;
+                return Results.Json(new { result = "Success" });
+            }));
+
+            app.MapGet("/nab/preferences", (HttpRequest r, ServerState s) => With(r, s, a => Results.Content(a.PreferencesJson, "application/json")));
+
+            app.MapPut("/nab/preferences", (JsonObject body, HttpRequest r, ServerState s) => With(r, s, a =>
+            {
+                a.PreferencesJson = body.ToJsonString();
+                return Results.Content(a.PreferencesJson, "application/json");
+            }));
+        }
+
+        /// <summary>Runs <paramref name="handle"/> for the request's account under the state lock; 401 without a known token.</summary>
+        public static IResult With(HttpRequest request, ServerState state, Func<Account, IResult> handle)
+        {
+            lock (state.Sync)
+            {
+                var account = Auth.AccountOf(request, state);
+                return account == null ? Auth.Unauthorized() : handle(account);
+            }
+        }
+
+        private static MemberEntry FindMember(Account account, string userId, string status) =>
+            account.Members.FirstOrDefault(m => string.Equals(m.UserId, userId, StringComparison.OrdinalIgnoreCase) && m.InviteStatus == status);
+
+        private static object Status(bool ok, string code, string message) => new { isSuccessful = ok, code, message };
+
+        /// <summary>Free plans are set at once; a plan that costs money needs a payment this stand-in never takes: 402.</summary>
+        private static IResult ChangePlan(ServerState state, Account account, string planCode)
+        {
+            var plan = state.FindPlan(planCode);
+            if (plan == null)
+            {
+                return CloudServerApp.Error(404, 4004, "Unknown plan");
+            }
+
+            if (plan.MonthlyPrice > 0)
+            {
+                return Results.Json(new { isSuccessful = false, code = "4020", message = "Payment required" }, statusCode: 402);
+            }
+
+            var previous = state.FindPlan(account.PlanCode);
+            if (previous != null && previous.StorageBytes > 0 && plan.StorageBytes == 0)
+            {
+                account.ArchivedUsage = account.Usage;
+            }
+
+            account.PlanCode = plan.Code;
+            return Results.Json(Status(true, "0", "Plan set"));
+        }
+
+        private static object Feature(Plan plan) => new
+        {
+            featureName = plan.Name,
+            featureTag = plan.Code,
+            details = new[] { new { planText = plan.MonthlyPrice == 0 ? "Free" : $"{plan.MonthlyPrice:0.00} per month", planCode = plan.Code } }
+        };
+
+        private static object AccountResponse(ServerState state, Account account)
+        {
+            var current = state.FindPlan(account.PlanCode);
+            return new
+            {
+                status = Status(true, "0", "OK"),
+                email = account.Email,
+                featureCode = account.PlanCode,
+                isMember = false,
+                isProvisioningRequired = false,
+                isManageMembersEnabled = current?.AllowsMembers == true,
+                dvUsage = account.Usage,
+                plans = new
+                {
+                    availablePlans = state.Plans.Select(Feature).ToList(),
+                    currentPlan = current == null ? null : Feature(current),
+                    footer = new { title = "Prices per month" }
+                }
+            };
+        }
+
+        private static object UserJson(MemberEntry m, int memberType, double usage) => new
+        {
+            userId = m.UserId,
+            accountType = m.AccountType,
+            attributes = new { displayName = m.DisplayName, displayNameAlias = m.DisplayName ?? m.UserId },
+            inviteStatus = m.InviteStatus ?? "Accepted",
+            memberType,
+            usage
+        };
+
+        private static object UsersInfo(Account account)
+        {
+            var ownerUsage = account.Usage / (double)(1024 * 1024 * 1024);
+            var owner = UserJson(new MemberEntry { UserId = account.UserId, AccountType = "Dalradex", DisplayName = account.Nickname, InviteStatus = "Accepted" }, 1, ownerUsage);
+            var accepted = account.Members.Where(m => m.InviteStatus == "Accepted").Select(m => UserJson(m, 0, 0)).ToList();
+            accepted.Insert(0, owner);
+            return new
+            {
+                owner,
+                currentUser = owner,
+                isOwner = true,
+                acceptedMembers = accepted,
+                invitedMembers = account.Members.Where(m => m.InviteStatus == "Invited").Select(m => UserJson(m, 0, 0)).ToList(),
+                usages = accepted.Select((_, i) => i == 0 ? ownerUsage : 0d).ToList(),
+                usageByOthers = 0d
+            };
+        }
+    }
+}
