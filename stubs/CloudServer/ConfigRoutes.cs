@@ -1,5 +1,6 @@
 // Stand-in for the network configuration service, the update manifest, the installer download and the web pages
-// the configuration links to. Every URL in the configuration names this server (taken from the request's host).
+// the configuration links to, with the sign-in page (a plain stand-in: it asks for a user name and hands back
+// a refresh token for that user on the redirect URL as lcid/refresh_token). Every URL in the configuration names this server (taken from the request's host).
 namespace Welletec.Stubs.CloudServer
 {
     public static class ConfigRoutes
@@ -20,6 +21,27 @@ namespace Welletec.Stubs.CloudServer
             app.MapGet("/downloads/installer.msi", (ServerState state) =>
                 Results.File(System.Text.Encoding.UTF8.GetBytes($"Dalradex Cloud installer {state.UpdateVersion}\n"),
                     "application/x-msi", $"DalradexCloud-{state.UpdateVersion}.msi"));
+
+            // Sign-in stand-in: the page asks only for a user name; the session goes to that user.
+            app.MapGet("/web/sso-login", (string redirect_url) => Results.Content(
+                "<html><body><form method=\"get\" action=\"/web/sso-signin\">" +
+                $"<input type=\"hidden\" name=\"redirect_url\" value=\"{System.Net.WebUtility.HtmlEncode(redirect_url)}\"/>" +
+                "<label>User <input name=\"user\"/></label> <button type=\"submit\">Sign in</button></form></body></html>", "text/html"));
+
+            app.MapGet("/web/sso-signin", (string user, string redirect_url, HttpRequest request, ServerState state) =>
+            {
+                if (string.IsNullOrWhiteSpace(user))
+                {
+                    return Results.Redirect($"{redirect_url}?status=400");
+                }
+
+                lock (state.Sync)
+                {
+                    state.GetOrCreateAccount(user);
+                    var refreshToken = state.IssueToken("rt", user);
+                    return Results.Redirect($"{redirect_url}?lcid={Uri.EscapeDataString(user)}&refresh_token={refreshToken}");
+                }
+            });
 
             app.MapGet("/web/{page}", (string page) =>
                 Results.Content($"<html><body><h1>{System.Net.WebUtility.HtmlEncode(page)}</h1></body></html>", "text/html"));
@@ -43,7 +65,7 @@ namespace Welletec.Stubs.CloudServer
                     stagingApmUrl = $"{b}/apm/intake/v2/events",
                     stagingApmAuthToken = "apm-intake",
                     disableMetricsHeartBeats = false,
-                    authMode = "OAUTH",
+                    authMode = "SSO",
                     samlEnabled = false,
                     samlLoginUrlPath = "/web/saml-login",
                     samlResponseUrlPath = "/web/saml-response",
