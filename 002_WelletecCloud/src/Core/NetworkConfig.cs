@@ -2,7 +2,9 @@ using System.IO;
 using System.Net.Http;
 using System.Reactive.Subjects;
 using Newtonsoft.Json;
+using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Core.Policies;
+using Welletec.Cloud.Net;
 using Welletec.Cloud.Net.Http.Network;
 using Welletec.CrossSolution;
 
@@ -13,7 +15,8 @@ namespace Welletec.Cloud.Core
     /// (<see cref="Config"/>) and the desktop update manifest (<see cref="Update"/>). The global configuration is
     /// loaded from the configuration service (its URL is the <c>AppSettings.NetworkConfigUrl</c> setting, handed in
     /// as <c>ClientInfo.HardcodedSncUrl</c>); after sign-in the local configuration of the user's data center is
-    /// loaded from <see cref="LocalSncUrl"/>. Each answer is cached in a JSON file next to the app data.
+    /// loaded from <see cref="LocalSncUrl"/>. Each answer is cached in a JSON file next to the app data; the metrics
+    /// intake of the global one also goes to the global settings (<c>JsonGlobalNCSettings</c>).
     /// </summary>
     public class NetworkConfig : IEnableLogger
     {
@@ -154,6 +157,11 @@ namespace Welletec.Cloud.Core
             var config = JsonConvert.DeserializeObject<NetworkConfig>(json) ?? throw new InvalidDataException("Empty network configuration.");
             config.SourceUrl = url;
             WriteFile(cacheFile, config);
+            if (isGlobal)
+            {
+                SaveGlobalSettings(config.Carriers);
+            }
+
             lock (_cacheLock)
             {
                 if (isGlobal)
@@ -168,6 +176,18 @@ namespace Welletec.Cloud.Core
 
             _loadErrors.OnNext(false);
             return config;
+        }
+
+        /// <summary>Keeps the metrics intake of the global configuration in the global settings file, read before a configuration loads.</summary>
+        private static void SaveGlobalSettings(CarriersConfig carriers)
+        {
+            var settings = JsonSettingsManager.LoadSettings(typeof(JsonGlobalNCSettings)) as JsonGlobalNCSettings ?? new JsonGlobalNCSettings();
+            settings.ApmUrl = carriers.ApmUrl;
+            settings.ApmAuthToken = carriers.ApmAuthToken;
+            settings.StagingApmUrl = carriers.StagingApmUrl;
+            settings.StagingApmAuthToken = carriers.StagingApmAuthToken;
+            settings.ReleaseNotesURL = carriers.WindowsReleaseNotesURL;
+            JsonSettingsManager.SaveSettings(settings);
         }
 
         private static string CombineUrl(string baseUrl, string path) =>
