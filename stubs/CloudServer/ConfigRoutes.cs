@@ -112,7 +112,7 @@ namespace Welletec.Stubs.CloudServer
                     monthlyUploadLimit = 2000L * 1024 * 1024 * 1024,
                     monthlyUploadWarningLimit = 1500L * 1024 * 1024 * 1024,
                     feedBackResetDays = 90,
-                    fileListRefreshTime = 300
+                    fileListRefreshTime = 5
                 }
             };
         }

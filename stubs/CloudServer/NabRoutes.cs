@@ -242,7 +242,7 @@ namespace Welletec.Stubs.CloudServer
 
         private static object UsersInfo(Account account)
         {
-            var ownerUsage = account.Usage / (double)(1024 * 1024 * 1024);
+            var ownerUsage = (double)account.Usage;
             var owner = UserJson(new MemberEntry { UserId = account.UserId, AccountType = "Dalradex", DisplayName = account.Nickname, InviteStatus = "Accepted" }, 1, ownerUsage);
             var accepted = account.Members.Where(m => m.InviteStatus == "Accepted").Select(m => UserJson(m, 0, 0)).ToList();
             accepted.Insert(0, owner);

@@ -22,6 +22,7 @@ namespace Welletec.Cloud.Abstractions
         public List<User> InvitedMembers { get; set; } = new List<User>();
 
         [JsonProperty("usages")]
+        /// <summary>Used bytes per accepted member.</summary>
         public List<double> Usages { get; set; } = new List<double>();
 
         [JsonProperty("usageByOthers")]
