@@ -75,7 +75,6 @@ namespace Welletec.Cloud.Abstractions
             {
                 var old = Interlocked.Exchange(ref _pending, new CancellationTokenSource());
                 old.Cancel();
-                old.Dispose();
             }
 
             private sealed class CancellingHandler : DelegatingHandler
@@ -85,11 +84,6 @@ namespace Welletec.Cloud.Abstractions
                 public CancellingHandler(HttpClientFactory factory)
                 {
                     _factory = factory;
-                }
-
-                protected override void Dispose(bool disposing)
-                {
-                    InnerHandler = null;
                 }
 
                 protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
