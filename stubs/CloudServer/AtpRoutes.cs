@@ -51,15 +51,6 @@ namespace Welletec.Stubs.CloudServer
             return header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? header.Substring(7).Trim() : null;
         }
 
-        /// <summary>The account of the request's token; null when the token is unknown.</summary>
-        public static Account AccountOf(HttpRequest request, ServerState state)
-        {
-            var token = Token(request);
-            return token != null && state.TokenOwners.TryGetValue(token, out var userId) && state.Accounts.TryGetValue(userId, out var account)
-                ? account
-                : null;
-        }
-
         public static IResult Unauthorized() => CloudServerApp.Error(401, 401, "Missing or unknown token");
     }
 }

@@ -34,11 +34,6 @@ namespace Welletec.Stubs.CloudServer
             app.MapDelete("/nab/account", (HttpRequest r, ServerState s) => With(r, s, a =>
             {
                 s.Accounts.Remove(a.UserId);
-                foreach (var token in s.TokenOwners.Where(t => t.Value == a.UserId).Select(t => t.Key).ToList())
-                {
-                    s.TokenOwners.Remove(token);
-                }
-
                 return Results.Ok(new { isSuccessful = true });
             }));
 
@@ -163,13 +158,23 @@ namespace Welletec.Stubs.CloudServer
             }));
         }
 
-        /// <summary>Runs <paramref name="handle"/> for the request's account under the state lock; 401 without a known token.</summary>
+        /// <summary>
+        /// Runs <paramref name="handle"/> for the request's account under the state lock; 401 without a known token,
+        /// 404 with JSON code 1008 when the token's account no longer exists.
+        /// </summary>
         public static IResult With(HttpRequest request, ServerState state, Func<Account, IResult> handle)
         {
             lock (state.Sync)
             {
-                var account = Auth.AccountOf(request, state);
-                return account == null ? Auth.Unauthorized() : handle(account);
+                var token = Auth.Token(request);
+                if (token == null || !state.TokenOwners.TryGetValue(token, out var userId))
+                {
+                    return Auth.Unauthorized();
+                }
+
+                return state.Accounts.TryGetValue(userId, out var account)
+                    ? handle(account)
+                    : CloudServerApp.Error(404, 1008, "Account not found");
             }
         }
 

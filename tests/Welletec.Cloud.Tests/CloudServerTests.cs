@@ -102,6 +102,15 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
+        public async Task DeletedAccountAnswers1008()
+        {
+            var token = await SignIn("erin");
+            await Send(HttpMethod.Delete, "/nab/account", token: token);
+            var error = await Send(HttpMethod.Get, "/nab/plans", expected: HttpStatusCode.NotFound, token: token);
+            Assert.Equal(1008, (int)error["code"]);
+        }
+
+        [Fact]
         public async Task ApmIntakeKeepsEvents()
         {
             using var post = await _http.PostAsync(_base + "/apm/intake/v2/events", new StringContent("{\"metadata\":{}}\n{\"span\":{}}\n", Encoding.UTF8, "application/x-ndjson"));
