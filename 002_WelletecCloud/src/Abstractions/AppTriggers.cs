@@ -1,0 +1,37 @@
+namespace Welletec.Cloud.Abstractions
+{
+    /// <summary>
+    /// Triggers returned by the app lifecycle states; each selects the next app state.
+    /// </summary>
+    public enum AppTriggers
+    {
+        AdConfigError,
+        AuthenticationCompleted,
+        CONTINUE,
+        Exit,
+        ExitApp,
+        InitializationDone,
+        Initialized,
+        LoggedIn,
+        LOGGEDOUT,
+        LOGIN,
+        LogInCancelled,
+        LogInCompleted,
+        LogInInitialized,
+        LogoutRequest,
+        NetworkConfigMigration,
+        NetworkConfigUnavailable,
+        NetworkSettingsUpdated,
+        NewLogin,
+        ServiceUnavailable,
+        SessionExpired,
+        Shutdown,
+        Sleep,
+        START,
+        TERMINATE,
+        UnexpectedErrorOccurred,
+        UpdateNetworkSettings,
+        UPDATESYNC,
+        UserLogOut
+    }
+}

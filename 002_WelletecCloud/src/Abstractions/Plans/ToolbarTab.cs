@@ -1,0 +1,12 @@
+namespace Welletec.Cloud.Abstractions.Plans
+{
+    /// <summary>
+    /// Tabs of the tray toolbar.
+    /// </summary>
+    public enum ToolbarTab
+    {
+        Recent,
+        Featured,
+        Storage
+    }
+}

@@ -1,0 +1,17 @@
+namespace Welletec.Cloud.UI.Models
+{
+    /// <summary>
+    /// Progress of a backtrack (restoring the cloud to an earlier date).
+    /// </summary>
+    public enum BacktrackStatusEnum
+    {
+        Init,
+        Introduction,
+        Started,
+        Running,
+        InProgress,
+        Failed,
+        BACKTRACK_COMPLETED,
+        BACKTRACK_FAILED
+    }
+}
