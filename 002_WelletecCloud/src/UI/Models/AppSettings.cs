@@ -1,0 +1,102 @@
+using System;
+using System.Configuration;
+using System.Globalization;
+
+namespace Welletec.Cloud.UI.Models
+{
+    /// <summary>
+    /// Timings and limits of the program. Each value can be overridden by a key of the same name in
+    /// the application configuration (appSettings); otherwise the default applies.
+    /// </summary>
+    public class AppSettings
+    {
+        private const string NetworkConfigUrlEnvironmentVariable = "WELLETEC_NETWORK_CONFIG_URL";
+
+        public AppSettings()
+        {
+            DownloadProgressBuffer = TimeSpan.FromSeconds(ReadDouble(nameof(DownloadProgressBuffer), 5));
+            GracePeriodToArchive = ReadInt(nameof(GracePeriodToArchive), 30);
+            LargeFileBackUpDuration = ReadDouble(nameof(LargeFileBackUpDuration), 600);
+            MaxPreSyncWaitTime = TimeSpan.FromSeconds(ReadDouble(nameof(MaxPreSyncWaitTime), 30));
+            MaxSyncIdleTime = TimeSpan.FromSeconds(ReadDouble(nameof(MaxSyncIdleTime), 3600));
+            MaxUsersInPlan = ReadInt(nameof(MaxUsersInPlan), 5);
+            ParkIdleTime = TimeSpan.FromSeconds(ReadDouble(nameof(ParkIdleTime), 300));
+            SyncedStateSpanTime = TimeSpan.FromSeconds(ReadDouble(nameof(SyncedStateSpanTime), 60));
+            SyncIdleTime = TimeSpan.FromSeconds(ReadDouble(nameof(SyncIdleTime), 60));
+            Metrics = new MetricsSettings
+            {
+                PayloadBatchSize = ReadInt("Metrics." + nameof(MetricsSettings.PayloadBatchSize), 100),
+                DelayOnFailedResponce = ReadDouble("Metrics." + nameof(MetricsSettings.DelayOnFailedResponce), 1),
+                DelayOnFailedAuthToken = ReadDouble("Metrics." + nameof(MetricsSettings.DelayOnFailedAuthToken), 1),
+            };
+        }
+
+        /// <summary>
+        /// Base URL of the network-config service, from the "NetworkConfigUrl" app setting or the
+        /// WELLETEC_NETWORK_CONFIG_URL environment variable; null when neither is set.
+        /// </summary>
+        public static string NetworkConfigUrl
+        {
+            get
+            {
+                var url = ConfigurationManager.AppSettings["NetworkConfigUrl"];
+                return string.IsNullOrEmpty(url)
+                    ? Environment.GetEnvironmentVariable(NetworkConfigUrlEnvironmentVariable)
+                    : url;
+            }
+        }
+
+        /// <summary>
+        /// Window over which download progress samples are buffered.
+        /// </summary>
+        public TimeSpan DownloadProgressBuffer { get; }
+
+        /// <summary>
+        /// Days before the cloud of a contacts-only plan is archived.
+        /// </summary>
+        public int GracePeriodToArchive { get; }
+
+        /// <summary>
+        /// Remaining transfer time, in seconds, from which the large-file message shows.
+        /// </summary>
+        public double LargeFileBackUpDuration { get; }
+
+        public TimeSpan MaxPreSyncWaitTime { get; }
+
+        public TimeSpan MaxSyncIdleTime { get; }
+
+        public int MaxUsersInPlan { get; }
+
+        public TimeSpan ParkIdleTime { get; }
+
+        public TimeSpan SyncedStateSpanTime { get; }
+
+        public TimeSpan SyncIdleTime { get; }
+
+        public MetricsSettings Metrics { get; }
+
+        private static double ReadDouble(string key, double defaultValue)
+        {
+            var value = ConfigurationManager.AppSettings[key];
+            return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result) ? result : defaultValue;
+        }
+
+        private static int ReadInt(string key, int defaultValue)
+        {
+            var value = ConfigurationManager.AppSettings[key];
+            return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result) ? result : defaultValue;
+        }
+
+        /// <summary>
+        /// Sending of metrics to the APM server: batch size and waits, in hours, after failures.
+        /// </summary>
+        public class MetricsSettings
+        {
+            public int PayloadBatchSize { get; set; }
+
+            public double DelayOnFailedResponce { get; set; }
+
+            public double DelayOnFailedAuthToken { get; set; }
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using Welletec.Cloud.Abstractions;
+using Welletec.Cloud.SharedModel;
+
+namespace Welletec.Cloud.UI.Models
+{
+    /// <summary>
+    /// What the result of the add-device step means for the onboarding and device status.
+    /// </summary>
+    public static class StepResultExtensions
+    {
+        public static OnBoardingStatus GetOnBoardingStatus(this StepResult result)
+        {
+            switch (result)
+            {
+                case StepResult.Completed:
+                case StepResult.Success:
+                case StepResult.Restore:
+                    return OnBoardingStatus.Complete;
+                case StepResult.Skip:
+                    return OnBoardingStatus.Skipped;
+                default:
+                    return OnBoardingStatus.NotStarted;
+            }
+        }
+
+        public static DeviceStatus GetAddDeviceStatus(this StepResult result)
+        {
+            switch (result)
+            {
+                case StepResult.Completed:
+                case StepResult.Success:
+                    return DeviceStatus.Completed;
+                case StepResult.Restore:
+                    return DeviceStatus.Restore;
+                case StepResult.Skip:
+                    return DeviceStatus.New;
+                default:
+                    return DeviceStatus.Unknown;
+            }
+        }
+    }
+}
