@@ -1,0 +1,12 @@
+namespace Welletec.Cloud.Abstractions
+{
+    /// <summary>
+    /// Where in the tray toolbar a notification is shown.
+    /// </summary>
+    public enum ViewPosition
+    {
+        Top,
+        Bottom,
+        Full
+    }
+}
