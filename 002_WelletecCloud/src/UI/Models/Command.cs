@@ -1,0 +1,31 @@
+using System;
+using Welletec.Cloud.Core;
+
+namespace Welletec.Cloud.UI.Models
+{
+    /// <summary>
+    /// A file or folder of a repository as the server lists it. A folder's server path ends with
+    /// the server directory separator.
+    /// </summary>
+    public class Command
+    {
+        public string ServerPath { get; set; }
+
+        public string ItemUniqueId { get; set; }
+
+        public string Checksum { get; set; }
+
+        public string ContentToken { get; set; }
+
+        public long Size { get; set; }
+
+        public DateTimeOffset VersionCreated { get; set; }
+
+        public FileState FileState { get; set; }
+
+        public bool IsFolder()
+        {
+            return !string.IsNullOrEmpty(ServerPath) && ServerPath.EndsWith("/", StringComparison.Ordinal);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Welletec.Cloud.UI.Models
+{
+    /// <summary>
+    /// Progress of an installation, as the progress window shows it.
+    /// </summary>
+    public class InstallationStatus
+    {
+    }
+}

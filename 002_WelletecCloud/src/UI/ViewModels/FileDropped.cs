@@ -1,0 +1,20 @@
+using System.IO;
+
+namespace Welletec.Cloud.UI.ViewModels
+{
+    /// <summary>
+    /// A file or folder the user dropped to be backed up.
+    /// </summary>
+    public class FileDropped
+    {
+        public FileDropped(string filePath, FileAttributes attributes)
+        {
+            FilePath = filePath;
+            Attributes = attributes;
+        }
+
+        public string FilePath { get; }
+
+        public FileAttributes Attributes { get; }
+    }
+}
