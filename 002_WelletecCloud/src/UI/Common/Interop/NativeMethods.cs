@@ -28,9 +28,9 @@ namespace Welletec.Cloud.UI.Common.Interop
                 this.y = y;
             }
 
-            public static implicit operator Point(POINT point)
+            public static implicit operator System.Windows.Point(POINT point)
             {
-                return new Point(point.x, point.y);
+                return new System.Windows.Point(point.x, point.y);
             }
         }
 
