@@ -12,6 +12,12 @@ namespace Welletec.Cloud.UI.Models
     {
         private const string NetworkConfigUrlEnvironmentVariable = "WELLETEC_NETWORK_CONFIG_URL";
 
+        /// <summary>
+        /// Default of the version thresholds below: installs updated from before it run the
+        /// corresponding migration.
+        /// </summary>
+        private const string BaselineVersion = "1.0.0.0";
+
         public AppSettings()
         {
             DownloadProgressBuffer = TimeSpan.FromSeconds(ReadDouble(nameof(DownloadProgressBuffer), 5));
@@ -23,6 +29,16 @@ namespace Welletec.Cloud.UI.Models
             ParkIdleTime = TimeSpan.FromSeconds(ReadDouble(nameof(ParkIdleTime), 300));
             SyncedStateSpanTime = TimeSpan.FromSeconds(ReadDouble(nameof(SyncedStateSpanTime), 60));
             SyncIdleTime = TimeSpan.FromSeconds(ReadDouble(nameof(SyncIdleTime), 60));
+            CpuUsageMeasureDuration = TimeSpan.FromSeconds(ReadDouble(nameof(CpuUsageMeasureDuration), 60));
+            CpuUsageHighPercentageThreshold = ReadInt(nameof(CpuUsageHighPercentageThreshold), 80);
+            CpuUsageExcessiveDurationThreshold = TimeSpan.FromSeconds(ReadDouble(nameof(CpuUsageExcessiveDurationThreshold), 300));
+            UpdateWatchSeconds = ReadDouble(nameof(UpdateWatchSeconds), 3600);
+            UpdateFromVerNumberToCompOldVer = ReadDouble(nameof(UpdateFromVerNumberToCompOldVer), 1.0);
+            UpdateFromVersionForTokensUpdate = ReadString(nameof(UpdateFromVersionForTokensUpdate), BaselineVersion);
+            AtpRefreshTokenCallChangeVersion = ReadString(nameof(AtpRefreshTokenCallChangeVersion), BaselineVersion);
+            FileProviderVersion = ReadString(nameof(FileProviderVersion), BaselineVersion);
+            SecureStorageVersion = ReadString(nameof(SecureStorageVersion), BaselineVersion);
+            DbMigration = ReadString(nameof(DbMigration), BaselineVersion);
             Metrics = new MetricsSettings
             {
                 PayloadBatchSize = ReadInt("Metrics." + nameof(MetricsSettings.PayloadBatchSize), 100),
@@ -75,10 +91,57 @@ namespace Welletec.Cloud.UI.Models
 
         public MetricsSettings Metrics { get; }
 
+        /// <summary>
+        /// Window over which the CPU usage is averaged.
+        /// </summary>
+        public TimeSpan CpuUsageMeasureDuration { get; }
+
+        public int CpuUsageHighPercentageThreshold { get; }
+
+        /// <summary>
+        /// How long the CPU usage must stay high before it is reported.
+        /// </summary>
+        public TimeSpan CpuUsageExcessiveDurationThreshold { get; }
+
+        /// <summary>
+        /// Seconds between checks while waiting to install an update silently.
+        /// </summary>
+        public double UpdateWatchSeconds { get; }
+
+        /// <summary>
+        /// Major.minor from which an installed version counts as old.
+        /// </summary>
+        public double UpdateFromVerNumberToCompOldVer { get; }
+
+        /// <summary>
+        /// Installs updated from this version or before refresh their NAB tokens.
+        /// </summary>
+        public string UpdateFromVersionForTokensUpdate { get; }
+
+        public string AtpRefreshTokenCallChangeVersion { get; }
+
+        public string FileProviderVersion { get; }
+
+        /// <summary>
+        /// Installs updated from before this version move their tokens to secure storage.
+        /// </summary>
+        public string SecureStorageVersion { get; }
+
+        /// <summary>
+        /// Installs updated from before this version migrate their settings database.
+        /// </summary>
+        public string DbMigration { get; }
+
         private static double ReadDouble(string key, double defaultValue)
         {
             var value = ConfigurationManager.AppSettings[key];
             return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result) ? result : defaultValue;
+        }
+
+        private static string ReadString(string key, string defaultValue)
+        {
+            var value = ConfigurationManager.AppSettings[key];
+            return string.IsNullOrEmpty(value) ? defaultValue : value;
         }
 
         private static int ReadInt(string key, int defaultValue)
