@@ -10,13 +10,19 @@ namespace Welletec.Cloud.UI
         Menu,
         Help,
         Feedback,
-        FeedbackView,
         SendMail,
         EditEmail,
-        EditMail,
         EmailUpdate,
         EditNickName,
-        EditNickname,
-        EditDateName
+        EditDateName,
+
+        /// <summary>Spelling used by SettingsViewModel; the same value as EditEmail.</summary>
+        EditMail = EditEmail,
+
+        /// <summary>Spelling used by MyAccountViewModel; the same value as EditNickName.</summary>
+        EditNickname = EditNickName,
+
+        /// <summary>Spelling used by HelpViewModel; the same value as Feedback.</summary>
+        FeedbackView = Feedback
     }
 }
