@@ -10,8 +10,6 @@ namespace Welletec.Cloud.UI.Models
     /// </summary>
     public class AppSettings
     {
-        private const string NetworkConfigUrlEnvironmentVariable = "WELLETEC_NETWORK_CONFIG_URL";
-
         /// <summary>
         /// Default of the version thresholds below: installs updated from before it run the
         /// corresponding migration.
@@ -51,16 +49,19 @@ namespace Welletec.Cloud.UI.Models
         /// Base URL of the network-config service, from the "NetworkConfigUrl" app setting or the
         /// WELLETEC_NETWORK_CONFIG_URL environment variable; null when neither is set.
         /// </summary>
-        public static string NetworkConfigUrl
-        {
-            get
-            {
-                var url = ConfigurationManager.AppSettings["NetworkConfigUrl"];
-                return string.IsNullOrEmpty(url)
-                    ? Environment.GetEnvironmentVariable(NetworkConfigUrlEnvironmentVariable)
-                    : url;
-            }
-        }
+        public static string NetworkConfigUrl => ReadHostSetting("NetworkConfigUrl", "WELLETEC_NETWORK_CONFIG_URL");
+
+        /// <summary>
+        /// URL of the APM metrics intake, from the "ApmUrl" app setting or the WELLETEC_APM_URL
+        /// environment variable; null when neither is set.
+        /// </summary>
+        public static string ApmUrl => ReadHostSetting("ApmUrl", "WELLETEC_APM_URL");
+
+        /// <summary>
+        /// Token of the APM metrics intake, from the "ApmAuthToken" app setting or the
+        /// WELLETEC_APM_AUTH_TOKEN environment variable.
+        /// </summary>
+        public static string ApmAuthToken => ReadHostSetting("ApmAuthToken", "WELLETEC_APM_AUTH_TOKEN");
 
         /// <summary>
         /// Window over which download progress samples are buffered.
@@ -136,6 +137,12 @@ namespace Welletec.Cloud.UI.Models
         {
             var value = ConfigurationManager.AppSettings[key];
             return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result) ? result : defaultValue;
+        }
+
+        private static string ReadHostSetting(string key, string environmentVariable)
+        {
+            var value = ConfigurationManager.AppSettings[key];
+            return string.IsNullOrEmpty(value) ? Environment.GetEnvironmentVariable(environmentVariable) : value;
         }
 
         private static string ReadString(string key, string defaultValue)

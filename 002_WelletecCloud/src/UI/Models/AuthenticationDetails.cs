@@ -55,7 +55,7 @@ namespace Welletec.Cloud.UI.Models
 
         public string LocationUri { get; set; }
 
-        public string PlanCode { get; private set; }
+        public string PlanCode { get; set; }
 
         public bool KeepMeLoggedIn { get; set; }
 

@@ -34,6 +34,8 @@ namespace Welletec.Cloud.UI.Models
 
         void StartCloudNotificationListener();
 
+        void NotifyCacheContentReady(string checksum, bool ready = true);
+
         bool TryDehydrate(string absolutePath, DateTime creationTime, DateTime lastAccessTime, DateTime lastWriteTime, DateTime changeTime, long size, string guId);
 
         Task OnDemandCreateChild(string serverpath, string clientPath, string repoName);
