@@ -32,6 +32,9 @@ namespace Welletec.Cloud.Abstractions
         UnexpectedErrorOccurred,
         UpdateNetworkSettings,
         UPDATESYNC,
-        UserLogOut
+        UserLogOut,
+
+        /// <summary>Returned by the shutdown state; the same value as Exit, which ends the app state machine.</summary>
+        Finalize = Exit
     }
 }

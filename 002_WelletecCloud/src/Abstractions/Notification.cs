@@ -25,9 +25,14 @@ namespace Welletec.Cloud.Abstractions
 
         public int Priority { get; }
 
-        public T GetProperty<T>(string name, T defaultValue)
+        public T GetProperty<T>(string name, T defaultValue = default)
         {
             return _properties.TryGetValue(name, out var value) && value is T typed ? typed : defaultValue;
+        }
+
+        public void AddProperty(string name, object value)
+        {
+            _properties[name] = value;
         }
 
         public void UpdateProperty(string name, object value)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using Caliburn.Micro;
 using Splat;
@@ -74,8 +75,13 @@ namespace ReactiveUI
         {
             if (IsNotifying)
             {
-                this.RaisePropertyChanged(propertyName);
+                RaisePropertyChanged(propertyName);
             }
+        }
+
+        protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            IReactiveObjectExtensions.RaisePropertyChanged(this, propertyName);
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ namespace Welletec.Cloud.UI.Models
         Started,
         Running,
         InProgress,
+        Completed,
         Failed,
         BACKTRACK_COMPLETED,
         BACKTRACK_FAILED

@@ -11,6 +11,12 @@ namespace Welletec.Cloud.UI.Models
     {
         public string ServerPath { get; set; }
 
+        /// <summary>
+        /// The item's path on the server with its real name, which can differ from the projected
+        /// <see cref="ServerPath"/>; its extension tells the content type.
+        /// </summary>
+        public string ActualServerPath { get; set; }
+
         public string ItemUniqueId { get; set; }
 
         public string Checksum { get; set; }

@@ -21,6 +21,8 @@ namespace Welletec.Cloud.UI.Models
 
         Task<PlaceHolderData> FetchPlaceHolderData(string uniqueId, string clientPath);
 
+        void ClearCachePath(string cachedFilePath);
+
         void NotifyCacheContentReady(string checksum, bool ready = true);
 
         Task<string> GetContentTokenAsync(string clientPath);

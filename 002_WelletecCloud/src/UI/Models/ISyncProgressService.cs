@@ -14,13 +14,15 @@ namespace Welletec.Cloud.UI.Models
 
         int CurrentTransfers { get; }
 
+        int TotalTransfers { get; }
+
         int RemainingDownloads { get; }
 
         double RemainingDownloadSeconds { get; }
 
         double RemainingTransferSeconds { get; }
 
-        SyncingPhases SyncingPhase { get; }
+        SyncingPhases SyncingPhase { get; set; }
 
         void ResetBindings();
     }

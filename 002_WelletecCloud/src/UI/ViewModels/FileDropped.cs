@@ -9,11 +9,11 @@ namespace Welletec.Cloud.UI.ViewModels
     {
         public FileDropped(string filePath, FileAttributes attributes)
         {
-            FilePath = filePath;
+            Path = filePath;
             Attributes = attributes;
         }
 
-        public string FilePath { get; }
+        public string Path { get; }
 
         public FileAttributes Attributes { get; }
     }

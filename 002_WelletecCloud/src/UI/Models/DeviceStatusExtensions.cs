@@ -1,4 +1,6 @@
-namespace Welletec.Cloud.SharedModel
+using Welletec.Cloud.SharedModel;
+
+namespace Welletec.Cloud.UI.Models
 {
     public static class DeviceStatusExtensions
     {
