@@ -79,6 +79,14 @@ namespace ReactiveUI
             }
         }
 
+        /// <summary>
+        /// Assigns the value and raises a change notification if it differs; returns the value.
+        /// </summary>
+        protected TRet RaiseAndSetIfChanged<TRet>(ref TRet backingField, TRet newValue, [CallerMemberName] string propertyName = null)
+        {
+            return IReactiveObjectExtensions.RaiseAndSetIfChanged(this, ref backingField, newValue, propertyName);
+        }
+
         protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             IReactiveObjectExtensions.RaisePropertyChanged(this, propertyName);
