@@ -13,18 +13,15 @@ namespace Welletec.Cloud.Abstractions
         private TaskCompletionSource<T> _completion = NewCompletion();
 
         /// <summary>
-        /// Completes when the step is completed; cancelled when the token is.
+        /// Completes when the step is completed; cancelled when the token is (the step itself
+        /// stays open for other waiters).
         /// </summary>
         public Task<T> GetStepAwaiter(CancellationToken cancellationToken)
         {
-            TaskCompletionSource<T> completion;
             lock (_lock)
             {
-                completion = _completion;
+                return _completion.Task.WaitAsync(cancellationToken);
             }
-
-            cancellationToken.Register(() => completion.TrySetCanceled(cancellationToken));
-            return completion.Task;
         }
 
         public void SetStepComplete(T result)
