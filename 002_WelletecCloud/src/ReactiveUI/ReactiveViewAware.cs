@@ -19,8 +19,6 @@ namespace ReactiveUI
         /// </summary>
         public static readonly object DefaultContext = new object();
 
-        private bool _isNotifying = true;
-
         public ReactiveViewAware()
         {
             Views = new Dictionary<object, object>();
@@ -33,11 +31,7 @@ namespace ReactiveUI
         /// </summary>
         protected IDictionary<object, object> Views { get; }
 
-        public bool IsNotifying
-        {
-            get => _isNotifying;
-            set => _isNotifying = value;
-        }
+        public bool IsNotifying { get; set; } = true;
 
         public void AttachView(object view, object context = null)
         {
