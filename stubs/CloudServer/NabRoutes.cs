@@ -207,11 +207,21 @@ namespace Welletec.Stubs.CloudServer
             return Results.Json(Status(true, "0", "Plan set"));
         }
 
+        /// <summary>A plan in the shape the client's plan model reads: code, quota in megabytes, charge and name/value texts.</summary>
         private static object Feature(Plan plan) => new
         {
-            featureName = plan.Name,
-            featureTag = plan.Code,
-            details = new[] { new { planText = plan.MonthlyPrice == 0 ? "Free" : $"{plan.MonthlyPrice:0.00} per month", planCode = plan.Code } }
+            featureCode = plan.Code,
+            quota = (plan.StorageBytes == long.MaxValue ? 0 : plan.StorageBytes / (1024 * 1024)).ToString(),
+            charge = plan.MonthlyPrice.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture),
+            rank = (int)Math.Min(plan.StorageBytes / (1024 * 1024 * 1024), int.MaxValue),
+            featureAttribute = new[]
+            {
+                new { name = "uiname", value = plan.Name },
+                new { name = "uidescription", value = $"{plan.Name} of cloud storage" },
+                new { name = "shareable", value = plan.AllowsMembers ? "true" : "false" },
+                new { name = "contactsonly", value = plan.StorageBytes == 0 ? "true" : "false" }
+            },
+            planTypeAttributes = new { isLegacy = false, isVDrive = false, isUnlimited = plan.StorageBytes == long.MaxValue, isDefault = plan.Code == "CLOUD_500GB" }
         };
 
         private static object AccountResponse(ServerState state, Account account)

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using Welletec.Cloud.UI.ViewModels;
+using Welletec.Cloud.SharedModel;
 
 namespace Welletec.Cloud.Abstractions
 {

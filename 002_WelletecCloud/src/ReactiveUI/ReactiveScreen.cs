@@ -105,7 +105,7 @@ namespace ReactiveUI
         /// Empty default delegates keep these events non-null, so they can be raised with no
         /// subscribers.
         /// </summary>
-        public virtual event EventHandler<Caliburn.Micro.ActivationEventArgs> Activated = delegate { };
+        public virtual event AsyncEventHandler<Caliburn.Micro.ActivationEventArgs> Activated = delegate { return Task.CompletedTask; };
         public virtual event EventHandler<DeactivationEventArgs> AttemptingDeactivation = delegate { };
         public virtual event AsyncEventHandler<DeactivationEventArgs> Deactivated = delegate { return Task.FromResult(true); };
         #endregion
@@ -133,8 +133,7 @@ namespace ReactiveUI
 
             IsActive = true;
             OnActivate();
-            Activated?.Invoke(this, new Caliburn.Micro.ActivationEventArgs { WasInitialized = initialized });
-            return Task.CompletedTask;
+            return Activated.InvokeAllAsync(this, new Caliburn.Micro.ActivationEventArgs { WasInitialized = initialized });
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Welletec.Cloud.UI.ViewModels;
+using Welletec.Cloud.Core;
+using Welletec.Cloud.Net;
 using Welletec.CrossSolution;
 using Splat;
 

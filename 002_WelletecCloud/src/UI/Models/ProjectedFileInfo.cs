@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.IO;
 using Welletec.Cloud.Core;
 
 namespace Welletec.Cloud.UI.Models;

@@ -14,6 +14,7 @@ using Welletec.Cloud.UI.ViewModels;
 using Welletec.Cloud.UI.ViewModels.Toolbar;
 using static Welletec.Cloud.UI.Common.Interop.UnsafeNativeMethods;
 using Application = System.Windows.Application;
+using ContextMenu = System.Windows.Controls.ContextMenu;
 
 namespace Welletec.Cloud.UI.Views.Toolbar
 {
