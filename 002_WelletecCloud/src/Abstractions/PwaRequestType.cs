@@ -6,6 +6,6 @@ namespace Welletec.Cloud.Abstractions
         Authentication_GetCredentials,
         Authentication_RefreshToken,
         Redirection_ResolveRedirect,
-        Download_File
+        File_Download
     }
 }

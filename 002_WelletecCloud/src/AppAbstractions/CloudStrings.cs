@@ -4,7 +4,7 @@ using System.Resources;
 namespace Welletec.Cloud.Abstractions
 {
     /// <summary>
-    /// Upload limit texts of the system tray menu, read from CloudStrings.resx.
+    /// Upload limit texts of the system tray menu and remaining file counts of the toolbar, read from CloudStrings.resx.
     /// </summary>
     public static class CloudStrings
     {
@@ -38,5 +38,9 @@ namespace Welletec.Cloud.Abstractions
         public static string SystrayCompactMenuUploadLimitMonthlyWarningText => ResourceManager.GetString("SystrayCompactMenuUploadLimitMonthlyWarningText", Culture);
 
         public static string SystrayCompactMenuUploadLimitWarningHeaderText => ResourceManager.GetString("SystrayCompactMenuUploadLimitWarningHeaderText", Culture);
+
+        public static string ToolbarFileRemaining => ResourceManager.GetString("ToolbarFileRemaining", Culture);
+
+        public static string ToolbarFilesRemaining => ResourceManager.GetString("ToolbarFilesRemaining", Culture);
     }
 }
