@@ -29,6 +29,27 @@ namespace Welletec.Cloud.Abstractions
             }
         }
 
+        /// <summary>
+        /// Sync can be paused in the states that <see cref="GetPauseExiTrigger"/> can resume.
+        /// </summary>
+        public static bool CanPause(this SyncStates state)
+        {
+            switch (state)
+            {
+                case SyncStates.Syncing:
+                case SyncStates.Sync_State:
+                case SyncStates.PreSync:
+                case SyncStates.PreSync_State:
+                case SyncStates.SyncInProgress:
+                case SyncStates.DownSync_State:
+                case SyncStates.Idle:
+                case SyncStates.Synced:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
         public static bool IsBackTracking(this SyncStates state)
         {
             return state == SyncStates.Backtrack || state == SyncStates.Backtracking_State;

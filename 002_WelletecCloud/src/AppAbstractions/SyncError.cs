@@ -17,6 +17,21 @@ namespace Welletec.Cloud.Abstractions
 
         public bool IsCloudFull => this == CloudFull;
 
+        /// <summary>
+        /// The tray notification that reports this error.
+        /// </summary>
+        public SysTrayToastNotification ToastNotification
+        {
+            get
+            {
+                if (this == None)
+                {
+                    return SysTrayToastNotification.None;
+                }
+                return IsCloudFull ? SysTrayToastNotification.CloudIsFull : SysTrayToastNotification.SyncError;
+            }
+        }
+
         private SyncError(string name)
         {
             Name = name;

@@ -16,6 +16,14 @@ namespace Welletec.Cloud.Core
         {
         }
 
+        /// <summary>
+        /// The id of the repository's root node, the one <see cref="PathMetadataProvider.RepositoryId"/> gives.
+        /// </summary>
+        public string ItemUniqueId => PathMetadataProvider.RepositoryId(Name).ToString();
+
+        [SQLite.Column("LastModified")]
+        public DateTimeOffset LastModified { get; set; }
+
         public bool IsStored()
         {
             return !string.IsNullOrEmpty(ETag);

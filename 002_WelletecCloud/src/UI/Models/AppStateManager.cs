@@ -11,7 +11,7 @@ namespace Welletec.Cloud.UI.Models;
 public class AppStateManager : StateManagerAbstract<AppStates, AppTriggers, AppDataContext>, IEnableLogger
 {
     public AppStateManager(IStateFactory<AppStates, AppTriggers, AppDataContext> stateFactory) :
-        base(stateFactory, AppTriggers.Initialized, AppTriggers.Exit)
+        base(stateFactory, AppTriggers.Initialized, new[] { AppTriggers.Exit })
     {
     }
 

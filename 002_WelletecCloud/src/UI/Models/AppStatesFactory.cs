@@ -1,4 +1,5 @@
 using Welletec.Cloud.Abstractions;
+using Welletec.Cloud.UI.States;
 
 namespace Welletec.Cloud.UI.Models;
 

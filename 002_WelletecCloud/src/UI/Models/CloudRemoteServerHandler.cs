@@ -1,3 +1,4 @@
+using System.IO;
 using System.Threading;
 using Welletec.Cloud;
 using Welletec.Cloud.Core;

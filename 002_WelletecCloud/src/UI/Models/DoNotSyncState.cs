@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Plans;
+using Welletec.Cloud.SharedModel;
 using Splat;
 
 namespace Welletec.Cloud.UI.Models
