@@ -8,23 +8,42 @@ namespace Welletec.Cloud.Abstractions
         /// <summary>
         /// Enters the upgradeable read lock; disposing the result leaves it.
         /// </summary>
-        public static IDisposable AsUpgradableReaderLock(this ReaderWriterLockSlim rwLock)
+        public static UpgradeableReadLock AsUpgradableReaderLock(this ReaderWriterLockSlim rwLock)
         {
             rwLock.EnterUpgradeableReadLock();
             return new UpgradeableReadLock(rwLock);
         }
 
-        private sealed class UpgradeableReadLock : IDisposable
+        /// <summary>
+        /// A held upgradeable read lock that can be upgraded to the write lock; disposing it leaves both.
+        /// </summary>
+        public sealed class UpgradeableReadLock : IDisposable
         {
             private readonly ReaderWriterLockSlim _rwLock;
+            private bool _writing;
 
             public UpgradeableReadLock(ReaderWriterLockSlim rwLock)
             {
                 _rwLock = rwLock;
             }
 
+            public void UpgradeToWrite()
+            {
+                if (_writing)
+                {
+                    return;
+                }
+                _rwLock.EnterWriteLock();
+                _writing = true;
+            }
+
             public void Dispose()
             {
+                if (_writing)
+                {
+                    _rwLock.ExitWriteLock();
+                    _writing = false;
+                }
                 _rwLock.ExitUpgradeableReadLock();
             }
         }

@@ -16,6 +16,14 @@ namespace Welletec.Cloud.Core
         {
         }
 
+        /// <summary>
+        /// The repository as the server lists it.
+        /// </summary>
+        public static implicit operator Servers.Repository(Repository repository)
+        {
+            return repository == null ? null : new Servers.Repository { Name = repository.Name, DisplayName = repository.DisplayName, ETag = repository.ETag };
+        }
+
         public bool IsStored()
         {
             return !string.IsNullOrEmpty(ETag);

@@ -7,7 +7,11 @@ namespace Welletec.Cloud.UI.Models;
 
 public class SyncStateManager : StateManagerAbstract<SyncStates, SyncTriggers, SyncDataContext>
 {
-    public SyncStateManager() { }
+    public SyncStateManager(IStateFactory<SyncStates, SyncTriggers, SyncDataContext> stateFactory) :
+        base(stateFactory, SyncTriggers.Initialize, new[] { SyncTriggers.ExitApplication, SyncTriggers.QuitApplication, SyncTriggers.Terminate,
+            SyncTriggers.SelectiveSyncBusy, SyncTriggers.Sleep, SyncTriggers.AdConfigError, SyncTriggers.ServiceUnavailable, SyncTriggers.AccessDenied })
+    {
+    }
 
     public override async Task<SyncTriggers> Execute()
     {

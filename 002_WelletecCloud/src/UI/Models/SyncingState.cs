@@ -228,7 +228,7 @@ namespace Welletec.Cloud.UI.Models
                 {
                     if (sx.ServiceError?.JsonError is not null)
                     {
-                        errorCode = sx.ServiceError.JsonError.Code;
+                        errorCode = sx.ServiceError.JsonError.Code.ToString();
                         errorMessage = sx.ServiceError.JsonError.Message;
                     }
                 }
