@@ -211,6 +211,23 @@ namespace Welletec.Cloud.UI.Models
         }
 
         /// <summary>
+        /// Hands one block of downloaded data, read into the start of <paramref name="data"/>, to
+        /// the transfer the callback opened, at <paramref name="offset"/>.
+        /// </summary>
+        public static CloudSyncEngine.HRESULT ConfirmTransferOperation(CseApi.CF_CALLBACK_INFO callbackInfo, long offset, int length, byte[] data)
+        {
+            GCHandle buffer = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                return TransferData(callbackInfo.ConnectionKey, callbackInfo.TransferKey, buffer.AddrOfPinnedObject(), offset, length, new CloudSyncEngine.NTStatus(0));
+            }
+            finally
+            {
+                buffer.Free();
+            }
+        }
+
+        /// <summary>
         /// Updates the placeholder's metadata and identity, marks it in sync and drops its local
         /// content in one CfUpdatePlaceholder call. Returns false on any failing HRESULT.
         /// </summary>
