@@ -23,6 +23,12 @@ namespace Welletec.Cloud.Core
 
         [SQLite.Column("LastModified")]
         public DateTimeOffset LastModified { get; set; }
+        /// The repository as the server lists it.
+        /// </summary>
+        public static implicit operator Servers.Repository(Repository repository)
+        {
+            return repository == null ? null : new Servers.Repository { Name = repository.Name, DisplayName = repository.DisplayName, ETag = repository.ETag };
+        }
 
         public bool IsStored()
         {
