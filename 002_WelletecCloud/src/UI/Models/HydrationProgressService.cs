@@ -87,15 +87,7 @@ namespace Welletec.Cloud.UI.Models
                     readLength = await contentStream.ReadAsync(transferData, 0, transferData.Length, ct).ConfigureAwait(false);
                     if (readLength > 0)
                     {
-                        var pinnedData = GCHandle.Alloc(transferData, GCHandleType.Pinned);
-                        try
-                        {
-                            PlaceHolderExtended.TransferData(cF_CALLBACK_INFO.ConnectionKey, cF_CALLBACK_INFO.TransferKey, pinnedData.AddrOfPinnedObject(), rangeStart, readLength, new NTStatus((uint)HRESULT.STATUS_SUCCESS));
-                        }
-                        finally
-                        {
-                            pinnedData.Free();
-                        }
+                        PlaceHolderExtended.ConfirmTransferOperation(cF_CALLBACK_INFO, rangeStart, readLength, transferData);
                     }
                     // Runs only for the first non-empty read, because fileBlobLength becomes
                     // non-zero after it, unless endRange equals rangeStart.
