@@ -23,6 +23,8 @@ namespace Welletec.Cloud.Core
 
         [SQLite.Column("LastModified")]
         public DateTimeOffset LastModified { get; set; }
+
+        /// <summary>
         /// The repository as the server lists it.
         /// </summary>
         public static implicit operator Servers.Repository(Repository repository)
