@@ -34,6 +34,8 @@ namespace Welletec.Cloud.Abstractions
 
         public bool IsSelected => Id == Selected.Id;
 
+        public bool IsFailed => Id == Failed.Id;
+
         public static PlanSelectionResult Create(PlanSelectionResult result, SyncTriggers syncTrigger, bool isAddDeviceRequired)
         {
             return new PlanSelectionResult(result.Id, result.Name)

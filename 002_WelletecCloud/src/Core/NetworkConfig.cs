@@ -260,6 +260,14 @@ namespace Welletec.Cloud.Core
             public string HealthPrivacyURL { get; set; }
             public string SupportUrl { get; set; }
             public string FaqUrl { get; set; }
+            public string HelpFrequently2 { get; set; }
+            public string HelpFrequently3 { get; set; }
+            public string HelpHowTo1 { get; set; }
+            public string HelpHowTo2 { get; set; }
+            public string HelpHowTo3 { get; set; }
+            public string HelpHowTo4 { get; set; }
+            public string HelpHowTo5 { get; set; }
+            public string HelpEmail { get; set; }
             public string LearnMoreUrl { get; set; }
             public string GotoMyDalradexURL { get; set; }
             public string VZCloudWebPageUrl { get; set; }

@@ -121,7 +121,7 @@ namespace ReactiveUI
         /// Assigns the value and always raises, with no equality check. It returns the new value so
         /// it can be used inline, e.g. x = NotifyPropertyChange(ref _f, 5, "F") gives x = 5.
         /// </summary>
-        public virtual TRet NotifyPropertyChange<TRet>(ref TRet backingField, TRet newValue, string propertyName)
+        public virtual TRet NotifyPropertyChange<TRet>(ref TRet backingField, TRet newValue, [CallerMemberName] string propertyName = null)
         {
             backingField = newValue;
             NotifyOfPropertyChange(propertyName);

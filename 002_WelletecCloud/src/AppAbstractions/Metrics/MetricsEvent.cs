@@ -116,7 +116,7 @@ namespace Welletec.Cloud.Abstractions
 
         public string DisplayName { get; }
 
-        public string Category { get; }
+        public string Category { get; set; }
 
         public MetricsEvent Parent { get; }
     }

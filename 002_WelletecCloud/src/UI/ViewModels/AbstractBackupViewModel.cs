@@ -238,7 +238,7 @@ namespace Welletec.Cloud.UI.ViewModels
                 _selectiveSync ??= Locator.Current.GetService<ISelectiveSync>();
                 // Must be loaded before ApplyBackupChanges, because AddBackupFolder and
                 // UpdateBackupFolder call UpdatePath on this instance.
-                var includedPaths = await _selectiveSync.LoadIncludedPathCache().ConfigureAwait(false);//Load the cache to avoid REPEATED QUERIES AddBackupFolder:UpdatePath
+                await _selectiveSync.LoadIncludedPathCache().ConfigureAwait(false);//Load the cache to avoid REPEATED QUERIES AddBackupFolder:UpdatePath
                 await ApplyBackupChanges().ConfigureAwait(true);//Have to explicit change the context
                 _selectiveSync.ClearIncludedPathCache(); //Delete this object instance, dispose db connection. Don't want to store duplicated data.
 

@@ -143,7 +143,7 @@ public class BacktrackRepoListViewModel : BacktrackChildViewBase
 
     private void DialogueYesImpl()
     {
-        _ = LeaveBacktrack(_backtrackService);
+        LeaveBacktrack(_backtrackService);
         PublishMetricsEvent(MetricsEvent.SelectDevice, MetricsEventOperationResult.Failure, true,
                 ($"{MetricsEventProperties.SELECTION}",
                     string.IsNullOrEmpty(Selection) ? "cancel" : Selection));

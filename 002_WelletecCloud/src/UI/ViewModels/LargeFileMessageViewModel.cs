@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using System.Reactive.Disposables;
 using System.Windows.Interop;
 using Welletec.Cloud.Abstractions;

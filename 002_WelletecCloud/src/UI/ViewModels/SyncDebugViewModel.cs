@@ -2,6 +2,7 @@ using Welletec.Cloud.Core;
 using Welletec.Cloud.Core.Data;
 using Welletec.Cloud.UI.Models;
 using Welletec.CrossCutting;
+using System.IO;
 using System.Reactive.Disposables;
 using System.Reflection;
 using System.Windows.Input;

@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Plans;
 using Welletec.Cloud.UI.Models;

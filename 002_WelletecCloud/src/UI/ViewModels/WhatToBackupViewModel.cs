@@ -538,7 +538,7 @@ namespace Welletec.Cloud.UI.ViewModels
                 {
                     AppContext.OnBoardingDetails.SetOnBoardingComplete(StepResult.Success);
                 }
-                var onboardinfo = new[]
+                var onboardinfo = new (string Key, object Value)[]
                 {
                     (MetricsEventProperties.PREVIOUS_SCREEN,
                         this.GetStartEventInfo(MetricsEvent.OnBoarding).PreviousScreen),
