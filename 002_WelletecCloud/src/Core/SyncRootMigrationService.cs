@@ -1,3 +1,4 @@
+using System.IO;
 using System.Diagnostics.CodeAnalysis;
 using Splat;
 using Welletec.Cloud.Abstractions;

@@ -4,6 +4,7 @@ namespace Welletec.Cloud.Core
     {
         None,
         EveryFileChange,
-        EveryFiveMinutes
+        EveryFiveMinutes,
+        Frequent
     }
 }

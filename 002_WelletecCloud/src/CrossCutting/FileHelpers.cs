@@ -6,6 +6,11 @@ namespace Welletec.CrossCutting
 {
     public static class FileHelpers
     {
+        public static bool TryDelete(FileInfo file, bool force)
+        {
+            return TryDelete(file.FullName, force);
+        }
+
         /// <summary>
         /// Deletes the file if it exists; with <paramref name="force"/> a read-only, hidden or system
         /// attribute is cleared first. A failure is logged and reported as false.

@@ -20,7 +20,7 @@ namespace Welletec.Cloud.Metrics
         {
             // Every event written by the sinks that configure registers passes through a
             // FileLoggerSink wrapped around those sinks.
-            return loggerSinkConfiguration.Wrap(wrappedSink => new FileLoggerSink(wrappedSink), configure);
+            return LoggerSinkConfiguration.Wrap(loggerSinkConfiguration, wrappedSink => new FileLoggerSink(wrappedSink), configure);
         }
     }
 }

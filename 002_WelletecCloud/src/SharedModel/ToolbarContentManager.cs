@@ -1,3 +1,6 @@
+using System.Reactive.Linq;
+using Welletec.Cloud.UI.ViewModels.Toolbar;
+
 namespace Welletec.Cloud.SharedModel;
 
 public class ToolbarContentManager : ReactiveObject

@@ -1,5 +1,6 @@
 using Welletec.Cloud.SharedModel.Services;
 using Welletec.Cloud.UI.ViewModels.Pwa;
+using Welletec.Cloud.UI.ViewModels.Toolbar;
 
 namespace Welletec.Cloud.SharedModel;
 

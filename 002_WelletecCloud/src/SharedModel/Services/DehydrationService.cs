@@ -1,3 +1,4 @@
+using System.IO;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.UI.Models;
