@@ -1,6 +1,7 @@
 // Stand-in for the digital vault: repositories (devices) with folders and files that uploads store and downloads
 // return, storage quota by plan (413 with JSON code 2306 / 2307), batch ETags (412), thumbnails, and backtrack
 // (history, changes per day, jobs that restore a repository to a date and then complete).
+using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 
 namespace Welletec.Stubs.CloudServer
@@ -22,6 +23,8 @@ namespace Welletec.Stubs.CloudServer
                     name = repo.Name,
                     displayName = repo.Attributes.GetValueOrDefault("deviceDisplayName") ?? repo.Name,
                     eTag = repo.ETag,
+                    totalUsage = repo.Usage,
+                    isBacktrackEnabled = true,
                     attributes = repo.Attributes
                 }).ToList()
             })));
@@ -140,6 +143,21 @@ namespace Welletec.Stubs.CloudServer
                 repo.Files.TryGetValue(Normalize(path), out var versions) && versions.Last().Content is byte[] content
                     ? Results.File(content, "application/octet-stream", Path.GetFileName(Normalize(path)))
                     : CloudServerApp.Error(404, 2404, "File not found")));
+
+            app.MapGet("/dv/repositories/{name}/items", (string name, HttpRequest r, ServerState s) => WithRepo(r, s, name, (a, repo) => Results.Json(
+                repo.Folders.Keys.Where(path => path != "/")
+                    .Select(path => new { serverPath = path, checksum = (string)null, contentToken = (string)null, size = 0L, versionCreated = default(DateTime) })
+                    .Concat(repo.Files.Select(f => (Path: f.Key, Version: f.Value.Last()))
+                        .Where(f => f.Version.Content != null)
+                        .Select(f => new
+                        {
+                            serverPath = f.Path,
+                            checksum = Convert.ToHexString(SHA256.HashData(f.Version.Content)),
+                            contentToken = f.Version.ContentToken,
+                            size = (long)f.Version.Content.Length,
+                            versionCreated = f.Version.StoredUtc
+                        }))
+                    .ToList())));
 
             app.MapGet("/dv/thumbnails/{contentToken}", (string contentToken, int? size, HttpRequest r, ServerState s) => NabRoutes.With(r, s, a =>
             {

@@ -19,8 +19,21 @@ namespace Welletec.Cloud.Abstractions
             [JsonProperty("eTag")]
             public string ETag { get; set; }
 
+            [JsonProperty("totalUsage")]
+            public long TotalUsage { get; set; }
+
+            [JsonProperty("isBacktrackEnabled")]
+            public bool IsBacktrackEnabled { get; set; }
+
             [JsonProperty("attributes")]
             public Dictionary<string, string> Attributes { get; set; } = new Dictionary<string, string>();
+
+            /// <summary>The client attributes the repository was created with (see RepositoryRecord.GetDvAttributes).</summary>
+            [JsonIgnore]
+            public string DeviceType => Attributes?.GetValueOrDefault("deviceType");
+
+            [JsonIgnore]
+            public string Platform => Attributes?.GetValueOrDefault("platform");
         }
     }
 }

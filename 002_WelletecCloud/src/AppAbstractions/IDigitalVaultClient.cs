@@ -11,6 +11,9 @@ namespace Welletec.Cloud.Abstractions
 
         Task<List<Servers.Repository>> GetRepositoriesFromServer(CancellationToken cancellationToken);
 
+        /// <summary>Every folder and file the repository holds; folders carry no checksum.</summary>
+        Task<List<Command>> GetRepositoryItems(string repositoryName, CancellationToken cancellationToken);
+
         Task<RepositoryResponse> CreateRepository(string repositoryName, Dictionary<string, string> attributes, CancellationToken cancellationToken);
 
         Task UpdateRepositoryName(string repositoryName, Dictionary<string, string> attributes, CancellationToken cancellationToken);
