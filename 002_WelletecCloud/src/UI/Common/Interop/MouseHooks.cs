@@ -62,7 +62,7 @@ namespace Welletec.Cloud.UI.Common.Interop
                 // WH_MOUSE_LL with thread id 0 watches mouse input for the whole desktop. The
                 // callback runs on the installing thread, so that thread must pump messages.
                 _hookId = UnsafeNativeMethods.SetWindowsHookEx(HookType.WH_MOUSE_LL, _msProc,
-                    moduleHandle, (uint)0);
+                    moduleHandle, 0);
             }
         }
 
