@@ -22,7 +22,9 @@ namespace Welletec.Stubs.CloudServer
                     name = repo.Name,
                     displayName = repo.Attributes.GetValueOrDefault("deviceDisplayName") ?? repo.Name,
                     eTag = repo.ETag,
-                    attributes = repo.Attributes
+                    attributes = repo.Attributes,
+                    totalUsage = repo.Usage,
+                    isBacktrackEnabled = true
                 }).ToList()
             })));
 
@@ -140,6 +142,17 @@ namespace Welletec.Stubs.CloudServer
                 repo.Files.TryGetValue(Normalize(path), out var versions) && versions.Last().Content is byte[] content
                     ? Results.File(content, "application/octet-stream", Path.GetFileName(Normalize(path)))
                     : CloudServerApp.Error(404, 2404, "File not found")));
+
+            app.MapGet("/dv/repositories/{name}/items", (string name, HttpRequest r, ServerState s) => WithRepo(r, s, name, (a, repo) => Results.Json(
+                repo.Folders.Keys.Where(k => k != "/").Select(k => new { serverPath = k + "/", checksum = (string)null, contentToken = (string)null, size = 0L, versionCreated = DateTime.UnixEpoch })
+                    .Concat(repo.Files.Where(f => f.Value.Last().Content != null).Select(f => new
+                    {
+                        serverPath = f.Key,
+                        checksum = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(f.Value.Last().Content)),
+                        contentToken = f.Value.Last().ContentToken,
+                        size = (long)f.Value.Last().Content.Length,
+                        versionCreated = f.Value.Last().StoredUtc
+                    })).ToList())));
 
             app.MapGet("/dv/thumbnails/{contentToken}", (string contentToken, int? size, HttpRequest r, ServerState s) => NabRoutes.With(r, s, a =>
             {

@@ -21,6 +21,18 @@ namespace Welletec.Cloud.Abstractions
 
             [JsonProperty("attributes")]
             public Dictionary<string, string> Attributes { get; set; } = new Dictionary<string, string>();
+
+            [JsonProperty("totalUsage")]
+            public long TotalUsage { get; set; }
+
+            [JsonProperty("isBacktrackEnabled")]
+            public bool IsBacktrackEnabled { get; set; }
+
+            [JsonIgnore]
+            public string DeviceType => Attributes != null && Attributes.TryGetValue("deviceType", out var value) ? value : null;
+
+            [JsonIgnore]
+            public string Platform => Attributes != null && Attributes.TryGetValue("platform", out var value) ? value : null;
         }
     }
 }

@@ -11,6 +11,8 @@ namespace Welletec.Cloud.Abstractions
 
         Task<List<Servers.Repository>> GetRepositoriesFromServer(CancellationToken cancellationToken);
 
+        Task<List<Command>> GetRepositoryItems(string repositoryName, CancellationToken cancellationToken);
+
         Task<RepositoryResponse> CreateRepository(string repositoryName, Dictionary<string, string> attributes, CancellationToken cancellationToken);
 
         Task UpdateRepositoryName(string repositoryName, Dictionary<string, string> attributes, CancellationToken cancellationToken);

@@ -1,5 +1,6 @@
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
+using Welletec.CrossCutting;
 
 namespace Welletec.Cloud.Net
 {

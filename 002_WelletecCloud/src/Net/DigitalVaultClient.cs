@@ -34,6 +34,10 @@ namespace Welletec.Cloud.Net
             (await SendJsonAsync<Servers>(HttpMethod.Get, "repositories", null, null, cancellationToken).ConfigureAwait(false))?.Repositories
             ?? new List<Servers.Repository>();
 
+        public async Task<List<Command>> GetRepositoryItems(string repositoryName, CancellationToken cancellationToken) =>
+            await SendJsonAsync<List<Command>>(HttpMethod.Get, $"repositories/{Uri.EscapeDataString(repositoryName)}/items", null, null, cancellationToken).ConfigureAwait(false)
+            ?? new List<Command>();
+
         public Task<RepositoryResponse> CreateRepository(string repositoryName, Dictionary<string, string> attributes, CancellationToken cancellationToken) =>
             SendJsonAsync<RepositoryResponse>(HttpMethod.Post, "repositories", new { name = repositoryName, attributes }, null, cancellationToken);
 

@@ -15,6 +15,7 @@ using Welletec.Cloud.UI.Devices.CpuUsage;
 using Welletec.Cloud.UI.Models;
 using Welletec.Cloud.UI.Platform;
 using Welletec.Cloud.UI.Services;
+using Welletec.Cloud.UI.States;
 using Welletec.Cloud.UI.Update;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.Cloud.UI.ViewModels.SysTray.Update;
@@ -256,7 +257,7 @@ namespace Welletec.Cloud.UI.Startup
             ContainerExtensions.Register<EditEmailViewModel>(Locator.CurrentMutable);
             ContainerExtensions.Register<OverrageViewModel>(Locator.CurrentMutable);
             ContainerExtensions.Register<CaptureEmailViewModel>(Locator.CurrentMutable);
-            ContainerExtensions.Register<Pwa.PwaViewModel>(Locator.CurrentMutable);
+            ContainerExtensions.Register<ViewModels.Pwa.PwaViewModel>(Locator.CurrentMutable);
             ContainerExtensions.Register<MessageBoxViewModel>(Locator.CurrentMutable);
             ContainerExtensions.Register<RestoreFromViewModel>(Locator.CurrentMutable);
             ContainerExtensions.Register<AboutCloudViewModel>(Locator.CurrentMutable);

@@ -1,3 +1,4 @@
+using System.IO;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Net;
 using Welletec.Cloud.SharedModel.Services;
