@@ -138,7 +138,12 @@ namespace Welletec.Cloud.Abstractions
         /// </summary>
         public Task<List<Command>> GetRepositoryRootFolders(RepositoryRecord repository)
         {
-            return Select(repository.Name, c => c.Checksum == null && c.ServerPath != PathMetadataProvider.ServerSeparator
+            return GetRepositoryRootFolders(repository.Name);
+        }
+
+        public Task<List<Command>> GetRepositoryRootFolders(string repositoryName)
+        {
+            return Select(repositoryName, c => c.Checksum == null && c.ServerPath != PathMetadataProvider.ServerSeparator
                                                 && PathMetadataProvider.ParentOf(c.ServerPath) == PathMetadataProvider.ServerSeparator);
         }
 

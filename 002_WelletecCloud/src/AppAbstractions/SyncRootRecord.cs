@@ -9,9 +9,6 @@ namespace Welletec.Cloud.Abstractions
     [Table("SyncRootCache")]
     public class SyncRootRecord : SyncRoot
     {
-        [Column("OriginPath")]
-        public string OriginPath { get; set; }
-
         [Column("Synced")]
         public bool Synced { get; set; }
 

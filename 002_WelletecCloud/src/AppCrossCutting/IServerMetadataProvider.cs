@@ -30,6 +30,8 @@ namespace Welletec.CrossCutting
 
         Task<List<Command>> GetRepositoryRootFolders(RepositoryRecord repository);
 
+        Task<List<Command>> GetRepositoryRootFolders(string repositoryName);
+
         Task<List<Command>> GetChildItems(RepositoryRecord repository, string serverPath);
 
         Task<List<Command>> GetChildItems(string repositoryName, string serverPath);

@@ -13,6 +13,12 @@ namespace Welletec.Cloud.Core
         [Column("Path")]
         public string Path { get; set; }
 
+        /// <summary>
+        /// The local folder the sync root was first set up from.
+        /// </summary>
+        [Column("OriginPath")]
+        public string OriginPath { get; set; }
+
         [Column("ServerPath")]
         public string ServerPath { get; set; }
 

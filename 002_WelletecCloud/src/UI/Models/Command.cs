@@ -33,5 +33,15 @@ namespace Welletec.Cloud.UI.Models
         {
             return !string.IsNullOrEmpty(ServerPath) && ServerPath.EndsWith("/", StringComparison.Ordinal);
         }
+
+        /// <summary>
+        /// True when <paramref name="other"/> lies directly in this folder.
+        /// </summary>
+        public bool IsParentOf(Command other)
+        {
+            return !string.IsNullOrEmpty(ServerPath) && !string.IsNullOrEmpty(other?.ServerPath)
+                && other.ServerPath != ServerPath
+                && Welletec.Cloud.Abstractions.PathMetadataProvider.ParentOf(other.ServerPath) == ServerPath.TrimEnd('/');
+        }
     }
 }
