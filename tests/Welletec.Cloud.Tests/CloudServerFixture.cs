@@ -1,0 +1,31 @@
+using Microsoft.AspNetCore.Builder;
+using Welletec.Stubs.CloudServer;
+using Xunit;
+
+namespace Welletec.Cloud.Tests
+{
+    /// <summary>
+    /// Starts the server stand-in in-process on 127.0.0.1 (a free port) and points the program's
+    /// network-config setting at it. Share it with <c>IClassFixture&lt;CloudServerFixture&gt;</c>.
+    /// </summary>
+    public sealed class CloudServerFixture : IAsyncLifetime
+    {
+        private WebApplication _app;
+
+        public string BaseUrl { get; private set; }
+
+        public async Task InitializeAsync()
+        {
+            _app = CloudServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            await _app.StartAsync();
+            BaseUrl = _app.Urls.First();
+            Environment.SetEnvironmentVariable("WELLETEC_NETWORK_CONFIG_URL", BaseUrl);
+        }
+
+        public async Task DisposeAsync()
+        {
+            await _app.StopAsync();
+            await _app.DisposeAsync();
+        }
+    }
+}
