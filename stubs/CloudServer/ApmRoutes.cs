@@ -1,4 +1,5 @@
-// Stand-in for the APM metrics intake: POST takes NDJSON events and keeps them; GET gives them back as NDJSON.
+// Stand-in for the APM metrics intake: POST takes NDJSON events and keeps them (401 for a bearer token other than the
+// one the network configuration hands out); GET gives them back as NDJSON.
 namespace Welletec.Stubs.CloudServer
 {
     public static class ApmRoutes
@@ -7,6 +8,12 @@ namespace Welletec.Stubs.CloudServer
         {
             app.MapPost("/apm/intake/v2/events", async (HttpRequest request, ServerState state) =>
             {
+                var token = Auth.Token(request);
+                if (token != null && token != ConfigRoutes.ApmAuthToken)
+                {
+                    return CloudServerApp.Error(401, 401, "Unknown APM token");
+                }
+
                 using var reader = new StreamReader(request.Body);
                 var body = await reader.ReadToEndAsync();
                 var lines = body.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);

@@ -5,6 +5,8 @@ namespace Welletec.Stubs.CloudServer
 {
     public static class ConfigRoutes
     {
+        public const string ApmAuthToken = "apm-intake";
+
         public static void Map(WebApplication app)
         {
             app.MapGet("/network-config/global", (HttpRequest request, string opco) => Results.Json(NetworkConfig(request, opco, "global")));
@@ -61,9 +63,9 @@ namespace Welletec.Stubs.CloudServer
                     nabUrl = $"{b}/nab",
                     desktopUpdateUrl = $"{b}/network-config/update",
                     apmUrl = $"{b}/apm/intake/v2/events",
-                    apmAuthToken = "apm-intake",
+                    apmAuthToken = ApmAuthToken,
                     stagingApmUrl = $"{b}/apm/intake/v2/events",
-                    stagingApmAuthToken = "apm-intake",
+                    stagingApmAuthToken = ApmAuthToken,
                     disableMetricsHeartBeats = false,
                     authMode = "SSO",
                     samlEnabled = false,

@@ -7,22 +7,24 @@ namespace Welletec.Cloud.Metrics
 {
     public class FileLoggerSink : ILogEventSink, IEnableMetricsEventManager
     {
+        private readonly ILogEventSink _wrappedSink;
 
         /// <summary>
-        /// The wrapped sink is not stored, so entries are never forwarded to it.
+        /// Every entry is forwarded to the wrapped sink.
         /// </summary>
         public FileLoggerSink(ILogEventSink wrappedSink)
         {
+            _wrappedSink = wrappedSink;
         }
 
 
         /// <summary>
         /// Turns information entries that carry the include token into AppDebug events, and error
-        /// entries that carry an exception into CloudError events. All other entries are dropped.
+        /// entries that carry an exception into CloudError events.
         /// </summary>
         public void Emit(LogEvent logEvent)
         {
-
+            _wrappedSink.Emit(logEvent);
 
             if (logEvent.Level == LogEventLevel.Information &&
                 logEvent.MessageTemplate.Text.Contains(Constants.IncludeFromCloudErrorMetricsEvent))

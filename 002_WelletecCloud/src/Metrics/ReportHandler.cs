@@ -168,15 +168,15 @@ namespace Welletec.Cloud.Metrics
             {
                 try
                 {
-                    // The file is deleted only after it has been read and parsed. If reading or
-                    // parsing throws, the file stays and is tried again on a later run.
+                    // The file is deleted only after its event is made. If reading, parsing or
+                    // making the event throws, the file stays and is tried again on a later run.
                     var systemInfoReportObj = JsonConvert.DeserializeObject<SystemInfoReport>(File.ReadAllText(file.FullName));
-                    file.Delete();
 
                     // A file whose JSON parses to null, for example the literal null, is deleted
                     // and yields no event.
                     if (systemInfoReportObj == null)
                     {
+                        file.Delete();
                         continue;
                     }
 
@@ -198,6 +198,7 @@ namespace Welletec.Cloud.Metrics
                      (MetricsEventProperties.CHASSIS_TYPE, systemInfoReportObj.ChassisType),
                      (MetricsEventProperties.REASON, systemInfoReportObj.Reason)
                     );
+                    file.Delete();
                 }
                 catch (Exception ex)
                 {
@@ -219,14 +220,15 @@ namespace Welletec.Cloud.Metrics
                 try
                 {
                     var heartBeatCrashReportObj = JsonConvert.DeserializeObject<HeartBeatReport>(File.ReadAllText(file.FullName));
-                    file.Delete();
 
                     if (heartBeatCrashReportObj == null)
                     {
+                        file.Delete();
                         continue;
                     }
 
                     this.CreateSingleEventInfo(Welletec.Cloud.Abstractions.MetricsEvent.HeartBeat, heartBeatCrashReportObj.HeartBeatTime, heartBeatCrashReportObj.SessionId, heartBeatCrashReportObj.AppVersion, (MetricsEventProperties.REASON, heartBeatCrashReportObj.Reason));
+                    file.Delete();
                 }
                 catch (Exception ex)
                 {
@@ -248,10 +250,10 @@ namespace Welletec.Cloud.Metrics
                 try
                 {
                     var appShutdownReportObj = JsonConvert.DeserializeObject<AppShutdownReport>(File.ReadAllText(file.FullName));
-                    file.Delete();
 
                     if (appShutdownReportObj == null)
                     {
+                        file.Delete();
                         continue;
                     }
 
@@ -259,6 +261,7 @@ namespace Welletec.Cloud.Metrics
                     // hold different shutdown kinds.
                     var appShutdownType = Enumeration.GetValue<Welletec.Cloud.Abstractions.MetricsEvent>(appShutdownReportObj.AppShutdownType);
                     this.CreateSingleEventInfo(appShutdownType, appShutdownReportObj.AppShutdownTime, appShutdownReportObj.SessionId, appShutdownReportObj.AppVerison, Array.Empty<(string, object)>());
+                    file.Delete();
                 }
                 catch (Exception ex)
                 {
@@ -282,10 +285,10 @@ namespace Welletec.Cloud.Metrics
                 try
                 {
                     var crashReportObj = JsonConvert.DeserializeObject<CrashReport>(File.ReadAllText(file.FullName));
-                    file.Delete();
 
                     if (crashReportObj == null)
                     {
+                        file.Delete();
                         continue;
                     }
 
@@ -320,6 +323,7 @@ namespace Welletec.Cloud.Metrics
                                                     (MetricsEventProperties.HANDLED, false)
                                                     );
                     }
+                    file.Delete();
                 }
                 catch (Exception ex)
                 {
@@ -341,14 +345,15 @@ namespace Welletec.Cloud.Metrics
                 try
                 {
                     var appStartupReportObj = JsonConvert.DeserializeObject<AppStartupReport>(File.ReadAllText(file.FullName));
-                    file.Delete();
 
                     if (appStartupReportObj == null)
                     {
+                        file.Delete();
                         continue;
                     }
 
                     this.CreateSingleEventInfo(Welletec.Cloud.Abstractions.MetricsEvent.AppStartup, appStartupReportObj.StartupDateTime, appStartupReportObj.SessionId, appStartupReportObj.AppVersion, (MetricsEventProperties.STARTUP_MODE, appStartupReportObj.StartupMode), (MetricsEventProperties.PARALLEL_STARTUP, appStartupReportObj.IsParallel));
+                    file.Delete();
                 }
                 catch (Exception ex)
                 {
@@ -370,16 +375,17 @@ namespace Welletec.Cloud.Metrics
                 try
                 {
                     var sessionTerminatedReportObj = JsonConvert.DeserializeObject<SessionTerminatedReport>(File.ReadAllText(file.FullName));
-                    file.Delete();
 
                     if (sessionTerminatedReportObj == null)
                     {
+                        file.Delete();
                         continue;
                     }
 
                     // This overload takes a start and an end time instead of an app version.
                     this.CreateSingleEventInfo(Welletec.Cloud.Abstractions.MetricsEvent.SessionTerminated, sessionTerminatedReportObj.SessionStartTime, sessionTerminatedReportObj.SessionEndTime, sessionTerminatedReportObj.SessionId,
                         (MetricsEventProperties.REASON, sessionTerminatedReportObj.SessionEndReason));
+                    file.Delete();
                 }
                 catch (Exception ex)
                 {
@@ -401,10 +407,10 @@ namespace Welletec.Cloud.Metrics
                 try
                 {
                     var uninstallReportObj = JsonConvert.DeserializeObject<UninstallReport>(File.ReadAllText(file.FullName));
-                    file.Delete();
 
                     if (uninstallReportObj == null)
                     {
+                        file.Delete();
                         continue;
                     }
 
@@ -418,6 +424,7 @@ namespace Welletec.Cloud.Metrics
                     {
                         this.CreateSingleEventInfo(MetricsEvent.Uninstall, MetricsEventOperationResult.Failure);
                     }
+                    file.Delete();
                 }
                 catch (Exception ex)
                 {
