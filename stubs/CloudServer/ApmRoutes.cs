@@ -1,5 +1,5 @@
 // Stand-in for the APM metrics intake: POST takes NDJSON events and keeps them (401 for a bearer token other than the
-// one the network configuration hands out); GET gives them back as NDJSON.
+// one the network configuration hands out, 400 for another content type); GET gives them back as NDJSON.
 namespace Welletec.Stubs.CloudServer
 {
     public static class ApmRoutes
@@ -12,6 +12,11 @@ namespace Welletec.Stubs.CloudServer
                 if (token != null && token != ConfigRoutes.ApmAuthToken)
                 {
                     return CloudServerApp.Error(401, 401, "Unknown APM token");
+                }
+
+                if (request.ContentType?.StartsWith("application/x-ndjson", StringComparison.OrdinalIgnoreCase) != true)
+                {
+                    return CloudServerApp.Error(400, 400, "Content type must be application/x-ndjson");
                 }
 
                 using var reader = new StreamReader(request.Body);
