@@ -37,22 +37,22 @@ namespace Splat
 
         public void Write(string message, LogLevel logLevel)
         {
-            _logger.Write(ToSerilog(logLevel), "{Message:l}", message);
+            _logger.Write(ToSerilog(logLevel), message);
         }
 
         public void Write(Exception exception, string message, LogLevel logLevel)
         {
-            _logger.Write(ToSerilog(logLevel), exception, "{Message:l}", message);
+            _logger.Write(ToSerilog(logLevel), exception, message);
         }
 
         public void Write(string message, Type type, LogLevel logLevel)
         {
-            _logger.ForContext(type).Write(ToSerilog(logLevel), "{Message:l}", message);
+            _logger.ForContext(type).Write(ToSerilog(logLevel), message);
         }
 
         public void Write(Exception exception, string message, Type type, LogLevel logLevel)
         {
-            _logger.ForContext(type).Write(ToSerilog(logLevel), exception, "{Message:l}", message);
+            _logger.ForContext(type).Write(ToSerilog(logLevel), exception, message);
         }
 
         private static LogEventLevel ToSerilog(LogLevel level)
