@@ -68,7 +68,7 @@ namespace Welletec.Cloud.SharedModel.CloudSyncEngine
         {
           // Elements whose identity pointer is zero are skipped.
           if (ceCreateInfo.FileIdentity != IntPtr.Zero)
-            Marshal.FreeCoTaskMem(ceCreateInfo.FileIdentity);
+            Marshal.FreeHGlobal(ceCreateInfo.FileIdentity);
         }
       }
       base.Dispose(disposing);

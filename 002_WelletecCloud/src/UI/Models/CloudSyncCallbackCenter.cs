@@ -46,7 +46,7 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 	private static object _lockItems = new();
 	private static Welletec.Cloud.Abstractions.IEnableMetricsEventManager _enableMetricsEventManager;
 	private static bool isFileReady = false;
-	private static readonly string[] ExcludedProcessesForFetchPlaceholders = [".*\\\\SearchProtocolHost\\\\.exe.*", ".*\\\\svchost\\\\.exe.*StorSvc"];
+	private static readonly string[] ExcludedProcessesForFetchPlaceholders = [".*\\\\SearchProtocolHost\\.exe.*", ".*\\\\svchost\\.exe.*StorSvc"];
 
 	#endregion
 
@@ -488,7 +488,7 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 		while (!isFileReady)
 		{
 			var t = Task.Delay(30000);
-			CseApi.CfReportProviderProgress(connectionKey, transferKey, v, requiredSize);
+			CseApi.CfReportProviderProgress(connectionKey, transferKey, requiredSize, v);
 			v++;
 			await t;
 		}
@@ -531,6 +531,13 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 				var startEvt = _enableMetricsEventManager.CreateStartEventInfo(normalizedPath, MetricsEvent.FileHydration,
 								(MetricsEventProperties.TOTAL_BYTES, totalFileSize), (MetricsEventProperties.FILE_TYPE, mimeType));
 
+				// A failed fetch answers the request with an error, so Windows does not wait for
+				// its own timeout.
+				var failedInfo = PlaceHolderExtended.CreateOperationInfo(in CallbackInfo,
+								CF_OPERATION_TYPE.CF_OPERATION_TYPE_TRANSFER_DATA);
+				var failedParameters = PlaceHolderExtended.CreateOperationParameters(in CallbackParameters,
+								new NTStatus((uint)HRESULT.STATUS_CLOUD_FILE_UNSUCCESSFUL));
+
 				// The data is not transferred in this callback. FetchPlaceHolderData runs on, and
 				// the file is completed later when NotifyCacheContentReady reports it, so the
 				// callback returns without waiting.
@@ -539,6 +546,7 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 				{
 					if (t.IsFaulted || t.IsCanceled)
 					{
+						CseApi.CfExecute(in failedInfo, ref failedParameters);
 						startEvt.Error(MetricsEventOperationResult.InternalError, (MetricsEventProperties.RESULT_MSG, "Hydration failed - faulted or cancelled."),
 							(MetricsEventProperties.ERROR_MSG, t.Exception?.GetBaseException().Message ?? ""), (MetricsEventProperties.FILE, normalizedPath),
 							(MetricsEventProperties.CULPRIT, MetricsEventOperationResult.InternalError.Name));
@@ -547,13 +555,13 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 
 					if (!t.Result.Found)
 					{
+						CseApi.CfExecute(in failedInfo, ref failedParameters);
 						startEvt.Error(MetricsEventOperationResult.FileNotFound, (MetricsEventProperties.RESULT_MSG, "Hydration failed - file not found."),
 							(MetricsEventProperties.ERROR_MSG, t.Result.Message ?? ""), (MetricsEventProperties.FILE, normalizedPath),
 							(MetricsEventProperties.CULPRIT, MetricsEventOperationResult.FileNotFound.Name));
 						return;
 					}
-					// The cache path is cleared only after a successful fetch that found the file;
-					// failures are just reported as metrics.
+					// The cache path is cleared only after a successful fetch that found the file.
 					_remoteServerHandler.ClearCachePath(t.Result.CachePath);
 				});
 

@@ -51,21 +51,22 @@ namespace Welletec.Cloud.UI.Models
             return data;
         }
         /// <summary>
-        /// Splits requiredLength into chunks of at most 2 MiB starting at offset 0, so 5 MiB gives
-        /// 2, 2 and 1 MiB. requiredFileOffset is not used. Because the loop is do-while, a length
-        /// of 0 still yields one chunk of length 0.
+        /// Splits the requested range into chunks of at most 2 MiB starting at requiredFileOffset,
+        /// so 5 MiB gives 2, 2 and 1 MiB. Because the loop is do-while, a length of 0 still yields
+        /// one chunk of length 0.
         /// </summary>
         public static IEnumerable<DataInfo> Chunk(string normalizedPath, byte priorityHint, CF_CONNECTION_KEY connectionKey, CF_TRANSFER_KEY transferKey,
             long requiredFileOffset, long requiredLength, string targetPath)
         {
-            long offset = 0;            
+            long offset = requiredFileOffset;
+            long end = requiredFileOffset + requiredLength;
             do
             {   // Compute the future values
-                var length = Math.Min(DataInfo.GetChunkSize(), requiredLength - offset);
+                var length = Math.Min(DataInfo.GetChunkSize(), end - offset);
                 yield return CloneToChunk(normalizedPath, priorityHint, connectionKey, transferKey, offset, length, targetPath);
                 // Prepare for the next round
                 offset += length;
-            } while (offset < requiredLength);
+            } while (offset < end);
         }
     }
 }

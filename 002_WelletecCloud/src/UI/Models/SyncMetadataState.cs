@@ -120,6 +120,15 @@ namespace Welletec.Cloud.UI.Models
 
                 await CreateVDriveSharedRepository().ConfigureAwait(false);
 
+                // The devices folder becomes a connected sync root holding one placeholder folder
+                // per device, then hydration and dehydration start for the session.
+                Context.VirtualFilesystem.Initialize(Context.AppDataContext.UserSettings.DevicesFolderPath, false);
+                await Context.VirtualFilesystem.Start().ConfigureAwait(false);
+                await Context.VirtualFilesystem.UpdateBackingDataStore().ConfigureAwait(false);
+                Context.ClientStatus.VfsInitialized = Context.VirtualFilesystem.IsInitialized;
+                await Locator.Current.GetService<IHydrationService>().Start().ConfigureAwait(false);
+                Locator.Current.GetService<IDehydrationService>().Start();
+
                 // When nothing throws, the result of Setups (email and device setup) decides the
                 // next state, even if Initialize returned early.
                 exitTrigger = setupTask;

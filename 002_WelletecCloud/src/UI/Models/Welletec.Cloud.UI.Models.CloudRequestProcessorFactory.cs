@@ -121,6 +121,25 @@ public static class CloudRequestProcessorFactory
             NotifyCloudAction.RecreateProjectedItem,
             ReCreateProjectedItem
         },
+        {
+            NotifyCloudAction.Hydrate,
+            NC => HydrateFile(NC.Path)
+        },
+        {
+            // Selective sync: a folder taken back in clears the exclusion on it and its children.
+            NotifyCloudAction.Subscribe,
+            NC => cloudRequestProcessors.Value[NotifyCloudAction.KeepLocalCopy](NC)
+        },
+        {
+            // Selective sync: a folder left out is excluded, with its children.
+            NotifyCloudAction.UnSubscribe,
+            NC => cloudRequestProcessors.Value[NotifyCloudAction.OnlyWhenDataInUse](NC)
+        },
+        {
+            // A file the program writes itself (desktop.ini) is excluded from sync.
+            NotifyCloudAction.UncacheFile,
+            NC => cloudRequestProcessors.Value[NotifyCloudAction.OnlyWhenDataInUse](NC)
+        },
     };
 
 
@@ -314,10 +333,6 @@ public static class CloudRequestProcessorFactory
         }
     }
 
-    /// <summary>
-    /// An action with no entry in the table throws KeyNotFoundException, which nothing here
-    /// catches.
-    /// </summary>
     public static void ProcessCloudRequest(NotifyCloud notifyCloudRequest) 
         => cloudRequestProcessors.Value[notifyCloudRequest.Action](notifyCloudRequest);
 }
