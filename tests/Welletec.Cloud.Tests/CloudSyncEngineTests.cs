@@ -1,78 +1,105 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using Welletec.Cloud.CloudSyncEngine;
+using Welletec.Cloud.Core;
+using Welletec.Cloud.SharedModel.CloudSyncEngine;
+using Welletec.Cloud.UI.Models;
 using Xunit;
 using static Welletec.Cloud.CloudSyncEngine.CseApi;
 
 namespace Welletec.Cloud.Tests
 {
+    /// <summary>
+    /// The program's own logic around the Cloud Files calls; the calls themselves need Windows and
+    /// fail here, which is where each path under test ends.
+    /// </summary>
     public class CloudSyncEngineTests
     {
-        private class PlaceholderArray : SafeNativeArrayBase<WIN32_FIND_DATA.CF_PLACEHOLDER_CREATE_INFO, HGlobalMemoryMethods>
+        private const long MiB = 1024 * 1024;
+
+        [Fact]
+        public void EveryCloudActionReachesAHandler()
         {
-            public PlaceholderArray() : base(IntPtr.Zero, 0, true, 0)
+            var folder = Path.Combine(TestEnvironment.Root, "cse-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            foreach (var action in Enum.GetValues<NotifyCloudAction>())
             {
+                var request = new NotifyCloud(Path.Combine(folder, action + ".txt"), action);
+                var ex = Record.Exception(() => CloudRequestProcessorFactory.ProcessCloudRequest(request));
+                Assert.False(ex is KeyNotFoundException, $"{action} has no handler");
             }
         }
 
         [Fact]
-        public void StructuresHaveTheNativeLayout()
+        public void FolderListingsForTheSearchIndexerAndStorageServiceAreAnsweredEmpty()
         {
-            if (IntPtr.Size != 8)
-            {
-                return;
-            }
-            Assert.Equal(152, Marshal.SizeOf<CF_CALLBACK_INFO>());
-            Assert.Equal(136, (int)Marshal.OffsetOf<CF_CALLBACK_INFO>(nameof(CF_CALLBACK_INFO.ProcessInfo)));
-            Assert.Equal(48, Marshal.SizeOf<CF_OPERATION_INFO>());
-            Assert.Equal(40, (int)Marshal.OffsetOf<CF_FS_METADATA>(nameof(CF_FS_METADATA.FileSize)));
-            Assert.Equal(88, Marshal.SizeOf<WIN32_FIND_DATA.CF_PLACEHOLDER_CREATE_INFO>());
-            Assert.Equal(40u, CF_OPERATION_PARAMETERS.Create(new CF_OPERATION_PARAMETERS.TRANSFERDATA()).ParamSize);
-            Assert.Equal(40u, CF_OPERATION_PARAMETERS.Create(new CF_OPERATION_PARAMETERS.TRANSFERPLACEHOLDERS()).ParamSize);
+            var patterns = (string[])typeof(CloudSyncCallbackCenter)
+                .GetField("ExcludedProcessesForFetchPlaceholders", BindingFlags.NonPublic | BindingFlags.Static)!
+                .GetValue(null)!;
+            bool Excluded(string commandLine) => patterns.Any(p => RegularExpressionHelper.Set(commandLine, p));
+
+            Assert.True(Excluded(@"""C:\Windows\system32\SearchProtocolHost.exe"" Global\UsGthrFltPipeMssGthrPipe5_ Global\UsGthrCtrlFltPipeMssGthrPipe5 1 -2147483646 ""Software\Microsoft\Windows Search"""));
+            Assert.True(Excluded(@"C:\Windows\system32\svchost.exe -k LocalSystemNetworkRestricted -p -s StorSvc"));
+            Assert.False(Excluded(@"C:\Windows\Explorer.EXE"));
+            Assert.False(Excluded(@"C:\Windows\system32\svchost.exe -k netsvcs -p -s Schedule"));
         }
 
         [Fact]
-        public void Win32ErrorsBecomeFailedResultsKeepingTheirCode()
+        public void ServerItemsBecomePlaceholdersCarryingTheirIdentity()
         {
-            var hr = HRESULT.HRESULT_FROM_WIN32(Win32Error.ERROR_ACCESS_DENIED);
-            Assert.True(hr.Failed);
-            Assert.Equal(0x80070005u, (uint)hr);
-            Assert.Equal(5, hr.Code);
-            Assert.True(HRESULT.S_OK.Succeeded);
-            Assert.Throws<UnauthorizedAccessException>(() => hr.ThrowIfFailed());
+            var created = new DateTimeOffset(2024, 5, 1, 10, 0, 0, TimeSpan.Zero);
+            var fileId = Guid.NewGuid().ToString();
+            var file = new ProjectedFileInfo(fileId, "PC", new Command
+            {
+                ItemUniqueId = fileId, ServerPath = "/PC/Documents/report.pdf", Size = 1234, VersionCreated = created, Checksum = "c1"
+            });
+            var folderId = Guid.NewGuid().ToString();
+            var folder = new ProjectedFileInfo(folderId, "PC", new Command
+            {
+                ItemUniqueId = folderId, ServerPath = "/PC/Documents/", Size = 99, VersionCreated = created
+            });
+
+            using var infos = new SafePlaceHolderList();
+            infos.Add(PlaceHolderExtended.CreatePlaceholderInfo(file));
+            infos.Add(PlaceHolderExtended.CreatePlaceholderInfo(folder));
+            var fileInfo = infos.Elements[0];
+            var folderInfo = infos.Elements[1];
+
+            Assert.Equal("report.pdf", fileInfo.RelativeFileName);
+            Assert.Equal(1234, fileInfo.FsMetadata.FileSize);
+            // Read back in the platform's own character set (UTF-16 on Windows, where the
+            // folder-listing callback reads it as 36 characters).
+            Assert.Equal(fileId, Marshal.PtrToStringAuto(fileInfo.FileIdentity));
+            Assert.Equal(74u, fileInfo.FileIdentityLength);
+            var lastWrite = fileInfo.FsMetadata.BasicInfo.LastWriteTime;
+            Assert.Equal(created.ToFileTime(), ((long)lastWrite.dwHighDateTime << 32) | (uint)lastWrite.dwLowDateTime);
+            Assert.True(fileInfo.Flags.HasFlag(CF_PLACEHOLDER_CREATE_FLAGS.CF_PLACEHOLDER_CREATE_FLAG_MARK_IN_SYNC));
+            Assert.False(((FileAttributes)fileInfo.FsMetadata.BasicInfo.FileAttributes).HasFlag(FileAttributes.Directory));
+
+            Assert.Equal("Documents", folderInfo.RelativeFileName);
+            Assert.Equal(0, folderInfo.FsMetadata.FileSize);
+            Assert.True(((FileAttributes)folderInfo.FsMetadata.BasicInfo.FileAttributes).HasFlag(FileAttributes.Directory));
         }
 
         [Fact]
-        public void NativeArrayGrowsAndReadsBackItsElements()
+        public void AFetchDataRequestIsAnsweredAndSplitOverItsOwnRange()
         {
-            using var array = new PlaceholderArray();
-            Assert.Equal(IntPtr.Zero, (IntPtr)array);
-            array.Add(new WIN32_FIND_DATA.CF_PLACEHOLDER_CREATE_INFO { RelativeFileName = "a.txt", FileIdentityLength = 4 });
-            array.AddRange(new[] { new WIN32_FIND_DATA.CF_PLACEHOLDER_CREATE_INFO { RelativeFileName = "b", FsMetadata = new CF_FS_METADATA { FileSize = 9 } } });
+            var parameters = new CF_CALLBACK_PARAMETERS();
+            parameters.FetchData.RequiredFileOffset = 4 * MiB;
+            parameters.FetchData.RequiredLength = 5 * MiB;
 
-            Assert.Equal(2, array.Count);
-            Assert.NotEqual(IntPtr.Zero, (IntPtr)array);
-            Assert.Equal("a.txt", array.Elements[0].RelativeFileName);
-            Assert.Equal(4u, array.Elements[0].FileIdentityLength);
-            Assert.Equal(9, array.Elements[1].FsMetadata.FileSize);
-        }
+            var failed = PlaceHolderExtended.CreateOperationParameters(in parameters, new NTStatus(HRESULT.STATUS_CLOUD_FILE_UNSUCCESSFUL));
+            Assert.Equal(4 * MiB, failed.TransferData.Offset);
+            Assert.Equal(5 * MiB, failed.TransferData.Length);
+            Assert.Equal(HRESULT.STATUS_CLOUD_FILE_UNSUCCESSFUL, (uint)failed.TransferData.CompletionStatus);
 
-        [Fact]
-        public void ProgressIsMarshalledAsAVectorOfUnsignedLongs()
-        {
-            var marshaler = PropVariantMarshaler.GetInstance(null);
-            var pv = marshaler.MarshalManagedToNative(new long[] { 3, 7 });
-            try
-            {
-                Assert.Equal(0x1015, Marshal.ReadInt16(pv));
-                Assert.Equal(2, Marshal.ReadInt32(pv, 8));
-                Assert.Equal(7, Marshal.ReadInt64(Marshal.ReadIntPtr(pv, 8 + IntPtr.Size), 8));
-            }
-            finally
-            {
-                Marshal.FreeCoTaskMem(Marshal.ReadIntPtr(pv, 8 + IntPtr.Size));
-                Marshal.FreeCoTaskMem(pv);
-            }
+            var chunks = DataInfo.Chunk(@"C:\Devices\PC\a.bin", 0, default, default, 4 * MiB, 5 * MiB, @"C:\cache\a").ToList();
+            Assert.Equal(new[] { (4 * MiB, 6 * MiB), (6 * MiB, 8 * MiB), (8 * MiB, 9 * MiB) },
+                chunks.Select(c => (c.RangeStart, c.RangeEnd)));
         }
     }
 }

@@ -45,7 +45,7 @@ public sealed class ProjectedFileInfo
     /// </summary>
     public ProjectedFileInfo(string uniqueId, string repoName, Command cmd) : this(uniqueId, repoName, cmd.Size, cmd.IsFolder(), cmd.VersionCreated.LocalDateTime,
         cmd.VersionCreated.LocalDateTime, cmd.VersionCreated.LocalDateTime,
-        cmd.VersionCreated.LocalDateTime, cmd.Checksum, cmd.IsFolder() ? FileAttributes.Directory : FileAttributes.Normal, Path.GetFileName(cmd.ServerPath), cmd.ServerPath)
+        cmd.VersionCreated.LocalDateTime, cmd.Checksum, cmd.IsFolder() ? FileAttributes.Directory : FileAttributes.Normal, Path.GetFileName(cmd.ServerPath?.TrimEnd('/')), cmd.ServerPath)
     {
     }
 
