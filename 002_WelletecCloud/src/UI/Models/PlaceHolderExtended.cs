@@ -261,6 +261,7 @@ namespace Welletec.Cloud.UI.Models
                 dehydrateRangeArr, dehydrateRangeCount,
                 CseApi.CF_UPDATE_FLAGS.CF_UPDATE_FLAG_MARK_IN_SYNC | CseApi.CF_UPDATE_FLAGS.CF_UPDATE_FLAG_DEHYDRATE,
                 ref USN);
+            Marshal.FreeHGlobal(identity);
             return r.Succeeded;
         }
     }
