@@ -7,7 +7,6 @@ namespace Welletec.Cloud.Abstractions
     {
         None,
         SignIn,
-        signin,
         RelogIn,
         Force,
         Status,

@@ -1,7 +1,7 @@
 namespace Welletec.Cloud.Abstractions
 {
     /// <summary>
-    /// Kind of an in-window toast; the lower-case and upper-case names are the kinds the service sends.
+    /// Kind of an in-window toast.
     /// </summary>
     public enum ToastNotificationType
     {
@@ -9,10 +9,6 @@ namespace Welletec.Cloud.Abstractions
         Success,
         Warning,
         Error,
-        info,
-        success,
-        failure,
-        notification,
         SUCCESS_NOTIFICATION,
         WARNING_NOTIFICATION,
         ORG_POLICY_ENROLL_NOTIFICATION,

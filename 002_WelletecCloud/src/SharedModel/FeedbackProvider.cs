@@ -182,9 +182,7 @@ namespace Welletec.Cloud.SharedModel
             else
                 _appDataContext.UserSettings.FeedbackStatus = feedbackStatus;
 
-            // Local time is stored while FeedbackRequired subtracts it from UtcNow, so the day
-            // count can be off by the UTC offset.
-            _appDataContext.UserSettings.FeedbackDate = DateTime.Now;
+            _appDataContext.UserSettings.FeedbackDate = DateTime.UtcNow;
             // Clearing the trigger means no prompt is pending.
             _appDataContext.UserSettings.FeedbackTrigger = 0;
         }

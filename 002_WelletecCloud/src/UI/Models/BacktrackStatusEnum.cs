@@ -5,14 +5,9 @@ namespace Welletec.Cloud.UI.Models
     /// </summary>
     public enum BacktrackStatusEnum
     {
-        Init,
         Introduction,
-        Started,
-        Running,
         InProgress,
         Completed,
-        Failed,
-        BACKTRACK_COMPLETED,
-        BACKTRACK_FAILED
+        Failed
     }
 }

@@ -73,7 +73,8 @@ public class SysTrayToastNotifications : ReactiveObject, IEnableLogger
 
     /// <summary>
     /// Queued notifications go through a waiting list so at most one queued notification is current
-    /// at a time. Returns true when the item was newly added.
+    /// at a time. Returns true when the item was newly added (for a queued item: when one became
+    /// current).
     /// </summary>
     public bool Add(SysTrayToastNotification toastNotification)
     {
@@ -84,7 +85,7 @@ public class SysTrayToastNotifications : ReactiveObject, IEnableLogger
             if (toastNotification.IsQueued)
             {
                 _queuedNotifications.Add(toastNotification);
-                found = MoveQueuedToCurrentNotifications();
+                found = !MoveQueuedToCurrentNotifications();
             }
             else
             {
@@ -100,8 +101,6 @@ public class SysTrayToastNotifications : ReactiveObject, IEnableLogger
         }
 
         UpdateNotification();
-        // For a queued item, found is true when something moved into the current list, so the
-        // result then reads false.
         return !found;
     }
 

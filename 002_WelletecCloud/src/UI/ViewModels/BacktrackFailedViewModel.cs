@@ -75,9 +75,9 @@ public class BacktrackFailedViewModel : BacktrackChildViewBase
     {
         PublishMetricsEvent(MetricsEvent.BacktrackFailed, MetricsEventOperationResult.Success, true,
             (MetricsEventProperties.SELECTION, "try-again"));
-        // The in-progress screen is shown before the status goes back to Started.
+        // The in-progress screen is shown before the status goes back to InProgress.
         this.ShowConductorWindow<BacktrackViewModel, BacktrackInProgressViewModel>();
-        _appDataContext.BacktrackStatus = BacktrackStatusEnum.Started;
+        _appDataContext.BacktrackStatus = BacktrackStatusEnum.InProgress;
     }
 
     private void QuitImpl()

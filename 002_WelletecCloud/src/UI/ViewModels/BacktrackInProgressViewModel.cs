@@ -77,7 +77,7 @@ public class BacktrackInProgressViewModel : BacktrackChildViewBase
         }
         catch (Exception)
         {
-            ProceedNext(BacktrackStatusEnum.BACKTRACK_FAILED);
+            ProceedNext(BacktrackStatusEnum.Failed);
         }
     }
 
@@ -86,9 +86,9 @@ public class BacktrackInProgressViewModel : BacktrackChildViewBase
         // A false result from the service counts as a failure.
         var result = await _backtrackService.WaitForCompletion(_appDataContext.BacktrackDetails.RepositoryName, _guid);
         if (result)
-            ProceedNext(BacktrackStatusEnum.BACKTRACK_COMPLETED);
+            ProceedNext(BacktrackStatusEnum.Completed);
         else
-            ProceedNext(BacktrackStatusEnum.BACKTRACK_FAILED);
+            ProceedNext(BacktrackStatusEnum.Failed);
     }
 
     /// <summary>
@@ -102,7 +102,7 @@ public class BacktrackInProgressViewModel : BacktrackChildViewBase
         var systemNotificationContentText = string.Empty;
         // Clears both tray toasts so only the one for this outcome stays visible.
         RemoveBacktrackNotifications();
-        if (backtrackStatus == BacktrackStatusEnum.BACKTRACK_COMPLETED)
+        if (backtrackStatus == BacktrackStatusEnum.Completed)
         {
             PublishMetricsEvent(MetricsEvent.BacktrackInProgress, MetricsEventOperationResult.Success, true, new (string, object?)[]{
                 (MetricsEventProperties.BACKTRACK_DAYS,  _appDataContext.BacktrackDetails.BackTrackDays),
@@ -112,7 +112,7 @@ public class BacktrackInProgressViewModel : BacktrackChildViewBase
             systemNotificationHeaderText = Strings.BacktrackCompleteHeaderText1;
             systemNotificationContentText = string.Format(Strings.BacktrackToolbarBarCompleteHeaderText1, _appDataContext.BacktrackDetails.RepositoryDescription);
         }
-        else if (backtrackStatus == BacktrackStatusEnum.BACKTRACK_FAILED)
+        else if (backtrackStatus == BacktrackStatusEnum.Failed)
         {
             PublishMetricsEvent(MetricsEvent.BacktrackInProgress, MetricsEventOperationResult.Failure, true, new (string, object?)[]{
                 (MetricsEventProperties.BACKTRACK_DAYS,  _appDataContext.BacktrackDetails.BackTrackDays),
@@ -137,9 +137,9 @@ public class BacktrackInProgressViewModel : BacktrackChildViewBase
     /// </summary>
     private void NotificationClickAction()
     {
-        if (_appDataContext.BacktrackStatus == BacktrackStatusEnum.BACKTRACK_FAILED)
+        if (_appDataContext.BacktrackStatus == BacktrackStatusEnum.Failed)
             _windowManager.DisplayConductorViewFor<BacktrackViewModel, BacktrackFailedViewModel>();
-        else if (_appDataContext.BacktrackStatus == BacktrackStatusEnum.BACKTRACK_COMPLETED)
+        else if (_appDataContext.BacktrackStatus == BacktrackStatusEnum.Completed)
             _windowManager.DisplayConductorViewFor<BacktrackViewModel, BacktrackCompleteViewModel>();
     }
 

@@ -389,7 +389,7 @@ public class BacktrackSelectionViewModel : BacktrackChildViewBase
     /// </summary>
     private void SelectionConfirmDialogueConfirmImpl()
     {
-        _appDataContext.BacktrackStatus = BacktrackStatusEnum.Init;
+        _appDataContext.BacktrackStatus = BacktrackStatusEnum.InProgress;
         _appDataContext.BacktrackDetails.FilesModifiedCount = cumulativeFileCount;
         _appDataContext.BacktrackDetails.SelectedDate = SelectedData.Date;
         _appDataContext.BacktrackDetails.BackTrackDays = (long)DateTime.Today.Subtract(SelectedData.Date).TotalDays;

@@ -315,7 +315,7 @@ public class CommandItemManager : ReactiveObject, IEnableLogger, IEnableMetricsE
         // The header commands watch AppDataContext.BacktrackStatus rather than
         // AppStatus.BacktrackMode or the sync state. The name is inverted: true means no backtrack
         // is running.
-        var isBacktrackProgress = this.WhenAnyValue(x => x._syncDataContext.AppDataContext.BacktrackStatus, status => status != BacktrackStatusEnum.Running).ObserveOnMainScheduler();
+        var isBacktrackProgress = this.WhenAnyValue(x => x._syncDataContext.AppDataContext.BacktrackStatus, status => status != BacktrackStatusEnum.InProgress).ObserveOnMainScheduler();
         var compactViewCondition = Observable.CombineLatest(canShowPwaHome, isBacktrackProgress, (others, isBacktrackProgress) => others && isBacktrackProgress).ObserveOnMainScheduler();
         var menuViewCondition = this.WhenAnyValue(x => x._appStatus.LoginStatus, (status) => status == LoginStatus.LoggedIn).ObserveOnMainScheduler();
 
@@ -325,7 +325,7 @@ public class CommandItemManager : ReactiveObject, IEnableLogger, IEnableMetricsE
     private CommandItem CreateBellCommand()
     {
         var canShowPwaRelated = this.WhenAnyValue(x => x._pwaFeature.CanShowPwa).ObserveOnMainScheduler();
-        var isBacktrackProgress = this.WhenAnyValue(x => x._syncDataContext.AppDataContext.BacktrackStatus, status => status != BacktrackStatusEnum.Running).ObserveOnMainScheduler();
+        var isBacktrackProgress = this.WhenAnyValue(x => x._syncDataContext.AppDataContext.BacktrackStatus, status => status != BacktrackStatusEnum.InProgress).ObserveOnMainScheduler();
         var compactViewCondition = Observable.CombineLatest(canShowPwaRelated, isBacktrackProgress, (others, isBacktrackProgress) => others && isBacktrackProgress).ObserveOnMainScheduler();
         // Bell is never shown in this view, whatever its enable state.
         var menuViewCondition = Observable.Return(false);
@@ -335,7 +335,7 @@ public class CommandItemManager : ReactiveObject, IEnableLogger, IEnableMetricsE
 
     private CommandItem CreateThreeDotsCommand()
     {
-        var compactViewCondition = this.WhenAnyValue(x => x._syncDataContext.AppDataContext.BacktrackStatus, status => status != BacktrackStatusEnum.Running).ObserveOnMainScheduler();
+        var compactViewCondition = this.WhenAnyValue(x => x._syncDataContext.AppDataContext.BacktrackStatus, status => status != BacktrackStatusEnum.InProgress).ObserveOnMainScheduler();
         var menuViewCondition = Observable.Return(true);
         return new CommandItem("ThreeDots", "", Strings.HeaderContextMenuToolTip, _commandItemActions.OnThreeDots, compactViewCondition, menuViewCondition);
     }
@@ -347,7 +347,7 @@ public class CommandItemManager : ReactiveObject, IEnableLogger, IEnableMetricsE
         // has reached Complete.
         var cloudRightClickSelectCondition = this.WhenAnyValue(x => x._clientStatus.CurrentSyncState, x => !x.IsRestoring() && !x.IsBackTracking());
         var othersConditionForWindows = this.WhenAnyValue(x => x._syncDataContext.AppDataContext.BacktrackStatus,
-            status => status != BacktrackStatusEnum.Running).ObserveOnMainScheduler();
+            status => status != BacktrackStatusEnum.InProgress).ObserveOnMainScheduler();
         // This is true while syncing and is negated in the combine below. The backtrack in its
         // name does not match what it tests.
         var isBacktrackProgressForWindows = this.WhenAnyValue(x => x._clientStatus.CurrentSyncState,

@@ -111,7 +111,7 @@ namespace Welletec.Cloud.UI.ViewModels
 
         private void SetDisplayEmail(SettingsTemplateEnum template)
         {
-            if (template == SettingsTemplateEnum.EmailUpdate)
+            if (template == SettingsTemplateEnum.EditEmail)
             {
                 IsEditEmailBusy = false;
                 // The saved value is the baseline used to detect edits and to restore on cancel.

@@ -102,12 +102,12 @@ namespace Welletec.Cloud.UI.ViewModels
         }
 
         /// <summary>
-        /// Only the EditDateName template resets the form: the old value is captured, Save is
+        /// Only the EditNickName template resets the form: the old value is captured, Save is
         /// disabled and leftover errors are cleared.
         /// </summary>
         private void SetDisplayNickName(SettingsTemplateEnum template)
         {
-            if (template == SettingsTemplateEnum.EditDateName)
+            if (template == SettingsTemplateEnum.EditNickName)
             {
                 this._displayMemberNicknameOldValue = this.DisplayMemberNickname =
                     _context.ClientStatus.UserInfo.NickName;

@@ -140,7 +140,7 @@ public class HelpViewModel : ReactiveViewModel, IEnableLogger, IEnableMetricsEve
     {
         // Feedback opens inside the settings area by changing the selected template, not in a new
         // window.
-        _appDataContext.SettingsSelectedTemplate = SettingsTemplateEnum.FeedbackView;
+        _appDataContext.SettingsSelectedTemplate = SettingsTemplateEnum.Feedback;
     }
 
     protected override void OnActivate()

@@ -702,7 +702,7 @@ namespace Welletec.Cloud.UI.ViewModels
             // case upgrading is allowed even mid-backup.
             if (!IsbackedUp && !IsOutOfStorage)
             {
-                ToastMsgType = ToastNotificationType.info;
+                ToastMsgType = ToastNotificationType.Info;
                 ToastMsgTitle = Strings.StillBackingUpWarningMessage;
                 ToastMsgDesc = string.Empty;
                 ShowToastNotification = true;
@@ -728,14 +728,14 @@ namespace Welletec.Cloud.UI.ViewModels
             {
                 if (isEditSuccess == true)
                 {
-                    ToastMsgType = ToastNotificationType.success;
+                    ToastMsgType = ToastNotificationType.Success;
                     ToastMsgTitle = Strings.SettingsMyAccountEditNickNameSuccessNotification;
                     ToastMsgDesc = string.Empty;
                     ShowToastNotification = true;
                 }
                 else
                 {
-                    ToastMsgType = ToastNotificationType.failure;
+                    ToastMsgType = ToastNotificationType.Error;
                     ToastMsgTitle = Strings.SettingsMyAccountEditNickNameFailedNotification;
                     ToastMsgDesc = string.Empty;
                     ShowToastNotification = true;
@@ -745,7 +745,7 @@ namespace Welletec.Cloud.UI.ViewModels
 
         void EditNickNameCommandImpl()
         {
-            _context.SettingsSelectedTemplate = SettingsTemplateEnum.EditNickname;
+            _context.SettingsSelectedTemplate = SettingsTemplateEnum.EditNickName;
         }
 
         async Task PopulateNickName()

@@ -27,7 +27,7 @@ namespace Welletec.Cloud.UI.ViewModels
 {    
     /// <summary>
     /// Values must match positions in SettingsViewModel's menu list and the SelectedMenuIndex
-    /// switch. The names must match the tab view models' DisplayName values.
+    /// switch. The names are the tab view models' type names without the "ViewModel" suffix.
     /// </summary>
     public enum SettingsTab
     {
@@ -277,7 +277,7 @@ namespace Welletec.Cloud.UI.ViewModels
 
             ToastMsgDesc = string.Empty;
 
-            ToastMsgType = ToastNotificationType.notification;
+            ToastMsgType = ToastNotificationType.Info;
 
             ShowToastNotification = true;
         }
@@ -683,11 +683,11 @@ namespace Welletec.Cloud.UI.ViewModels
                     _editNickNameViewModel.BackToSettingsCommandMethod();
                     break;
 
-                case SettingsTemplateEnum.EditMail:
+                case SettingsTemplateEnum.EditEmail:
                     _editEmailViewModel.BackToFeedbackCommandMethod();
                     break;
 
-                case SettingsTemplateEnum.SendMail:
+                case SettingsTemplateEnum.Feedback:
                     isClosed = true;
                     _feedbackViewModel.CloseGoBackToSettings();
                     _windowsManager.TryCloseConductor<SettingsViewModel>();
@@ -715,9 +715,9 @@ namespace Welletec.Cloud.UI.ViewModels
         public override void DisplayScreen(ReactiveScreen item)
         {
             // DisplayName is expected to be a view model type name from this namespace, and it
-            // must equal a SettingsTab name after the prefix is stripped. A null or unmatched name
-            // returns before any selection changes.
-            var name = item.DisplayName?.Replace("Welletec.Cloud.UI.ViewModels.", string.Empty).Trim();
+            // must equal a SettingsTab name after the prefix and the "ViewModel" suffix are
+            // stripped. An unmatched name returns before any selection changes.
+            var name = item.DisplayName?.Replace("Welletec.Cloud.UI.ViewModels.", string.Empty).Replace("ViewModel", string.Empty).Trim();
 
             if (!Enum.IsDefined(typeof(SettingsTab), name))
             {

@@ -59,7 +59,7 @@ public class SignoutViewModel : ReactiveViewModel, IConfirmationViewModel, IEnab
     private void SignoutCommandImpl()
     {
         // Set users back to sign-in screen
-        _appDataContext.UserSettings.LoginPrompt = LoginPrompts.signin.ToString();
+        _appDataContext.UserSettings.LoginPrompt = LoginPrompts.SignIn.ToString();
         _appDataContext.CanHideToolBar = true;
         // Tray notifications and the restore system notification are cleared before logout so none
         // stay visible for the signed-out user.

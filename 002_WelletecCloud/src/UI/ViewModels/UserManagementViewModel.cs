@@ -403,7 +403,7 @@ public class UserManagementViewModel : ReactiveViewModel, INotifyDataErrorInfo, 
 
         StorageAllocationList = new();
 
-        this.WhenAnyValue(x => x.HasErrors,
+        var canSendInvite = this.WhenAnyValue(x => x.HasErrors,
             x => x.DisplayUserName,
             x => x.UserPhoneNumber,
             x => x.UserEmail,
@@ -413,7 +413,7 @@ public class UserManagementViewModel : ReactiveViewModel, INotifyDataErrorInfo, 
                 (IsPhoneNumberSelected ? !string.IsNullOrEmpty(userPhoneNumber) : 
                                             !string.IsNullOrEmpty(userEmail)) 
                                             && isSendInviteEnable);
-        SendInviteCommand = ReactiveCommand.Create(SendInvite);
+        SendInviteCommand = ReactiveCommand.Create(SendInvite, canSendInvite);
         ValidateDisplayNameCommand = ReactiveCommand.Create(ValidateDisplayName);
         ValidatePhoneNumberCommand = ReactiveCommand.Create(ValidatePhoneNumber);
         ValidateEmailCommand = ReactiveCommand.Create(ValidateEmail);

@@ -214,7 +214,6 @@ namespace Welletec.Cloud.UI.ViewModels
             }
             set
             {
-                _didCaptureRowAndColumn = value;
                 this.RaiseAndSetIfChanged(ref _didCaptureRowAndColumn, value);
             }
         }
@@ -227,7 +226,6 @@ namespace Welletec.Cloud.UI.ViewModels
             }
             set
             {
-                _selectAll = value;
                 this.RaiseAndSetIfChanged(ref _selectAll, value);
             }
         }

@@ -60,6 +60,7 @@ namespace Welletec.Cloud.UI.Views
         /// </summary>
         private async void WebView_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
+            vm.IsLoading = false;
             string authResponseURL = _browser.CoreWebView2.Source;
             
             if (e.IsSuccess || (e.HttpStatusCode >= 400 && e.HttpStatusCode < 600))

@@ -237,6 +237,7 @@ namespace Welletec.Cloud.UI.Common.Controls
                         {
                             case ToastNotificationType.ORG_POLICY_ENROLL_NOTIFICATION:
                             case ToastNotificationType.SUCCESS_NOTIFICATION:
+                            case ToastNotificationType.Success:
                                 // A key not found in application resources makes FindResource
                                 // throw. A resource of another type gives a null brush through the
                                 // "as" cast.
@@ -246,18 +247,21 @@ namespace Welletec.Cloud.UI.Common.Controls
                                 ToastBorder.Background = FrameElem.FindResource("LightGreen") as SolidColorBrush;
                                 break;
                             case ToastNotificationType.ORG_POLICY_REMOVE_NOTIFICATION:
+                            case ToastNotificationType.Info:
                                 ToastMessageTitleTextblock.Foreground = ToastMessageDescTextblock.Foreground = FrameElem.FindResource("BlackColor") as SolidColorBrush;
                                 ToastTypeImage.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(Strings.SettingsUserMgmtToastRemoveInfoImageSource, UriKind.Relative));
                                 ToastCloseImage.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(Strings.SettingsUserMgmtToastRemoveCloseImageSource, UriKind.Relative));
                                 ToastBorder.Background = FrameElem.FindResource("LightYellow") as SolidColorBrush;
                                 break;
                             case ToastNotificationType.WARNING_NOTIFICATION:
+                            case ToastNotificationType.Warning:
                                 ToastMessageTitleTextblock.Foreground = ToastMessageDescTextblock.Foreground = FrameElem.FindResource("BlackColor") as SolidColorBrush;
                                 ToastTypeImage.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(Strings.ToastErrorImageSource, UriKind.Relative));
                                 ToastCloseImage.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(Strings.SettingsUserMgmtToastRemoveCloseImageSource, UriKind.Relative));
                                 ToastBorder.Background = FrameElem.FindResource("LightOrange") as SolidColorBrush;
                                 break;
                             case ToastNotificationType.POLICY_MGMT_ENROLLMENT_ERROR_NOTIFICATION:
+                            case ToastNotificationType.Error:
                                 ToastMessageTitleTextblock.Foreground = ToastMessageDescTextblock.Foreground = FrameElem.FindResource("BlackColor") as SolidColorBrush;
                                 ToastTypeImage.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(Strings.SettingsUserMgmtToastFailedImageSource, UriKind.Relative));
                                 ToastCloseImage.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(Strings.SettingsUserMgmtToastRemoveCloseImageSource, UriKind.Relative));

@@ -82,15 +82,15 @@ namespace Welletec.Cloud.UI.ViewModels.Toolbar
         }
 
         /// <summary>
-        /// The ms in the name does not match the unit: the input is converted as seconds. Days are
-        /// dropped, so 90000 s (1 day 1 hr) shows as "1 hr 0 mins".
+        /// The ms in the name does not match the unit: the input is converted as seconds. Whole days
+        /// count as hours, so 90000 s shows as "25 hr 0 mins".
         /// </summary>
         string GetReadableTimeByMs(double ms)
         {
             var timeSpan = TimeSpan.FromSeconds(ms);
             // Example: 3725 s gives "1 hr 2 mins", 125 s gives "2 min 5 secs", and 45 s gives
             // "Less than 1 minute."
-            var timeText = timeSpan.Hours >= 1 ? $"{timeSpan.Hours} hr {timeSpan.Minutes} mins" : timeSpan.Minutes > 0 ? $"{timeSpan.Minutes} min {timeSpan.Seconds} secs" : "Less than 1 minute.";
+            var timeText = timeSpan.TotalHours >= 1 ? $"{(int)timeSpan.TotalHours} hr {timeSpan.Minutes} mins" : timeSpan.Minutes > 0 ? $"{timeSpan.Minutes} min {timeSpan.Seconds} secs" : "Less than 1 minute.";
             return timeText;
         }
     }

@@ -146,6 +146,6 @@ public class RecentViewModel : BaseRecentViewModel
 
         // Only redraws when Recent is selected; other tabs pick up the flag the next time
         // DisplayRecentTab runs.
-        if (SelectedTab == TabMode.Recent) DisplayRecentTab();
+        if (SelectedTab == ToolbarTab.Recent) DisplayRecentTab();
     }
 }
