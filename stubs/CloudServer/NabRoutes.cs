@@ -21,6 +21,7 @@ namespace Welletec.Stubs.CloudServer
                 isSuccessful = true,
                 nabToken = s.IssueToken("nab", a.UserId),
                 dvToken = Auth.Token(r),
+                refreshToken = s.IssueToken("rt", a.UserId),
                 locationUri = CloudServerApp.BaseUrl(r)
             })));
 

@@ -231,10 +231,9 @@ namespace Welletec.Cloud.SharedModel.Services
         /// </summary>
         public bool IsDefaultValueForLaunchOnStartupRequired()
         {
-            // A stored from-version of 0.0 counts as old. Otherwise only major.minor is compared
-            // as a number, so 3.5 becomes 3.5, while 3.10 becomes 3.1 and compares lower than 3.5.
+            // A stored from-version of 0.0 counts as old. Otherwise major.minor is compared as a version.
             return $"{UpdateFromVersion.Major}.{UpdateFromVersion.Minor}" == "0.0" ||
-                   Convert.ToDouble(UpdateFromVersion.Major + "." + UpdateFromVersion.Minor, CultureInfo.InvariantCulture) <= _appSettings.UpdateFromVerNumberToCompOldVer;
+                   new Version(UpdateFromVersion.Major, UpdateFromVersion.Minor) <= Version.Parse(_appSettings.UpdateFromVerNumberToCompOldVer.ToString("0.0###", CultureInfo.InvariantCulture));
         }
 
         public bool IsRefreshNabTokensTobeUpdates()

@@ -183,9 +183,8 @@ public class UpdateStatesManager: ReactiveObject
     [Obsolete("Remove this logic after 22.7")]
     public bool IsLaunchedAfterUpdateFromLegacy()
     {
-        // True only when LastVersion is recorded and the current version string sorts after it,
-        // using an ordinal string comparison rather than a Version comparison.
-        return !string.IsNullOrEmpty(_clientInfo.LastVersion) && string.CompareOrdinal(_clientInfo.Version.ToString(), _clientInfo.LastVersion) > 0;
+        // True only when LastVersion is recorded and the current version is newer than it.
+        return Version.TryParse(_clientInfo.LastVersion, out var lastVersion) && _clientInfo.Version > lastVersion;
     }
 
     private bool WasUpdateSuccessful()

@@ -1,0 +1,294 @@
+using System.Collections.Concurrent;
+using System.Reflection;
+using System.Text;
+using Splat;
+using Welletec.Cloud.Abstractions;
+using Welletec.Cloud.Abstractions.Nab;
+using Welletec.Cloud.Abstractions.Plans;
+using Welletec.Cloud.Abstractions.UserManagement;
+using Welletec.Cloud.Core;
+using Welletec.Cloud.Metrics;
+using Welletec.Cloud.Tools;
+using Welletec.Cloud.Net;
+using Welletec.Cloud.Net.Nab;
+using Welletec.Cloud.SharedModel;
+using Welletec.Cloud.SharedModel.Services;
+using Welletec.Cloud.UI.Models;
+using Welletec.Cloud.UI.Platform;
+using Welletec.Cloud.UI.Startup;
+using Welletec.Cloud.UI.Update;
+using Welletec.CrossCutting;
+using Xunit;
+
+namespace Welletec.Cloud.Tests
+{
+    /// <summary>
+    /// The account, plan, member, e-mail, vault and update jobs through the program's own classes, registered as the
+    /// program's container registers them; only hosts (platform, windows, credential store, DPAPI, installer) are doubles.
+    /// </summary>
+    [Collection("Locator")]
+    public class ClientJobTests : IClassFixture<CloudServerFixture>
+    {
+        private readonly AppDataContext _context;
+        private readonly List<string> _calls = new();
+
+        public ClientJobTests(CloudServerFixture server)
+        {
+            Locator.SetLocator(new ModernDependencyResolver());
+            var r = Locator.CurrentMutable;
+            r.RegisterConstant(Host<IPlatform>());
+            r.RegisterConstant(Host<IWindowViewManager>());
+            r.RegisterConstant(Host<IMetricsEventPublisher>());
+            r.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
+            r.RegisterConstant<IDeviceProtector>(new PlainProtector());
+            r.RegisterConstant<IPlatformUpdateInstaller>(new RecordingInstaller(_calls));
+            r.RegisterConstant(ClientInfo.Instance);
+            ContainerExtensions.RegisterLazySingleton<ISecureStorageService, WindowsSecureStorageService>(r);
+            ContainerExtensions.RegisterLazySingleton<ISettingsDbConnection, SettingsDbConnection>(r);
+            ContainerExtensions.RegisterLazySingleton<UserSettings>(r);
+            ContainerExtensions.RegisterLazySingleton<AppStatus>(r);
+            ContainerExtensions.RegisterLazySingleton<ClientStatus>(r);
+            ContainerExtensions.RegisterLazySingleton<AppDataContext>(r);
+            ContainerExtensions.RegisterLazySingleton<AppSettings>(r);
+            ContainerExtensions.RegisterLazySingleton<IFeatureValueProvider, OverrideConfigProvider>(r);
+            ContainerExtensions.RegisterLazySingleton<PlansApi>(r);
+            ContainerExtensions.RegisterLazySingleton<PlanSelectionFeature>(r);
+            r.RegisterLazySingleton(() => Locator.Current.GetService<PlanSelectionFeature>().PlansApi);
+            ContainerExtensions.RegisterLazySingleton<IAccountApi, AccountApi>(r);
+            ContainerExtensions.RegisterLazySingleton<IInviteService, InviteAPI>(r);
+            ContainerExtensions.RegisterLazySingleton<ICaptureEmailService, CaptureEmailAPI>(r);
+            ContainerExtensions.RegisterLazySingleton<PwaFeature>(r);
+            ContainerExtensions.RegisterLazySingleton<ToolbarFeature>(r);
+            ContainerExtensions.RegisterLazySingleton<ToolbarManager>(r);
+            ContainerExtensions.RegisterLazySingleton<IStoragePlanProvider, StoragePlansProvider>(r);
+            ContainerExtensions.RegisterLazySingleton<NetworkConfigUpdater>(r);
+            ContainerExtensions.RegisterLazySingleton<IMetricsMetadataProvider, MetricsMetadataProvider>(r);
+            ContainerExtensions.RegisterLazySingleton<IMetricsEventManager, MetricsEventManager>(r);
+            ContainerExtensions.RegisterLazySingleton<UpdateSettings>(r);
+            ContainerExtensions.RegisterLazySingleton<InstallerDownloader>(r);
+            ContainerExtensions.RegisterLazySingleton<UpdateMetrics>(r);
+            ContainerExtensions.RegisterLazySingleton<UpdateStatesManager>(r);
+            ContainerExtensions.RegisterLazySingleton<UpdateInstaller>(r);
+            _context = Get<AppDataContext>();
+            Get<NetworkConfigUpdater>().UpdateGlobalSettingsAsync(true).Wait();
+        }
+
+        private static T Get<T>() => Locator.Current.GetService<T>();
+
+        private static PropertyInfo Internal(string name) => typeof(AppDataContext).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic);
+
+        private NetworkConfig Config => (NetworkConfig)Internal("NetworkConfig").GetValue(_context);
+
+        private static CancellationToken Ct => CancellationToken.None;
+
+        /// <summary>Sign-in stand-in, then the post-login token check of LoggedInState: account tokens are got with a refreshed access token and stored.</summary>
+        private async Task<AuthenticationDetails> SignInAsync(string user)
+        {
+            var granted = await AtpOAuthClient.RequestTokenAsync(Config.Carriers.AtpUrl, user, "sign-in", ClientInfo.Instance.DefaultRequestHeaders, Ct);
+            var details = AuthenticationDetails.Empty(Get<ISecureStorageService>());
+            details.UserId = user;
+            details.RefreshToken = granted.refresh_token;
+            Internal("AuthenticationDetails").SetValue(_context, details);
+            var tokens = await Get<IAccountApi>().GetTokensAsync(Ct);
+            Assert.True(tokens.IsSuccessful);
+            details.Update(tokens);
+            return details;
+        }
+
+        private static string User(string name) => name + "-" + Guid.NewGuid().ToString("N")[..8];
+
+        [Fact]
+        public async Task SignInWithAStoredSessionRefreshesTheAccessToken()
+        {
+            var user = User("ann");
+            var signedIn = await SignInAsync(user);
+
+            var stored = await AuthenticationDetails.Load(user, Get<ISecureStorageService>(), false);
+            Assert.False(stored.AreTokensMissing);
+            Assert.Equal(signedIn.NabToken, stored.NabToken);
+            var session = AtpOAuthClient.CreateSession(Config.Carriers.AtpUrl, user, stored.RefreshToken, stored.DvToken,
+                stored.LocationUri, stored, ClientInfo.Instance.DefaultRequestHeaders, Ct);
+            Assert.True(await session.ReAuthenticate(stored.RefreshToken, Ct));
+            Assert.NotEqual(signedIn.DvToken, session.AuthenticationToken);
+        }
+
+        [Fact]
+        public async Task PlansLoadAndAPaidPlanAnswersUnpaid()
+        {
+            await SignInAsync(User("ben"));
+            var plans = Get<IStoragePlanProvider>();
+
+            Assert.True(await plans.LoadPlansAsync(Ct));
+            Assert.Equal("CLOUD_5GB", plans.CurrentUserPlan.PlanCode);
+            Assert.Equal("CLOUD_500GB", plans.GetRecommendedPlan().PlanCode);
+            Assert.False(await plans.SetStoragePlanForUserAsync("CLOUD_500GB", Ct));
+        }
+
+        [Fact]
+        public async Task InviteResendAndCancelAMemberUpToTheSeatLimit()
+        {
+            await SignInAsync(User("cat"));
+            var invites = Get<IInviteService>();
+
+            Assert.True(await invites.SendInviteAsync(AccountType.Dalradex, "m1@example.org", "M1", Ct));
+            Assert.True(await invites.ResendInviteAsync(AccountType.Dalradex, "m1@example.org", "M1", Ct));
+            Assert.Equal(1, (await invites.GetInviteSummaryAsync(Ct)).InvitedMembers.Count);
+            Assert.True(await invites.CancelInviteAsync(AccountType.Dalradex, "m1@example.org", "M1", Ct));
+            Assert.Equal(0, (await invites.GetInviteSummaryAsync(Ct)).InvitedMembers.Count);
+
+            for (var i = 0; i < 5; i++)
+            {
+                Assert.True(await invites.SendInviteAsync(AccountType.Dalradex, $"s{i}@example.org", "S", Ct));
+            }
+
+            Assert.False(await invites.SendInviteAsync(AccountType.Dalradex, "late@example.org", "Late", Ct));
+        }
+
+        [Fact]
+        public async Task ContactEmailIsCheckedThenCaptured()
+        {
+            await SignInAsync(User("dan"));
+            var capture = Get<ICaptureEmailService>();
+
+            Assert.False("not-an-email".ValidateEmail());
+            Assert.False(string.Empty.ValidateEmail());
+            Assert.True("dan@example.org".ValidateEmail());
+            Assert.Equal(APIConstants.ApiResult.Success, await capture.ValidateEmailAsync("dan@example.org", Ct));
+
+            await SignInAsync(User("eve"));
+            Assert.NotEqual(APIConstants.ApiResult.Success, await capture.ValidateEmailAsync("dan@example.org", Ct));
+        }
+
+        [Fact]
+        public async Task VaultCreatesARepositoryAndAFolderAndRefusesUploadsPastTheQuota()
+        {
+            var details = await SignInAsync(User("fay"));
+            var session = AtpOAuthClient.CreateSession(Config.Carriers.AtpUrl, details.UserId, details.RefreshToken, details.DvToken,
+                details.LocationUri, details, ClientInfo.Instance.DefaultRequestHeaders, Ct);
+            var vault = DigitalVaultClient.Create();
+            vault.Init(Config.Carriers.ServiceUrl, Config.Config.DvEndpointPrefix, session, ClientInfo.Instance.DefaultRequestHeaders);
+
+            await vault.CreateRepository("PC1", new Dictionary<string, string>(), Ct);
+            var folder = await vault.CreateFolder("PC1", null, "Docs", "/", null, Ct);
+            Assert.NotNull(folder);
+            Assert.Contains(await vault.GetRepositoriesFromServer(Ct), repo => repo.Name == "PC1");
+
+            Assert.True(await Get<IStoragePlanProvider>().ModifyStoragePlanForUserAsync("CONTACTS", Ct));
+            var error = await Assert.ThrowsAnyAsync<Exception>(() =>
+                vault.UploadFile("PC1", null, "/Docs/a.txt", new MemoryStream(Encoding.UTF8.GetBytes("data")), Ct));
+            Assert.True(error.IsServiceException(out var service));
+            Assert.Equal(413, service.ServiceError.Code);
+            Assert.Equal(2306, service.ServiceError.JsonError.Code);
+        }
+
+        [Fact]
+        public async Task ADeletedAccountAnswers1008AndNoTokenAnswers401()
+        {
+            var details = await SignInAsync(User("gus"));
+            Assert.True(await Get<IAccountApi>().DeleteAccountAsync(Ct));
+
+            var gone = await Assert.ThrowsAnyAsync<Exception>(() => Get<PlansApi>().GetAccountResponseAsync(Ct));
+            Assert.True(gone.IsNotFoundServiceError());
+            Assert.True(gone.IsServiceException(out var service) && service.ServiceError.JsonError.Code == 1008);
+            Assert.False(await Get<IStoragePlanProvider>().LoadPlansAsync(Ct));
+
+            details.NabToken = null;
+            var unauthorized = await Assert.ThrowsAnyAsync<Exception>(() => Get<PlansApi>().GetAccountResponseAsync(Ct));
+            Assert.True(unauthorized.IsUnauthorizedServiceError());
+        }
+
+        [Fact]
+        public async Task UpdateDownloadsTheInstallerAndStartsItOnlyWhenItIsOnDisk()
+        {
+            var downloader = Get<InstallerDownloader>();
+            var installer = Get<UpdateInstaller>();
+            var config = Config;
+            await config.ReloadDesktopUpdate(Ct);
+            var version = Version.Parse(config.Update.UpdateVersion);
+
+            Assert.False(await downloader.DownloadInstallerAsync(config.Carriers.ServiceUrl + "/downloads/none.msi", version));
+            installer.UpdateWithProgressBar("available", true);
+            installer.UpdateSilentlyAndRestart("silent");
+            Assert.Empty(_calls);
+
+            Assert.True(await downloader.DownloadInstallerAsync(config.Update.UpdateUrl, version));
+            var latest = downloader.GetLatestInstaller();
+            Assert.Equal(version, latest.AvailableSemanticVersion);
+            installer.UpdateWithProgressBar("available", true);
+            Assert.Equal(new[] { "progress " + latest.InstallerPath + " True" }, _calls);
+            Assert.True(_context.AppStatus.IsTerminating);
+        }
+
+        [Fact]
+        public void AnUpdateFromTheLegacyVersionComparesVersionsNotStrings()
+        {
+            var clientInfo = ClientInfo.Instance;
+            clientInfo.LastVersion = "9.9";
+#pragma warning disable CS0618
+            var launchedAfterUpdate = Get<UpdateStatesManager>().IsLaunchedAfterUpdateFromLegacy();
+#pragma warning restore CS0618
+            clientInfo.LastVersion = null;
+
+            Assert.Equal(clientInfo.Version > new Version(9, 9), launchedAfterUpdate);
+        }
+
+        private static T Host<T>() => DispatchProxy.Create<T, DefaultAnswers>();
+
+        /// <summary>A host double that answers every call with the return type's default.</summary>
+        public class DefaultAnswers : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                var type = targetMethod.ReturnType;
+                if (type == typeof(Task))
+                {
+                    return Task.CompletedTask;
+                }
+
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
+                {
+                    var result = type.GetGenericArguments()[0];
+                    return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(result)
+                        .Invoke(null, new[] { result.IsValueType ? Activator.CreateInstance(result) : null });
+                }
+
+                return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            }
+        }
+
+        private class MemoryCredentialStore : ICredentialStore
+        {
+            private readonly ConcurrentDictionary<string, byte[]> _items = new();
+
+            public byte[] Read(string targetName) => _items.TryGetValue(targetName, out var data) ? data : null;
+
+            public void Write(string targetName, byte[] data) => _items[targetName] = data;
+
+            public void Delete(string targetName) => _items.TryRemove(targetName, out _);
+        }
+
+        private class PlainProtector : IDeviceProtector
+        {
+            public byte[] Protect(string clearText) => Encoding.UTF8.GetBytes(clearText);
+
+            public string Unprotect(byte[] cipherData) => Encoding.UTF8.GetString(cipherData);
+        }
+
+        private class RecordingInstaller : IPlatformUpdateInstaller
+        {
+            private readonly List<string> _calls;
+
+            public RecordingInstaller(List<string> calls) => _calls = calls;
+
+            public bool IsEligibleForUpdate() => true;
+
+            public Version RetrieveInstallerVersion(string msiPath) => new Version(99, 0, 0, 0);
+
+            public void UpdateSilentlyAndRestart(string installerFilePath) => _calls.Add("silent " + installerFilePath);
+
+            public void UpdateWithProgressBar(string installerFilePath, bool restartAfterUpdate) => _calls.Add($"progress {installerFilePath} {restartAfterUpdate}");
+
+            public void UpdateManually(string installerFilePath, bool restartAfterUpdate) => _calls.Add("manual " + installerFilePath);
+        }
+    }
+}
