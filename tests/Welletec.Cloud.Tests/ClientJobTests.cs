@@ -7,6 +7,7 @@ using Welletec.Cloud.Abstractions.Nab;
 using Welletec.Cloud.Abstractions.Plans;
 using Welletec.Cloud.Abstractions.UserManagement;
 using Welletec.Cloud.Core;
+using Welletec.Cloud.Data;
 using Welletec.Cloud.Metrics;
 using Welletec.Cloud.Tools;
 using Welletec.Cloud.Net;
@@ -57,6 +58,7 @@ namespace Welletec.Cloud.Tests
             ContainerExtensions.RegisterLazySingleton<IAccountApi, AccountApi>(r);
             ContainerExtensions.RegisterLazySingleton<IInviteService, InviteAPI>(r);
             ContainerExtensions.RegisterLazySingleton<ICaptureEmailService, CaptureEmailAPI>(r);
+            ContainerExtensions.RegisterLazySingleton<IUserPreferencesServices, UserPreferencesAPI>(r);
             ContainerExtensions.RegisterLazySingleton<PwaFeature>(r);
             ContainerExtensions.RegisterLazySingleton<ToolbarFeature>(r);
             ContainerExtensions.RegisterLazySingleton<ToolbarManager>(r);
@@ -157,6 +159,21 @@ namespace Welletec.Cloud.Tests
 
             await SignInAsync(User("eve"));
             Assert.NotEqual(APIConstants.ApiResult.Success, await capture.ValidateEmailAsync("dan@example.org", Ct));
+        }
+
+        [Fact]
+        public async Task PreferencesKeepThisComputersVersion()
+        {
+            await SignInAsync(User("ida"));
+            var preferences = Get<IUserPreferencesServices>();
+            preferences.Init();
+
+            var stored = await preferences.GetUserPreferencesAsync(Ct);
+            Assert.Empty(stored.Repositories);
+            stored.Repositories.Add(new ClientRepository { RepositoryName = "PC1", OS = "WINDOWS", Version = "3.10.0.0" });
+            await preferences.UpdateUserPreferencesAsync(stored, Ct);
+
+            Assert.Equal("3.10.0.0", Assert.Single((await preferences.GetUserPreferencesAsync(Ct)).Repositories).Version);
         }
 
         [Fact]
