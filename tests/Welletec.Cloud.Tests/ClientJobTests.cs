@@ -137,6 +137,9 @@ namespace Welletec.Cloud.Tests
             Assert.Equal(1, (await invites.GetInviteSummaryAsync(Ct)).InvitedMembers.Count);
             Assert.True(await invites.CancelInviteAsync(AccountType.Dalradex, "m1@example.org", "M1", Ct));
             Assert.Equal(0, (await invites.GetInviteSummaryAsync(Ct)).InvitedMembers.Count);
+            Assert.True(await invites.SendInviteAsync(AccountType.Barnum, "5550100", "Line", Ct));
+            Assert.Contains((await invites.GetInviteSummaryAsync(Ct)).AcceptedMembers, m => m.UserId == "5550100");
+            Assert.True(await invites.RemoveUserAsync(AccountType.Barnum, "5550100", "Line", Ct));
 
             for (var i = 0; i < 5; i++)
             {
@@ -158,7 +161,7 @@ namespace Welletec.Cloud.Tests
             Assert.Equal(APIConstants.ApiResult.Success, await capture.ValidateEmailAsync("dan@example.org", Ct));
 
             await SignInAsync(User("eve"));
-            Assert.NotEqual(APIConstants.ApiResult.Success, await capture.ValidateEmailAsync("dan@example.org", Ct));
+            Assert.Equal(APIConstants.ApiResult.EmailExists, await capture.ValidateEmailAsync("dan@example.org", Ct));
         }
 
         [Fact]
