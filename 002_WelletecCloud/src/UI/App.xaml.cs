@@ -62,6 +62,9 @@ namespace Welletec.Cloud.UI
             app.Startup += app.OnStartup;
             app.Exit += app.App_OnExit;
             app.InitializeComponent();
+            // The bootstrapper hooks Startup after App.OnStartup, so it registers the container,
+            // shows the tray icon and starts MainApplication once the session is set up.
+            new AppBootstrapper();
             app.Run();
         }
 
@@ -102,6 +105,9 @@ namespace Welletec.Cloud.UI
                     {
                         return ExitCode.SecondInstance;
                     }
+                    // ParseCommandLine is not reached in this mode, so the staging flag is read here.
+                    if (Environment.GetCommandLineArgs().Contains("--staging"))
+                        CrossSolutionSettings.IsStaging = true;
                     // Blocking on Result is possible here because PostMetricsData uses
                     // ConfigureAwait(false), so its continuation does not need this thread to
                     // resume.
@@ -324,9 +330,14 @@ namespace Welletec.Cloud.UI
             DeleteCleanupTask();
             Cleanup();
 
-            _reportHandler.WriteToNewReport(new AppShutdownReport("AppShutdownQuit", DateTime.UtcNow, ClientInfo.Instance.AppSessionId, ClientInfo.Instance.Version.ToString()), "ShutdownReport", "quit");
-            _reportHandler.WriteToNewReport(new HeartBeatReport(ClientInfo.Instance.AppSessionId, DateTime.UtcNow, "Quit", ClientInfo.Instance.Version.ToString()), "HeartBeatReport", "quit");
-            _reportHandler.WriteToNewReport(new SessionTerminatedReport(ClientInfo.Instance.AppSessionId, ClientInfo.Instance.SessionStartupTime, DateTime.UtcNow, "User manually quit", ClientInfo.Instance.Version.ToString()), "SessionTerminatedReport", "quit");
+            // After a crash the crash reporter has written these records; the quit ones would
+            // replace them.
+            if (!CrashReporter.IsDumped)
+            {
+                _reportHandler.WriteToNewReport(new AppShutdownReport("AppShutdownQuit", DateTime.UtcNow, ClientInfo.Instance.AppSessionId, ClientInfo.Instance.Version.ToString()), "ShutdownReport", "quit");
+                _reportHandler.WriteToNewReport(new HeartBeatReport(ClientInfo.Instance.AppSessionId, DateTime.UtcNow, "Quit", ClientInfo.Instance.Version.ToString()), "HeartBeatReport", "quit");
+                _reportHandler.WriteToNewReport(new SessionTerminatedReport(ClientInfo.Instance.AppSessionId, ClientInfo.Instance.SessionStartupTime, DateTime.UtcNow, "User manually quit", ClientInfo.Instance.Version.ToString()), "SessionTerminatedReport", "quit");
+            }
             base.OnExit(e);
         }
 

@@ -28,7 +28,10 @@ namespace Welletec.Cloud.SharedModel.Metrics
             Locator.CurrentMutable.RegisterLazySingleton<IMetricsEventManager, MetricsEventManager>();
             Locator.CurrentMutable.RegisterLazySingleton<ClientInfo>(() => ClientInfo.Instance);
             Locator.CurrentMutable.RegisterLazySingleton<AppDataContext>();
+            Locator.CurrentMutable.RegisterLazySingleton<UserSettings>();
             Locator.CurrentMutable.RegisterLazySingleton<AppStatus>();
+            Locator.CurrentMutable.RegisterLazySingleton<ClientStatus>();
+            Locator.CurrentMutable.RegisterLazySingleton<ICryptoProvider, CryptoProvider>();
             Locator.CurrentMutable.RegisterLazySingleton<AppSettings>();
             Locator.CurrentMutable.RegisterLazySingleton<UpdateSettings>();
             Locator.CurrentMutable.RegisterLazySingleton<IMetricsMetadataProvider, MetricsMetadataProvider>();

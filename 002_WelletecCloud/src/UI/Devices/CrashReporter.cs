@@ -22,6 +22,9 @@ public class CrashReporter : IEnableLogger
     private static readonly object Locker = new object();
     private static bool _isDumped = false;
 
+    /// <summary>True once this process has written its crash reports.</summary>
+    public static bool IsDumped => _isDumped;
+
     public CrashReporter(IReportHandler reportHandler)
     {
         _reportHandler = reportHandler;

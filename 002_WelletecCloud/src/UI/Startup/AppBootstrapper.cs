@@ -26,15 +26,11 @@ public class AppBootstrapper : BootstrapperBase, IEnableLogger
 
     protected override void OnStartup(object sender, StartupEventArgs e)
     {
-        if (e.Args.Length != 0)
+        // In the modes App.Init read from the command line (--apm, --clr) startup returns before
+        // any registration, so no services, tray icon or application are created.
+        if (ClientInfo.Instance.IsAPMPublishOnlyMode || ClientInfo.Instance.IsCleanupOnlyMode)
         {
-            var firstArgument = e.Args[0];
-            // With these first arguments startup returns before any registration, so no services,
-            // tray icon or application are created.
-            if (firstArgument == "--apm" || firstArgument == "--clr")
-            {
-                return;
-            }
+            return;
         }
         // Registration order matters only in that later steps may resolve earlier ones; all of it
         // must precede the tray icon and application lookups below.

@@ -82,6 +82,7 @@ namespace Welletec.Cloud.UI.Startup
             ContainerExtensions.RegisterLazySingleton<IBlacklistProvider, DummyBlacklistProvider>(Locator.CurrentMutable);
             ContainerExtensions.RegisterLazySingleton<IDevicesHelper, DevicesHelper>(Locator.CurrentMutable);
             ContainerExtensions.RegisterLazySingleton<IFileDownloader, FileDownloader>(Locator.CurrentMutable);
+            ContainerExtensions.RegisterLazySingleton<IRedirectionResolver, RedirectionResolver>(Locator.CurrentMutable);
             ContainerExtensions.RegisterLazySingleton<ToolbarFeature>(Locator.CurrentMutable);
             ContainerExtensions.RegisterLazySingleton<PwaFeature>(Locator.CurrentMutable);
             ContainerExtensions.RegisterLazySingleton<BacktrackFeature>(Locator.CurrentMutable);
@@ -434,6 +435,8 @@ namespace Welletec.Cloud.UI.Startup
             ContainerExtensions.Register<IdleState>(Locator.CurrentMutable);
             ContainerExtensions.Register<MappingsSetupState>(Locator.CurrentMutable);
             ContainerExtensions.Register<ParkedState>(Locator.CurrentMutable);
+            ContainerExtensions.Register<ServerTroubleshootState>(Locator.CurrentMutable);
+            ContainerExtensions.Register<ConfigurationUpdateState>(Locator.CurrentMutable);
             ContainerExtensions.Register<PausedState>(Locator.CurrentMutable);
             ContainerExtensions.Register<RestoreSecureSyncState>(Locator.CurrentMutable);
             ContainerExtensions.Register<RestoreState>(Locator.CurrentMutable);
