@@ -36,6 +36,7 @@ public class AppBootstrapper : BootstrapperBase, IEnableLogger
         // must precede the tray icon and application lookups below.
         new Container()
             .Register()
+            .RegisterShell()
             .RegisterDataContexts()
             .RegisterStateFactories()
             .RegisterStateManagers()

@@ -31,7 +31,7 @@ namespace Welletec.Cloud.UI.Startup
     internal class Container
     {
         /// <summary>
-        /// Registers core services, settings, feature objects, update components and a few views in
+        /// Registers core services, settings, feature objects and update components in
         /// Splat's Locator.CurrentMutable. It returns this so the Register* methods can be chained.
         /// </summary>
         public Container Register()
@@ -53,17 +53,8 @@ namespace Welletec.Cloud.UI.Startup
             ContainerExtensions.RegisterLazySingleton<ICloudSyncProvider, CloudSyncProvider>(Locator.CurrentMutable);
             ContainerExtensions.RegisterLazySingleton<IHydrationProgressService, HydrationProgressService>(Locator.CurrentMutable);
             ContainerExtensions.RegisterLazySingleton<IFileConflictExtractor, FileConflictExtractor>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IWindowManager, WindowManagerExtended>(Locator.CurrentMutable);
             ContainerExtensions.RegisterLazySingleton<IWindowViewManager, WindowViewManager>(Locator.CurrentMutable);
             ContainerExtensions.RegisterLazySingleton<IEventAggregator, EventAggregator>(Locator.CurrentMutable);
-            // These views are registered per resolve, so each lookup yields its own instance.
-            ContainerExtensions.Register<SystrayIconView>(Locator.CurrentMutable);
-            ContainerExtensions.Register<ToolbarView>(Locator.CurrentMutable);
-            ContainerExtensions.Register<SysTrayContextMenuView>(Locator.CurrentMutable);
-
-            // Created on first resolve rather than at registration, so no NotifyIcon exists until
-            // something asks for it. After that, all callers share the same tray icon object.
-            Locator.CurrentMutable.RegisterLazySingleton(() => new NotifyIcon());
             ContainerExtensions.RegisterLazySingleton<IMetricsEventPublisher, MetricsEventPublisher>(Locator.CurrentMutable);
             ContainerExtensions.RegisterLazySingleton<IMetricsEventManager, MetricsEventManager>(Locator.CurrentMutable);
             // The file system watcher and path resolver are registered per resolve. This differs
@@ -180,6 +171,25 @@ namespace Welletec.Cloud.UI.Startup
             ContainerExtensions.RegisterLazySingleton<IMigrateSettingsToDBService, Welletec.Cloud.SharedModel.Services.MigrateSettingsToDBService>(Locator.CurrentMutable);
 
             ContainerExtensions.RegisterLazySingleton<ILocationUriChangeService, Models.LocationUriChangeService>(Locator.CurrentMutable);
+            return this;
+        }
+
+        /// <summary>
+        /// Registers the window manager, the tray icon and the tray and toolbar windows: the only
+        /// registrations that name WPF or WinForms types, kept apart so the rest of the composition
+        /// loads without them.
+        /// </summary>
+        public Container RegisterShell()
+        {
+            ContainerExtensions.RegisterLazySingleton<IWindowManager, WindowManagerExtended>(Locator.CurrentMutable);
+            // These views are registered per resolve, so each lookup yields its own instance.
+            ContainerExtensions.Register<SystrayIconView>(Locator.CurrentMutable);
+            ContainerExtensions.Register<ToolbarView>(Locator.CurrentMutable);
+            ContainerExtensions.Register<SysTrayContextMenuView>(Locator.CurrentMutable);
+
+            // Created on first resolve rather than at registration, so no NotifyIcon exists until
+            // something asks for it. After that, all callers share the same tray icon object.
+            Locator.CurrentMutable.RegisterLazySingleton(() => new NotifyIcon());
             return this;
         }
 

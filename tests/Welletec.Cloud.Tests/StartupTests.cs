@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Globalization;
+using System.Reflection;
+using System.Resources;
+using Plugin.Settings;
+using Splat;
+using Welletec.Cloud.Abstractions;
+using Welletec.Cloud.Core;
+using Welletec.Cloud.Metrics;
+using Welletec.Cloud.Net;
+using Welletec.Cloud.SharedModel;
+using Welletec.Cloud.SharedModel.Metrics;
+using Welletec.Cloud.SharedModel.Services;
+using Welletec.Cloud.Tools;
+using Welletec.Cloud.UI;
+using Welletec.Cloud.UI.Localization;
+using Welletec.Cloud.UI.Models;
+using Welletec.Cloud.UI.Platform;
+using Welletec.Cloud.UI.Startup;
+using Welletec.CrossSolution;
+using Xunit;
+
+namespace Welletec.Cloud.Tests
+{
+    /// <summary>Tests that replace the global locator or settings.json run one at a time.</summary>
+    [CollectionDefinition("Locator", DisableParallelization = true)]
+    public class LocatorCollection
+    {
+    }
+
+    /// <summary>The operating system as the program reaches it (IPlatform): no main app runs, nothing else answers.</summary>
+    public class PlatformDouble : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            foreach (var parameter in method.GetParameters().Where(p => p.IsOut))
+            {
+                args[parameter.Position] = Activator.CreateInstance(parameter.ParameterType.GetElementType());
+            }
+
+            return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+        }
+    }
+
+    /// <summary>The Windows Credential Manager and DPAPI, kept in memory.</summary>
+    public class MemoryCredentialStore : ICredentialStore, IDeviceProtector
+    {
+        private readonly Dictionary<string, byte[]> _entries = new Dictionary<string, byte[]>();
+
+        public byte[] Read(string targetName) => _entries.TryGetValue(targetName, out var data) ? data : null;
+
+        public void Write(string targetName, byte[] data) => _entries[targetName] = data;
+
+        public void Delete(string targetName) => _entries.Remove(targetName);
+
+        public byte[] Protect(string clearText) => System.Text.Encoding.UTF8.GetBytes(clearText);
+
+        public string Unprotect(byte[] cipherData) => System.Text.Encoding.UTF8.GetString(cipherData);
+    }
+
+    /// <summary>
+    /// The WPF build stamps the program assembly with content-file attributes whose types exist only on
+    /// Windows, so a ResourceManager over that assembly cannot start here; this one reads the same
+    /// embedded string table directly.
+    /// </summary>
+    public class EmbeddedStrings : ResourceManager
+    {
+        private readonly ResourceSet _set;
+
+        private EmbeddedStrings(Type owner)
+        {
+            _set = new ResourceSet(owner.Assembly.GetManifestResourceStream(owner.FullName + ".resources"));
+        }
+
+        public override string GetString(string name) => _set.GetString(name);
+
+        public override string GetString(string name, CultureInfo culture) => _set.GetString(name);
+
+        public override object GetObject(string name, CultureInfo culture) => _set.GetObject(name);
+
+        /// <summary>Gives the program's string classes this manager in place of the one they would build.</summary>
+        public static void Install()
+        {
+            foreach (var owner in new[] { typeof(Strings), typeof(CloudStrings) })
+            {
+                owner.GetField("_resourceManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new EmbeddedStrings(owner));
+            }
+        }
+    }
+
+    [Collection("Locator")]
+    public class StartupTests
+    {
+        /// <summary>What App.Init registers before the bootstrapper or the --apm run; the platform is the host.</summary>
+        private static void RegisterAppInit()
+        {
+            Locator.SetLocator(new ModernDependencyResolver());
+            Locator.CurrentMutable.RegisterLazySingleton<IReportHandler, ReportHandler>();
+            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IPlatform, PlatformDouble>());
+            Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
+        }
+
+        [Fact]
+        public void TheProgramsCompositionResolvesBothStateMachinesEveryStateAndTheViewModels()
+        {
+            EmbeddedStrings.Install();
+            RegisterAppInit();
+            new Container()
+                .Register()
+                .RegisterDataContexts()
+                .RegisterStateFactories()
+                .RegisterStateManagers()
+                .RegisterViewModels()
+                .RegisterViews()
+                .RegisterStates()
+                .RegisterTasks();
+
+            Assert.NotNull(Locator.Current.GetService<AppStateManager>());
+            AssertEveryStateResolves(Locator.Current.GetService<IStateFactory<AppStates, AppTriggers, AppDataContext>>());
+            // Sync and sign-in run only once the network settings are loaded, as the app's network-settings
+            // state does; the backtrack result screen opens once a device was chosen.
+            var context = Locator.Current.GetService<AppDataContext>();
+            context.NetworkConfig = new NetworkConfig();
+            context.NetworkConfig.Carriers.SsoLoginUrl = "http://127.0.0.1/sso";
+            context.BacktrackDetails.RepositoryPlatform = "Laptop";
+            Assert.NotNull(Locator.Current.GetService<SyncStateManager>());
+            AssertEveryStateResolves(Locator.Current.GetService<IStateFactory<SyncStates, SyncTriggers, SyncDataContext>>());
+
+            var failures = new List<string>();
+            var viewModels = 0;
+            // These two reach the host while being built: the shell (shell32) and the WPF window manager.
+            var hostBound = new[] { "WhatToBackupViewModel", "MandatoryUpdateAvailableViewModel" };
+            foreach (var type in ProgramTypes().Where(t => t.Name.EndsWith("ViewModel") && !hostBound.Contains(t.Name) && Locator.CurrentMutable.HasRegistration(t)))
+            {
+                viewModels++;
+                // Every service a view model's constructor asks for is registered (the window manager
+                // comes with the WPF shell; a plain text is given by whoever opens the screen).
+                var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+                failures.AddRange(constructor.GetParameters()
+                    .Where(p => p.ParameterType != typeof(string) && p.ParameterType.Name != "IWindowManager" && Locator.Current.GetService(p.ParameterType) == null)
+                    .Select(p => $"{type.Name}: {p.ParameterType.Name} is not registered"));
+                try
+                {
+                    Assert.NotNull(Locator.Current.GetService(type));
+                }
+                catch (Exception e)
+                {
+                    var cause = e.GetBaseException();
+                    failures.Add(type.Name + ": " + cause.GetType().Name + " " + cause.Message + " " + cause.StackTrace?.Split('\n').FirstOrDefault());
+                }
+            }
+
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
+            Assert.True(viewModels > 90, $"only {viewModels} view models are registered");
+        }
+
+        [Fact]
+        public void TheApmRunRegistersWhatAPMPublisherNeedsAndBuildsIt()
+        {
+            RegisterAppInit();
+            // As App.PostMetricsData does, with the Credential Manager and DPAPI kept in memory.
+            var store = new MemoryCredentialStore();
+            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(store);
+            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(store);
+            Locator.CurrentMutable.RegisterLazySingleton<ISecureStorageService, WindowsSecureStorageService>();
+            Locator.CurrentMutable.RegisterLazySingleton<APMPublisher>();
+
+            Assert.NotNull(Locator.Current.GetService<APMPublisher>());
+            Assert.NotNull(Locator.Current.GetService<IMetricsEventPublisher>());
+            Assert.NotNull(Locator.Current.GetService<UserSettings>());
+            Assert.Same(Locator.Current.GetService<ClientStatus>(), Locator.Current.GetService<AppDataContext>().ClientStatus);
+            Assert.IsType<CryptoProvider>(Locator.Current.GetService<ICryptoProvider>());
+        }
+
+        [Fact]
+        public void LegacySettingsAreMigratedToJsonOnlyWhileNoJsonSettingsExist()
+        {
+            var jsonPath = Path.Combine(CrossSolutionSettings.AppDataPath, "settings.json");
+            var previous = CrossSettings.Current;
+            File.Delete(jsonPath);
+            CrossSettings.Current = new JsonFileSettings(Path.Combine(TestEnvironment.Root, "legacy-" + Guid.NewGuid().ToString("N")));
+            try
+            {
+                CrossSettings.Current.AddOrUpdateValue("ApplicationGuid", "guid-1");
+                CrossSettings.Current.AddOrUpdateValue("UserId", "user-1");
+                CrossSettings.Current.AddOrUpdateValue("NetworkConfigSettingsGlobal.ApmUrl", "http://127.0.0.1:1/apm");
+
+                LegacySettingsToJsonMigrationService.Instance.CheckAndMigrateSettings();
+                CrossSettings.Current.AddOrUpdateValue("ApplicationGuid", "guid-2");
+                LegacySettingsToJsonMigrationService.Instance.CheckAndMigrateSettings();
+
+                Assert.Equal("guid-1", ((JsonClientSettings)JsonSettingsManager.LoadSettings(typeof(JsonClientSettings))).ApplicationGuid);
+                Assert.Equal("user-1", ((JsonLISettings)JsonSettingsManager.LoadSettings(typeof(JsonLISettings))).UserId);
+                Assert.Equal("http://127.0.0.1:1/apm", ((JsonGlobalNCSettings)JsonSettingsManager.LoadSettings(typeof(JsonGlobalNCSettings))).ApmUrl);
+            }
+            finally
+            {
+                CrossSettings.Current = previous;
+                File.Delete(jsonPath);
+            }
+        }
+
+        private static void AssertEveryStateResolves<TState, TTrigger, TContext>(IStateFactory<TState, TTrigger, TContext> factory)
+            where TState : struct, Enum
+            where TTrigger : struct
+        {
+            factory.Initialize();
+            var resolved = 0;
+            foreach (var state in Enum.GetValues<TState>())
+            {
+                IState<TState, TTrigger, TContext> instance;
+                try
+                {
+                    instance = factory.GetStateInstance(state);
+                }
+                catch (KeyNotFoundException)
+                {
+                    continue;
+                }
+
+                Assert.True(instance != null, $"{state} is in the factory but its class is not in the container");
+                resolved++;
+            }
+
+            Assert.True(resolved > 0);
+        }
+
+        private static IEnumerable<Type> ProgramTypes()
+        {
+            try
+            {
+                return typeof(AppStateManager).Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
+    }
+}
