@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Globalization;
 using System.Reflection;
-using System.Resources;
 using Plugin.Settings;
 using Splat;
 using Welletec.Cloud.Abstractions;
@@ -61,36 +59,6 @@ namespace Welletec.Cloud.Tests
         public string Unprotect(byte[] cipherData) => System.Text.Encoding.UTF8.GetString(cipherData);
     }
 
-    /// <summary>
-    /// The WPF build stamps the program assembly with content-file attributes whose types exist only on
-    /// Windows, so a ResourceManager over that assembly cannot start here; this one reads the same
-    /// embedded string table directly.
-    /// </summary>
-    public class EmbeddedStrings : ResourceManager
-    {
-        private readonly ResourceSet _set;
-
-        private EmbeddedStrings(Type owner)
-        {
-            _set = new ResourceSet(owner.Assembly.GetManifestResourceStream(owner.FullName + ".resources"));
-        }
-
-        public override string GetString(string name) => _set.GetString(name);
-
-        public override string GetString(string name, CultureInfo culture) => _set.GetString(name);
-
-        public override object GetObject(string name, CultureInfo culture) => _set.GetObject(name);
-
-        /// <summary>Gives the program's string classes this manager in place of the one they would build.</summary>
-        public static void Install()
-        {
-            foreach (var owner in new[] { typeof(Strings), typeof(CloudStrings) })
-            {
-                owner.GetField("_resourceManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new EmbeddedStrings(owner));
-            }
-        }
-    }
-
     [Collection("Locator")]
     public class StartupTests
     {
@@ -106,7 +74,6 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public void TheProgramsCompositionResolvesBothStateMachinesEveryStateAndTheViewModels()
         {
-            EmbeddedStrings.Install();
             RegisterAppInit();
             new Container()
                 .Register()
