@@ -93,7 +93,7 @@ namespace Welletec.Cloud.SharedModel.Services
                     if (syncRoots.Count(sr =>
                               string.Equals(sr.Path, x.Path, StringComparison.InvariantCultureIgnoreCase)) > 0)
                     {
-                        Context.ClientMetadata.RemoveSyncRoot(x);
+                        return Context.ClientMetadata.RemoveSyncRoot(x);
                     }
                     return Task.CompletedTask;
                 }));

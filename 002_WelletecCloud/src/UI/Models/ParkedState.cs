@@ -41,6 +41,7 @@ namespace Welletec.Cloud.UI.Models
             // other error parks until resume or the park idle time elapses.
             if (syncError == SyncError.CloudFull)
             {
+                Context.AppStatus.Reset();
                 return SyncTriggers.ServerError;
             }
 

@@ -155,12 +155,12 @@ namespace Welletec.Cloud.UI.Models
             // Database file names are derived from the user identifier, giving each account its
             // own sync and repository files under root.
             var syncDatabase = Database.GenerateDbFileName(root, session.UserIdentifier + "-sync");
-            var syncDb = SyncDatabase.Create(syncDatabase);
+            _syncDb = SyncDatabase.Create(syncDatabase);
 
             var repositoryDatabase = Database.GenerateDbFileName(root, session.UserIdentifier + "-repo");
             _repositoryDb = RepositoryDatabase.Create(repositoryDatabase);
 
-            SyncDbProvider = new SyncDbProvider(syncDb);
+            SyncDbProvider = new SyncDbProvider(_syncDb);
             RepoDbProvider = new RepoDbProvider(_repositoryDb);
 
             var clientInfo = AppDataContext.ClientInfo;

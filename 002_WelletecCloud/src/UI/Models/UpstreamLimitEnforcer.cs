@@ -61,15 +61,13 @@ public class UpstreamLimitEnforcer : IUpstreamLimitEnforcer, IEnableLogger, IEna
     public void Reset()
     {
         // Only the date part is compared, so the reset runs at most once per local calendar day.
-        if (_appDataContext.UserSettings.UpstreamLimitDate.Date != DateTime.Now.Date)
+        var lastResetDate = _appDataContext.UserSettings.UpstreamLimitDate;
+        if (lastResetDate.Date != DateTime.Now.Date)
         {
             this.Log().Info($"Resetting Upstream limits for Daily Uploads {DateTime.Now}");
             _appDataContext.UserSettings.UpstreamLimitDate = DateTime.Now;
-            var firstDayOfMonth = _appDataContext.UserSettings.UpstreamLimitDate.FirstDayOfMonth();
-            // The monthly counter is reset only when the first reset of a new day falls on the
-            // first day of the month. If the client is not run that day, the monthly counter is
-            // not cleared.
-            if (firstDayOfMonth.Date == DateTime.Now.Date)
+            // The monthly counter is reset on the first reset in a new month.
+            if (lastResetDate.FirstDayOfMonth().Date != DateTime.Now.FirstDayOfMonth().Date)
             {
                 this.Log().Info($"Resetting Upstream limits for Monthly Uploads {DateTime.Now}");
                 _appDataContext.UserSettings.UploadedBytesMonth = 0;
@@ -125,7 +123,7 @@ public class UpstreamLimitEnforcer : IUpstreamLimitEnforcer, IEnableLogger, IEna
 
     public bool EnforceUploadLimits()
     {
-        if (_appDataContext.UserSettings.OnBoardingStatus != OnBoardingStatus.Completed)
+        if (_appDataContext.UserSettings.OnBoardingStatus != OnBoardingStatus.Complete)
         {
             return false;
         }

@@ -474,7 +474,7 @@ namespace Welletec.Cloud.UI.Models
         public void Save<T>(string coloumnName, T value)
         {
             string sql = $"UPDATE {UserSettingsRecord.TableName} SET {coloumnName} = ?";
-            _settingsDbProvider?.UserSettings?.Execute(sql, value);
+            _settingsDbProvider?.UserSettings?.Execute(sql, value).Wait();
         }
 
 

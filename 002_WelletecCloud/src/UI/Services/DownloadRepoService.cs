@@ -167,6 +167,7 @@ namespace Welletec.Cloud.UI.Services
             catch (Exception ex)
             {
                 this.Log().Error(ex, $"Failed to download the repository {selectedDevice}");
+                downloadStatus.Add(DownloadServiceStatus.Failed);
                 cts.Dispose();
             }
 
