@@ -93,6 +93,7 @@ namespace Welletec.Cloud.Tests
             public string Root;
             public string User;
             public AppDataContext App;
+            public IAuthenticatedSession Authenticated;
             public SyncDataContext Sync;
             public UpstreamSyncLimits Limits;
             public UpstreamLimitEnforcer Enforcer;
@@ -127,6 +128,7 @@ namespace Welletec.Cloud.Tests
             var authenticated = AtpOAuthClient.CreateSession(carriers.AtpUrl, user, tokens.refresh_token, tokens.access_token,
                 tokens.locationuri, null, clientInfo.DefaultRequestHeaders, None);
             app.SetAuthenticatedSession(authenticated);
+            session.Authenticated = authenticated;
             var client = DigitalVaultClient.Create();
             client.Init(carriers.ServiceUrl, session.Config.Config.DvEndpointPrefix, authenticated, clientInfo.DefaultRequestHeaders);
 
@@ -319,6 +321,32 @@ namespace Welletec.Cloud.Tests
             settings.UpstreamLimitDate = DateTime.Now.Day > 1 ? DateTime.Now.AddDays(-1) : DateTime.Now.AddDays(-1).AddMonths(1);
             s.Limiter.Reset();
             Assert.Equal((0L, 30L), (settings.UploadedBytesToday, settings.UploadedBytesMonth));
+            s.Sync.Shutdown();
+        }
+
+        [Fact]
+        public async Task ParkingOnAFullCloudLeavesAtOnceWithAFreshToken()
+        {
+            var s = await StartSession();
+            var backup = ClientInfo.Instance.BackupRepositoryName;
+            await AddBackupFolder(s, backup, "Documents");
+            using (var http = new System.Net.Http.HttpClient())
+            using (var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Put, s.Config.Carriers.NabUrl + "/plans")
+                   { Content = new System.Net.Http.StringContent("{\"planCode\":\"CONTACTS\"}", System.Text.Encoding.UTF8, "application/json") })
+            {
+                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", s.Authenticated.AuthenticationToken);
+                (await http.SendAsync(request)).EnsureSuccessStatusCode();
+            }
+            s.App.ClientStatus.LastError = await Assert.ThrowsAsync<ServiceException>(() =>
+                s.Sync.Client.UploadFile(backup, null, "/Documents/a.txt", new MemoryStream(new byte[10]), None));
+            var appSettings = new AppSettings();
+            var state = new ParkedState(DispatchProxy.Create<IPlatform, PlatformDouble>(), s.Limiter, appSettings,
+                new RecentFileListService(s.App, s.Sync, s.Sync.SyncProgress, new UploadDelayer(s.App)));
+            await state.OnEntry(SyncTriggers.Failed, s.Sync);
+
+            Assert.Equal(SyncTriggers.ServerError, await state.Execute());
+            Assert.Equal(SyncError.CloudFull, s.App.ClientStatus.SyncStateError);
+            Assert.False(s.App.LogInCancellationToken.IsCancellationRequested);
             s.Sync.Shutdown();
         }
 
