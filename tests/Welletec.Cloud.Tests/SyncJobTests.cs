@@ -116,6 +116,7 @@ namespace Welletec.Cloud.Tests
             Directory.CreateDirectory(root);
             var clientInfo = ClientInfo.Instance;
             var userSettings = await new UserSettings(new SettingsDbConnection()).LoadAsync(user);
+            userSettings.DevicesFolderPath = Path.Combine(root, "Devices");
             var appStatus = new AppStatus();
             var clientStatus = new ClientStatus(userSettings, clientInfo);
             clientStatus.UserInfo.AllowedSpace = 1L << 30;
@@ -139,7 +140,7 @@ namespace Welletec.Cloud.Tests
                 new FileConflictExtractor());
             session.Limits = new UpstreamSyncLimits(app);
             session.Enforcer = new UpstreamLimitEnforcer(app, session.Limits, session.Sync);
-            await session.Sync.Initialize(Path.Combine(root, "Devices"), root, session.Enforcer);
+            await session.Sync.Initialize(userSettings.DevicesFolderPath, root, session.Enforcer);
             session.Limiter = new UpstreamLimiter(session.Limits, new UpstreamSpaceLimiter(app, session.Sync, clientStatus), session.Enforcer, session.Sync);
             session.Limiter.Init();
             return session;
@@ -183,6 +184,9 @@ namespace Welletec.Cloud.Tests
             Assert.True(await RunPass(s));
             var recent = await new FinalizedItems(s.Sync).GetAll(30);
             Assert.Equal(file, Assert.Single(recent).Path);
+            var recentFiles = new RecentFileListService(s.App, s.Sync, s.Sync.SyncProgress, new UploadDelayer(s.App));
+            await recentFiles.LoadUploadedFiles();
+            Assert.Equal(file, Assert.Single(recentFiles.UploadCollection).FullPath);
             Assert.False(await RunPass(s));
 
             await File.WriteAllTextAsync(file, "changed");
