@@ -69,25 +69,6 @@ namespace Welletec.Cloud.Tests
             public string MapServerToLocalPath(string serverPath) => Path.Combine(_root, serverPath.Trim('/').Replace('/', Path.DirectorySeparatorChar));
         }
 
-        /// <summary>
-        /// Reads the program's embedded strings straight from its resource stream: the WPF content-file attributes
-        /// of the program assembly name PresentationCore, which the resource manager's attribute look-up cannot load here.
-        /// </summary>
-        private sealed class EmbeddedStrings : System.Resources.ResourceManager
-        {
-            private readonly System.Resources.ResourceSet _set = new System.Resources.ResourceSet(
-                typeof(SyncDataContext).Assembly.GetManifestResourceStream("Welletec.Cloud.UI.Localization.Strings.resources"));
-
-            public override string GetString(string name, System.Globalization.CultureInfo culture) => _set.GetString(name);
-
-            public static void Install() =>
-                typeof(SyncDataContext).Assembly.GetType("Welletec.Cloud.UI.Localization.Strings")
-                    .GetField("_resourceManager", BindingFlags.NonPublic | BindingFlags.Static)
-                    .SetValue(null, new EmbeddedStrings());
-        }
-
-        static SyncJobTests() => EmbeddedStrings.Install();
-
         private sealed class Session
         {
             public string Root;
