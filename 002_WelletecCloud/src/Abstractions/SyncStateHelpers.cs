@@ -15,9 +15,7 @@ namespace Welletec.Cloud.Abstractions
             {
                 case SyncStates.Syncing:
                 case SyncStates.Sync_State:
-                case SyncStates.PreSync:
                 case SyncStates.PreSync_State:
-                case SyncStates.SyncInProgress:
                     return SyncTriggers.Sync;
                 case SyncStates.DownSync_State:
                     return SyncTriggers.DownSync;
@@ -38,9 +36,7 @@ namespace Welletec.Cloud.Abstractions
             {
                 case SyncStates.Syncing:
                 case SyncStates.Sync_State:
-                case SyncStates.PreSync:
                 case SyncStates.PreSync_State:
-                case SyncStates.SyncInProgress:
                 case SyncStates.DownSync_State:
                 case SyncStates.Idle:
                 case SyncStates.Synced:
@@ -52,7 +48,7 @@ namespace Welletec.Cloud.Abstractions
 
         public static bool IsBackTracking(this SyncStates state)
         {
-            return state == SyncStates.Backtrack || state == SyncStates.Backtracking_State;
+            return state == SyncStates.Backtracking_State;
         }
 
         public static bool IsRestoring(this SyncStates state)
@@ -62,7 +58,7 @@ namespace Welletec.Cloud.Abstractions
 
         public static bool IsPausedOrParked(this SyncStates state)
         {
-            return state == SyncStates.Paused || state == SyncStates.PausedState || state == SyncStates.Parked;
+            return state == SyncStates.Paused || state == SyncStates.Parked;
         }
 
         public static bool IsSyncing(this SyncStates state)
@@ -71,10 +67,8 @@ namespace Welletec.Cloud.Abstractions
             {
                 case SyncStates.Syncing:
                 case SyncStates.Sync_State:
-                case SyncStates.PreSync:
                 case SyncStates.PreSync_State:
                 case SyncStates.DownSync_State:
-                case SyncStates.SyncInProgress:
                 case SyncStates.Uploading:
                 case SyncStates.Downloading:
                 case SyncStates.Up:

@@ -13,18 +13,12 @@ namespace Welletec.Cloud.Abstractions
         private static readonly SyncTriggers[] StopTriggers =
         {
             SyncTriggers.Exit,
-            SyncTriggers.ExitApp,
             SyncTriggers.ExitApplication,
-            SyncTriggers.Quit,
             SyncTriggers.QuitApplication,
             SyncTriggers.Terminate,
             SyncTriggers.LogOut,
-            SyncTriggers.LoggedOut,
-            SyncTriggers.SignOut,
-            SyncTriggers.SignedOut,
             SyncTriggers.Sleep,
             SyncTriggers.AppPause,
-            SyncTriggers.StopRequested,
         };
 
         /// <summary>

@@ -6,33 +6,18 @@ namespace Welletec.Cloud.UI
     public enum AppStates
     {
         Initialization,
-        AppInitializationState,
         Authentication,
-        AuthenticationState,
         NetworkConfigUpdate,
-        UpdateNetworkSettingsState,
         LoggedIn,
-        LoggedInState,
         Running,
-        AppRunningState,
         LoggedOut,
-        LoggedOutState,
         Shutdown,
-        AppShutdown,
-        Started,
-        LoggingIn,
         NotLoggedIn,
-        Setup,
-        Ready,
-        Finalizing,
         CheckOsMigrationPoints,
         Migrating,
         Locked,
         NoStorageLeft,
         NotInstalled,
-        SyncDisabled,
-
-        /// <summary>Misspelt name read by AppStatus; the same value as Authentication.</summary>
-        Authenitication = Authentication
+        SyncDisabled
     }
 }

@@ -84,7 +84,7 @@ namespace Welletec.Cloud.UI.Models
             }
             catch (OperationCanceledException) when (token.IsCancellationRequested)
             {
-                exitTrigger = SyncTriggers.ExitApp;
+                exitTrigger = SyncTriggers.Exit;
             }
             catch (Exception ex) when (ex.IsUnauthorizedServiceError())
             {
@@ -93,8 +93,8 @@ namespace Welletec.Cloud.UI.Models
                 _syncDataContext.AppDataContext.UserSettings.LoginPrompt = LoginPrompts.SignIn.ToString();
 
                 // Unauthorized errors set the sign-in prompt and move the machine towards
-                // LoggedOut.
-                exitTrigger = exitTrigger.UpdateState(SyncTriggers.LoggedOut);
+                // LogOut.
+                exitTrigger = exitTrigger.UpdateState(SyncTriggers.LogOut);
             }
             catch (Exception ex) when (ex.IsTrustFailureError())
             {
@@ -164,7 +164,7 @@ namespace Welletec.Cloud.UI.Models
                     completionStep = await _syncDataContext.AppDataContext.OnBoardingDetails
                     .GetOnBoardingStepAwaiter(token)
                     .ConfigureAwait(false);
-                    hasDeviceAdded = (completionStep == StepResult.Completed);
+                    hasDeviceAdded = completionStep is StepResult.Completed or StepResult.Success;
                 }
             }
             else
@@ -181,17 +181,18 @@ namespace Welletec.Cloud.UI.Models
             {
                 case StepResult.Skip:
                 case StepResult.Completed:
+                case StepResult.Success:
                     _syncDataContext.ClientStatus.RestoreResult = null;
                     break;
                 case StepResult.Quit:
-                    nextTrigger = SyncTriggers.Quit;
+                    nextTrigger = SyncTriggers.Exit;
                     break;
-                case StepResult.Restore:
+                case StepResult.RestoreFromDevice:
                     nextTrigger = SyncTriggers.RestoreRequired;
                     break;
                 case StepResult.SignOut:
                 case StepResult.Exception:
-                    nextTrigger = SyncTriggers.SignedOut;
+                    nextTrigger = SyncTriggers.LogOut;
                     break;
             }
             // Runs for every step result, including Quit, so onboarding and device status always

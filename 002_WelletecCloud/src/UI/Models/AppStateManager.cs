@@ -52,31 +52,30 @@ public class AppStateManager : StateManagerAbstract<AppStates, AppTriggers, AppD
 
     public void LoadDalradexTransitions()
     {
-        // Each trigger maps to the state it enters. Several triggers can lead to the same state,
-        // such as the three that lead to AuthenticationState.
-        AddTransition(AppTriggers.Initialized, AppStates.AppInitializationState);
-        AddTransition(AppTriggers.UpdateNetworkSettings, AppStates.UpdateNetworkSettingsState);
-        AddTransition(AppTriggers.NetworkSettingsUpdated, AppStates.UpdateNetworkSettingsState);
-        AddTransition(AppTriggers.LogInInitialized, AppStates.AuthenticationState);
-        AddTransition(AppTriggers.LoggedIn, AppStates.AuthenticationState);
-        AddTransition(AppTriggers.LogInCancelled, AppStates.AuthenticationState);
-        AddTransition(AppTriggers.LogInCompleted, AppStates.LoggedInState);
-        AddTransition(AppTriggers.UserLogOut, AppStates.AppRunningState);
-        AddTransition(AppTriggers.SessionExpired, AppStates.LoggedOutState);
-        AddTransition(AppTriggers.Shutdown, AppStates.AppShutdown);
+        LoadCommonCustomerTransitions();
     }
 
     private void LoadCommonCustomerTransitions()
     {
-        AddTransition(AppTriggers.Initialized, AppStates.AppInitializationState);
-        AddTransition(AppTriggers.UpdateNetworkSettings, AppStates.UpdateNetworkSettingsState);
-        AddTransition(AppTriggers.NetworkSettingsUpdated, AppStates.UpdateNetworkSettingsState);
-        AddTransition(AppTriggers.LogInInitialized, AppStates.AuthenticationState);
-        AddTransition(AppTriggers.LoggedIn, AppStates.AuthenticationState);
-        AddTransition(AppTriggers.LogInCancelled, AppStates.AuthenticationState);
-        AddTransition(AppTriggers.LogInCompleted, AppStates.LoggedInState);
-        AddTransition(AppTriggers.UserLogOut, AppStates.AppRunningState);
-        AddTransition(AppTriggers.SessionExpired, AppStates.LoggedOutState);
-        AddTransition(AppTriggers.Shutdown, AppStates.AppShutdown);
+        // Each trigger a state returns maps to the state it enters; several triggers can lead to
+        // the same state, such as the three that restart sign-in in AuthenticationState.
+        AddTransition(AppTriggers.Initialized, AppStates.Initialization);
+        AddTransition(AppTriggers.InitializationDone, AppStates.Authentication);
+        AddTransition(AppTriggers.START, AppStates.Authentication);
+        AddTransition(AppTriggers.LOGIN, AppStates.Authentication);
+        AddTransition(AppTriggers.NewLogin, AppStates.Authentication);
+        AddTransition(AppTriggers.NetworkConfigMigration, AppStates.NetworkConfigUpdate);
+        AddTransition(AppTriggers.AuthenticationCompleted, AppStates.LoggedIn);
+        AddTransition(AppTriggers.UPDATESYNC, AppStates.LoggedIn);
+        AddTransition(AppTriggers.CONTINUE, AppStates.Running);
+        AddTransition(AppTriggers.Sleep, AppStates.Running);
+        AddTransition(AppTriggers.LogoutRequest, AppStates.LoggedOut);
+        AddTransition(AppTriggers.NetworkConfigUnavailable, AppStates.LoggedOut);
+        AddTransition(AppTriggers.LOGGEDOUT, AppStates.LoggedOut);
+        AddTransition(AppTriggers.ServiceUnavailable, AppStates.LoggedOut);
+        AddTransition(AppTriggers.TERMINATE, AppStates.Shutdown);
+        AddTransition(AppTriggers.UnexpectedErrorOccurred, AppStates.Shutdown);
+        AddTransition(AppTriggers.ExitApp, AppStates.Shutdown);
+        AddTransition(AppTriggers.AdConfigError, AppStates.Shutdown);
     }
 }

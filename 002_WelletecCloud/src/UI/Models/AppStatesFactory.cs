@@ -42,23 +42,23 @@ public class AppStatesFactory : StateFactoryAbstract<AppStates, AppTriggers, App
 
     public void RegisterDalradexTransientStates()
     {
-        RegisterTransientState<AppInitializationState>(AppStates.AppInitializationState);
-        RegisterTransientState<AuthenticationState>(AppStates.AuthenticationState);
-        RegisterTransientState<UpdateNetworkSettingsState>(AppStates.UpdateNetworkSettingsState);
-        RegisterTransientState<LoggedInState>(AppStates.LoggedInState);
-        RegisterTransientState<AppRunningState>(AppStates.AppRunningState);
-        RegisterTransientState<LoggedOutState>(AppStates.LoggedOutState);
-        RegisterTransientState<AppShutdownState>(AppStates.AppShutdown);
+        RegisterTransientState<AppInitializationState>(AppStates.Initialization);
+        RegisterTransientState<AuthenticationState>(AppStates.Authentication);
+        RegisterTransientState<UpdateNetworkSettingsState>(AppStates.NetworkConfigUpdate);
+        RegisterTransientState<LoggedInState>(AppStates.LoggedIn);
+        RegisterTransientState<AppRunningState>(AppStates.Running);
+        RegisterTransientState<LoggedOutState>(AppStates.LoggedOut);
+        RegisterTransientState<AppShutdownState>(AppStates.Shutdown);
     }
 
     private void RegisterCommonCustomerTransientStates()
     {
-        RegisterTransientState<AppInitializationState>(AppStates.AppInitializationState);
-        RegisterTransientState<AuthenticationState>(AppStates.AuthenticationState);
-        RegisterTransientState<UpdateNetworkSettingsState>(AppStates.UpdateNetworkSettingsState);
-        RegisterTransientState<LoggedInState>(AppStates.LoggedInState);
-        RegisterTransientState<AppRunningState>(AppStates.AppRunningState);
-        RegisterTransientState<LoggedOutState>(AppStates.LoggedOutState);
-        RegisterTransientState<AppShutdownState>(AppStates.AppShutdown);
+        RegisterTransientState<AppInitializationState>(AppStates.Initialization);
+        RegisterTransientState<AuthenticationState>(AppStates.Authentication);
+        RegisterTransientState<UpdateNetworkSettingsState>(AppStates.NetworkConfigUpdate);
+        RegisterTransientState<LoggedInState>(AppStates.LoggedIn);
+        RegisterTransientState<AppRunningState>(AppStates.Running);
+        RegisterTransientState<LoggedOutState>(AppStates.LoggedOut);
+        RegisterTransientState<AppShutdownState>(AppStates.Shutdown);
     }
 }

@@ -74,9 +74,9 @@ namespace Welletec.Cloud.UI.Models
 				{
 					var state = currState switch
 					{
-						AppStates.LoggingIn => Models.LoginStatus.LoggingIn,
-						AppStates.LoggedIn => Models.LoginStatus.LoggedIn,
-						AppStates.Authenitication => Models.LoginStatus.Authentication,
+						AppStates.NetworkConfigUpdate => Models.LoginStatus.LoggingIn,
+						AppStates.LoggedIn or AppStates.Running => Models.LoginStatus.LoggedIn,
+						AppStates.Authentication => Models.LoginStatus.Authentication,
 						_ => Models.LoginStatus.LoggedOut
 					};
 
@@ -304,10 +304,10 @@ namespace Welletec.Cloud.UI.Models
 			CancelSync();
 			var tcs = new TaskCompletionSource<AppStates>(TaskCreationOptions.RunContinuationsAsynchronously);
 			var task = tcs.Task;
-			// Subscribed before the LogOut trigger is set so the switch to Finalizing cannot
-			// happen unobserved.
+			// Subscribed before the LogOut trigger is set so the return to sign-in cannot happen
+			// unobserved.
 			this.WhenAnyValue(x => x.CurrentAppState)
-				.Where(x => x == AppStates.Finalizing)
+				.Where(x => x == AppStates.Authentication)
 				.Take(1) // Only take the 1st occurence we encounter, auto disposes c
 				.Subscribe(x =>
 				{

@@ -32,8 +32,6 @@ namespace Welletec.Cloud.UI.Models
         public enum AuthenticationCompleteResult
         {
             Success,
-            Successful,
-            Failed,
             UnrecoverableFailure
         }
 
@@ -147,7 +145,7 @@ namespace Welletec.Cloud.UI.Models
         public Task<AuthenticationCompleteResult> GetAuthenticationCompleteAwaiter(CancellationToken cancellationToken)
         {
             var completion = _authenticationComplete;
-            cancellationToken.Register(() => completion.TrySetResult(AuthenticationCompleteResult.Failed));
+            cancellationToken.Register(() => completion.TrySetResult(AuthenticationCompleteResult.UnrecoverableFailure));
             return completion.Task;
         }
 

@@ -188,16 +188,16 @@ namespace Welletec.Cloud.UI.Models
                     // view cannot be shown.
                     if (Context.NetworkConfig is null) return AppTriggers.NetworkConfigUnavailable;
 
-                    // Results other than Failed and Successful fall through to the normal
+                    // Results other than UnrecoverableFailure and Success fall through to the normal
                     // completion path below.
                     switch (await HasUserLoggedIn(cancellationToken).ConfigureAwait(false))
                     {
-                        case AuthenticationDetails.AuthenticationCompleteResult.Failed:
+                        case AuthenticationDetails.AuthenticationCompleteResult.UnrecoverableFailure:
                             // A cancelled wait is reported as an unexpected error, not as a
                             // logout.
                             if (cancellationToken.IsCancellationRequested) return AppTriggers.UnexpectedErrorOccurred;
                             return AppTriggers.LogoutRequest;
-                        case AuthenticationDetails.AuthenticationCompleteResult.Successful:
+                        case AuthenticationDetails.AuthenticationCompleteResult.Success:
                             return AppTriggers.NetworkConfigMigration;
                     }
 

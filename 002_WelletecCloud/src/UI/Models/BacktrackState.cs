@@ -95,7 +95,7 @@ namespace Welletec.Cloud.UI.Models
 
             if (AppStatus.AppCancellationToken.IsCancellationRequested)
             {
-                return SyncTriggers.StopRequested;
+                return SyncTriggers.Exit;
             }
 
             return _exitTrigger;

@@ -18,12 +18,12 @@ namespace Welletec.Cloud.UI.Models
 
         public async Task<SyncTriggers> Execute(SyncTriggers defaultExitTrigger)
         {
-            // Only an explicit false sends the user to SignOut; an exception from the awaiter
+            // Only an explicit false sends the user to LogOut; an exception from the awaiter
             // passes through to the caller.
             if ((await CollectedEmailAsync().ConfigureAwait(false)) == false)
             {
                 this.Log().Info("Failed to collect email. Logging out.");
-                defaultExitTrigger = SyncTriggers.SignOut;
+                defaultExitTrigger = SyncTriggers.LogOut;
             }
 
             return defaultExitTrigger;

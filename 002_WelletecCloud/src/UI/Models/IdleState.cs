@@ -18,9 +18,9 @@ namespace Welletec.Cloud.UI.Models
 
         public override Task OnEntry(SyncTriggers trigger, SyncDataContext context)
         {
-            // Repeated idle passes from the zero-step state lengthen the delay; any other previous
-            // state restarts it.
-            if (context.AppDataContext.ClientStatus.CurrentSyncState == SyncStates.ZeroStepState)
+            // Repeated idle passes straight from a pre-sync that found nothing to do lengthen the
+            // delay; any other previous state restarts it.
+            if (context.AppDataContext.ClientStatus.CurrentSyncState == SyncStates.PreSync_State)
             {
                 context.StateDelays.IdleStateDelay.Increase();
             }

@@ -424,7 +424,7 @@ namespace Welletec.Cloud.UI.Models
             }
             while (result == StepResult.Update);
 
-            if (result == StepResult.Logout)
+            if (result == StepResult.Cancel)
             {
                 Context.ResetAuthenticatedSession();
                 return AppTriggers.START;

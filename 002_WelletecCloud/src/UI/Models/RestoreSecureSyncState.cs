@@ -43,11 +43,11 @@ namespace Welletec.Cloud.UI.Models
             var ct = Context.LogInCancellationToken;
             await _networkConfigUpdater.UpdateKeyPinsAsync(ct).ConfigureAwait(false);
 
-            // Only the two throttle triggers are valid entries; any other trigger ends in
-            // SyncTriggers.Error.
+            // Only expired pins and the two throttle triggers are valid entries; any other trigger
+            // ends in SyncTriggers.Error.
             return _entryTrigger switch
             {
-                SyncTriggers.ThrottleRate or SyncTriggers.ThrottleMaxEventsPerSec => _exitTrigger,
+                SyncTriggers.PinExpired or SyncTriggers.ThrottleRate or SyncTriggers.ThrottleMaxEventsPerSec => _exitTrigger,
                 _ => InvalidTriggerError(_entryTrigger)
             };
 

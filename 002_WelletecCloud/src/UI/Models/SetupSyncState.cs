@@ -539,7 +539,7 @@ namespace Welletec.Cloud.UI.Models
 
                 Context.AppDataContext.UserSettings.LoginPrompt = LoginPrompts.Timeout.ToString();
                 Context.AppDataContext.AppStatus.LogOut();
-                exitTrigger = TriggersHelpers.UpdateState(exitTrigger, SyncTriggers.LoggedOut);
+                exitTrigger = TriggersHelpers.UpdateState(exitTrigger, SyncTriggers.LogOut);
             }
             catch (Exception ex) when (ex.IsPreconditionFailedServiceError())
             {

@@ -14,7 +14,7 @@ namespace Welletec.Cloud.UI.Models
             {
                 case StepResult.Completed:
                 case StepResult.Success:
-                case StepResult.Restore:
+                case StepResult.RestoreFromDevice:
                     return OnBoardingStatus.Complete;
                 case StepResult.Skip:
                     return OnBoardingStatus.Skipped;
@@ -30,7 +30,7 @@ namespace Welletec.Cloud.UI.Models
                 case StepResult.Completed:
                 case StepResult.Success:
                     return DeviceStatus.Completed;
-                case StepResult.Restore:
+                case StepResult.RestoreFromDevice:
                     return DeviceStatus.Restore;
                 case StepResult.Skip:
                     return DeviceStatus.New;

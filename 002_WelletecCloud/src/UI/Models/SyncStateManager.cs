@@ -8,7 +8,8 @@ namespace Welletec.Cloud.UI.Models;
 public class SyncStateManager : StateManagerAbstract<SyncStates, SyncTriggers, SyncDataContext>
 {
     public SyncStateManager(IStateFactory<SyncStates, SyncTriggers, SyncDataContext> stateFactory) :
-        base(stateFactory, SyncTriggers.Initialize, new[] { SyncTriggers.ExitApplication, SyncTriggers.QuitApplication, SyncTriggers.Terminate,
+        base(stateFactory, SyncTriggers.Initialize, new[] { SyncTriggers.ShowLoginPage, SyncTriggers.ShowMainPage,
+            SyncTriggers.ShowToolSettingsPage, SyncTriggers.QuitApplication, SyncTriggers.ExitApplication, SyncTriggers.Terminate,
             SyncTriggers.SelectiveSyncBusy, SyncTriggers.Sleep, SyncTriggers.AdConfigError, SyncTriggers.ServiceUnavailable, SyncTriggers.AccessDenied })
     {
     }
@@ -32,35 +33,64 @@ public class SyncStateManager : StateManagerAbstract<SyncStates, SyncTriggers, S
     }
 
     /// <summary>
-    /// Each trigger maps to exactly one target state, but several triggers can share one: five
-    /// different triggers all lead to LoggingOut.
+    /// Each trigger maps to exactly one target state, but several triggers can share one: errors
+    /// park, cancellations pause, and logout and exit shut the sync session down.
     /// </summary>
     protected override void LoadTriggerStateMappings()
     {
-        AddTransition(SyncTriggers.LoginRequired, SyncStates.NotLoggedIn);
-        AddTransition(SyncTriggers.PlanChangeSetupRequired, SyncStates.OnBoarding);
-        AddTransition(SyncTriggers.FatalError, SyncStates.FatalError);
-        AddTransition(SyncTriggers.SetupRequired, SyncStates.Setup);
-        AddTransition(SyncTriggers.RestoreRequired, SyncStates.Restoring);
-        AddTransition(SyncTriggers.MigrationRequired, SyncStates.MigratingLocation);
-        AddTransition(SyncTriggers.LoggedIn, SyncStates.LoggingIn);
-        AddTransition(SyncTriggers.Build, SyncStates.Building);
-        AddTransition(SyncTriggers.ActivateSync, SyncStates.Activating);
-        // A missing Windows update is not a separate state; it goes to the same FatalError state
-        // as a fatal error.
-        AddTransition(SyncTriggers.WindowsUpdateIsRequired, SyncStates.FatalError);
-        AddTransition(SyncTriggers.TransitionToActive, SyncStates.TransitioningToActive);
-        AddTransition(SyncTriggers.Transitioned, SyncStates.Active);
-        AddTransition(SyncTriggers.ExitApp, SyncStates.Exiting);
+        AddTransition(SyncTriggers.Initialize, SyncStates.Initialization);
+        AddTransition(SyncTriggers.ReInitialize, SyncStates.Initialization);
+        AddTransition(SyncTriggers.ReInitializeRequested, SyncStates.Initialization);
+        AddTransition(SyncTriggers.UserSetup, SyncStates.Initialization);
+        AddTransition(SyncTriggers.UserSelectedChangedPlan, SyncStates.Initialization);
+        AddTransition(SyncTriggers.ConsumerCancelledPlan, SyncStates.Initialization);
+        AddTransition(SyncTriggers.FileInitialization, SyncStates.RecoveringState);
+        AddTransition(SyncTriggers.NoFeaturesPlan, SyncStates.DoNotSync);
+        AddTransition(SyncTriggers.RestoreRequired, SyncStates.Restore);
+        AddTransition(SyncTriggers.AddDeviceSetupPage, SyncStates.Sync_State);
+        AddTransition(SyncTriggers.CancelPerpetualSync, SyncStates.Sync_State);
+        AddTransition(SyncTriggers.CancelOneTimeTask, SyncStates.Sync_State);
+        AddTransition(SyncTriggers.VFSSetupSucceeded, SyncStates.PreSync_State);
+        AddTransition(SyncTriggers.Progress, SyncStates.PreSync_State);
+        AddTransition(SyncTriggers.IdleTimeout, SyncStates.PreSync_State);
+        AddTransition(SyncTriggers.LocalChange, SyncStates.PreSync_State);
+        AddTransition(SyncTriggers.Next, SyncStates.PreSync_State);
+        AddTransition(SyncTriggers.Sync, SyncStates.Syncing);
+        AddTransition(SyncTriggers.DownSync, SyncStates.Syncing);
+        AddTransition(SyncTriggers.VersionIsUpToDate, SyncStates.Synced);
+        AddTransition(SyncTriggers.DeviceTroubleshootCompleted, SyncStates.Synced);
+        AddTransition(SyncTriggers.ReportSyncState, SyncStates.Synced);
+        AddTransition(SyncTriggers.Idle, SyncStates.Idle);
+        AddTransition(SyncTriggers.ScheduleIdleTimer, SyncStates.Idle);
+        AddTransition(SyncTriggers.AppPause, SyncStates.Paused);
+        AddTransition(SyncTriggers.FullSyncRequested, SyncStates.Paused);
+        AddTransition(SyncTriggers.StopSync, SyncStates.Paused);
+        AddTransition(SyncTriggers.ConnectionChanged, SyncStates.Paused);
+        AddTransition(SyncTriggers.ServerError, SyncStates.Paused);
+        AddTransition(SyncTriggers.BacktrackRequested, SyncStates.Backtracking_State);
+        AddTransition(SyncTriggers.StartedBacktrack, SyncStates.Backtracking_State);
+        AddTransition(SyncTriggers.CancelBacktrackSync, SyncStates.Backtracking_State);
+        AddTransition(SyncTriggers.ServerUpdate, SyncStates.Backtracking_State);
         AddTransition(SyncTriggers.Failed, SyncStates.Parked);
-        AddTransition(SyncTriggers.Error, SyncStates.Error);
-        AddTransition(SyncTriggers.ErrorTimeout, SyncStates.BlindError);
-        AddTransition(SyncTriggers.LoggedOut, SyncStates.LoggingOut);
-        AddTransition(SyncTriggers.Quit, SyncStates.LoggingOut);
-        AddTransition(SyncTriggers.LoggedInFailed, SyncStates.LoggingOut);
-        AddTransition(SyncTriggers.SignedOut, SyncStates.LoggingOut);
-        AddTransition(SyncTriggers.DeviceNameReset, SyncStates.LoggingOut);
-        AddTransition(SyncTriggers.LoginTimeout, SyncStates.LoggingOut);
-        AddTransition(SyncTriggers.Initialize, SyncStates.Initializing);
+        AddTransition(SyncTriggers.Error, SyncStates.Parked);
+        AddTransition(SyncTriggers.CommunicationFailure, SyncStates.Parked);
+        AddTransition(SyncTriggers.Unauthorized, SyncStates.Parked);
+        AddTransition(SyncTriggers.UntrustedNetwork, SyncStates.Parked);
+        AddTransition(SyncTriggers.NetworkFailure, SyncStates.Parked);
+        AddTransition(SyncTriggers.VFSSetupFailed, SyncStates.Parked);
+        AddTransition(SyncTriggers.SyncFailed, SyncStates.Parked);
+        AddTransition(SyncTriggers.AccountApiFailed, SyncStates.Parked);
+        // A missing Windows update is parked like a failure; the parked state names the trust
+        // failure to the user.
+        AddTransition(SyncTriggers.WindowsUpdateIsRequired, SyncStates.Parked);
+        AddTransition(SyncTriggers.PinExpired, SyncStates.RestoreSecureSync);
+        AddTransition(SyncTriggers.NotFound, SyncStates.DeviceTroubleshoot);
+        AddTransition(SyncTriggers.ConfigFetch, SyncStates.ConfigurationUpdate);
+        AddTransition(SyncTriggers.LogOut, SyncStates.ShuttingDownState);
+        AddTransition(SyncTriggers.Exit, SyncStates.ShuttingDownState);
+        AddTransition(SyncTriggers.UpgradeTrigger, SyncStates.ShuttingDownState);
+        AddTransition(SyncTriggers.ChangeProvider, SyncStates.ShuttingDownState);
+        AddTransition(SyncTriggers.ExitToolSettings, SyncStates.ShuttingDownState);
+        AddTransition(SyncTriggers.AuthenticationChanges, SyncStates.ShuttingDownState);
     }
 }

@@ -3,7 +3,8 @@ using Welletec.Cloud.Abstractions;
 namespace Welletec.Cloud.UI.Models;
 
 /// <summary>
-/// Registers every sync state once; unlike the app states, this list is the same for all customers.
+/// Registers every sync state once, under the state it publishes; unlike the app states, this list
+/// is the same for all customers.
 /// </summary>
 public class SyncStatesFactory : StateFactoryAbstract<SyncStates, SyncTriggers, SyncDataContext>
 {
@@ -20,21 +21,21 @@ public class SyncStatesFactory : StateFactoryAbstract<SyncStates, SyncTriggers, 
         }
         _initialized = true;
         RegisterTransientState<DoNotSyncState>(SyncStates.DoNotSync);
-        RegisterTransientState<SyncInitializationState>(SyncStates.SyncInitialization);
-        RegisterTransientState<SetupSyncState>(SyncStates.SetupSync);
-        RegisterTransientState<SyncMetadataState>(SyncStates.SyncMetadata);
+        RegisterTransientState<SyncInitializationState>(SyncStates.Initialization);
+        RegisterTransientState<SetupSyncState>(SyncStates.Sync_State);
+        RegisterTransientState<SyncMetadataState>(SyncStates.RecoveringState);
         RegisterTransientState<MappingsSetupState>(SyncStates.MappingsSetup);
         RegisterTransientState<RestoreState>(SyncStates.Restore);
-        RegisterTransientState<PreSyncState>(SyncStates.PreSync);
+        RegisterTransientState<PreSyncState>(SyncStates.PreSync_State);
         RegisterTransientState<SyncingState>(SyncStates.Syncing);
         RegisterTransientState<RestoreSecureSyncState>(SyncStates.RestoreSecureSync);
         RegisterTransientState<IdleState>(SyncStates.Idle);
-        RegisterTransientState<BacktrackState>(SyncStates.Backtrack);
+        RegisterTransientState<BacktrackState>(SyncStates.Backtracking_State);
         RegisterTransientState<SyncedState>(SyncStates.Synced);
         RegisterTransientState<ParkedState>(SyncStates.Parked);
-        RegisterTransientState<ServerTroubleshootState>(SyncStates.ServerTroubleshoot);
+        RegisterTransientState<ServerTroubleshootState>(SyncStates.DeviceTroubleshoot);
         RegisterTransientState<ConfigurationUpdateState>(SyncStates.ConfigurationUpdate);
-        RegisterTransientState<PausedState>(SyncStates.PausedState);
-        RegisterTransientState<SyncShutdownState>(SyncStates.SyncShutdown);
+        RegisterTransientState<PausedState>(SyncStates.Paused);
+        RegisterTransientState<SyncShutdownState>(SyncStates.ShuttingDownState);
     }
 }

@@ -21,7 +21,7 @@ namespace Welletec.Cloud.UI.Models
         {
             // Coming straight from finished troubleshooting restarts the synced delay so the idle
             // switch is counted from now.
-            if (context.AppDataContext.ClientStatus.CurrentSyncState == SyncStates.DeviceTroubleshootCompleted)
+            if (context.AppDataContext.ClientStatus.CurrentSyncState == SyncStates.DeviceTroubleshoot)
             {
                 context.StateDelays.SyncedStateDelay.Reset();
             }

@@ -30,6 +30,9 @@ public class AppRunningState : StateAbstract<AppStates, AppTriggers, AppDataCont
             SyncTriggers.AdConfigError => AppTriggers.AdConfigError,
             SyncTriggers.ServiceUnavailable => AppTriggers.ServiceUnavailable,
             SyncTriggers.AccessDenied => AppTriggers.ExitApp,
+            SyncTriggers.ShowLoginPage => AppTriggers.LOGIN,
+            SyncTriggers.ShowMainPage => AppTriggers.START,
+            SyncTriggers.QuitApplication or SyncTriggers.ExitApplication => AppTriggers.ExitApp,
             _ => ExitApp(syncExitTrigger)
         };
     }

@@ -51,16 +51,16 @@ public class SilentAutoUpdater : IEnableLogger
 
     private void AppStateChanged(AppStates appState, SyncStates syncState)
     {
-        // Settled means Ready, or CheckOsMigrationPoints once a sync, upload or add-location has
+        // Settled means Running, or CheckOsMigrationPoints once a sync, upload or add-location has
         // completed.
-        var isSettled = appState == AppStates.Ready ||
+        var isSettled = appState == AppStates.Running ||
                         (appState == AppStates.CheckOsMigrationPoints &&
                          (syncState == SyncStates.SyncSuccessful || syncState == SyncStates.UploadSuccessful || syncState == SyncStates.AddLocationComplete));
 
         // Only a change of state restarts the stopwatch. A busy state that does not change lets
         // the time grow, so ShouldStartSilentUpdate checks the sync and download states again
         // itself.
-        if(!isSettled || syncState == SyncStates.SyncInProgress || syncState == SyncStates.AddingLocation ||
+        if(!isSettled || syncState == SyncStates.Syncing || syncState == SyncStates.AddingLocation ||
             _appDataContext.DownloadStatus == DownloadStatus.DownloadInprogress)
         {
             this._idleTime.Restart();
@@ -77,7 +77,7 @@ public class SilentAutoUpdater : IEnableLogger
             this._idleTime.Elapsed < AppIdleBeforeSilentUpdateDuration ||
             windowsNames.Count > 0 || 
             this._updateStatesManager.ShouldUpdateManually ||
-            this._appDataContext.ClientStatus.CurrentSyncState == SyncStates.SyncInProgress ||
+            this._appDataContext.ClientStatus.CurrentSyncState == SyncStates.Syncing ||
             this._appDataContext.ClientStatus.CurrentSyncState == SyncStates.AddingLocation || 
             this._appDataContext.DownloadStatus == DownloadStatus.DownloadInprogress) 
         {

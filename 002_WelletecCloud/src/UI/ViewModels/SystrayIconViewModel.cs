@@ -76,11 +76,11 @@ public class SystrayIconViewModel : ReactiveObject, IEnableMetricsEventManager
             return SystrayIcons.Warning;
         }
 
-        // Metrics are recorded only in the Setup and Started states; every other app state shows
+        // Metrics are recorded only in the Running state; every other app state shows
         // the error icon.
         switch (appState)
         {
-            case AppStates.Setup or AppStates.Started:
+            case AppStates.Running:
                 CreateBackupMetricEventBasedOnSyncState(syncState);
                 return IconFromSyncState(syncState);
             case AppStates.NoStorageLeft or AppStates.NotLoggedIn or AppStates.Locked or AppStates.NotInstalled or AppStates.Migrating or AppStates.SyncDisabled:

@@ -28,7 +28,7 @@ public class SyncingCpuUsageMonitor : ISyncingCpuUsageMonitor
     public void UpdateCurrentCpuUsage(CpuUsagePercentage cpuUsage)
     {
         // Samples outside processing are ignored, so min and max reflect only the sync run.
-        if (_appDataContext.ClientStatus.CurrentSyncState == SyncStates.PROCESSING)
+        if (_appDataContext.ClientStatus.CurrentSyncState == SyncStates.Syncing)
         {
             this._cpuUsageReadings.Add(cpuUsage.Usage);
         }
@@ -37,11 +37,11 @@ public class SyncingCpuUsageMonitor : ISyncingCpuUsageMonitor
     private void SyncStateChanged(SyncStates syncState)
     {
         // Acts only on transitions; repeated notifications of the same state do nothing.
-        if (syncState == SyncStates.PROCESSING && _prevSyncState != SyncStates.PROCESSING)
+        if (syncState == SyncStates.Syncing && _prevSyncState != SyncStates.Syncing)
         {
             this._cpuStartTimeStamp = new CpuTimeStamp();
         }
-        else if (syncState != SyncStates.PROCESSING && _prevSyncState == SyncStates.PROCESSING)
+        else if (syncState != SyncStates.Syncing && _prevSyncState == SyncStates.Syncing)
         {
             var endTimeStamp = new CpuTimeStamp();
             // Relies on a start stamp from an earlier entry into processing, which holds because
