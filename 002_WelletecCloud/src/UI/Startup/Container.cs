@@ -447,6 +447,8 @@ namespace Welletec.Cloud.UI.Startup
             ContainerExtensions.Register<DoNotSyncState>(Locator.CurrentMutable);
             ContainerExtensions.Register<AppRunningState>(Locator.CurrentMutable);
             ContainerExtensions.Register<BacktrackState>(Locator.CurrentMutable);
+            ContainerExtensions.Register<ServerTroubleshootState>(Locator.CurrentMutable);
+            ContainerExtensions.Register<ConfigurationUpdateState>(Locator.CurrentMutable);
 
             return this;
         }
