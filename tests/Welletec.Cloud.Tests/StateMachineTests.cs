@@ -96,8 +96,8 @@ namespace Welletec.Cloud.Tests
             Locator.CurrentMutable.RegisterConstant(HostDouble.Create<ICloudSyncProvider>());
             Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IVirtualFilesystem>());
             Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IWindowViewManager>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<ICredentialStore>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IDeviceProtector>());
+            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
+            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
         }
 
         /// <summary>
@@ -329,6 +329,52 @@ namespace Welletec.Cloud.Tests
             Assert.Equal(SyncTriggers.QuitApplication, await run.WaitAsync(TimeSpan.FromSeconds(10)));
             Assert.Equal(SyncStates.ShuttingDownState, status.CurrentSyncState);
         }
+
+        [Fact]
+        public async Task AppSignsInWithAStoredSessionAndEndsOnQuit()
+        {
+            BuildContainer();
+            var user = "state-" + Guid.NewGuid().ToString("N");
+            JsonSettingsManager.SaveSettings(new JsonLISettings { UserId = user });
+            var stored = AuthenticationDetails.Empty(Locator.Current.GetService<ISecureStorageService>());
+            stored.UserId = user;
+            stored.RefreshToken = "refresh-" + user;
+            stored.DvToken = "dv-" + user;
+            stored.NabToken = "nab-" + user;
+            stored.KeepMeLoggedIn = true;
+            stored.Store();
+            var appStatus = Locator.Current.GetService<AppStatus>();
+            var app = Locator.Current.GetService<AppStateManager>();
+
+            await app.Initialize();
+            var run = app.Execute();
+            // The stored session needs no sign-in screen: authentication hands straight over to
+            // the post-login checks.
+            await WaitFor(() => appStatus.LoginStatus == LoginStatus.LoggedIn);
+            appStatus.Terminate();
+
+            Assert.Equal(AppTriggers.Exit, await run.WaitAsync(TimeSpan.FromSeconds(20)));
+        }
+    }
+
+    /// <summary>The Windows Credential Manager, kept in memory.</summary>
+    public class MemoryCredentialStore : ICredentialStore
+    {
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<string, byte[]> _store = new();
+
+        public byte[] Read(string targetName) => _store.TryGetValue(targetName, out var data) ? data : null;
+
+        public void Write(string targetName, byte[] data) => _store[targetName] = data;
+
+        public void Delete(string targetName) => _store.TryRemove(targetName, out _);
+    }
+
+    /// <summary>DPAPI without the encryption.</summary>
+    public class PlainDeviceProtector : IDeviceProtector
+    {
+        public byte[] Protect(string clearText) => clearText == null ? null : System.Text.Encoding.UTF8.GetBytes(clearText);
+
+        public string Unprotect(byte[] cipherData) => cipherData == null ? null : System.Text.Encoding.UTF8.GetString(cipherData);
     }
 
     public class EmbeddedStrings : System.Resources.ResourceManager

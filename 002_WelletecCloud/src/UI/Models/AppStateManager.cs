@@ -58,11 +58,10 @@ public class AppStateManager : StateManagerAbstract<AppStates, AppTriggers, AppD
     private void LoadCommonCustomerTransitions()
     {
         // Each trigger a state returns maps to the state it enters; several triggers can lead to
-        // the same state, such as the three that restart sign-in in AuthenticationState.
+        // the same state, such as the two that restart sign-in in AuthenticationState.
         AddTransition(AppTriggers.Initialized, AppStates.Initialization);
         AddTransition(AppTriggers.InitializationDone, AppStates.Authentication);
         AddTransition(AppTriggers.START, AppStates.Authentication);
-        AddTransition(AppTriggers.LOGIN, AppStates.Authentication);
         AddTransition(AppTriggers.NewLogin, AppStates.Authentication);
         AddTransition(AppTriggers.NetworkConfigMigration, AppStates.NetworkConfigUpdate);
         AddTransition(AppTriggers.AuthenticationCompleted, AppStates.LoggedIn);
@@ -72,6 +71,7 @@ public class AppStateManager : StateManagerAbstract<AppStates, AppTriggers, AppD
         AddTransition(AppTriggers.LogoutRequest, AppStates.LoggedOut);
         AddTransition(AppTriggers.NetworkConfigUnavailable, AppStates.LoggedOut);
         AddTransition(AppTriggers.LOGGEDOUT, AppStates.LoggedOut);
+        AddTransition(AppTriggers.LOGIN, AppStates.LoggedOut);
         AddTransition(AppTriggers.ServiceUnavailable, AppStates.LoggedOut);
         AddTransition(AppTriggers.TERMINATE, AppStates.Shutdown);
         AddTransition(AppTriggers.UnexpectedErrorOccurred, AppStates.Shutdown);
