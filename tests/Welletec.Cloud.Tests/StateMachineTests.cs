@@ -71,6 +71,20 @@ namespace Welletec.Cloud.Tests
     /// states as the container registers them; only the hosts (Windows APIs, the WPF dispatcher
     /// and windows) are test doubles.
     /// </summary>
+    /// <summary>
+    /// The windows host: records which view each call shows and lets a test act as that view.
+    /// </summary>
+    public class WindowsDouble : HostDouble
+    {
+        public static Action<MethodInfo> Shown;
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            Shown?.Invoke(targetMethod);
+            return base.Invoke(targetMethod, args);
+        }
+    }
+
     [Collection("Locator")]
     public class StateMachineTests : IClassFixture<CloudServerFixture>
     {
@@ -95,7 +109,8 @@ namespace Welletec.Cloud.Tests
             Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
             Locator.CurrentMutable.RegisterConstant(HostDouble.Create<ICloudSyncProvider>());
             Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IVirtualFilesystem>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IWindowViewManager>());
+            WindowsDouble.Shown = null;
+            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IWindowViewManager, WindowsDouble>());
             Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
             Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
         }
@@ -328,6 +343,40 @@ namespace Welletec.Cloud.Tests
 
             Assert.Equal(SyncTriggers.QuitApplication, await run.WaitAsync(TimeSpan.FromSeconds(10)));
             Assert.Equal(SyncStates.ShuttingDownState, status.CurrentSyncState);
+        }
+
+        [Fact]
+        public async Task SignInOnTheSignInScreenUpdatesNetworkSettingsBeforeThePostLoginChecks()
+        {
+            BuildContainer();
+            var context = Locator.Current.GetService<AppDataContext>();
+            await Locator.Current.GetService<NetworkConfigUpdater>().Execute();
+            // The sign-in screen reports success as the web view does once the user signed in.
+            WindowsDouble.Shown = shown =>
+            {
+                if (shown.IsGenericMethod && shown.GetGenericArguments().Last() == typeof(SsoWebViewModel))
+                {
+                    var details = (AuthenticationDetails)typeof(AppDataContext)
+                        .GetProperty("AuthenticationDetails", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context);
+                    details.UserId = "sso-" + Guid.NewGuid().ToString("N");
+                    details.SetAuthenticationComplete(AuthenticationDetails.AuthenticationCompleteResult.Success);
+                }
+            };
+            var appStatus = Locator.Current.GetService<AppStatus>();
+            var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
+            appStatus.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(AppStatus.CurrentAppState)) published.Enqueue(appStatus.CurrentAppState);
+            };
+            var app = Locator.Current.GetService<AppStateManager>();
+
+            await app.Initialize();
+            var run = app.Execute();
+            await WaitFor(() => published.Contains(AppStates.LoggedIn));
+            appStatus.Terminate();
+
+            Assert.Equal(AppTriggers.Exit, await run.WaitAsync(TimeSpan.FromSeconds(20)));
+            Assert.Equal(new[] { AppStates.Authentication, AppStates.NetworkConfigUpdate, AppStates.LoggedIn }, published.Take(3));
         }
 
         [Fact]
