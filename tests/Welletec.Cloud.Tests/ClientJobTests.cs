@@ -41,7 +41,7 @@ namespace Welletec.Cloud.Tests
             r.RegisterConstant(Host<IWindowViewManager>());
             r.RegisterConstant(Host<IMetricsEventPublisher>());
             r.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
-            r.RegisterConstant<IDeviceProtector>(new PlainProtector());
+            r.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
             r.RegisterConstant<IPlatformUpdateInstaller>(new RecordingInstaller(_calls));
             r.RegisterConstant(ClientInfo.Instance);
             ContainerExtensions.RegisterLazySingleton<ISecureStorageService, WindowsSecureStorageService>(r);
@@ -274,24 +274,6 @@ namespace Welletec.Cloud.Tests
 
                 return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
             }
-        }
-
-        private class MemoryCredentialStore : ICredentialStore
-        {
-            private readonly ConcurrentDictionary<string, byte[]> _items = new();
-
-            public byte[] Read(string targetName) => _items.TryGetValue(targetName, out var data) ? data : null;
-
-            public void Write(string targetName, byte[] data) => _items[targetName] = data;
-
-            public void Delete(string targetName) => _items.TryRemove(targetName, out _);
-        }
-
-        private class PlainProtector : IDeviceProtector
-        {
-            public byte[] Protect(string clearText) => Encoding.UTF8.GetBytes(clearText);
-
-            public string Unprotect(byte[] cipherData) => Encoding.UTF8.GetString(cipherData);
         }
 
         private class RecordingInstaller : IPlatformUpdateInstaller

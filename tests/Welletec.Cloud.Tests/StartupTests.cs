@@ -43,22 +43,6 @@ namespace Welletec.Cloud.Tests
         }
     }
 
-    /// <summary>The Windows Credential Manager and DPAPI, kept in memory.</summary>
-    public class MemoryCredentialStore : ICredentialStore, IDeviceProtector
-    {
-        private readonly Dictionary<string, byte[]> _entries = new Dictionary<string, byte[]>();
-
-        public byte[] Read(string targetName) => _entries.TryGetValue(targetName, out var data) ? data : null;
-
-        public void Write(string targetName, byte[] data) => _entries[targetName] = data;
-
-        public void Delete(string targetName) => _entries.Remove(targetName);
-
-        public byte[] Protect(string clearText) => System.Text.Encoding.UTF8.GetBytes(clearText);
-
-        public string Unprotect(byte[] cipherData) => System.Text.Encoding.UTF8.GetString(cipherData);
-    }
-
     [Collection("Locator")]
     public class StartupTests
     {
@@ -129,9 +113,8 @@ namespace Welletec.Cloud.Tests
         {
             RegisterAppInit();
             // As App.PostMetricsData does, with the Credential Manager and DPAPI kept in memory.
-            var store = new MemoryCredentialStore();
-            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(store);
-            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(store);
+            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
+            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
             Locator.CurrentMutable.RegisterLazySingleton<ISecureStorageService, WindowsSecureStorageService>();
             Locator.CurrentMutable.RegisterLazySingleton<APMPublisher>();
 

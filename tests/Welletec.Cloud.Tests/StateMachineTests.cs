@@ -92,17 +92,15 @@ namespace Welletec.Cloud.Tests
             typeof(AppStateManager).Assembly.GetType("Welletec.Cloud.UI.Startup.Container");
 
         /// <summary>
-        /// What AppBootstrapper.OnStartup and App.Init register, minus the views and windows.
+        /// What AppBootstrapper.OnStartup and App.Init register, minus the shell (views and windows).
         /// </summary>
         private static void BuildContainer()
         {
             Locator.SetLocator(new ModernDependencyResolver());
-            UseProgramStrings();
             Locator.CurrentMutable.RegisterLazySingleton<IReportHandler, Welletec.Cloud.Metrics.ReportHandler>();
             Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
-            RegisterServices();
             var container = Activator.CreateInstance(ContainerType, true);
-            foreach (var step in new[] { "RegisterDataContexts", "RegisterStateFactories", "RegisterStateManagers", "RegisterStates", "RegisterTasks" })
+            foreach (var step in new[] { "Register", "RegisterDataContexts", "RegisterStateFactories", "RegisterStateManagers", "RegisterStates", "RegisterTasks" })
             {
                 ContainerType.GetMethod(step).Invoke(container, null);
             }
@@ -115,112 +113,6 @@ namespace Welletec.Cloud.Tests
             Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
         }
 
-        /// <summary>
-        /// The generated string table looks up the neutral-language attribute among assembly
-        /// attributes that need WPF; read the same embedded strings directly instead.
-        /// </summary>
-        private static void UseProgramStrings()
-        {
-            var program = typeof(AppStateManager).Assembly;
-            var strings = new System.Resources.ResourceSet(program.GetManifestResourceStream("Welletec.Cloud.UI.Localization.Strings.resources"));
-            program.GetType("Welletec.Cloud.UI.Localization.Strings")
-                .GetField("_resourceManager", BindingFlags.NonPublic | BindingFlags.Static)
-                .SetValue(null, new EmbeddedStrings(strings));
-        }
-
-        /// <summary>
-        /// Container.Register without the lines that need WPF or WinForms at run time.
-        /// </summary>
-        private static void RegisterServices()
-        {
-            ContainerExtensions.RegisterLazySingleton<BackupCustomizationParams>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ICryptoProvider, CryptoProvider>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ISecureStorageService, WindowsSecureStorageService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ICloudSyncProvider, CloudSyncProvider>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IHydrationProgressService, HydrationProgressService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IFileConflictExtractor, FileConflictExtractor>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IEventAggregator, EventAggregator>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IMetricsEventPublisher, MetricsEventPublisher>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IMetricsEventManager, MetricsEventManager>(Locator.CurrentMutable);
-            ContainerExtensions.Register<IFileSystemWatcher, FileSystemWatcherDefault>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<Core.IWatcher, FileDropWatcher>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IFeatureValueProvider, OverrideConfigProvider>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<DeviceStorageCalculator>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IDehydrationService, DehydrationService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IHydrationService, HydrationService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<AppSettings>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IStoragePlanProvider, StoragePlansProvider>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<NabClientBase>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IAccountApi, Net.Nab.AccountApi>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ITermsAndConditions, TermsAndConditions>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IBlacklistProvider, DummyBlacklistProvider>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IDevicesHelper, DevicesHelper>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IFileDownloader, FileDownloader>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ToolbarFeature>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<PwaFeature>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<BacktrackFeature>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IUserPreferencesServices, UserPreferencesAPI>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<Abstractions.UserManagement.IInviteService, InviteAPI>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<PlansApi>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ICaptureEmailService, CaptureEmailAPI>(Locator.CurrentMutable);
-            Locator.CurrentMutable.RegisterConstant<IDigitalVaultClient>(DigitalVaultClient.Create());
-            ContainerExtensions.Register<IPathResolver, WindowsPathResolver>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<PlanSelectionFeature>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<UserManagementFeature>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<FeedbackProvider>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ApmSettingsFeature>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<Abstractions.INetworkEventsListener, SharedModel.Services.NetworkEventsListener>(Locator.CurrentMutable);
-            Locator.CurrentMutable.RegisterLazySingleton(() => Locator.Current.GetService<PlanSelectionFeature>().PlansApi);
-            ContainerExtensions.RegisterLazySingleton<Abstractions.UserInteraction.IFirstDeleteDialogService, FirstDeleteDialogService>(Locator.CurrentMutable);
-            ContainerExtensions.Register<Abstractions.IInstallService, WindowsInstallService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<MetricsEventService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<BetaService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<Abstractions.Backtrack.IBacktrackService, BacktrackService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<Abstractions.Backtrack.ITimezoneConverterService, WindowsTimezoneConverterService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IMetricsMetadataProvider, MetricsMetadataProvider>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IUploadDelayer, Welletec.Cloud.UI.Models.UploadDelayer>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IUpstreamLimiter, UpstreamLimiter>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IUpstreamSpaceLimiter, UpstreamSpaceLimiter>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IUpstreamLimitEnforcer, UpstreamLimitEnforcer>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IUpstreamSyncLimits, UpstreamSyncLimits>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ICpuUsageMonitor, CpuUsageMonitor>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IHighCpuUsageMonitor, HighCpuUsageMonitor>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ISyncingCpuUsageMonitor, SyncingCpuUsageMonitor>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<Welletec.CrossCutting.IHashingHelper, Welletec.Cloud.UI.Devices.CpuUsage.HashingHelper>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IVirtualFileProvider, VirtualFileProvider>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IProjectionUpgrade, ProjectionUpgrade>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ICloudSyncCallbackCenter, CloudSyncCallbackCenter>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ICloudRemoteServerHandler, CloudRemoteServerHandler>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IDownStreamFolderNotify, DownStreamFolderNotify>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IThumbnailConnector, ThumbnailConnector>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<RecentFileListService>(Locator.CurrentMutable);
-            Locator.CurrentMutable.Register<IFileLevelProgressService>(() => Locator.Current.GetService<ToolbarFeature>().ProgressService);
-            ContainerExtensions.RegisterLazySingleton<ISystemEventsListener, Welletec.Cloud.SharedModel.Services.SystemEventsListener>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IStorageCalculationService, WindowsStorageCalculationService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ISyncProgressService, SyncProgressService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ISelectiveSync, SelectiveSync>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<UpdateInstaller>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<NetworkConfigUpdater>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<UpdateManager>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<InstallerDownloader>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IPlatformUpdateInstaller, WindowsInstaller>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<SilentAutoUpdater>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<UpdateStatesManager>(Locator.CurrentMutable);
-            ContainerExtensions.Register<UpdateAvailableViewModel>(Locator.CurrentMutable);
-            ContainerExtensions.Register<UrgentUpdateAvailableViewModel>(Locator.CurrentMutable);
-            ContainerExtensions.Register<UpdateMetrics>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<UpdateSettings>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ToolbarContentManager>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<CommandItemManager>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<CommandItemActions>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ToolbarManager>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<DownloadRepoService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<TooltipManager>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ISettingsDbConnection, SettingsDbConnection>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ILoginDbSettings, LoginDbSettings>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<IMigrateSettingsToDBService, Welletec.Cloud.SharedModel.Services.MigrateSettingsToDBService>(Locator.CurrentMutable);
-            ContainerExtensions.RegisterLazySingleton<ILocationUriChangeService, Welletec.Cloud.UI.Models.LocationUriChangeService>(Locator.CurrentMutable);
-        }
 
         private static async Task WaitFor(Func<bool> condition)
         {
@@ -406,37 +298,4 @@ namespace Welletec.Cloud.Tests
         }
     }
 
-    /// <summary>The Windows Credential Manager, kept in memory.</summary>
-    public class MemoryCredentialStore : ICredentialStore
-    {
-        private readonly System.Collections.Concurrent.ConcurrentDictionary<string, byte[]> _store = new();
-
-        public byte[] Read(string targetName) => _store.TryGetValue(targetName, out var data) ? data : null;
-
-        public void Write(string targetName, byte[] data) => _store[targetName] = data;
-
-        public void Delete(string targetName) => _store.TryRemove(targetName, out _);
-    }
-
-    /// <summary>DPAPI without the encryption.</summary>
-    public class PlainDeviceProtector : IDeviceProtector
-    {
-        public byte[] Protect(string clearText) => clearText == null ? null : System.Text.Encoding.UTF8.GetBytes(clearText);
-
-        public string Unprotect(byte[] cipherData) => cipherData == null ? null : System.Text.Encoding.UTF8.GetString(cipherData);
-    }
-
-    public class EmbeddedStrings : System.Resources.ResourceManager
-    {
-        private readonly System.Resources.ResourceSet _strings;
-
-        public EmbeddedStrings(System.Resources.ResourceSet strings)
-        {
-            _strings = strings;
-        }
-
-        public override string GetString(string name) => _strings.GetString(name);
-
-        public override string GetString(string name, System.Globalization.CultureInfo culture) => _strings.GetString(name);
-    }
 }
