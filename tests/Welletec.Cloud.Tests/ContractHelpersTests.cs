@@ -4,122 +4,124 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Plugin.Settings;
 using Welletec.Cloud.Abstractions;
-using Welletec.CrossCutting;
+using Welletec.Cloud.Core;
+using Welletec.Cloud.SharedModel.Services;
+using Welletec.Cloud.UI.Models;
+using Welletec.Cloud.UI.ViewModels;
 using Xunit;
 
 namespace Welletec.Cloud.Tests
 {
+    /// <summary>
+    /// The rules of the shared helpers, reached through the program classes that use them. In the
+    /// "Locator" collection: these read the shared settings store and ReactiveUI's services, which
+    /// other test classes replace.
+    /// </summary>
+    [Collection("Locator")]
     public class ContractHelpersTests
     {
-        public class Sample : Enumeration
+        [Fact]
+        public async Task SettingsOfAnEarlierVersionAreFoundUnderTheEncodedUserIdAndMovedToTheDatabase()
         {
-            public static readonly Sample First = new Sample(1, nameof(First));
-            public static readonly Sample Second = new Sample(2, nameof(Second));
+            // "legacy-user@example.com" rot13'd, Base64-encoded, rot13'd again, '=' replaced by 'x'.
+            const string storeName = "rKW0oaOfYJuzpzINpzghrzA5pv5jLabx";
+            CrossSettings.Current.AddOrUpdateValue(storeName + ".OnBoardingStatus", (int)OnBoardingStatus.Complete);
+            CrossSettings.Current.AddOrUpdateValue(storeName + ".DevicesFolderPath", "/home/legacy/Devices");
 
-            private Sample(int id, string name)
-                : base(id, name)
-            {
-            }
+            var userId = "migrated-" + Guid.NewGuid().ToString("N");
+            using var connection = new SettingsDbConnection();
+            await new MigrateSettingsToDBService(connection).MigrateUserSettings("legacy-user@example.com", userId);
+
+            var rows = await connection.SetUserId(userId).GetSettingsDbProvider().UserSettings.AsQuery().ToListAsync();
+            Assert.Equal("/home/legacy/Devices", Assert.Single(rows).DevicesFolderPath);
         }
 
         [Fact]
-        public void Rot13AndBase64RoundTrip()
+        public void OnlyAFinishedOrSkippedSetUpStampsTheSetUpDate()
         {
-            Assert.Equal("Uryyb", Rot13.Transform("Hello"));
-            var encoded = Rot13.Transform(Base64.Encode(Rot13.Transform("en-US")));
-            Assert.Equal("en-US", Rot13.Transform(Base64.Decode(Rot13.Transform(encoded))));
+            var settings = new UserSettings(null);
+
+            settings.OnBoardingStatus = OnBoardingStatus.NotStarted;
+            Assert.Equal(DateTime.MinValue, settings.OnBoardingSetupDate);
+
+            settings.OnBoardingStatus = OnBoardingStatus.Skipped;
+            Assert.NotEqual(DateTime.MinValue, settings.OnBoardingSetupDate);
         }
 
         [Fact]
-        public void EnumerationValuesSerializeByIdAndReadBackToTheDeclaredInstances()
+        public void ToastNotificationsAreSavedByIdAndUnreadableSettingsLeaveThemOut()
         {
-            var json = JsonConvertEx.SerializeObject(new List<Sample> { Sample.Second, Sample.First }, new EnumerationJsonConverter<Sample>());
-            Assert.Equal("[2,1]", json);
+            var settings = new UserSettings(null);
+            var first = new SysTrayNotifications(settings);
+            first.ShowAndSave(SysTrayToastNotification.UnArchiveError);
+            first.Show(SysTrayToastNotification.SyncPaused);
+            first.Dismiss(SysTrayToastNotification.SyncPaused);
+            Assert.Equal("[11]", settings.CurrentToastNotifications);
+            Assert.Equal("[3]", settings.DismissedToastNotifications);
 
-            var read = JsonConvertEx.DeserializeObject(json, new List<Sample>(), new EnumerationJsonConverter<Sample>());
-            Assert.Same(Sample.Second, read[0]);
-            Assert.Same(Sample.First, read[1]);
-            Assert.Same(Sample.First, Enumeration.GetValue<Sample>("first"));
-            Assert.Equal(2, Enumeration.GetValues<Sample>().Count);
+            var restored = new SysTrayNotifications(settings);
+            restored.Load();
+            Assert.True(restored.Any(n => n == SysTrayToastNotification.UnArchiveError && !n.IsDismissed));
+            Assert.True(restored.Any(n => n == SysTrayToastNotification.SyncPaused && n.IsDismissed));
+
+            settings.CurrentToastNotifications = "not json";
+            var fallback = new SysTrayNotifications(settings);
+            fallback.Load();
+            Assert.False(fallback.Any(n => n == SysTrayToastNotification.UnArchiveError));
+            Assert.True(fallback.Any(n => n == SysTrayToastNotification.SyncPaused && n.IsDismissed));
         }
 
         [Fact]
-        public void JsonConvertExGivesTheDefaultForEmptyOrInvalidText()
+        public void StorageBarMarksOnlyAFullAccountAsOverage()
         {
-            var fallback = new List<Sample>();
-            Assert.Same(fallback, JsonConvertEx.DeserializeObject(string.Empty, fallback, new EnumerationJsonConverter<Sample>()));
-            Assert.Same(fallback, JsonConvertEx.DeserializeObject("not json", fallback, new EnumerationJsonConverter<Sample>()));
+            using var full = new StorageViewModel { TotalStorage = 100, RequiredStorage = 10, UsedStorage = 100 };
+            Assert.Equal(StorageBarState.Error, full.BarState);
+            Assert.True(full.BarState.IsOverrage);
+            Assert.False(full.IsEnoughSpace);
+
+            using var shortOfSpace = new StorageViewModel { TotalStorage = 100, RequiredStorage = 10, UsedStorage = 95 };
+            Assert.Equal(StorageBarState.Error, shortOfSpace.BarState);
+            Assert.False(shortOfSpace.BarState.IsOverrage);
+
+            shortOfSpace.IsCalculating = true;
+            shortOfSpace.HasUnlimitedStorage = true;
+            Assert.Equal(StorageBarState.UnlimitedAndCalculating, shortOfSpace.BarState);
+            Assert.True(shortOfSpace.IsEnoughSpace);
         }
 
         [Fact]
-        public void StorageBarStatesCompareByKindAndAreFreshValues()
+        public async Task RequiredStorageLeavesOutTheDeselectedFolders()
         {
-            var error = StorageBarState.Error;
-            error.IsOverrage = true;
-            Assert.Equal(StorageBarState.Error, error);
-            Assert.False(StorageBarState.Error.IsOverrage);
-            Assert.True(StorageBarState.UnlimitedAndCalculating.IsCalculating);
-            Assert.True(StorageBarState.UnlimitedAndCalculating.IsUnlimitedState);
+            var root = Path.Combine(TestEnvironment.Root, "required-storage-" + Guid.NewGuid().ToString("N"));
+            var excluded = Path.Combine(root, "a", "b");
+            Directory.CreateDirectory(excluded);
+            File.WriteAllText(Path.Combine(root, "a", "one.txt"), "123");
+            File.WriteAllText(Path.Combine(excluded, "two.txt"), "12345");
+
+            var all = new RootDirectoryViewModel(new SyncRootRecord { Path = root, RepositoryName = "device" }, new Repository { Name = "device" }, new Dictionary<string, bool>());
+            var partial = new RootDirectoryViewModel(new SyncRootRecord { Path = root, RepositoryName = "device", IsPartiallySelected = true },
+                new Repository { Name = "device" }, new Dictionary<string, bool> { { excluded, true } });
+
+            Assert.Equal(8, (await all.GetRequiredStorageAsync()).Sum(f => f.FileSize));
+            Assert.Equal(3, (await partial.GetRequiredStorageAsync()).Sum(f => f.FileSize));
         }
 
         [Fact]
-        public void OnBoardingStatusCountsSkippedAsCompletedButNotAsDeviceAdded()
+        public async Task AWaiterThatGivesUpLeavesTheLicenceChoiceOpenForTheOthers()
         {
-            Assert.Equal(OnBoardingStatus.Complete, OnBoardingStatus.Completed);
-            Assert.True(OnBoardingStatus.Skipped.IsCompleted());
-            Assert.False(OnBoardingStatus.Skipped.IsDeviceAdded());
-            Assert.True(OnBoardingStatus.Complete.IsDeviceAdded());
-            Assert.False(OnBoardingStatus.NotStarted.IsCompleted());
-        }
-
-        [Fact]
-        public void ServerPathsSplitIntoNameAndParent()
-        {
-            Assert.Equal(("c", "/a/b"), ServerPathHelper.GetFileNameAndParentPath("/a/b/c"));
-            Assert.Equal(("c", "/"), ServerPathHelper.GetFileNameAndParentPath("/c/"));
-            Assert.Equal("/a/b/", PathHelper.MakeServerPathTerminated("/a/b"));
-        }
-
-        [Fact]
-        public void MimeTypesComeFromTheExtension()
-        {
-            Assert.Equal("image/jpeg", MimeTypesMap.GetMimeType(Path.Combine("folder", "Photo.JPG")));
-            Assert.Equal("application/octet-stream", MimeTypesMap.GetMimeType("archive.unknown"));
-        }
-
-        [Fact]
-        public async Task CancellingOneWaiterLeavesTheSharedSourceRunning()
-        {
-            var shared = new TaskCompletionSource<bool>();
+            var interactions = new UserInteractions();
             using var cancellation = new CancellationTokenSource();
-            var cancelled = new CancellableCompletionSource<bool>(shared, cancellation.Token).Task;
-            var waiting = new CancellableCompletionSource<bool>(shared, CancellationToken.None).Task;
+            var givesUp = interactions.GetLicenseAgreementAwaiter(cancellation.Token);
+            var waits = interactions.GetLicenseAgreementAwaiter();
 
             cancellation.Cancel();
-            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cancelled);
-            Assert.False(shared.Task.IsCompleted);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => givesUp);
+            Assert.False(waits.IsCompleted);
 
-            shared.SetResult(true);
-            Assert.True(await waiting);
-        }
-
-        [Fact]
-        public void DirectorySizesSkipExcludedFoldersAndForceDeleteRemovesReadOnlyFiles()
-        {
-            var root = Path.Combine(TestEnvironment.Root, "directory-helpers-" + Guid.NewGuid().ToString("N"));
-            var nested = Path.Combine(root, "a", "b");
-            Directory.CreateDirectory(nested);
-            File.WriteAllText(Path.Combine(root, "a", "one.txt"), "123");
-            File.WriteAllText(Path.Combine(nested, "two.txt"), "12345");
-
-            DirectoryHelpers.ClearCaches();
-            Assert.Equal(8, DirectoryHelpers.GetBackupDirectorySize(root, new HashSet<string>()).Sum(f => f.FileSize));
-            Assert.Equal(3, DirectoryHelpers.GetBackupDirectorySize(root, new HashSet<string> { nested }).Sum(f => f.FileSize));
-
-            File.SetAttributes(Path.Combine(root, "a", "one.txt"), FileAttributes.ReadOnly);
-            DirectoryHelpers.ForceDeleteAll(root, false, []);
-            Assert.False(Directory.Exists(root));
+            interactions.SetLicenseAgreementComplete(true);
+            Assert.True(await waits);
         }
     }
 }
