@@ -12,10 +12,5 @@ namespace Welletec.Cloud.Abstractions
         {
             return text == null ? null : Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }
-
-        public static string Decode(string base64)
-        {
-            return base64 == null ? null : Encoding.UTF8.GetString(Convert.FromBase64String(base64));
-        }
     }
 }
