@@ -15,8 +15,6 @@ namespace Welletec.Cloud.Abstractions
         {
         }
 
-        public int RefCount => Volatile.Read(ref _refCount);
-
         /// <summary>
         /// Adds a holder; returns the new count.
         /// </summary>
