@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 
 namespace Welletec.Cloud.Abstractions
@@ -6,13 +5,11 @@ namespace Welletec.Cloud.Abstractions
     /// <summary>
     /// Base of an attached property named "Value" of type <typeparamref name="TProperty"/>, owned by
     /// <typeparamref name="TParent"/>; a change calls <see cref="OnValueChanged"/> on the parent's
-    /// single instance and raises <see cref="ValueChanged"/>.
+    /// single instance.
     /// </summary>
     public abstract class BaseAttachedProperty<TParent, TProperty>
         where TParent : BaseAttachedProperty<TParent, TProperty>, new()
     {
-        public event Action<DependencyObject, DependencyPropertyChangedEventArgs> ValueChanged = (sender, e) => { };
-
         public static TParent Instance { get; } = new TParent();
 
         public static readonly DependencyProperty ValueProperty = DependencyProperty.RegisterAttached(
@@ -38,7 +35,6 @@ namespace Welletec.Cloud.Abstractions
         private static void OnValuePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             Instance.OnValueChanged(d, e);
-            Instance.ValueChanged(d, e);
         }
     }
 }
