@@ -18,16 +18,6 @@ namespace Welletec.Cloud.Abstractions
             typeof(BaseAttachedProperty<TParent, TProperty>),
             new UIPropertyMetadata(default(TProperty), OnValuePropertyChanged));
 
-        public static TProperty GetValue(DependencyObject d)
-        {
-            return (TProperty)d.GetValue(ValueProperty);
-        }
-
-        public static void SetValue(DependencyObject d, TProperty value)
-        {
-            d.SetValue(ValueProperty, value);
-        }
-
         public virtual void OnValueChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
         }
