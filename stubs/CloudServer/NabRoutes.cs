@@ -138,7 +138,7 @@ namespace Welletec.Stubs.CloudServer
             {
                 if (string.IsNullOrWhiteSpace(body.Email) || !EmailPattern.IsMatch(body.Email))
                 {
-                    return Results.Json(new { result = "Action_Not_Allowed" });
+                    return CloudServerApp.Error(400, 3008, "Malformed e-mail");
                 }
 
                 if (s.Accounts.Values.Any(o => o != a && string.Equals(o.Email, body.Email, StringComparison.OrdinalIgnoreCase)))
@@ -222,7 +222,11 @@ namespace Welletec.Stubs.CloudServer
                 new { name = "shareable", value = plan.AllowsMembers ? "true" : "false" },
                 new { name = "contactsonly", value = plan.StorageBytes == 0 ? "true" : "false" }
             },
-            planTypeAttributes = new { isLegacy = false, isVDrive = false, isUnlimited = plan.StorageBytes == long.MaxValue, isDefault = plan.Code == "CLOUD_500GB" }
+            planTypeAttributes = new
+            {
+                isLegacy = false, isVDrive = false, isUnlimited = plan.StorageBytes == long.MaxValue, isDefault = plan.Code == "CLOUD_500GB",
+                isPersonal = plan.StorageBytes > 0, isOtt = false, isIndividualDV = false, isPaid = plan.MonthlyPrice > 0
+            }
         };
 
         private static object AccountResponse(ServerState state, Account account)

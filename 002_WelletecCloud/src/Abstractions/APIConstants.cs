@@ -2,12 +2,12 @@ namespace Welletec.Cloud.Abstractions
 {
     public class APIConstants
     {
-        /// <summary>Result of an e-mail validation request.</summary>
+        /// <summary>Result of an e-mail validation request; the service refuses an address already in use as not allowed.</summary>
         public enum ApiResult
         {
             Success,
             EmailExists,
-            Action_Not_Allowed
+            Action_Not_Allowed = EmailExists
         }
     }
 }

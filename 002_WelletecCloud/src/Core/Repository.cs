@@ -37,10 +37,13 @@ namespace Welletec.Cloud.Core
             return !string.IsNullOrEmpty(ETag);
         }
 
+        /// <summary>
+        /// True for a repository the cloud drive shows on the machine named <paramref name="machineName"/>: every
+        /// device's repository (phones, web, desktops) but that machine's own backup.
+        /// </summary>
         public bool IsVDrive(string machineName)
         {
-            return string.Equals(DeviceType, Welletec.Cloud.Abstractions.Constants.DEVICE_TYPE_VDRIVE, StringComparison.OrdinalIgnoreCase)
-                && !string.Equals(Name, machineName, StringComparison.OrdinalIgnoreCase);
+            return !string.Equals(Name, machineName, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

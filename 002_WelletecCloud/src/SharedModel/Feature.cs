@@ -58,6 +58,18 @@ namespace Welletec.Cloud.SharedModel
 
             [JsonProperty("isDefault")]
             public bool IsDefault { get; set; }
+
+            [JsonProperty("isPersonal")]
+            public bool IsPersonal { get; set; }
+
+            [JsonProperty("isOtt")]
+            public bool IsOtt { get; set; }
+
+            [JsonProperty("isIndividualDV")]
+            public bool IsIndividualDV { get; set; }
+
+            [JsonProperty("isPaid")]
+            public bool IsPaid { get; set; }
         }
 
         public class AddOn

@@ -159,6 +159,15 @@ namespace Welletec.Cloud.SharedModel
                 else if (feature.PlanTypeAttributes.IsVDrive)
                     PlanType = PlanTypes.VDrive;
 
+                if (feature.PlanTypeAttributes.IsPersonal)
+                    PlanType = PlanType | PlanTypes.Personal;
+                if (feature.PlanTypeAttributes.IsOtt)
+                    PlanType = PlanType | PlanTypes.OTT;
+                if (feature.PlanTypeAttributes.IsIndividualDV)
+                    PlanType = PlanType | PlanTypes.Individual_DV;
+                if (feature.PlanTypeAttributes.IsPaid)
+                    PlanType = PlanType | PlanTypes.Paid;
+
                 IsUnlimited = feature.PlanTypeAttributes.IsUnlmited;
                 IsRecommended = feature.PlanTypeAttributes.IsDefault;
             }
