@@ -224,7 +224,7 @@ namespace Welletec.Stubs.CloudServer
             },
             planTypeAttributes = new
             {
-                isLegacy = false, isVDrive = false, isUnlimited = plan.StorageBytes == long.MaxValue, isDefault = plan.Code == "CLOUD_500GB",
+                isLegacy = false, isVDrive = plan.StorageBytes > 0, isUnlimited = plan.StorageBytes == long.MaxValue, isDefault = plan.Code == "CLOUD_500GB",
                 isPersonal = plan.StorageBytes > 0, isOtt = false, isIndividualDV = false, isPaid = plan.MonthlyPrice > 0
             }
         };

@@ -25,7 +25,13 @@ namespace Welletec.Cloud.Core
         {
             var repositories = await _syncDataContext.ServerMetadata.GetRepositoriesFromServer(cancellationToken).ConfigureAwait(false);
             var used = repositories.Sum(r => r.TotalUsage);
-            _syncDataContext.ClientStatus.UserInfo.TotalUsedSpace = used;
+            // The allowed space comes from the current plan's quota.
+            _syncDataContext.ClientStatus.Update(new UserInfo
+            {
+                TotalUsedSpace = used,
+                PersonalUsedSpace = used,
+                IsBacktrackEnabled = _syncDataContext.ClientStatus.UserInfo.IsBacktrackEnabled
+            });
             this.Log().Debug($"User info: {repositories.Count} repositories, {used} bytes used");
         }
     }

@@ -80,7 +80,7 @@ namespace Welletec.Cloud.Core
         public bool CanContactUserForFeedback { get; set; }
 
         [Column("LoginPrompt")]
-        public string LoginPrompt { get; set; }
+        public string LoginPrompt { get; set; } = Welletec.Cloud.Abstractions.LoginPrompts.None.ToString();
 
         [Column("DismissedTooltips")]
         public string DismissedTooltips { get; set; }

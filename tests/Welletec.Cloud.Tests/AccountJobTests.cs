@@ -1,0 +1,257 @@
+using System.Reflection;
+using System.Text;
+using Splat;
+using ReactiveUI;
+using System.Reactive.Linq;
+using Welletec.Cloud.Abstractions;
+using Welletec.Cloud.Abstractions.Nab;
+using Welletec.Cloud.Abstractions.Plans;
+using Welletec.Cloud.Core;
+using Welletec.Cloud.Net;
+using Welletec.Cloud.SharedModel;
+using Welletec.Cloud.SharedModel.Services;
+using Welletec.Cloud.UI;
+using Welletec.Cloud.UI.Localization;
+using Welletec.Cloud.UI.Models;
+using Welletec.Cloud.UI.Platform;
+using Welletec.Cloud.UI.ViewModels;
+using Welletec.Cloud.UI.ViewModels.Toolbar;
+using Welletec.CrossCutting;
+using Xunit;
+
+namespace Welletec.Cloud.Tests
+{
+    /// <summary>
+    /// The device, storage, feedback, beta and contact e-mail jobs through the program's own screens and providers,
+    /// built by the program's container for a user signed in at the server stand-in; only hosts are doubles.
+    /// </summary>
+    [Collection("Locator")]
+    public class AccountJobTests : IClassFixture<CloudServerFixture>
+    {
+        private static readonly Type ContainerType = typeof(AppDataContext).Assembly.GetType("Welletec.Cloud.UI.Startup.Container");
+        private static CancellationToken Ct => CancellationToken.None;
+        private readonly CloudServerFixture _server;
+
+        public AccountJobTests(CloudServerFixture server)
+        {
+            _server = server;
+            BuildContainer();
+        }
+
+        /// <summary>What the program's bootstrapper registers, minus the shell; the hosts are doubles.</summary>
+        private static void BuildContainer()
+        {
+            Locator.SetLocator(new ModernDependencyResolver());
+            Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
+            var container = Activator.CreateInstance(ContainerType, true);
+            foreach (var step in new[] { "Register", "RegisterDataContexts", "RegisterViewModels", "RegisterToolbarViewModels", "RegisterTasks" })
+            {
+                ContainerType.GetMethod(step).Invoke(container, null);
+            }
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<ICloudSyncProvider>());
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IVirtualFilesystem>());
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IWindowViewManager>());
+            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
+            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
+        }
+
+        private static T Get<T>() => Locator.Current.GetService<T>();
+
+        /// <summary>Signs a new user in as the sign-in and post-login states do, then builds the per-user sync stack and loads the plans.</summary>
+        private static async Task<SyncDataContext> SignInAsync(string name)
+        {
+            await Get<NetworkConfigUpdater>().UpdateGlobalSettingsAsync(true);
+            var app = Get<AppDataContext>();
+            var config = (NetworkConfig)typeof(AppDataContext).GetProperty("NetworkConfig", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app);
+            var user = name + "-" + Guid.NewGuid().ToString("N")[..8];
+            var headers = ClientInfo.Instance.DefaultRequestHeaders;
+            var granted = await AtpOAuthClient.RequestTokenAsync(config.Carriers.AtpUrl, user, "sign-in", headers, Ct);
+            var details = AuthenticationDetails.Empty(Get<ISecureStorageService>());
+            details.UserId = user;
+            details.RefreshToken = granted.refresh_token;
+            typeof(AppDataContext).GetProperty("AuthenticationDetails", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app, details);
+            await app.LoadUserSettings();
+            details.Update(await Get<IAccountApi>().GetTokensAsync(Ct));
+            var session = AtpOAuthClient.CreateSession(config.Carriers.AtpUrl, user, details.RefreshToken, details.DvToken, details.LocationUri, details, headers, Ct);
+            app.SetAuthenticatedSession(session);
+            Get<IDigitalVaultClient>().Init(config.Carriers.ServiceUrl, config.Config.DvEndpointPrefix, session, headers);
+
+            var sync = Get<SyncDataContext>();
+            var folder = Path.Combine(TestEnvironment.Root, user);
+            Directory.CreateDirectory(folder);
+            await sync.Initialize(Path.Combine(folder, "devices"), folder, Get<IUpstreamLimitEnforcer>());
+            Assert.True(await Get<IStoragePlanProvider>().LoadPlansAsync(Ct));
+            return sync;
+        }
+
+        private static Task Repository(SyncDataContext sync, string name, string deviceType, string displayName = null) =>
+            sync.Client.CreateRepository(name, new Dictionary<string, string>
+            {
+                ["deviceType"] = deviceType,
+                ["platform"] = ClientInfo.Instance.OsFamily,
+                ["deviceDisplayName"] = displayName ?? name
+            }, Ct);
+
+        private static async Task WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.True(condition());
+        }
+
+        private static IEnumerable<string> Errors(System.ComponentModel.INotifyDataErrorInfo screen, string property) =>
+            screen.GetErrors(property)?.Cast<string>() ?? Enumerable.Empty<string>();
+
+        [Fact]
+        public async Task ThePlanListOffersTheStoragePlansOfANormalAccount()
+        {
+            await SignInAsync("pia");
+            var plans = Get<IStoragePlanProvider>();
+
+            Assert.Equal(new[] { "CLOUD_5GB", "CLOUD_500GB", "CLOUD_UNLIMITED" }, plans.GetChoosablePlans().Select(p => p.PlanCode));
+            Assert.True(plans.CurrentUserPlan.IsBackupAllowed);
+        }
+
+        [Fact]
+        public async Task AddThisDeviceCountsTheOtherDevicesAndOffersRestoreFromARecoverableOne()
+        {
+            var sync = await SignInAsync("abe");
+            await Repository(sync, Environment.MachineName, "DESKTOP");
+            await Repository(sync, "OTHER-PC", "DESKTOP", "Office");
+            await Repository(sync, "WEB", "VZWEB");
+            var devices = Get<IDevicesHelper>();
+            await devices.InitializeAsync();
+
+            var screen = Get<AddDeviceViewModel>();
+            await ((Caliburn.Micro.IActivate)screen).ActivateAsync(Ct);
+
+            Assert.Equal(1, screen.DeviceCount);
+            Assert.True(screen.HasCompatibleRepositories);
+            var restorable = devices.EligibleDevices.First();
+            Assert.Equal(("OTHER-PC", "Office", true), (restorable.RepositoryName, restorable.DeviceName, restorable.IsRecoverable));
+        }
+
+        [Fact]
+        public async Task NameThisDeviceRefusesReservedCharactersAndANameInUseThenRenamesOnTheServer()
+        {
+            var sync = await SignInAsync("cy");
+            var clientInfo = ClientInfo.Instance;
+            var displayName = clientInfo.BackupRepositoryDisplayName;
+            await Repository(sync, clientInfo.BackupRepositoryName, "DESKTOP", "Old name");
+            await Repository(sync, "OTHER-PC", "DESKTOP", "Office");
+            var screen = Get<DeviceNameViewModel>();
+            await WaitFor(() => screen.DisplayDeviceName == "Old name");
+            try
+            {
+                screen.DisplayDeviceName = "a/b";
+                screen.SaveCommandAsync.Execute().Subscribe();
+                await WaitFor(() => screen.HasErrors);
+                Assert.Contains(string.Format(Strings.OnBoardingDeviceNameInvalidCharactersError, "/ \\ : * ? \" < > |"), Errors(screen, nameof(screen.DisplayDeviceName)));
+
+                screen.DisplayDeviceName = " office ";
+                screen.SaveCommandAsync.Execute().Subscribe();
+                await WaitFor(() => Errors(screen, nameof(screen.DisplayDeviceName)).Contains(Strings.OnBoardingDeviceNameError));
+
+                screen.DisplayDeviceName = " Study ";
+                screen.SaveCommandAsync.Execute().Subscribe();
+                await WaitFor(() => clientInfo.BackupRepositoryDisplayName == "Study");
+                Assert.False(screen.HasErrors);
+                Assert.True(await Get<IDevicesHelper>().UpdateDisplayNameToServer());
+                Assert.Contains(await sync.ServerMetadata.GetRepositoriesFromServer(Ct),
+                    r => r.Name == clientInfo.BackupRepositoryName && r.DisplayName == "Study");
+            }
+            finally
+            {
+                clientInfo.BackupRepositoryDisplayName = displayName;
+                clientInfo.LastDisplayName = null;
+            }
+        }
+
+        [Fact]
+        public async Task StorageUsageShowsThePlanQuotaAndWhatEachDeviceUses()
+        {
+            var sync = await SignInAsync("dee");
+            await Repository(sync, "OTHER-PC", "DESKTOP");
+            await sync.Client.CreateFolder("OTHER-PC", null, "Docs", "/", null, Ct);
+            await sync.Client.UploadFile("OTHER-PC", null, "/Docs/a.txt", new MemoryStream(new byte[4096]), Ct);
+            await Get<UserInfoTask>().Execute(Ct);
+            await sync.ServerMetadata.SynchronizeRepositoriesMetadata(await sync.ServerMetadata.GetRepositoriesFromServer(Ct), Ct);
+
+            var storage = Get<NonShareableStorageViewModel>();
+            Assert.Equal(Get<IStoragePlanProvider>().CurrentUserPlan.Quota, storage.TotalStorage);
+            Assert.EndsWith(Strings.RemainingText, storage.AvailableStorage);
+            Assert.Equal(4096d, storage.StorageAllocationMemberwiseList[Strings.SettingsMyAccountYouText]);
+
+            var device = Assert.Single(await Get<DeviceStorageCalculator>().GetDevices(), d => d.Storage > 0);
+            Assert.Equal(4096, device.Storage);
+        }
+
+        [Fact]
+        public async Task FeedbackIsSentToTheMetricsIntakeAsAUserFeedbackEvent()
+        {
+            var sync = await SignInAsync("eli");
+            var app = sync.AppDataContext;
+            app.ClientStatus.UserInfo.ContactEmail = "eli@example.org";
+            var screen = Get<FeedbackViewModel>();
+            app.SettingsSelectedTemplate = SettingsTemplateEnum.Feedback;
+            screen.FeedbackRatings = 4;
+            screen.FeedbackReview = "review-" + Guid.NewGuid().ToString("N");
+            screen.CanContactUserForFeedback = true;
+
+            screen.SubmitCommandMethod();
+            Assert.True(Get<FeedbackProvider>().IsFeedbackReviewSubmissionSuccess);
+            Assert.True(app.UserSettings.CanContactUserForFeedback);
+            await Get<IMetricsEventPublisher>().BulkPublish();
+
+            using var http = new HttpClient();
+            var events = await http.GetStringAsync(_server.BaseUrl + "/apm/intake/v2/events");
+            Assert.Contains(events.Split('\n'), l => l.Contains("\"User Feedback\"") && l.Contains("\"FEEDBACK_RATING\":4") &&
+                l.Contains(screen.FeedbackReview) && l.Contains("\"EMAIL\":\"eli@example.org\""));
+        }
+
+        [Fact]
+        public async Task BetaFeaturesAndTheMetricsKeyAreFetchedAfterSignIn()
+        {
+            var sync = await SignInAsync("fox");
+            var status = sync.ClientStatus;
+            status.ApmKey = null;
+
+            Get<BetaService>().Init();
+
+            await WaitFor(() => status.ApmKey == "apm-intake");
+            Assert.Equal(BetaFeatures.None, status.BetaFeatures);
+        }
+
+        [Fact]
+        public async Task AContactEmailInUseIsRefusedOnTheCaptureAndEditScreensAndAFreeOneIsTaken()
+        {
+            await SignInAsync("gil");
+            Assert.Equal(APIConstants.ApiResult.Success, await Get<ICaptureEmailService>().ValidateEmailAsync("gil@example.org", Ct));
+            BuildContainer();
+            var app = (await SignInAsync("hal")).AppDataContext;
+
+            var capture = Get<CaptureEmailViewModel>();
+            capture.DisplayMemberEmail = "gil@example.org";
+            capture.TextChangedCommand.Execute().Subscribe();
+            await capture.ContinueWithCapturedEmailCommand.CanExecute.FirstAsync(can => can);
+            capture.ContinueWithCapturedEmailCommand.Execute().Subscribe();
+            await WaitFor(() => Errors(capture, nameof(capture.DisplayMemberEmail)).Contains(Strings.CaptureEmailAlreadyInUse));
+
+            var edit = Get<EditEmailViewModel>();
+            app.SettingsSelectedTemplate = SettingsTemplateEnum.EditEmail;
+            edit.DisplayMemberEmail = "gil@example.org";
+            edit.UpdateCommand.Execute().Subscribe();
+            await WaitFor(() => Errors(edit, nameof(edit.DisplayMemberEmail)).Contains(Strings.DuplicateEmailAddress));
+            Assert.Equal(SettingsTemplateEnum.EditEmail, app.SettingsSelectedTemplate);
+
+            edit.DisplayMemberEmail = "hal@example.org";
+            edit.UpdateCommand.Execute().Subscribe();
+            await WaitFor(() => Get<FeedbackProvider>().IsEditEmailSuccess == true);
+            Assert.Equal("hal@example.org", app.ClientStatus.UserInfo.ContactEmail);
+            Assert.Equal(SettingsTemplateEnum.Feedback, app.SettingsSelectedTemplate);
+        }
+    }
+}
