@@ -1,7 +1,5 @@
 using System.Reflection;
-using System.Text;
 using Splat;
-using ReactiveUI;
 using System.Reactive.Linq;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Nab;
