@@ -7,6 +7,8 @@ namespace Welletec.Stubs.CloudServer
     {
         public const string ApmAuthToken = "apm-intake";
 
+        public record TermsAcceptance(string userId, string version, string acceptedDate);
+
         public static void Map(WebApplication app)
         {
             app.MapGet("/network-config/global", (HttpRequest request, string opco) => Results.Json(NetworkConfig(request, opco, "global")));
@@ -44,6 +46,18 @@ namespace Welletec.Stubs.CloudServer
                     return Results.Redirect($"{redirect_url}?lcid={Uri.EscapeDataString(user)}&refresh_token={refreshToken}");
                 }
             });
+
+            // The terms page also answers, as JSON, the version in force and the version the user accepted.
+            app.MapGet("/web/terms/version", (ServerState state) => Results.Json(new { version = state.TermsVersion }));
+
+            app.MapGet("/web/terms/accepted", (HttpRequest r, ServerState s) => NabRoutes.With(r, s, a =>
+                Results.Json(new { version = a.AcceptedTermsVersion ?? string.Empty })));
+
+            app.MapPost("/web/terms/accepted", (TermsAcceptance body, HttpRequest r, ServerState s) => NabRoutes.With(r, s, a =>
+            {
+                a.AcceptedTermsVersion = body.version;
+                return Results.Json(new { version = a.AcceptedTermsVersion });
+            }));
 
             app.MapGet("/web/{page}", (string page) =>
                 Results.Content($"<html><body><h1>{System.Net.WebUtility.HtmlEncode(page)}</h1></body></html>", "text/html"));

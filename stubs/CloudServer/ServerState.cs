@@ -15,6 +15,9 @@ namespace Welletec.Stubs.CloudServer
         public string UpdateVersion { get; set; } = "1.0.0.0";
         public string LatestMandatoryVersion { get; set; } = "0.0.0.0";
 
+        /// <summary>Version of the terms and conditions currently in force.</summary>
+        public string TermsVersion { get; set; } = "1";
+
         /// <summary>Plans on sale: code, name, storage in bytes, monthly price, members allowed.</summary>
         public List<Plan> Plans { get; } = new List<Plan>
         {
@@ -60,6 +63,7 @@ namespace Welletec.Stubs.CloudServer
         public string Email { get; set; }
         public string Nickname { get; set; }
         public long? ArchivedUsage { get; set; }
+        public string AcceptedTermsVersion { get; set; }
         public List<MemberEntry> Members { get; } = new List<MemberEntry>();
         public List<MemberEntry> WirelessLines { get; } = new List<MemberEntry>();
         public string PreferencesJson { get; set; } = "{\"repositories\":[]}";

@@ -92,7 +92,7 @@ namespace Welletec.Cloud.Tests
             typeof(AppStateManager).Assembly.GetType("Welletec.Cloud.UI.Startup.Container");
 
         /// <summary>
-        /// What AppBootstrapper.OnStartup and App.Init register, minus the shell (views and windows).
+        /// What AppBootstrapper.OnStartup and App.Init register, minus the shell and views (windows).
         /// </summary>
         private static void BuildContainer()
         {
@@ -100,7 +100,7 @@ namespace Welletec.Cloud.Tests
             Locator.CurrentMutable.RegisterLazySingleton<IReportHandler, Welletec.Cloud.Metrics.ReportHandler>();
             Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
             var container = Activator.CreateInstance(ContainerType, true);
-            foreach (var step in new[] { "Register", "RegisterDataContexts", "RegisterStateFactories", "RegisterStateManagers", "RegisterStates", "RegisterTasks" })
+            foreach (var step in new[] { "Register", "RegisterDataContexts", "RegisterStateFactories", "RegisterStateManagers", "RegisterViewModels", "RegisterStates", "RegisterTasks" })
             {
                 ContainerType.GetMethod(step).Invoke(container, null);
             }
@@ -272,29 +272,61 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
-        public async Task AppSignsInWithAStoredSessionAndEndsOnQuit()
+        public async Task AppSignsInWithAStoredSessionRunsTheSyncMachineAndEndsOnQuit()
         {
             BuildContainer();
+            var context = Locator.Current.GetService<AppDataContext>();
+            await Locator.Current.GetService<NetworkConfigUpdater>().Execute();
+            var carriers = context.NetworkConfig.Carriers;
+            // The session an earlier sign-in stored: tokens the server issued, terms accepted.
             var user = "state-" + Guid.NewGuid().ToString("N");
+            var session = await AtpOAuthClient.RequestTokenAsync(carriers.AtpUrl, user, "refresh-" + user, null, CancellationToken.None);
+            using var http = new System.Net.Http.HttpClient();
+            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", session.access_token);
+            var nab = Newtonsoft.Json.JsonConvert.DeserializeObject<NabTokens>(await http.GetStringAsync(carriers.NabUrl + "/tokens"));
+            (await http.PostAsync(carriers.TermsAndConditionUrl + "/accepted", new System.Net.Http.StringContent(
+                "{\"version\":\"1\"}", System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
             JsonSettingsManager.SaveSettings(new JsonLISettings { UserId = user });
             var stored = AuthenticationDetails.Empty(Locator.Current.GetService<ISecureStorageService>());
             stored.UserId = user;
-            stored.RefreshToken = "refresh-" + user;
-            stored.DvToken = "dv-" + user;
-            stored.NabToken = "nab-" + user;
+            stored.RefreshToken = session.refresh_token;
+            stored.DvToken = session.access_token;
+            stored.NabToken = nab.NabToken;
+            stored.LocationUri = session.locationuri;
             stored.KeepMeLoggedIn = true;
             stored.Store();
+            // A returning user: e-mail collected, device onboarding skipped, walk-through dismissed.
+            await context.UserSettings.LoadAsync(user);
+            context.UserSettings.HasCollectedEmail = true;
+            context.UserSettings.OnBoardingStatus = OnBoardingStatus.Skipped;
+            Locator.Current.GetService<TooltipManager>().DismissTooltip();
             var appStatus = Locator.Current.GetService<AppStatus>();
+            var status = Locator.Current.GetService<ClientStatus>();
+            var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
+            appStatus.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(AppStatus.CurrentAppState)) published.Enqueue(appStatus.CurrentAppState);
+            };
+            var syncStates = new System.Collections.Concurrent.ConcurrentQueue<SyncStates>();
+            status.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(ClientStatus.CurrentSyncState)) syncStates.Enqueue(status.CurrentSyncState);
+            };
             var app = Locator.Current.GetService<AppStateManager>();
 
             await app.Initialize();
             var run = app.Execute();
-            // The stored session needs no sign-in screen: authentication hands straight over to
-            // the post-login checks.
-            await WaitFor(() => appStatus.LoginStatus == LoginStatus.LoggedIn);
+            // The stored session needs no sign-in screen: the post-login checks pass against the
+            // server, the app runs, and its sync machine syncs the (empty) account.
+            await WaitFor(() => status.CurrentSyncState == SyncStates.Synced);
+            Assert.Equal(LoginStatus.LoggedIn, appStatus.LoginStatus);
             appStatus.Terminate();
 
             Assert.Equal(AppTriggers.Exit, await run.WaitAsync(TimeSpan.FromSeconds(20)));
+            Assert.Equal(new[] { AppStates.Authentication, AppStates.LoggedIn, AppStates.Running, AppStates.Shutdown }, published);
+            Assert.Equal(new[] { SyncStates.RecoveringState, SyncStates.Sync_State, SyncStates.PreSync_State, SyncStates.Syncing, SyncStates.Synced },
+                syncStates.SkipWhile(x => x != SyncStates.RecoveringState).Take(5));
+            Assert.Equal(SyncStates.ShuttingDownState, status.CurrentSyncState);
         }
     }
 

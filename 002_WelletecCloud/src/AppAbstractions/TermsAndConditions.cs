@@ -13,7 +13,7 @@ namespace Welletec.Cloud.Abstractions
 {
     /// <summary>
     /// Client of the terms-and-conditions service. The base URL comes from the network
-    /// configuration: GET {url} answers the latest version, GET {url}/accepted?userId= the version
+    /// configuration (also the terms page itself): GET {url}/version answers the latest version, GET {url}/accepted?userId= the version
     /// the user accepted, POST {url}/accepted records an acceptance. Answers are JSON objects with a
     /// "version" field.
     /// </summary>
@@ -30,7 +30,7 @@ namespace Welletec.Cloud.Abstractions
 
         public async Task<string> GetLatestTermsAndConditionsVersion(string termsAndConditionUrl, CancellationToken cancellationToken)
         {
-            using var request = CreateRequest(HttpMethod.Get, termsAndConditionUrl);
+            using var request = CreateRequest(HttpMethod.Get, $"{termsAndConditionUrl.TrimEnd('/')}/version");
             return await ReadVersionAsync(request, cancellationToken).ConfigureAwait(false);
         }
 
