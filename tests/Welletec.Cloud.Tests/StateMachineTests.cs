@@ -276,6 +276,7 @@ namespace Welletec.Cloud.Tests
         {
             BuildContainer();
             var context = Locator.Current.GetService<AppDataContext>();
+            // The network settings, which the update check loads in the background at start.
             await Locator.Current.GetService<NetworkConfigUpdater>().Execute();
             var carriers = context.NetworkConfig.Carriers;
             // The session an earlier sign-in stored: tokens the server issued, terms accepted.

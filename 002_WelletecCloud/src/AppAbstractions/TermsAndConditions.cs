@@ -13,9 +13,9 @@ namespace Welletec.Cloud.Abstractions
 {
     /// <summary>
     /// Client of the terms-and-conditions service. The base URL comes from the network
-    /// configuration (also the terms page itself): GET {url}/version answers the latest version, GET {url}/accepted?userId= the version
-    /// the user accepted, POST {url}/accepted records an acceptance. Answers are JSON objects with a
-    /// "version" field.
+    /// configuration and is also the terms page shown to the user: GET {url}/version answers the
+    /// latest version, GET {url}/accepted?userId= the version the user accepted, POST {url}/accepted
+    /// records an acceptance. Answers are JSON objects with a "version" field.
     /// </summary>
     public class TermsAndConditions : ITermsAndConditions, IEnableLogger
     {
