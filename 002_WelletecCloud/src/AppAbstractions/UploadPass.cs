@@ -2,12 +2,14 @@ using System.IO;
 using Splat;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.UI.Models;
+using Welletec.CrossCutting;
 
 namespace Welletec.Cloud.Abstractions
 {
     /// <summary>
     /// Uploads the queued local changes, oldest first, within the upload limits. A file that
-    /// cannot be read is recorded as failed and stays queued; service errors end the pass.
+    /// cannot be read is recorded as failed and stays queued; a server-given retry delay holds uploads back; other
+    /// service errors end the pass.
     /// </summary>
     internal static class UploadPass
     {
@@ -16,10 +18,11 @@ namespace Welletec.Cloud.Abstractions
         {
             var uploaded = false;
             var log = LogHost.Default;
+            var uploadDelayer = Locator.Current.GetService<IUploadDelayer>();
             foreach (var change in clientMetadata.GetAllChanges(ChangeType.ClientUpload).OrderBy(c => c.Queued))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                if (!upstreamLimiter.IsUploadAllowed)
+                if (!upstreamLimiter.IsUploadAllowed || uploadDelayer?.IsUploadAllowed == false)
                 {
                     break;
                 }
@@ -36,6 +39,11 @@ namespace Welletec.Cloud.Abstractions
                 {
                     log.Warn(ex, $"UPLOAD: cannot read {change.ClientUpload.ClientPath}");
                     await clientMetadata.RecordUploadFailure(change, ex.Message).ConfigureAwait(false);
+                }
+                catch (ServiceException ex) when (ex.ServiceError.RetryAfter.HasValue && uploadDelayer != null)
+                {
+                    uploadDelayer.UpdateDelay(ex.ServiceError.RetryAfter.Value);
+                    break;
                 }
             }
             return uploaded;

@@ -28,6 +28,9 @@ namespace Welletec.CrossCutting
             public ServiceErrorType ErrorType { get; set; }
 
             public JsonErrorInfo JsonError { get; set; }
+
+            /// <summary>The wait the server asked for before the next request (Retry-After), if any.</summary>
+            public TimeSpan? RetryAfter { get; set; }
         }
 
         /// <summary>The error body a server answers: <c>{"code": 2306, "message": "..."}</c>.</summary>

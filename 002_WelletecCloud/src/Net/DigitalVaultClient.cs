@@ -146,7 +146,9 @@ namespace Welletec.Cloud.Net
                 }
 
                 this.Log().Warn($"{method} {uri.AbsolutePath} answered {(int)response.StatusCode}");
-                throw NabClientBase.ToServiceException(ServiceExceptionType.Reinvent, response.StatusCode, json);
+                var error = NabClientBase.ToServiceException(ServiceExceptionType.Reinvent, response.StatusCode, json);
+                error.ServiceError.RetryAfter = response.Headers.RetryAfter?.Delta;
+                throw error;
             }
         }
 

@@ -94,6 +94,7 @@ namespace Welletec.Cloud.UI.Models
             var stateCancellationToken = Context.LogInCancellationToken;
             var exitTrigger = SyncTriggers.VFSSetupSucceeded;
 
+            await new Watchdog(Context).Setup().ConfigureAwait(false);
             await _uploads.Execute(stateCancellationToken).ConfigureAwait(false);
 
             // The initial backup toast is shown only when an upload actually ran and the user

@@ -1,0 +1,331 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Security;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Welletec.Cloud.Abstractions;
+using Welletec.Cloud.Core;
+using Welletec.Cloud.Core.Policies;
+using Welletec.Cloud.Net;
+using Welletec.Cloud.SharedModel;
+using Welletec.Cloud.SharedModel.Services;
+using Welletec.Cloud.UI.Devices.CpuUsage;
+using Welletec.Cloud.UI.Models;
+using Welletec.Cloud.UI.ViewModels;
+using Welletec.CrossCutting;
+using Welletec.CrossSolution;
+using Splat;
+using Xunit;
+
+namespace Welletec.Cloud.Tests
+{
+    /// <summary>
+    /// The services around a sync session (onboarding picks, upload back-off, progress, pins, first-delete notice,
+    /// shutdown) through the program's own per-user stack against the server stand-in.
+    /// </summary>
+    [Collection("Locator")]
+    public class SyncServiceTests : IClassFixture<CloudServerFixture>
+    {
+        /// <summary>Stands in for the WPF window manager (<see cref="IWindowViewManager"/>): keeps the view models asked for.</summary>
+        public class WindowManagerDouble : DispatchProxy
+        {
+            public static readonly List<string> Shown = new List<string>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                lock (Shown)
+                {
+                    Shown.Add(targetMethod.Name + ":" + string.Join(",", targetMethod.GetGenericArguments().Select(t => t.Name)));
+                }
+                return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void)
+                    ? Activator.CreateInstance(targetMethod.ReturnType)
+                    : null;
+            }
+        }
+
+        private sealed class Session
+        {
+            public string Root;
+            public AppDataContext App;
+            public SyncDataContext Sync;
+            public UpstreamLimiter Limiter;
+            public NetworkConfig Config => (NetworkConfig)Internal(App, "NetworkConfig");
+        }
+
+        private static object Internal(object owner, string name) =>
+            owner.GetType().GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        private static readonly CancellationToken None = CancellationToken.None;
+
+        private static IPlatform Platform => DispatchProxy.Create<IPlatform, SyncJobTests.PlatformDouble>();
+
+        /// <summary>Signs a new user in and builds the per-user stack the way the sync states do.</summary>
+        private static async Task<Session> StartSession()
+        {
+            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IMetricsEventManager, SyncJobTests.MetricsDouble>());
+            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IWindowViewManager, WindowManagerDouble>());
+            var user = "svc-" + Guid.NewGuid().ToString("N");
+            var root = Path.Combine(TestEnvironment.Root, user);
+            Directory.CreateDirectory(root);
+            var clientInfo = ClientInfo.Instance;
+            var userSettings = await new UserSettings(new SettingsDbConnection()).LoadAsync(user);
+            userSettings.DevicesFolderPath = Path.Combine(root, "Devices");
+            var appStatus = new AppStatus();
+            var clientStatus = new ClientStatus(userSettings, clientInfo);
+            clientStatus.UserInfo.AllowedSpace = 1L << 30;
+            var app = new AppDataContext(userSettings, appStatus, clientStatus, clientInfo, null);
+            await new NetworkConfigUpdater(app).UpdateGlobalSettingsAsync(true);
+            var session = new Session { Root = root, App = app };
+            var carriers = session.Config.Carriers;
+
+            var tokens = await AtpOAuthClient.RequestTokenAsync(carriers.AtpUrl, user, "refresh", clientInfo.DefaultRequestHeaders, None);
+            var authenticated = AtpOAuthClient.CreateSession(carriers.AtpUrl, user, tokens.refresh_token, tokens.access_token,
+                tokens.locationuri, null, clientInfo.DefaultRequestHeaders, None);
+            app.SetAuthenticatedSession(authenticated);
+            var client = DigitalVaultClient.Create();
+            client.Init(carriers.ServiceUrl, session.Config.Config.DvEndpointPrefix, authenticated, clientInfo.DefaultRequestHeaders);
+
+            var appSettings = new AppSettings();
+            session.Sync = new SyncDataContext(app, appStatus, clientStatus, Platform, appSettings, client, new DummyBlacklistProvider(),
+                new HashingHelper(), new FileDropWatcher(), (IVirtualFilesystem)Activator.CreateInstance(typeof(SyncDataContext).Assembly.GetType("Welletec.Cloud.UI.Models.VirtualFilesystem"), new object[] { null }), new SyncProgressService(appSettings),
+                new FileConflictExtractor());
+            var limits = new UpstreamSyncLimits(app);
+            var enforcer = new UpstreamLimitEnforcer(app, limits, session.Sync);
+            await session.Sync.Initialize(userSettings.DevicesFolderPath, root, enforcer);
+            session.Limiter = new UpstreamLimiter(limits, new UpstreamSpaceLimiter(app, session.Sync, clientStatus), enforcer, session.Sync);
+            session.Limiter.Init();
+            return session;
+        }
+
+        private static async Task<string> AddBackupFolder(Session s, string folderName)
+        {
+            var backup = ClientInfo.Instance.BackupRepositoryName;
+            await s.Sync.Client.CreateRepository(backup, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
+            await s.Sync.Client.CreateFolder(backup, null, folderName, "/");
+            var local = Path.Combine(s.Root, folderName);
+            Directory.CreateDirectory(local);
+            await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
+            await s.Sync.ClientMetadata.AddSyncRoot(new SyncRoot { Path = local, ServerPath = "/" + folderName, RepositoryName = backup, Active = true },
+                "DESKTOP", null);
+            return local;
+        }
+
+        /// <summary>The first pass after sign-in, as <see cref="SetupSyncState"/> runs it.</summary>
+        private static async Task<bool> RunSetupUploads(Session s)
+        {
+            var uploads = new SetupSync(s.Sync.ServerMetadata, s.Sync.ClientMetadata, s.Limiter, s.Sync.CloudFileVerifier,
+                s.Sync.CreateSyncServiceFactory(), s.Sync.SyncProgressProxy.TransferProgressObserver, ClientInfo.Instance.BackupRepositoryName);
+            await uploads.Execute(None);
+            return uploads.IsUploadSyncPerformed;
+        }
+
+        private static List<string> QueuedUploads(Session s) =>
+            s.Sync.ClientMetadata.GetAllChanges(ChangeType.ClientUpload).Select(c => c.ClientUpload.ClientPath).ToList();
+
+        [Fact]
+        public async Task InitialSyncUploadsOnlyTheFilesPickedDuringOnboarding()
+        {
+            var s = await StartSession();
+            var folder = await AddBackupFolder(s, "Documents");
+            var picked = Path.Combine(folder, "picked.txt");
+            var other = Path.Combine(folder, "other.txt");
+            await File.WriteAllTextAsync(picked, "picked");
+            await File.WriteAllTextAsync(other, "other");
+            var backupParams = new BackupCustomizationParams { FilesSelectedForBackup = { new FileDropped(picked, FileAttributes.Normal) } };
+            Locator.CurrentMutable.RegisterConstant(backupParams);
+            Assert.True(s.App.UserSettings.IsInitialSync);
+
+            await new Watchdog(s.Sync).Setup();
+            Assert.Equal(new[] { picked }, QueuedUploads(s));
+            Assert.Empty(backupParams.FilesSelectedForBackup);
+            Assert.True(await RunSetupUploads(s));
+            using (var content = await s.Sync.Client.DownloadFile(ClientInfo.Instance.BackupRepositoryName, "/Documents/picked.txt", None))
+            {
+                Assert.Equal("picked", await new StreamReader(content).ReadToEndAsync());
+            }
+
+            // Once the first sync is done, the roots are polled in full.
+            s.App.UserSettings.LastSynced = DateTime.Now;
+            await new Watchdog(s.Sync).PollExisting(SyncingPhases.CheckFileUpdates);
+            Assert.Contains(other, QueuedUploads(s));
+            s.Sync.Shutdown();
+        }
+
+        [Fact]
+        public async Task AServerRetryAfterHoldsUploadsBackUntilTheDelayIsCleared()
+        {
+            var s = await StartSession();
+            var folder = await AddBackupFolder(s, "Documents");
+            await File.WriteAllTextAsync(Path.Combine(folder, "a.txt"), "one");
+            await s.Sync.ClientMetadata.PollExisting(new List<string> { folder }, None);
+
+            // A server that is busy: every call answers 503 with Retry-After.
+            var requests = 0;
+            var busy = WebApplication.CreateBuilder(new[] { "--urls", "http://127.0.0.1:0" }).Build();
+            busy.Run(context =>
+            {
+                Interlocked.Increment(ref requests);
+                context.Response.StatusCode = StatusCodes.Status503ServiceUnavailable;
+                context.Response.Headers.RetryAfter = "600";
+                return Task.CompletedTask;
+            });
+            await busy.StartAsync();
+            var delayer = new UploadDelayer(s.App);
+            Locator.CurrentMutable.RegisterConstant<IUploadDelayer>(delayer);
+            try
+            {
+                s.Sync.Client.Init(busy.Urls.First(), s.Config.Config.DvEndpointPrefix, s.App.AuthenticatedSession, ClientInfo.Instance.DefaultRequestHeaders);
+                Assert.False(await RunSetupUploads(s));
+                Assert.False(delayer.IsUploadAllowed);
+                var asked = requests;
+                Assert.False(await RunSetupUploads(s));
+                Assert.Equal(asked, requests);
+
+                s.Sync.Client.Init(s.Config.Carriers.ServiceUrl, s.Config.Config.DvEndpointPrefix, s.App.AuthenticatedSession, ClientInfo.Instance.DefaultRequestHeaders);
+                delayer.Cleanup();
+                Assert.True(await RunSetupUploads(s));
+            }
+            finally
+            {
+                Locator.CurrentMutable.UnregisterCurrent(typeof(IUploadDelayer));
+                await busy.StopAsync();
+                s.Sync.Shutdown();
+            }
+        }
+
+        [Fact]
+        public async Task ProgressTotalsGrowWithTheQueueAndDoNotShrinkWithinACycle()
+        {
+            var s = await StartSession();
+            var progress = (SyncProgressService)s.Sync.SyncProgress;
+            var observer = s.Sync.SyncProgressProxy.SyncProgressObserver;
+            var files = new List<string> { "/x/a", "/x/b" };
+            observer.OnNext(new SyncProgressBase(files, new Dictionary<string, long> { ["/x/a"] = 300, ["/x/b"] = 200 }, 2, 500, 0, 0, 2));
+            await WaitFor(() => progress.TotalTransfers == 2 && progress.TotalTransfersBytes == 500);
+            Assert.Equal(500, s.Sync.SyncProgressProxy.GetSyncProgress().QueuedUploadBytes);
+
+            observer.OnNext(new SyncProgressBase(files.Take(1).ToList(), new Dictionary<string, long> { ["/x/a"] = 300 }, 1, 300, 0, 0, 1));
+            await Task.Delay(1500);
+            Assert.Equal((2, 500L), (progress.TotalTransfers, progress.TotalTransfersBytes));
+            Assert.Equal(0, progress.CurrentProgress);
+            s.Sync.Shutdown();
+        }
+
+        private static async Task WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public async Task PinRefreshFromTheServerAndPinnedHostsAcceptOnlyTheirKey()
+        {
+            var s = await StartSession();
+            var updater = new NetworkConfigUpdater(s.App);
+            await updater.UpdateKeyPinsAsync(None);
+            Assert.False(s.App.KeyPinningValidator.HasSecureDomainsAvailable);
+
+            using var key = RSA.Create(2048);
+            using var pinned = new CertificateRequest("CN=pinned.example", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            using var otherKey = RSA.Create(2048);
+            using var other = new CertificateRequest("CN=pinned.example", otherKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            var pin = CertificateHashBuilder.BuildHashForPublicKey(SHA256.Create(), pinned);
+            var validator = KeyPinningValidator.From(new KeyPinning
+            {
+                MaxAge = 3600,
+                Pins = new[] { new KeyPinning.KeyPin { Domain = "pinned.example", Value = pin } }
+            });
+            try
+            {
+                Assert.True(validator.HasSecureDomainsAvailable);
+                Assert.True(validator.Valid("pinned.example", pinned, SslPolicyErrors.None));
+                Assert.False(validator.Valid("pinned.example", other, SslPolicyErrors.None));
+                Assert.False(validator.Valid("pinned.example", pinned, SslPolicyErrors.RemoteCertificateChainErrors));
+
+                // The pins outlive the process in the cache, until they expire.
+                validator.ToCache();
+                Assert.True(KeyPinningValidator.FromCache().Valid("pinned.example", pinned, SslPolicyErrors.None));
+                KeyPinningValidator.From(new KeyPinning
+                {
+                    MaxAge = 0,
+                    Pins = new[] { new KeyPinning.KeyPin { Domain = "pinned.example", Value = pin } }
+                }).ToCache();
+                Assert.False(KeyPinningValidator.FromCache().HasSecureDomainsAvailable);
+            }
+            finally
+            {
+                KeyPinningValidator.From(null).ToCache();
+                s.Sync.Shutdown();
+            }
+        }
+
+        [Fact]
+        public async Task FirstDeleteNoticeShowsTheDialogOfTheArchiveChoiceWhileEnabled()
+        {
+            var s = await StartSession();
+            var service = new FirstDeleteDialogService(Locator.Current.GetService<IWindowViewManager>(), s.Sync, Platform);
+            var settings = s.App.UserSettings;
+            lock (WindowManagerDouble.Shown)
+            {
+                WindowManagerDouble.Shown.Clear();
+            }
+
+            settings.ArchiveFileOnLocalDelete = true;
+            service.OnFileDelete("a.txt");
+            settings.ArchiveFileOnLocalDelete = false;
+            service.OnFileDelete("b.txt");
+            settings.ShowFileDeleteDialog = false;
+            service.OnFileDelete("c.txt");
+            Assert.Equal(new[]
+            {
+                "DisplayRootViewFor:" + nameof(FirstDeleteDialogArchiveViewModel),
+                "DisplayRootViewFor:" + nameof(FirstDeleteDialogTrashViewModel)
+            }, WindowManagerDouble.Shown);
+            s.Sync.Shutdown();
+        }
+
+        private static SyncShutdownState ShutdownState(Session s)
+        {
+            var plans = new StoragePlansProvider(s.App, Locator.Current.GetService<IWindowViewManager>(), null, new AppSettings(), null, null, Platform);
+            return new SyncShutdownState(new DehydrationService(s.Sync, s.Sync.VirtualFilesystem, new AppSettings()),
+                new HydrationService(s.Sync, s.Sync.VirtualFilesystem), plans,
+                new RecentFileListService(s.App, s.Sync, s.Sync.SyncProgress, new UploadDelayer(s.App)), Platform);
+        }
+
+        [Fact]
+        public async Task SignOutAndQuitStopSyncAndLeaveForTheirPages()
+        {
+            var quit = await StartSession();
+            quit.App.ClientStatus.VfsInitialized = true;
+            var state = ShutdownState(quit);
+            await state.OnEntry(SyncTriggers.Exit, quit.Sync);
+            Assert.Equal(SyncTriggers.QuitApplication, await state.Execute());
+            Assert.False(quit.App.ClientStatus.VfsInitialized);
+            Assert.NotNull(quit.App.UserSettings.DevicesFolderPath);
+
+            var signOut = await StartSession();
+            state = ShutdownState(signOut);
+            await state.OnEntry(SyncTriggers.LogOut, signOut.Sync);
+            Assert.Equal(SyncTriggers.ShowLoginPage, await state.Execute());
+            Assert.Null(signOut.App.UserSettings.DevicesFolderPath);
+            await Assert.ThrowsAnyAsync<Exception>(() => signOut.Sync.Client.GetRepositoriesFromServer(None));
+
+            var other = await StartSession();
+            state = ShutdownState(other);
+            await state.OnEntry(SyncTriggers.Sync, other.Sync);
+            await Assert.ThrowsAsync<NotImplementedException>(() => state.Execute());
+        }
+    }
+}
