@@ -232,6 +232,7 @@ namespace Welletec.Cloud.Tests
         {
             var s = await StartSession();
             var updater = new NetworkConfigUpdater(s.App);
+            await updater.Execute();
             await updater.UpdateKeyPinsAsync(None);
             Assert.False(s.App.KeyPinningValidator.HasSecureDomainsAvailable);
 
@@ -320,7 +321,7 @@ namespace Welletec.Cloud.Tests
             await state.OnEntry(SyncTriggers.LogOut, signOut.Sync);
             Assert.Equal(SyncTriggers.ShowLoginPage, await state.Execute());
             Assert.Null(signOut.App.UserSettings.DevicesFolderPath);
-            await Assert.ThrowsAnyAsync<Exception>(() => signOut.Sync.Client.GetRepositoriesFromServer(None));
+            Assert.False(signOut.Sync.Watcher.IsActive);
 
             var other = await StartSession();
             state = ShutdownState(other);
