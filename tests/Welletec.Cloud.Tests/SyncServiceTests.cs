@@ -33,6 +33,10 @@ namespace Welletec.Cloud.Tests
     [Collection("Locator")]
     public class SyncServiceTests : IClassFixture<CloudServerFixture>
     {
+        private readonly CloudServerFixture _server;
+
+        public SyncServiceTests(CloudServerFixture server) => _server = server;
+
         /// <summary>Stands in for the WPF window manager (<see cref="IWindowViewManager"/>): keeps the view models asked for.</summary>
         public class WindowManagerDouble : DispatchProxy
         {
@@ -268,6 +272,36 @@ namespace Welletec.Cloud.Tests
             finally
             {
                 KeyPinningValidator.From(null).ToCache();
+                s.Sync.Shutdown();
+            }
+        }
+
+        [Fact]
+        public async Task AnAccountMovedToAnotherRegionRepointsTheLocalConfigAndAFailedMoveIsReported()
+        {
+            var s = await StartSession();
+            var localSettings = Path.Combine(CrossSolutionSettings.AppDataPath, "NetworkConfig.LocalSettings.json");
+            var before = File.Exists(localSettings) ? await File.ReadAllTextAsync(localSettings) : null;
+            var service = new LocationUriChangeService(new NetworkConfigUpdater(s.App));
+            try
+            {
+                Assert.True(await service.UpdateLocationUriChange(_server.BaseUrl));
+                Assert.StartsWith(_server.BaseUrl, NetworkConfig.LocalSncUrl);
+                Assert.StartsWith(_server.BaseUrl, s.Config.Carriers.ServiceUrl);
+
+                Assert.False(await service.UpdateLocationUriChange("http://127.0.0.1:1"));
+                Assert.StartsWith("http://127.0.0.1:1/", NetworkConfig.LocalSncUrl);
+            }
+            finally
+            {
+                if (before == null)
+                {
+                    File.Delete(localSettings);
+                }
+                else
+                {
+                    await File.WriteAllTextAsync(localSettings, before);
+                }
                 s.Sync.Shutdown();
             }
         }
