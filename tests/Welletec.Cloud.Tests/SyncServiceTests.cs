@@ -306,6 +306,75 @@ namespace Welletec.Cloud.Tests
             }
         }
 
+        /// <summary>Stands in for the Cloud Files layer (<see cref="IVirtualFilesystem"/>): keeps the paths asked to be dehydrated.</summary>
+        public class CloudFilesDouble : DispatchProxy
+        {
+            public readonly List<string> Dehydrated = new List<string>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                if (targetMethod.Name == nameof(IVirtualFilesystem.TryDehydrate))
+                {
+                    lock (Dehydrated)
+                    {
+                        Dehydrated.Add((string)args[0]);
+                    }
+                    return true;
+                }
+                return targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask
+                    : targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+            }
+        }
+
+        [Fact]
+        public async Task FreeUpSpaceReleasesIdleHydratedFilesOnStartAndMarksUnmappedItemsAsErrors()
+        {
+            var s = await StartSession();
+            var backup = ClientInfo.Instance.BackupRepositoryName;
+            var folder = await AddBackupFolder(s, "Documents");
+            var idle = Path.Combine(folder, "idle.txt");
+            var used = Path.Combine(folder, "used.txt");
+            foreach (var path in new[] { idle, used })
+            {
+                await File.WriteAllTextAsync(path, "content");
+                await s.Sync.Client.UploadFile(backup, null, "/Documents/" + Path.GetFileName(path), new MemoryStream("content"u8.ToArray()), None);
+            }
+            File.SetLastAccessTime(idle, DateTime.Now.AddDays(-1));
+            File.SetLastWriteTime(idle, DateTime.Now.AddDays(-1));
+            await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
+            foreach (var command in await s.Sync.ServerMetadata.GetDescendantCommandRecordsByRepositoryPath(backup, "/Documents"))
+            {
+                await s.Sync.ServerMetadata.SetStoreFileState(command, FileState.Hydrated);
+            }
+            Assert.Equal(2, (await s.Sync.ServerMetadata.GetStoredItemByFileState(FileState.Hydrated)).Count);
+            var cached = Path.Combine(s.App.ClientInfo.CachePath, "stale-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(s.App.ClientInfo.CachePath);
+            await File.WriteAllTextAsync(cached, "cached");
+
+            var cloudFiles = DispatchProxy.Create<IVirtualFilesystem, CloudFilesDouble>();
+            var dehydrated = ((CloudFilesDouble)(object)cloudFiles).Dehydrated;
+            var service = new DehydrationService(s.Sync, cloudFiles, new AppSettings());
+            service.Start();
+            try
+            {
+                await WaitFor(() => { lock (dehydrated) { return dehydrated.Count > 0; } });
+                Assert.Equal(new[] { idle }, dehydrated);
+                await WaitFor(() => s.Sync.ServerMetadata.GetStoredItem(backup, "/Documents/idle.txt").Result.Item2.FileState == FileState.Dehydrated);
+                Assert.EndsWith("used.txt", Assert.Single(await s.Sync.ServerMetadata.GetStoredItemByFileState(FileState.Hydrated)).ServerPath);
+                Assert.False(File.Exists(cached));
+
+                var unmapped = new Command { ServerPath = "/Nowhere/x.txt", ItemUniqueId = (await s.Sync.ServerMetadata.GetStoredItemByFileState(FileState.Hydrated)).Single().ItemUniqueId };
+                await service.Dehydrate(unmapped);
+                Assert.Equal(FileState.Error, unmapped.FileState);
+                Assert.Single(dehydrated);
+            }
+            finally
+            {
+                service.Shutdown();
+                s.Sync.Shutdown();
+            }
+        }
+
         [Fact]
         public async Task FirstDeleteNoticeShowsTheDialogOfTheArchiveChoiceWhileEnabled()
         {
