@@ -18,6 +18,7 @@ using Welletec.Cloud.SharedModel;
 using Welletec.Cloud.SharedModel.Services;
 using Welletec.Cloud.UI.Devices.CpuUsage;
 using Welletec.Cloud.UI.Models;
+using Welletec.Cloud.UI.Platform;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.CrossCutting;
 using Welletec.CrossSolution;
@@ -71,7 +72,7 @@ namespace Welletec.Cloud.Tests
         private static IPlatform Platform => DispatchProxy.Create<IPlatform, SyncJobTests.PlatformDouble>();
 
         /// <summary>Signs a new user in and builds the per-user stack the way the sync states do.</summary>
-        private static async Task<Session> StartSession()
+        private static async Task<Session> StartSession(IVirtualFilesystem cloudFiles = null)
         {
             Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IMetricsEventManager, SyncJobTests.MetricsDouble>());
             Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IWindowViewManager, WindowManagerDouble>());
@@ -98,7 +99,7 @@ namespace Welletec.Cloud.Tests
 
             var appSettings = new AppSettings();
             session.Sync = new SyncDataContext(app, appStatus, clientStatus, Platform, appSettings, client, new DummyBlacklistProvider(),
-                new HashingHelper(), new FileDropWatcher(), (IVirtualFilesystem)Activator.CreateInstance(typeof(SyncDataContext).Assembly.GetType("Welletec.Cloud.UI.Models.VirtualFilesystem"), new object[] { null }), new SyncProgressService(appSettings),
+                new HashingHelper(), new FileDropWatcher(), cloudFiles ?? (IVirtualFilesystem)Activator.CreateInstance(typeof(SyncDataContext).Assembly.GetType("Welletec.Cloud.UI.Models.VirtualFilesystem"), new object[] { null }), new SyncProgressService(appSettings),
                 new FileConflictExtractor());
             var limits = new UpstreamSyncLimits(app);
             var enforcer = new UpstreamLimitEnforcer(app, limits, session.Sync);
@@ -306,13 +307,22 @@ namespace Welletec.Cloud.Tests
             }
         }
 
-        /// <summary>Stands in for the Cloud Files layer (<see cref="IVirtualFilesystem"/>): keeps the paths asked to be dehydrated.</summary>
+        /// <summary>Stands in for the Cloud Files layer (<see cref="IVirtualFilesystem"/>): keeps the calls it gets.</summary>
         public class CloudFilesDouble : DispatchProxy
         {
             public readonly List<string> Dehydrated = new List<string>();
+            public readonly List<string> Calls = new List<string>();
 
             protected override object Invoke(MethodInfo targetMethod, object[] args)
             {
+                lock (Calls)
+                {
+                    Calls.Add(targetMethod.Name + "(" + string.Join(",", args ?? Array.Empty<object>()) + ")");
+                }
+                if (targetMethod.Name == nameof(IVirtualFilesystem.Initialize))
+                {
+                    return true;
+                }
                 if (targetMethod.Name == nameof(IVirtualFilesystem.TryDehydrate))
                 {
                     lock (Dehydrated)
@@ -373,6 +383,44 @@ namespace Welletec.Cloud.Tests
                 service.Shutdown();
                 s.Sync.Shutdown();
             }
+        }
+
+        [Fact]
+        public async Task ChoosingAFolderToBackUpAddsARootAndSubscribesItsCheckedFolders()
+        {
+            var cloudFiles = DispatchProxy.Create<IVirtualFilesystem, CloudFilesDouble>();
+            var calls = ((CloudFilesDouble)(object)cloudFiles).Calls;
+            var s = await StartSession(cloudFiles);
+            var backup = ClientInfo.Instance.BackupRepositoryName;
+            var folder = Path.Combine(s.Root, "Pictures");
+            Directory.CreateDirectory(Path.Combine(folder, "Trips"));
+            var directory = new RootDirectoryViewModel(new SyncRootRecord { Path = folder, RepositoryName = backup, Active = true },
+                s.Sync.ServerMetadata.GetOrCreateRepositoryByName(backup), new Dictionary<string, bool>());
+            directory.SetIsChecked(true);
+            directory.LoadFirstLevelDescendants(true);
+            lock (calls)
+            {
+                calls.Clear();
+            }
+
+            // What SaveAsync does for an added folder (its view model loads known folders through shell32 when the
+            // type is first used, so it cannot be built here).
+            var selectiveSync = new SelectiveSync(s.Sync);
+            await selectiveSync.LoadIncludedPathCache();
+            var added = await s.Sync.ClientMetadata.AddSyncRoot(directory.ToSyncRoot(), "DESKTOP", directory.Selections);
+            await selectiveSync.UpdatePath(added, directory);
+            selectiveSync.ClearIncludedPathCache();
+
+            var root = Assert.Single(s.Sync.ClientMetadata.GetSyncRoots(), r => r.Path == folder);
+            Assert.Equal(backup, root.RepositoryName);
+            Assert.Equal(new[]
+            {
+                "Initialize(" + folder + ",True)",
+                "Start()",
+                "IncludeExcludeFolder(" + folder + ",Subscribe)",
+                "IncludeExcludeFolder(" + Path.Combine(folder, "Trips") + ",Subscribe)"
+            }, calls);
+            s.Sync.Shutdown();
         }
 
         [Fact]
