@@ -206,7 +206,7 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
-        public async Task ProgressTotalsGrowWithTheQueueAndDoNotShrinkWithinACycle()
+        public async Task ProgressTotalsGrowWithTheQueueAndUploadsAreReported()
         {
             var s = await StartSession();
             var progress = (SyncProgressService)s.Sync.SyncProgress;
@@ -220,6 +220,16 @@ namespace Welletec.Cloud.Tests
             await Task.Delay(1500);
             Assert.Equal((2, 500L), (progress.TotalTransfers, progress.TotalTransfersBytes));
             Assert.Equal(0, progress.CurrentProgress);
+
+            // A pass reports each upload it makes.
+            var folder = await AddBackupFolder(s, "Documents");
+            var file = Path.Combine(folder, "a.txt");
+            await File.WriteAllTextAsync(file, "one");
+            await s.Sync.ClientMetadata.PollExisting(new List<string> { folder }, None);
+            Assert.True(await RunSetupUploads(s));
+            var transfer = Assert.Single(s.Sync.SyncProgressProxy.GetAllTransfers());
+            Assert.Equal((file, true, false, 3L), (transfer.FullPath, transfer.IsUpload, transfer.InProgress, transfer.TransferPosition));
+            await WaitFor(() => progress.SyncingPhase == SyncingPhases.UploadStarted);
             s.Sync.Shutdown();
         }
 

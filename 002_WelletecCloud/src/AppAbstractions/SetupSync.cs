@@ -10,6 +10,7 @@ namespace Welletec.Cloud.Abstractions
     {
         private readonly IClientMetadataProvider _clientMetadata;
         private readonly IUpstreamLimiter _upstreamLimiter;
+        private readonly IObserver<ITransferProgress> _transferProgress;
         private readonly ISyncServiceFactory _factory;
 
         public bool IsUploadSyncPerformed { get; private set; }
@@ -20,12 +21,13 @@ namespace Welletec.Cloud.Abstractions
         {
             _clientMetadata = clientMetadata;
             _upstreamLimiter = upstreamLimiter;
+            _transferProgress = transferProgress;
             _factory = factory;
         }
 
         public async Task Execute(CancellationToken cancellationToken)
         {
-            IsUploadSyncPerformed = await UploadPass.Run(_factory, _clientMetadata, _upstreamLimiter, cancellationToken)
+            IsUploadSyncPerformed = await UploadPass.Run(_factory, _clientMetadata, _upstreamLimiter, _transferProgress, cancellationToken)
                 .ConfigureAwait(false);
         }
     }

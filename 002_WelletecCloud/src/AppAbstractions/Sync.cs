@@ -17,6 +17,7 @@ namespace Welletec.Cloud.Abstractions
         private readonly IVirtualFilesystem _virtualFilesystem;
         private readonly string _backupRepositoryName;
         private readonly IUpstreamLimiter _upstreamLimiter;
+        private readonly IObserver<ITransferProgress> _transferProgress;
         private readonly bool _projectedFileSystemEnabled;
 
         public bool IsUploadSyncPerformed { get; private set; }
@@ -31,12 +32,13 @@ namespace Welletec.Cloud.Abstractions
             _virtualFilesystem = virtualFilesystem;
             _backupRepositoryName = backupRepositoryName;
             _upstreamLimiter = upstreamLimiter;
+            _transferProgress = transferProgress;
             _projectedFileSystemEnabled = projectedFileSystemEnabled;
         }
 
         public async Task Execute(CancellationToken cancellationToken)
         {
-            IsUploadSyncPerformed = await UploadPass.Run(_factory, _clientMetadata, _upstreamLimiter, cancellationToken)
+            IsUploadSyncPerformed = await UploadPass.Run(_factory, _clientMetadata, _upstreamLimiter, _transferProgress, cancellationToken)
                 .ConfigureAwait(false);
 
             var devices = (await _serverMetadata.GetRepositoriesFromServer(cancellationToken).ConfigureAwait(false))

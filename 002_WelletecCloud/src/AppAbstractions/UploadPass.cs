@@ -14,7 +14,7 @@ namespace Welletec.Cloud.Abstractions
     internal static class UploadPass
     {
         public static async Task<bool> Run(ISyncServiceFactory factory, IClientMetadataProvider clientMetadata,
-            IUpstreamLimiter upstreamLimiter, CancellationToken cancellationToken)
+            IUpstreamLimiter upstreamLimiter, IObserver<ITransferProgress> transferProgress, CancellationToken cancellationToken)
         {
             var uploaded = false;
             var log = LogHost.Default;
@@ -30,9 +30,12 @@ namespace Welletec.Cloud.Abstractions
                 {
                     continue;
                 }
+                var path = change.ClientUpload.ClientPath;
                 try
                 {
+                    transferProgress.OnNext(new TransferProgress(path, true, change.ClientUpload.FileSize, 0));
                     await factory.CreateUploadFileTask(change).Execute(cancellationToken).ConfigureAwait(false);
+                    transferProgress.OnNext(new TransferProgress(path, true, change.ClientUpload.FileSize, change.ClientUpload.FileSize));
                     uploaded = true;
                 }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
