@@ -37,9 +37,9 @@ namespace Welletec.Cloud.Tests
         {
             Locator.SetLocator(new ModernDependencyResolver());
             var r = Locator.CurrentMutable;
-            r.RegisterConstant(Host<IPlatform>());
-            r.RegisterConstant(Host<IWindowViewManager>());
-            r.RegisterConstant(Host<IMetricsEventPublisher>());
+            r.RegisterConstant(HostDouble.Create<IPlatform>());
+            r.RegisterConstant(HostDouble.Create<IWindowViewManager>());
+            r.RegisterConstant(HostDouble.Create<IMetricsEventPublisher>());
             r.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
             r.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
             r.RegisterConstant<IPlatformUpdateInstaller>(new RecordingInstaller(_calls));
@@ -250,30 +250,6 @@ namespace Welletec.Cloud.Tests
             clientInfo.LastVersion = null;
 
             Assert.Equal(clientInfo.Version > new Version(9, 9), launchedAfterUpdate);
-        }
-
-        private static T Host<T>() => DispatchProxy.Create<T, DefaultAnswers>();
-
-        /// <summary>A host double that answers every call with the return type's default.</summary>
-        public class DefaultAnswers : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                var type = targetMethod.ReturnType;
-                if (type == typeof(Task))
-                {
-                    return Task.CompletedTask;
-                }
-
-                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
-                {
-                    var result = type.GetGenericArguments()[0];
-                    return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(result)
-                        .Invoke(null, new[] { result.IsValueType ? Activator.CreateInstance(result) : null });
-                }
-
-                return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-            }
         }
 
         private class RecordingInstaller : IPlatformUpdateInstaller

@@ -1,9 +1,63 @@
+using System;
 using System.Collections.Concurrent;
+using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
+using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.UI.Platform;
 
 namespace Welletec.Cloud.Tests
 {
+    /// <summary>
+    /// A host double for any interface the program reaches a host through: every call does
+    /// nothing and answers the default (a completed task for async members).
+    /// </summary>
+    public class HostDouble : DispatchProxy
+    {
+        public static T Create<T>() where T : class => DispatchProxy.Create<T, HostDouble>();
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            foreach (var p in targetMethod.GetParameters().Where(p => p.IsOut && p.ParameterType.GetElementType().IsValueType))
+            {
+                args[p.Position] = Activator.CreateInstance(p.ParameterType.GetElementType());
+            }
+            var type = targetMethod.ReturnType;
+            if (type == typeof(Task))
+            {
+                return Task.CompletedTask;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
+            {
+                var result = type.GetGenericArguments()[0];
+                return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(result)
+                    .Invoke(null, new[] { result.IsValueType ? Activator.CreateInstance(result) : null });
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IObservable<>))
+            {
+                return typeof(System.Reactive.Linq.Observable).GetMethods().First(m => m.Name == "Never" && m.GetParameters().Length == 0)
+                    .MakeGenericMethod(type.GetGenericArguments()[0]).Invoke(null, null);
+            }
+            return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+        }
+    }
+
+    /// <summary>Stands in for the Windows shell and UI thread (<see cref="IPlatform"/>): UI work runs inline.</summary>
+    public class InlineUiPlatform : HostDouble
+    {
+        public static IPlatform Create() => DispatchProxy.Create<IPlatform, InlineUiPlatform>();
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            if (targetMethod.Name is nameof(IPlatform.OnUIThread) or nameof(IPlatform.BeginOnUIThread))
+            {
+                ((Action)args[0])();
+            }
+            return base.Invoke(targetMethod, args);
+        }
+    }
+
     /// <summary>The Windows Credential Manager (the host), kept in memory.</summary>
     public class MemoryCredentialStore : ICredentialStore
     {

@@ -100,8 +100,8 @@ namespace Welletec.Cloud.Tests
             ResetLocator(new CapturingLogger());
             ClearStores();
             await NetworkConfig.LoadGlobal(_server.BaseUrl + "/network-config/global", null, true, null, CancellationToken.None);
-            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IPlatform, DefaultProxy>());
-            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<ISecureStorageService, DefaultProxy>());
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<ISecureStorageService>());
             ClientInfo.Instance.IsAPMPublishOnlyMode = true;
             try
             {
@@ -150,7 +150,7 @@ namespace Welletec.Cloud.Tests
 
             Environment.SetEnvironmentVariable("WELLETEC_APM_URL", IntakeUrl);
             var resolver = Locator.CurrentMutable;
-            resolver.RegisterConstant(DispatchProxy.Create<ISecureStorageService, DefaultProxy>());
+            resolver.RegisterConstant(HostDouble.Create<ISecureStorageService>());
             resolver.RegisterLazySingleton(() => ClientInfo.Instance);
             ContainerExtensions.RegisterLazySingleton<AppSettings>(resolver);
             ContainerExtensions.RegisterLazySingleton<UpdateSettings>(resolver);
@@ -197,18 +197,6 @@ namespace Welletec.Cloud.Tests
             {
                 Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for the metrics pipeline.");
                 await Task.Delay(50);
-            }
-        }
-
-        /// <summary>Answers every call of a host interface with the default of its return type.</summary>
-        public class DefaultProxy : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                var type = targetMethod.ReturnType;
-                if (type == typeof(Task))
-                    return Task.CompletedTask;
-                return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
             }
         }
 

@@ -29,20 +29,6 @@ namespace Welletec.Cloud.Tests
     {
     }
 
-    /// <summary>The operating system as the program reaches it (IPlatform): no main app runs, nothing else answers.</summary>
-    public class PlatformDouble : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo method, object[] args)
-        {
-            foreach (var parameter in method.GetParameters().Where(p => p.IsOut))
-            {
-                args[parameter.Position] = Activator.CreateInstance(parameter.ParameterType.GetElementType());
-            }
-
-            return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
-        }
-    }
-
     [Collection("Locator")]
     public class StartupTests
     {
@@ -51,7 +37,7 @@ namespace Welletec.Cloud.Tests
         {
             Locator.SetLocator(new ModernDependencyResolver());
             Locator.CurrentMutable.RegisterLazySingleton<IReportHandler, ReportHandler>();
-            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IPlatform, PlatformDouble>());
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
             Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
         }
 

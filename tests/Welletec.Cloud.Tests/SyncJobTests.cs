@@ -27,23 +27,8 @@ namespace Welletec.Cloud.Tests
     [Collection("Locator")]
     public class SyncJobTests : IClassFixture<CloudServerFixture>
     {
-        /// <summary>Stands in for the Windows shell and UI thread (<see cref="IPlatform"/>): UI work runs inline.</summary>
-        public class PlatformDouble : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                if (targetMethod.Name is nameof(IPlatform.OnUIThread) or nameof(IPlatform.BeginOnUIThread))
-                {
-                    ((Action)args[0])();
-                }
-                return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void)
-                    ? Activator.CreateInstance(targetMethod.ReturnType)
-                    : targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : null;
-            }
-        }
-
         /// <summary>Stands in for the metrics intake (<see cref="IMetricsEventManager"/>): keeps the events raised.</summary>
-        public class MetricsDouble : DispatchProxy
+        public class MetricsDouble : HostDouble
         {
             public static readonly List<MetricsEvent> Raised = new List<MetricsEvent>();
 
@@ -53,9 +38,7 @@ namespace Welletec.Cloud.Tests
                 {
                     Raised.AddRange(args.OfType<MetricsEvent>());
                 }
-                return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void)
-                    ? Activator.CreateInstance(targetMethod.ReturnType)
-                    : null;
+                return base.Invoke(targetMethod, args);
             }
         }
 
@@ -69,66 +52,12 @@ namespace Welletec.Cloud.Tests
             public string MapServerToLocalPath(string serverPath) => Path.Combine(_root, serverPath.Trim('/').Replace('/', Path.DirectorySeparatorChar));
         }
 
-        private sealed class Session
-        {
-            public string Root;
-            public string User;
-            public AppDataContext App;
-            public IAuthenticatedSession Authenticated;
-            public SyncDataContext Sync;
-            public UpstreamSyncLimits Limits;
-            public UpstreamLimitEnforcer Enforcer;
-            public UpstreamLimiter Limiter;
-            public NetworkConfig Config => (NetworkConfig)Internal(App, "NetworkConfig");
-        }
-
-        /// <summary>Reads a property the program keeps internal to its assembly.</summary>
-        private static object Internal(object owner, string name) =>
-            owner.GetType().GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-
         private static readonly CancellationToken None = CancellationToken.None;
 
-        /// <summary>Signs a new user in and builds the per-user stack the way the sync states do.</summary>
-        private static async Task<Session> StartSession()
-        {
-            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IMetricsEventManager, MetricsDouble>());
-            var user = "sync-" + Guid.NewGuid().ToString("N");
-            var root = Path.Combine(TestEnvironment.Root, user);
-            Directory.CreateDirectory(root);
-            var clientInfo = ClientInfo.Instance;
-            var userSettings = await new UserSettings(new SettingsDbConnection()).LoadAsync(user);
-            userSettings.DevicesFolderPath = Path.Combine(root, "Devices");
-            var appStatus = new AppStatus();
-            var clientStatus = new ClientStatus(userSettings, clientInfo);
-            clientStatus.UserInfo.AllowedSpace = 1L << 30;
-            var app = new AppDataContext(userSettings, appStatus, clientStatus, clientInfo, null);
-            await new NetworkConfigUpdater(app).UpdateGlobalSettingsAsync(true);
-            var session = new Session { Root = root, User = user, App = app };
-            var carriers = session.Config.Carriers;
-
-            var tokens = await AtpOAuthClient.RequestTokenAsync(carriers.AtpUrl, user, "refresh", clientInfo.DefaultRequestHeaders, None);
-            var authenticated = AtpOAuthClient.CreateSession(carriers.AtpUrl, user, tokens.refresh_token, tokens.access_token,
-                tokens.locationuri, null, clientInfo.DefaultRequestHeaders, None);
-            app.SetAuthenticatedSession(authenticated);
-            session.Authenticated = authenticated;
-            var client = DigitalVaultClient.Create();
-            client.Init(carriers.ServiceUrl, session.Config.Config.DvEndpointPrefix, authenticated, clientInfo.DefaultRequestHeaders);
-
-            var appSettings = new AppSettings();
-            var platform = DispatchProxy.Create<IPlatform, PlatformDouble>();
-            session.Sync = new SyncDataContext(app, appStatus, clientStatus, platform, appSettings, client, new DummyBlacklistProvider(),
-                new HashingHelper(), new FileDropWatcher(), (IVirtualFilesystem)Activator.CreateInstance(typeof(SyncDataContext).Assembly.GetType("Welletec.Cloud.UI.Models.VirtualFilesystem"), new object[] { null }), new SyncProgressService(appSettings),
-                new FileConflictExtractor());
-            session.Limits = new UpstreamSyncLimits(app);
-            session.Enforcer = new UpstreamLimitEnforcer(app, session.Limits, session.Sync);
-            await session.Sync.Initialize(userSettings.DevicesFolderPath, root, session.Enforcer);
-            session.Limiter = new UpstreamLimiter(session.Limits, new UpstreamSpaceLimiter(app, session.Sync, clientStatus), session.Enforcer, session.Sync);
-            session.Limiter.Init();
-            return session;
-        }
+        private static Task<TestSession> StartSession() => TestSessions.Start("sync-");
 
         /// <summary>Creates a repository with one root folder on the server and a local backup root bound to it.</summary>
-        private static async Task<string> AddBackupFolder(Session s, string repositoryName, string folderName)
+        private static async Task<string> AddBackupFolder(TestSession s, string repositoryName, string folderName)
         {
             await s.Sync.Client.CreateRepository(repositoryName, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
             await s.Sync.Client.CreateFolder(repositoryName, null, folderName, "/");
@@ -141,7 +70,7 @@ namespace Welletec.Cloud.Tests
         }
 
         /// <summary>One pass as the syncing state runs it: poll the backup roots, then the sync engine.</summary>
-        private static async Task<bool> RunPass(Session s)
+        private static async Task<bool> RunPass(TestSession s)
         {
             await s.Sync.ClientMetadata.PollExisting(s.Sync.ClientMetadata.GetSyncRoots().Select(r => r.Path).ToList(), None);
             var sync = new Sync(s.Sync.CreateSyncServiceFactory(), s.Sync.ServerMetadata, s.Sync.ClientMetadata, s.Sync.VirtualFilesystem,
@@ -187,7 +116,7 @@ namespace Welletec.Cloud.Tests
             await s.Sync.Client.CreateRepository(other, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
             await s.Sync.Client.CreateFolder(other, null, "Docs", "/");
             await s.Sync.Client.UploadFile(other, null, "/Docs/r.txt", new MemoryStream("restored"u8.ToArray()), None);
-            ((OnBoardingDetails)Internal(s.App, "OnBoardingDetails")).RestoreRepositoryName = other;
+            ((OnBoardingDetails)TestSessions.Internal(s.App, "OnBoardingDetails")).RestoreRepositoryName = other;
             var target = Path.Combine(s.Root, "restore");
             var state = new RestoreState(new PathResolverDouble(target), new UserInfoTask(s.Sync),
                 new LocationUriChangeService(new NetworkConfigUpdater(s.App)));
@@ -325,7 +254,7 @@ namespace Welletec.Cloud.Tests
             s.App.ClientStatus.LastError = await Assert.ThrowsAsync<ServiceException>(() =>
                 s.Sync.Client.UploadFile(backup, null, "/Documents/a.txt", new MemoryStream(new byte[10]), None));
             var appSettings = new AppSettings();
-            var state = new ParkedState(DispatchProxy.Create<IPlatform, PlatformDouble>(), s.Limiter, appSettings,
+            var state = new ParkedState(InlineUiPlatform.Create(), s.Limiter, appSettings,
                 new RecentFileListService(s.App, s.Sync, s.Sync.SyncProgress, new UploadDelayer(s.App)));
             await state.OnEntry(SyncTriggers.Failed, s.Sync);
 

@@ -39,7 +39,7 @@ namespace Welletec.Cloud.Tests
         public SyncServiceTests(CloudServerFixture server) => _server = server;
 
         /// <summary>Stands in for the WPF window manager (<see cref="IWindowViewManager"/>): keeps the view models asked for.</summary>
-        public class WindowManagerDouble : DispatchProxy
+        public class WindowManagerDouble : HostDouble
         {
             public static readonly List<string> Shown = new List<string>();
 
@@ -49,67 +49,22 @@ namespace Welletec.Cloud.Tests
                 {
                     Shown.Add(targetMethod.Name + ":" + string.Join(",", targetMethod.GetGenericArguments().Select(t => t.Name)));
                 }
-                return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void)
-                    ? Activator.CreateInstance(targetMethod.ReturnType)
-                    : null;
+                return base.Invoke(targetMethod, args);
             }
         }
 
-        private sealed class Session
-        {
-            public string Root;
-            public AppDataContext App;
-            public SyncDataContext Sync;
-            public UpstreamLimiter Limiter;
-            public NetworkConfig Config => (NetworkConfig)Internal(App, "NetworkConfig");
-        }
-
-        private static object Internal(object owner, string name) =>
-            owner.GetType().GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-
         private static readonly CancellationToken None = CancellationToken.None;
 
-        private static IPlatform Platform => DispatchProxy.Create<IPlatform, SyncJobTests.PlatformDouble>();
+        private static IPlatform Platform => InlineUiPlatform.Create();
 
-        /// <summary>Signs a new user in and builds the per-user stack the way the sync states do.</summary>
-        private static async Task<Session> StartSession(IVirtualFilesystem cloudFiles = null)
+        /// <summary>Signs a new user in (<see cref="TestSessions.Start"/>) with the window manager as the host.</summary>
+        private static Task<TestSession> StartSession(IVirtualFilesystem cloudFiles = null)
         {
-            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IMetricsEventManager, SyncJobTests.MetricsDouble>());
             Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IWindowViewManager, WindowManagerDouble>());
-            var user = "svc-" + Guid.NewGuid().ToString("N");
-            var root = Path.Combine(TestEnvironment.Root, user);
-            Directory.CreateDirectory(root);
-            var clientInfo = ClientInfo.Instance;
-            var userSettings = await new UserSettings(new SettingsDbConnection()).LoadAsync(user);
-            userSettings.DevicesFolderPath = Path.Combine(root, "Devices");
-            var appStatus = new AppStatus();
-            var clientStatus = new ClientStatus(userSettings, clientInfo);
-            clientStatus.UserInfo.AllowedSpace = 1L << 30;
-            var app = new AppDataContext(userSettings, appStatus, clientStatus, clientInfo, null);
-            await new NetworkConfigUpdater(app).UpdateGlobalSettingsAsync(true);
-            var session = new Session { Root = root, App = app };
-            var carriers = session.Config.Carriers;
-
-            var tokens = await AtpOAuthClient.RequestTokenAsync(carriers.AtpUrl, user, "refresh", clientInfo.DefaultRequestHeaders, None);
-            var authenticated = AtpOAuthClient.CreateSession(carriers.AtpUrl, user, tokens.refresh_token, tokens.access_token,
-                tokens.locationuri, null, clientInfo.DefaultRequestHeaders, None);
-            app.SetAuthenticatedSession(authenticated);
-            var client = DigitalVaultClient.Create();
-            client.Init(carriers.ServiceUrl, session.Config.Config.DvEndpointPrefix, authenticated, clientInfo.DefaultRequestHeaders);
-
-            var appSettings = new AppSettings();
-            session.Sync = new SyncDataContext(app, appStatus, clientStatus, Platform, appSettings, client, new DummyBlacklistProvider(),
-                new HashingHelper(), new FileDropWatcher(), cloudFiles ?? (IVirtualFilesystem)Activator.CreateInstance(typeof(SyncDataContext).Assembly.GetType("Welletec.Cloud.UI.Models.VirtualFilesystem"), new object[] { null }), new SyncProgressService(appSettings),
-                new FileConflictExtractor());
-            var limits = new UpstreamSyncLimits(app);
-            var enforcer = new UpstreamLimitEnforcer(app, limits, session.Sync);
-            await session.Sync.Initialize(userSettings.DevicesFolderPath, root, enforcer);
-            session.Limiter = new UpstreamLimiter(limits, new UpstreamSpaceLimiter(app, session.Sync, clientStatus), enforcer, session.Sync);
-            session.Limiter.Init();
-            return session;
+            return TestSessions.Start("svc-", cloudFiles);
         }
 
-        private static async Task<string> AddBackupFolder(Session s, string folderName)
+        private static async Task<string> AddBackupFolder(TestSession s, string folderName)
         {
             var backup = ClientInfo.Instance.BackupRepositoryName;
             await s.Sync.Client.CreateRepository(backup, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
@@ -123,7 +78,7 @@ namespace Welletec.Cloud.Tests
         }
 
         /// <summary>The first pass after sign-in, as <see cref="SetupSyncState"/> runs it.</summary>
-        private static async Task<bool> RunSetupUploads(Session s)
+        private static async Task<bool> RunSetupUploads(TestSession s)
         {
             var uploads = new SetupSync(s.Sync.ServerMetadata, s.Sync.ClientMetadata, s.Limiter, s.Sync.CloudFileVerifier,
                 s.Sync.CreateSyncServiceFactory(), s.Sync.SyncProgressProxy.TransferProgressObserver, ClientInfo.Instance.BackupRepositoryName);
@@ -131,7 +86,7 @@ namespace Welletec.Cloud.Tests
             return uploads.IsUploadSyncPerformed;
         }
 
-        private static List<string> QueuedUploads(Session s) =>
+        private static List<string> QueuedUploads(TestSession s) =>
             s.Sync.ClientMetadata.GetAllChanges(ChangeType.ClientUpload).Select(c => c.ClientUpload.ClientPath).ToList();
 
         [Fact]
@@ -318,7 +273,7 @@ namespace Welletec.Cloud.Tests
         }
 
         /// <summary>Stands in for the Cloud Files layer (<see cref="IVirtualFilesystem"/>): keeps the calls it gets.</summary>
-        public class CloudFilesDouble : DispatchProxy
+        public class CloudFilesDouble : HostDouble
         {
             public readonly List<string> Dehydrated = new List<string>();
             public readonly List<string> Calls = new List<string>();
@@ -341,8 +296,7 @@ namespace Welletec.Cloud.Tests
                     }
                     return true;
                 }
-                return targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask
-                    : targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+                return base.Invoke(targetMethod, args);
             }
         }
 
@@ -458,7 +412,7 @@ namespace Welletec.Cloud.Tests
             s.Sync.Shutdown();
         }
 
-        private static SyncShutdownState ShutdownState(Session s)
+        private static SyncShutdownState ShutdownState(TestSession s)
         {
             var plans = new StoragePlansProvider(s.App, Locator.Current.GetService<IWindowViewManager>(), null, new AppSettings(), null, null, Platform);
             return new SyncShutdownState(new DehydrationService(s.Sync, s.Sync.VirtualFilesystem, new AppSettings()),
