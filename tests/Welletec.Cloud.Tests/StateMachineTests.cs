@@ -33,11 +33,6 @@ using Xunit;
 namespace Welletec.Cloud.Tests
 {
     /// <summary>
-    /// Drives the app and sync state machines through the program's own managers, factories and
-    /// states as the container registers them; only the hosts (Windows APIs, the WPF dispatcher
-    /// and windows) are test doubles.
-    /// </summary>
-    /// <summary>
     /// The windows host: records which view each call shows and lets a test act as that view.
     /// </summary>
     public class WindowsDouble : HostDouble
@@ -51,6 +46,11 @@ namespace Welletec.Cloud.Tests
         }
     }
 
+    /// <summary>
+    /// Drives the app and sync state machines through the program's own managers, factories and
+    /// states as the container registers them; only the hosts (Windows APIs, the WPF dispatcher
+    /// and windows) are test doubles.
+    /// </summary>
     [Collection("Locator")]
     public class StateMachineTests : IClassFixture<CloudServerFixture>
     {
@@ -79,6 +79,16 @@ namespace Welletec.Cloud.Tests
             Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
         }
 
+        /// <summary>Keeps every app state the status publishes, in order.</summary>
+        private static System.Collections.Concurrent.ConcurrentQueue<AppStates> RecordAppStates(AppStatus appStatus)
+        {
+            var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
+            appStatus.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(AppStatus.CurrentAppState)) published.Enqueue(appStatus.CurrentAppState);
+            };
+            return published;
+        }
 
         private static async Task WaitFor(Func<bool> condition)
         {
@@ -98,11 +108,7 @@ namespace Welletec.Cloud.Tests
             {
                 BuildContainer();
                 var appStatus = Locator.Current.GetService<AppStatus>();
-                var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
-                appStatus.PropertyChanged += (_, e) =>
-                {
-                    if (e.PropertyName == nameof(AppStatus.CurrentAppState)) published.Enqueue(appStatus.CurrentAppState);
-                };
+                var published = RecordAppStates(appStatus);
                 var app = Locator.Current.GetService<AppStateManager>();
 
                 await app.Initialize();
@@ -221,11 +227,7 @@ namespace Welletec.Cloud.Tests
                 }
             };
             var appStatus = Locator.Current.GetService<AppStatus>();
-            var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
-            appStatus.PropertyChanged += (_, e) =>
-            {
-                if (e.PropertyName == nameof(AppStatus.CurrentAppState)) published.Enqueue(appStatus.CurrentAppState);
-            };
+            var published = RecordAppStates(appStatus);
             var app = Locator.Current.GetService<AppStateManager>();
 
             await app.Initialize();
@@ -269,11 +271,7 @@ namespace Welletec.Cloud.Tests
             Locator.Current.GetService<TooltipManager>().DismissTooltip();
             var appStatus = Locator.Current.GetService<AppStatus>();
             var status = Locator.Current.GetService<ClientStatus>();
-            var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
-            appStatus.PropertyChanged += (_, e) =>
-            {
-                if (e.PropertyName == nameof(AppStatus.CurrentAppState)) published.Enqueue(appStatus.CurrentAppState);
-            };
+            var published = RecordAppStates(appStatus);
             var syncStates = new System.Collections.Concurrent.ConcurrentQueue<SyncStates>();
             status.PropertyChanged += (_, e) =>
             {
