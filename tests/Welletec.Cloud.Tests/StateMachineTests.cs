@@ -79,6 +79,14 @@ namespace Welletec.Cloud.Tests
             Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
         }
 
+        /// <summary>Initializes the program's app state machine and runs it until it ends.</summary>
+        private static async Task<Task<AppTriggers>> StartApp()
+        {
+            var app = Locator.Current.GetService<AppStateManager>();
+            await app.Initialize();
+            return app.Execute();
+        }
+
         /// <summary>Keeps every app state the status publishes, in order.</summary>
         private static System.Collections.Concurrent.ConcurrentQueue<AppStates> RecordAppStates(AppStatus appStatus)
         {
@@ -109,10 +117,7 @@ namespace Welletec.Cloud.Tests
                 BuildContainer();
                 var appStatus = Locator.Current.GetService<AppStatus>();
                 var published = RecordAppStates(appStatus);
-                var app = Locator.Current.GetService<AppStateManager>();
-
-                await app.Initialize();
-                var run = app.Execute();
+                var run = await StartApp();
                 // No stored session and no network settings: sign-in cannot be shown, so the app
                 // waits logged out until the user asks to sign in.
                 await WaitFor(() => appStatus.CurrentAppState == AppStates.LoggedOut);
@@ -228,10 +233,7 @@ namespace Welletec.Cloud.Tests
             };
             var appStatus = Locator.Current.GetService<AppStatus>();
             var published = RecordAppStates(appStatus);
-            var app = Locator.Current.GetService<AppStateManager>();
-
-            await app.Initialize();
-            var run = app.Execute();
+            var run = await StartApp();
             await WaitFor(() => published.Contains(AppStates.LoggedIn));
             appStatus.Terminate();
 
@@ -277,10 +279,7 @@ namespace Welletec.Cloud.Tests
             {
                 if (e.PropertyName == nameof(ClientStatus.CurrentSyncState)) syncStates.Enqueue(status.CurrentSyncState);
             };
-            var app = Locator.Current.GetService<AppStateManager>();
-
-            await app.Initialize();
-            var run = app.Execute();
+            var run = await StartApp();
             // The stored session needs no sign-in screen: the post-login checks pass against the
             // server, the app runs, and its sync machine syncs the (empty) account.
             await WaitFor(() => status.CurrentSyncState == SyncStates.Synced);
