@@ -33,45 +33,6 @@ using Xunit;
 namespace Welletec.Cloud.Tests
 {
     /// <summary>
-    /// A host double for any interface the program reaches a host through: every call does
-    /// nothing and answers the default (a completed task for async members).
-    /// </summary>
-    public class HostDouble : DispatchProxy
-    {
-        public static T Create<T>() where T : class => DispatchProxy.Create<T, HostDouble>();
-
-        protected override object Invoke(MethodInfo targetMethod, object[] args)
-        {
-            foreach (var p in targetMethod.GetParameters().Where(p => p.IsOut && p.ParameterType.GetElementType().IsValueType))
-            {
-                args[p.Position] = Activator.CreateInstance(p.ParameterType.GetElementType());
-            }
-            var type = targetMethod.ReturnType;
-            if (type == typeof(Task))
-            {
-                return Task.CompletedTask;
-            }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
-            {
-                var result = type.GetGenericArguments()[0];
-                return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(result)
-                    .Invoke(null, new[] { result.IsValueType ? Activator.CreateInstance(result) : null });
-            }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IObservable<>))
-            {
-                return typeof(System.Reactive.Linq.Observable).GetMethods().First(m => m.Name == "Never" && m.GetParameters().Length == 0)
-                    .MakeGenericMethod(type.GetGenericArguments()[0]).Invoke(null, null);
-            }
-            return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-        }
-    }
-
-    /// <summary>
-    /// Drives the app and sync state machines through the program's own managers, factories and
-    /// states as the container registers them; only the hosts (Windows APIs, the WPF dispatcher
-    /// and windows) are test doubles.
-    /// </summary>
-    /// <summary>
     /// The windows host: records which view each call shows and lets a test act as that view.
     /// </summary>
     public class WindowsDouble : HostDouble
@@ -85,6 +46,11 @@ namespace Welletec.Cloud.Tests
         }
     }
 
+    /// <summary>
+    /// Drives the app and sync state machines through the program's own managers, factories and
+    /// states as the container registers them; only the hosts (Windows APIs, the WPF dispatcher
+    /// and windows) are test doubles.
+    /// </summary>
     [Collection("Locator")]
     public class StateMachineTests : IClassFixture<CloudServerFixture>
     {
@@ -113,6 +79,24 @@ namespace Welletec.Cloud.Tests
             Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
         }
 
+        /// <summary>Initializes the program's app state machine and runs it until it ends.</summary>
+        private static async Task<Task<AppTriggers>> StartApp()
+        {
+            var app = Locator.Current.GetService<AppStateManager>();
+            await app.Initialize();
+            return app.Execute();
+        }
+
+        /// <summary>Keeps every app state the status publishes, in order.</summary>
+        private static System.Collections.Concurrent.ConcurrentQueue<AppStates> RecordAppStates(AppStatus appStatus)
+        {
+            var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
+            appStatus.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(AppStatus.CurrentAppState)) published.Enqueue(appStatus.CurrentAppState);
+            };
+            return published;
+        }
 
         private static async Task WaitFor(Func<bool> condition)
         {
@@ -132,15 +116,8 @@ namespace Welletec.Cloud.Tests
             {
                 BuildContainer();
                 var appStatus = Locator.Current.GetService<AppStatus>();
-                var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
-                appStatus.PropertyChanged += (_, e) =>
-                {
-                    if (e.PropertyName == nameof(AppStatus.CurrentAppState)) published.Enqueue(appStatus.CurrentAppState);
-                };
-                var app = Locator.Current.GetService<AppStateManager>();
-
-                await app.Initialize();
-                var run = app.Execute();
+                var published = RecordAppStates(appStatus);
+                var run = await StartApp();
                 // No stored session and no network settings: sign-in cannot be shown, so the app
                 // waits logged out until the user asks to sign in.
                 await WaitFor(() => appStatus.CurrentAppState == AppStates.LoggedOut);
@@ -255,15 +232,8 @@ namespace Welletec.Cloud.Tests
                 }
             };
             var appStatus = Locator.Current.GetService<AppStatus>();
-            var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
-            appStatus.PropertyChanged += (_, e) =>
-            {
-                if (e.PropertyName == nameof(AppStatus.CurrentAppState)) published.Enqueue(appStatus.CurrentAppState);
-            };
-            var app = Locator.Current.GetService<AppStateManager>();
-
-            await app.Initialize();
-            var run = app.Execute();
+            var published = RecordAppStates(appStatus);
+            var run = await StartApp();
             await WaitFor(() => published.Contains(AppStates.LoggedIn));
             appStatus.Terminate();
 
@@ -303,20 +273,13 @@ namespace Welletec.Cloud.Tests
             Locator.Current.GetService<TooltipManager>().DismissTooltip();
             var appStatus = Locator.Current.GetService<AppStatus>();
             var status = Locator.Current.GetService<ClientStatus>();
-            var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
-            appStatus.PropertyChanged += (_, e) =>
-            {
-                if (e.PropertyName == nameof(AppStatus.CurrentAppState)) published.Enqueue(appStatus.CurrentAppState);
-            };
+            var published = RecordAppStates(appStatus);
             var syncStates = new System.Collections.Concurrent.ConcurrentQueue<SyncStates>();
             status.PropertyChanged += (_, e) =>
             {
                 if (e.PropertyName == nameof(ClientStatus.CurrentSyncState)) syncStates.Enqueue(status.CurrentSyncState);
             };
-            var app = Locator.Current.GetService<AppStateManager>();
-
-            await app.Initialize();
-            var run = app.Execute();
+            var run = await StartApp();
             // The stored session needs no sign-in screen: the post-login checks pass against the
             // server, the app runs, and its sync machine syncs the (empty) account.
             await WaitFor(() => status.CurrentSyncState == SyncStates.Synced);
