@@ -18,6 +18,9 @@ namespace Welletec.Cloud.Tests
             Directory.CreateDirectory(Path.Combine(Root, "data"));
             Environment.SetEnvironmentVariable("HOME", Root);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+            // The server stand-in runs in this process; the program's code blocks on tasks in places, so
+            // enough pool threads are kept ready for the server to answer while tests wait on it.
+            ThreadPool.SetMinThreads(64, 64);
         }
     }
 }
