@@ -398,8 +398,21 @@ namespace Welletec.Cloud.Tests
                 WindowManagerDouble.Shown.Clear();
             }
 
+            // A delete in a watched backup folder reaches the notice the way the program joins them.
+            Locator.CurrentMutable.RegisterConstant<Abstractions.UserInteraction.IFirstDeleteDialogService>(service);
+            var folder = Path.Combine(s.Root, "deletes");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
+            var watcher = new FileDropWatcher();
+            watcher.Watch(folder);
+            watcher.Start();
             settings.ArchiveFileOnLocalDelete = true;
-            service.OnFileDelete("a.txt");
+            File.Delete(Path.Combine(folder, "a.txt"));
+            for (var i = 0; i < 100 && WindowManagerDouble.Shown.Count == 0; i++)
+            {
+                await Task.Delay(50);
+            }
+            watcher.Stop();
             settings.ArchiveFileOnLocalDelete = false;
             service.OnFileDelete("b.txt");
             settings.ShowFileDeleteDialog = false;

@@ -8,7 +8,7 @@ namespace Welletec.Cloud.Abstractions
 {
     /// <summary>
     /// One <see cref="FileSystemWatcher"/> per watched folder; files created, changed or renamed
-    /// below it are reported on <see cref="Dropped"/>.
+    /// below it are reported on <see cref="Dropped"/>, deleted ones to the first-delete notice.
     /// </summary>
     public class FileDropWatcher : IWatcher, IEnableLogger
     {
@@ -77,6 +77,8 @@ namespace Welletec.Cloud.Abstractions
                 watcher.Created += (s, e) => OnDropped(e.FullPath);
                 watcher.Changed += (s, e) => OnDropped(e.FullPath);
                 watcher.Renamed += (s, e) => OnDropped(e.FullPath);
+                // A file deleted from a backed-up folder brings up the first-delete notice.
+                watcher.Deleted += (s, e) => OnDeleted(e.FullPath);
                 watcher.Error += (s, e) => this.Log().Warn(e.GetException(), $"Watcher error on {path}");
                 watcher.EnableRaisingEvents = IsActive;
                 _watchers[path] = watcher;
@@ -107,6 +109,18 @@ namespace Welletec.Cloud.Abstractions
             catch (IOException ex)
             {
                 this.Log().Debug(ex, $"Dropped file vanished: {fullPath}");
+            }
+        }
+
+        private void OnDeleted(string fullPath)
+        {
+            try
+            {
+                Locator.Current.GetService<UserInteraction.IFirstDeleteDialogService>()?.OnFileDelete(fullPath);
+            }
+            catch (Exception ex)
+            {
+                this.Log().Warn(ex, $"First-delete notice failed for {fullPath}");
             }
         }
     }
