@@ -91,14 +91,6 @@ namespace Welletec.Cloud.Tests
                 ["deviceDisplayName"] = displayName ?? name
             }, Ct);
 
-        private static async Task WaitFor(Func<bool> condition)
-        {
-            for (var i = 0; i < 100 && !condition(); i++)
-            {
-                await Task.Delay(50);
-            }
-            Assert.True(condition());
-        }
 
         private static IEnumerable<string> Errors(System.ComponentModel.INotifyDataErrorInfo screen, string property) =>
             screen.GetErrors(property)?.Cast<string>() ?? Enumerable.Empty<string>();
@@ -141,21 +133,21 @@ namespace Welletec.Cloud.Tests
             await Repository(sync, clientInfo.BackupRepositoryName, "DESKTOP", "Old name");
             await Repository(sync, "OTHER-PC", "DESKTOP", "Office");
             var screen = Get<DeviceNameViewModel>();
-            await WaitFor(() => screen.DisplayDeviceName == "Old name");
+            await TestSessions.WaitFor(() => screen.DisplayDeviceName == "Old name");
             try
             {
                 screen.DisplayDeviceName = "a/b";
                 screen.SaveCommandAsync.Execute().Subscribe();
-                await WaitFor(() => screen.HasErrors);
+                await TestSessions.WaitFor(() => screen.HasErrors);
                 Assert.Contains(string.Format(Strings.OnBoardingDeviceNameInvalidCharactersError, "/ \\ : * ? \" < > |"), Errors(screen, nameof(screen.DisplayDeviceName)));
 
                 screen.DisplayDeviceName = " office ";
                 screen.SaveCommandAsync.Execute().Subscribe();
-                await WaitFor(() => Errors(screen, nameof(screen.DisplayDeviceName)).Contains(Strings.OnBoardingDeviceNameError));
+                await TestSessions.WaitFor(() => Errors(screen, nameof(screen.DisplayDeviceName)).Contains(Strings.OnBoardingDeviceNameError));
 
                 screen.DisplayDeviceName = " Study ";
                 screen.SaveCommandAsync.Execute().Subscribe();
-                await WaitFor(() => clientInfo.BackupRepositoryDisplayName == "Study");
+                await TestSessions.WaitFor(() => clientInfo.BackupRepositoryDisplayName == "Study");
                 Assert.False(screen.HasErrors);
                 Assert.True(await Get<IDevicesHelper>().UpdateDisplayNameToServer());
                 Assert.Contains(await sync.ServerMetadata.GetRepositoriesFromServer(Ct),
@@ -219,7 +211,7 @@ namespace Welletec.Cloud.Tests
 
             Get<BetaService>().Init();
 
-            await WaitFor(() => status.ApmKey == "apm-intake");
+            await TestSessions.WaitFor(() => status.ApmKey == "apm-intake");
             Assert.Equal(BetaFeatures.None, status.BetaFeatures);
         }
 
@@ -236,18 +228,18 @@ namespace Welletec.Cloud.Tests
             capture.TextChangedCommand.Execute().Subscribe();
             await capture.ContinueWithCapturedEmailCommand.CanExecute.FirstAsync(can => can);
             capture.ContinueWithCapturedEmailCommand.Execute().Subscribe();
-            await WaitFor(() => Errors(capture, nameof(capture.DisplayMemberEmail)).Contains(Strings.CaptureEmailAlreadyInUse));
+            await TestSessions.WaitFor(() => Errors(capture, nameof(capture.DisplayMemberEmail)).Contains(Strings.CaptureEmailAlreadyInUse));
 
             var edit = Get<EditEmailViewModel>();
             app.SettingsSelectedTemplate = SettingsTemplateEnum.EditEmail;
             edit.DisplayMemberEmail = "gil@example.org";
             edit.UpdateCommand.Execute().Subscribe();
-            await WaitFor(() => Errors(edit, nameof(edit.DisplayMemberEmail)).Contains(Strings.DuplicateEmailAddress));
+            await TestSessions.WaitFor(() => Errors(edit, nameof(edit.DisplayMemberEmail)).Contains(Strings.DuplicateEmailAddress));
             Assert.Equal(SettingsTemplateEnum.EditEmail, app.SettingsSelectedTemplate);
 
             edit.DisplayMemberEmail = "hal@example.org";
             edit.UpdateCommand.Execute().Subscribe();
-            await WaitFor(() => Get<FeedbackProvider>().IsEditEmailSuccess == true);
+            await TestSessions.WaitFor(() => Get<FeedbackProvider>().IsEditEmailSuccess == true);
             Assert.Equal("hal@example.org", app.ClientStatus.UserInfo.ContactEmail);
             Assert.Equal(SettingsTemplateEnum.Feedback, app.SettingsSelectedTemplate);
         }

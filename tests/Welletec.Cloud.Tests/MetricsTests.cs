@@ -52,7 +52,7 @@ namespace Welletec.Cloud.Tests
             var index = Array.FindIndex(lines, l => l.Contains(marker));
             Assert.Equal("Override Settings", (string)JObject.Parse(lines[index])["transaction"]["name"]);
             Assert.Equal("metadata", Kind(lines.Take(index).Last(l => Kind(l) != "transaction")));
-            await WaitUntil(async () => (await Locator.Current.GetService<IMetricsMetadataProvider>().GetAll()).Count == 0);
+            await TestSessions.WaitFor(async () => (await Locator.Current.GetService<IMetricsMetadataProvider>().GetAll()).Count == 0);
         }
 
         [Fact]
@@ -64,7 +64,7 @@ namespace Welletec.Cloud.Tests
 
             this.CreateSingleEventInfo(MetricsEvent.OverrideSettings, (MetricsEventProperties.REASON, marker));
 
-            await WaitUntil(() => Task.FromResult(logger.Messages.Any(m => m.Contains("Failed to authorize the auth token. Waiting 1 hrs"))));
+            await TestSessions.WaitFor(() => Task.FromResult(logger.Messages.Any(m => m.Contains("Failed to authorize the auth token. Waiting 1 hrs"))));
             var stored = await Locator.Current.GetService<IMetricsMetadataProvider>().GetAll();
             Assert.Contains(stored, r => r.Event.Contains(marker));
             Assert.DoesNotContain(marker, await _http.GetStringAsync(IntakeUrl));
@@ -186,18 +186,8 @@ namespace Welletec.Cloud.Tests
         private async Task<string[]> WaitForIntakeLines(string marker)
         {
             string body = string.Empty;
-            await WaitUntil(async () => (body = await _http.GetStringAsync(IntakeUrl)).Contains(marker));
+            await TestSessions.WaitFor(async () => (body = await _http.GetStringAsync(IntakeUrl)).Contains(marker));
             return body.Split('\n', StringSplitOptions.RemoveEmptyEntries);
-        }
-
-        private static async Task WaitUntil(Func<Task<bool>> condition)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(15);
-            while (!await condition())
-            {
-                Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for the metrics pipeline.");
-                await Task.Delay(50);
-            }
         }
 
         public class CapturingLogger : Splat.ILogger

@@ -98,14 +98,6 @@ namespace Welletec.Cloud.Tests
             return published;
         }
 
-        private static async Task WaitFor(Func<bool> condition)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-            {
-                await Task.Delay(50);
-            }
-            Assert.True(condition());
-        }
 
         [Fact]
         public async Task AppStartsInitializesAuthenticatesWaitsForSignInAndEndsOnQuit()
@@ -120,12 +112,12 @@ namespace Welletec.Cloud.Tests
                 var run = await StartApp();
                 // No stored session and no network settings: sign-in cannot be shown, so the app
                 // waits logged out until the user asks to sign in.
-                await WaitFor(() => appStatus.CurrentAppState == AppStates.LoggedOut);
+                await TestSessions.WaitFor(() => appStatus.CurrentAppState == AppStates.LoggedOut);
                 Assert.Equal(LoginStatus.LoggedOut, appStatus.LoginStatus);
                 appStatus.SignIn();
-                await WaitFor(() => published.Count(x => x == AppStates.Authentication) == 2);
+                await TestSessions.WaitFor(() => published.Count(x => x == AppStates.Authentication) == 2);
 
-                await WaitFor(() => appStatus.CurrentAppState == AppStates.LoggedOut);
+                await TestSessions.WaitFor(() => appStatus.CurrentAppState == AppStates.LoggedOut);
                 appStatus.Terminate();
 
                 Assert.Equal(AppTriggers.Exit, await run.WaitAsync(TimeSpan.FromSeconds(10)));
@@ -193,7 +185,7 @@ namespace Welletec.Cloud.Tests
             await parked.OnEntry(SyncTriggers.CommunicationFailure, context);
             var token = appStatus.LogInCancellationToken;
             var parkedRun = parked.Execute();
-            await WaitFor(() => token.IsCancellationRequested);
+            await TestSessions.WaitFor(() => token.IsCancellationRequested);
             Assert.NotEqual(SyncError.None, status.SyncStateError);
             await appStatus.Resume();
             var retry = await parkedRun.WaitAsync(TimeSpan.FromSeconds(10));
@@ -207,7 +199,7 @@ namespace Welletec.Cloud.Tests
             var run = sync.Execute();
             await paused.WaitAsync(TimeSpan.FromSeconds(10));
             await appStatus.Resume(waitUntilResumed: true).WaitAsync(TimeSpan.FromSeconds(10));
-            await WaitFor(() => status.CurrentSyncState == SyncStates.Idle);
+            await TestSessions.WaitFor(() => status.CurrentSyncState == SyncStates.Idle);
             appStatus.Terminate();
 
             Assert.Equal(SyncTriggers.QuitApplication, await run.WaitAsync(TimeSpan.FromSeconds(10)));
@@ -234,7 +226,7 @@ namespace Welletec.Cloud.Tests
             var appStatus = Locator.Current.GetService<AppStatus>();
             var published = RecordAppStates(appStatus);
             var run = await StartApp();
-            await WaitFor(() => published.Contains(AppStates.LoggedIn));
+            await TestSessions.WaitFor(() => published.Contains(AppStates.LoggedIn));
             appStatus.Terminate();
 
             Assert.Equal(AppTriggers.Exit, await run.WaitAsync(TimeSpan.FromSeconds(20)));
@@ -282,7 +274,7 @@ namespace Welletec.Cloud.Tests
             var run = await StartApp();
             // The stored session needs no sign-in screen: the post-login checks pass against the
             // server, the app runs, and its sync machine syncs the (empty) account.
-            await WaitFor(() => status.CurrentSyncState == SyncStates.Synced);
+            await TestSessions.WaitFor(() => status.CurrentSyncState == SyncStates.Synced);
             Assert.Equal(LoginStatus.LoggedIn, appStatus.LoginStatus);
             appStatus.Terminate();
 

@@ -168,7 +168,7 @@ namespace Welletec.Cloud.Tests
             var observer = s.Sync.SyncProgressProxy.SyncProgressObserver;
             var files = new List<string> { "/x/a", "/x/b" };
             observer.OnNext(new SyncProgressBase(files, new Dictionary<string, long> { ["/x/a"] = 300, ["/x/b"] = 200 }, 2, 500, 0, 0, 2));
-            await WaitFor(() => progress.TotalTransfers == 2 && progress.TotalTransfersBytes == 500);
+            await TestSessions.WaitFor(() => progress.TotalTransfers == 2 && progress.TotalTransfersBytes == 500);
             Assert.Equal(500, s.Sync.SyncProgressProxy.GetSyncProgress().QueuedUploadBytes);
 
             observer.OnNext(new SyncProgressBase(files.Take(1).ToList(), new Dictionary<string, long> { ["/x/a"] = 300 }, 1, 300, 0, 0, 1));
@@ -184,18 +184,10 @@ namespace Welletec.Cloud.Tests
             Assert.True(await RunSetupUploads(s));
             var transfer = Assert.Single(s.Sync.SyncProgressProxy.GetAllTransfers());
             Assert.Equal((file, true, false, 3L), (transfer.FullPath, transfer.IsUpload, transfer.InProgress, transfer.TransferPosition));
-            await WaitFor(() => progress.SyncingPhase == SyncingPhases.UploadStarted);
+            await TestSessions.WaitFor(() => progress.SyncingPhase == SyncingPhases.UploadStarted);
             s.Sync.Shutdown();
         }
 
-        private static async Task WaitFor(Func<bool> condition)
-        {
-            for (var i = 0; i < 100 && !condition(); i++)
-            {
-                await Task.Delay(50);
-            }
-            Assert.True(condition());
-        }
 
         [Fact]
         public async Task PinRefreshFromTheServerAndPinnedHostsAcceptOnlyTheirKey()
@@ -331,9 +323,9 @@ namespace Welletec.Cloud.Tests
             service.Start();
             try
             {
-                await WaitFor(() => { lock (dehydrated) { return dehydrated.Count > 0; } });
+                await TestSessions.WaitFor(() => { lock (dehydrated) { return dehydrated.Count > 0; } });
                 Assert.Equal(new[] { idle }, dehydrated);
-                await WaitFor(() => s.Sync.ServerMetadata.GetStoredItem(backup, "/Documents/idle.txt").Result.Item2.FileState == FileState.Dehydrated);
+                await TestSessions.WaitFor(() => s.Sync.ServerMetadata.GetStoredItem(backup, "/Documents/idle.txt").Result.Item2.FileState == FileState.Dehydrated);
                 Assert.EndsWith("used.txt", Assert.Single(await s.Sync.ServerMetadata.GetStoredItemByFileState(FileState.Hydrated)).ServerPath);
                 Assert.False(File.Exists(cached));
 

@@ -14,6 +14,7 @@ using Welletec.Cloud.UI.ViewModels;
 using Welletec.CrossCutting;
 using Welletec.CrossSolution;
 using Splat;
+using Xunit;
 
 namespace Welletec.Cloud.Tests
 {
@@ -38,6 +39,20 @@ namespace Welletec.Cloud.Tests
         /// <summary>Reads a property the program keeps internal to its assembly.</summary>
         public static object Internal(object owner, string name) =>
             owner.GetType().GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        /// <summary>Waits up to fifteen seconds for the program to reach a condition, then asserts it.</summary>
+        public static Task WaitFor(Func<bool> condition) => WaitFor(() => Task.FromResult(condition()));
+
+        /// <summary>Waits up to fifteen seconds for a condition that is checked asynchronously, then asserts it.</summary>
+        public static async Task WaitFor(Func<Task<bool>> condition)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(15);
+            while (!await condition())
+            {
+                Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for the program.");
+                await Task.Delay(50);
+            }
+        }
 
         /// <summary>Signs a new user in and builds the per-user stack the way the sync states do.</summary>
         public static async Task<TestSession> Start(string userPrefix, IVirtualFilesystem cloudFiles = null)
