@@ -1,14 +1,12 @@
 // Stand-in for Caliburn.Micro's BootstrapperBase (WPF platform part of Caliburn.Micro).
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using System.Windows;
 
 namespace Caliburn.Micro
 {
     /// <summary>
-    /// Hooks the WPF application's start and exit, routes IoC to the overridable look-ups and
-    /// shows the root view of a view model.
+    /// Hooks the WPF application's start and exit and routes IoC to the overridable look-ups.
     /// </summary>
     public abstract class BootstrapperBase
     {
@@ -40,7 +38,6 @@ namespace Caliburn.Micro
                 Application = Application.Current;
                 Application.Startup += OnStartup;
                 Application.Exit += (sender, e) => OnExit(sender, e);
-                Application.DispatcherUnhandledException += OnUnhandledException;
             }
         }
 
@@ -49,10 +46,6 @@ namespace Caliburn.Micro
         }
 
         protected virtual void OnExit(object sender, EventArgs e)
-        {
-        }
-
-        protected virtual void OnUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
         }
 
@@ -68,17 +61,6 @@ namespace Caliburn.Micro
 
         protected virtual void BuildUp(object instance)
         {
-        }
-
-        protected Task DisplayRootViewForAsync(Type viewModelType, IDictionary<string, object> settings = null)
-        {
-            var windowManager = IoC.Get<IWindowManager>();
-            return windowManager.ShowWindowAsync(IoC.GetInstance(viewModelType, null), null, settings);
-        }
-
-        protected Task DisplayRootViewForAsync<TViewModel>(IDictionary<string, object> settings = null)
-        {
-            return DisplayRootViewForAsync(typeof(TViewModel), settings);
         }
     }
 }

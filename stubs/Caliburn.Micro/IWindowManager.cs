@@ -5,15 +5,13 @@ using System.Threading.Tasks;
 namespace Caliburn.Micro
 {
     /// <summary>
-    /// Shows view models in windows, dialogs and popups. The settings are applied by name to the
-    /// window's (or popup's) properties.
+    /// Shows view models in windows and dialogs. The settings are applied by name to the window's
+    /// properties.
     /// </summary>
     public interface IWindowManager
     {
         Task<bool?> ShowDialogAsync(object rootModel, object context = null, IDictionary<string, object> settings = null);
 
         Task ShowWindowAsync(object rootModel, object context = null, IDictionary<string, object> settings = null);
-
-        Task ShowPopupAsync(object rootModel, object context = null, IDictionary<string, object> settings = null);
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 
 namespace Caliburn.Micro
@@ -26,38 +25,6 @@ namespace Caliburn.Micro
         {
             var window = await CreateWindowAsync(rootModel, false, context, settings);
             window.Show();
-        }
-
-        public virtual async Task ShowPopupAsync(object rootModel, object context = null, IDictionary<string, object> settings = null)
-        {
-            var popup = CreatePopup(rootModel, settings);
-            var view = ViewLocator.LocateForModel(rootModel);
-            popup.Child = (UIElement)view;
-            Bind(rootModel, view, context);
-
-            if (rootModel is IActivate activator)
-            {
-                await activator.ActivateAsync();
-            }
-
-            if (rootModel is IDeactivate deactivator)
-            {
-                popup.Closed += async (s, e) => await deactivator.DeactivateAsync(true);
-            }
-
-            popup.IsOpen = true;
-            popup.CaptureMouse();
-        }
-
-        protected virtual Popup CreatePopup(object rootModel, IDictionary<string, object> settings)
-        {
-            var popup = new Popup
-            {
-                Placement = PlacementMode.MousePoint,
-                AllowsTransparency = true
-            };
-            ApplySettings(popup, settings);
-            return popup;
         }
 
         protected virtual async Task<Window> CreateWindowAsync(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)

@@ -10,10 +10,10 @@ namespace Welletec.Stubs.CloudServer
     /// <summary>Builds the stand-in server; tests call <see cref="Build"/> and start it on 127.0.0.1 with a free port.</summary>
     public static class CloudServerApp
     {
-        public static WebApplication Build(string[] args, ServerState state = null)
+        public static WebApplication Build(string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
-            builder.Services.AddSingleton(state ?? new ServerState());
+            builder.Services.AddSingleton(new ServerState());
             builder.Services.ConfigureHttpJsonOptions(o =>
             {
                 o.SerializerOptions.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
@@ -21,6 +21,8 @@ namespace Welletec.Stubs.CloudServer
             });
             var app = builder.Build();
 
+            // The page the client's network check loads when its setting names this server.
+            app.MapGet("/", () => Results.Content("<html><body>Cloud server stand-in</body></html>", "text/html"));
             ConfigRoutes.Map(app);
             AtpRoutes.Map(app);
             NabRoutes.Map(app);

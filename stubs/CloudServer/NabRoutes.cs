@@ -81,8 +81,7 @@ namespace Welletec.Stubs.CloudServer
                     UserId = body.UserId,
                     AccountType = body.AccountType ?? "Dalradex",
                     DisplayName = body.DisplayName,
-                    InviteStatus = isWireless ? "Accepted" : "Invited",
-                    SentAt = DateTime.UtcNow
+                    InviteStatus = isWireless ? "Accepted" : "Invited"
                 });
                 return Results.Ok(new { isSuccessful = true });
             }));
@@ -95,8 +94,6 @@ namespace Welletec.Stubs.CloudServer
                     return CloudServerApp.Error(404, 3005, "No such invitation");
                 }
 
-                invite.SentAt = DateTime.UtcNow;
-                invite.Resent++;
                 return Results.Ok(new { isSuccessful = true });
             }));
 

@@ -79,8 +79,6 @@ namespace Welletec.Stubs.CloudServer
         public string AccountType { get; set; }
         public string DisplayName { get; set; }
         public string InviteStatus { get; set; }
-        public DateTime SentAt { get; set; }
-        public int Resent { get; set; }
     }
 
     /// <summary>A repository (device) of the vault: folders, and files with every stored version.</summary>

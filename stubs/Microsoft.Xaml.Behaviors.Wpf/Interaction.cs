@@ -4,8 +4,8 @@ using System.Windows;
 namespace Microsoft.Xaml.Behaviors
 {
     /// <summary>
-    /// The attached behavior list of an element, created on first use
-    /// (XAML: &lt;i:Interaction.Behaviors&gt;).
+    /// The attached behavior and trigger lists of an element, created on first use
+    /// (XAML: &lt;i:Interaction.Behaviors&gt;, &lt;i:Interaction.Triggers&gt;).
     /// </summary>
     public static class Interaction
     {
@@ -23,6 +23,22 @@ namespace Microsoft.Xaml.Behaviors
             }
 
             return behaviors;
+        }
+
+        private static readonly DependencyProperty ShadowTriggersProperty =
+            DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new FrameworkPropertyMetadata(null));
+
+        public static TriggerCollection GetTriggers(DependencyObject obj)
+        {
+            var triggers = (TriggerCollection)obj.GetValue(ShadowTriggersProperty);
+            if (triggers == null)
+            {
+                triggers = new TriggerCollection();
+                obj.SetValue(ShadowTriggersProperty, triggers);
+                triggers.Attach(obj);
+            }
+
+            return triggers;
         }
     }
 }

@@ -12,14 +12,11 @@ namespace Microsoft.WindowsAPICodePack.Shell
     {
         private IShellItemImageFactory _imageFactory;
 
-        private ShellFile(string path, IShellItemImageFactory imageFactory)
+        private ShellFile(IShellItemImageFactory imageFactory)
         {
-            Path = path;
             _imageFactory = imageFactory;
             Thumbnail = new ShellThumbnail(imageFactory);
         }
-
-        public string Path { get; }
 
         public ShellThumbnail Thumbnail { get; }
 
@@ -33,7 +30,7 @@ namespace Microsoft.WindowsAPICodePack.Shell
 
             var iid = typeof(IShellItemImageFactory).GUID;
             Marshal.ThrowExceptionForHR(NativeMethods.SHCreateItemFromParsingName(fullPath, IntPtr.Zero, ref iid, out var factory));
-            return new ShellFile(fullPath, factory);
+            return new ShellFile(factory);
         }
 
         public void Dispose()

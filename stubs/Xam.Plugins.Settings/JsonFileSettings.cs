@@ -28,7 +28,7 @@ namespace Plugin.Settings
             Folder = folder;
         }
 
-        public string Folder { get; set; }
+        public string Folder { get; }
 
         public T GetValueOrDefault<T>(string key, T defaultValue, string fileName = null)
         {

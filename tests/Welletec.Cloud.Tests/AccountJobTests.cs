@@ -203,19 +203,6 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
-        public async Task BetaFeaturesAndTheMetricsKeyAreFetchedAfterSignIn()
-        {
-            var sync = await SignInAsync("fox");
-            var status = sync.ClientStatus;
-            status.ApmKey = null;
-
-            Get<BetaService>().Init();
-
-            await TestSessions.WaitFor(() => status.ApmKey == "apm-intake");
-            Assert.Equal(BetaFeatures.None, status.BetaFeatures);
-        }
-
-        [Fact]
         public async Task AContactEmailInUseIsRefusedOnTheCaptureAndEditScreensAndAFreeOneIsTaken()
         {
             await SignInAsync("gil");

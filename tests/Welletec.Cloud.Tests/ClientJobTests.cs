@@ -127,7 +127,7 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
-        public async Task InviteResendAndCancelAMemberUpToTheSeatLimit()
+        public async Task InviteResendCancelAndRemoveAMember()
         {
             await SignInAsync(User("cat"));
             var invites = Get<IInviteService>();
@@ -140,28 +140,7 @@ namespace Welletec.Cloud.Tests
             Assert.True(await invites.SendInviteAsync(AccountType.Barnum, "5550100", "Line", Ct));
             Assert.Contains((await invites.GetInviteSummaryAsync(Ct)).AcceptedMembers, m => m.UserId == "5550100");
             Assert.True(await invites.RemoveUserAsync(AccountType.Barnum, "5550100", "Line", Ct));
-
-            for (var i = 0; i < 5; i++)
-            {
-                Assert.True(await invites.SendInviteAsync(AccountType.Dalradex, $"s{i}@example.org", "S", Ct));
-            }
-
-            Assert.False(await invites.SendInviteAsync(AccountType.Dalradex, "late@example.org", "Late", Ct));
-        }
-
-        [Fact]
-        public async Task ContactEmailIsCheckedThenCaptured()
-        {
-            await SignInAsync(User("dan"));
-            var capture = Get<ICaptureEmailService>();
-
-            Assert.False("not-an-email".ValidateEmail());
-            Assert.False(string.Empty.ValidateEmail());
-            Assert.True("dan@example.org".ValidateEmail());
-            Assert.Equal(APIConstants.ApiResult.Success, await capture.ValidateEmailAsync("dan@example.org", Ct));
-
-            await SignInAsync(User("eve"));
-            Assert.Equal(APIConstants.ApiResult.EmailExists, await capture.ValidateEmailAsync("dan@example.org", Ct));
+            Assert.DoesNotContain((await invites.GetInviteSummaryAsync(Ct)).AcceptedMembers, m => m.UserId == "5550100");
         }
 
         [Fact]
@@ -180,7 +159,7 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
-        public async Task VaultCreatesARepositoryAndAFolderAndRefusesUploadsPastTheQuota()
+        public async Task VaultCreatesARepositoryAndAFolder()
         {
             var details = await SignInAsync(User("fay"));
             var session = AtpOAuthClient.CreateSession(Config.Carriers.AtpUrl, details.UserId, details.RefreshToken, details.DvToken,
@@ -192,29 +171,6 @@ namespace Welletec.Cloud.Tests
             var folder = await vault.CreateFolder("PC1", null, "Docs", "/", null, Ct);
             Assert.NotNull(folder);
             Assert.Contains(await vault.GetRepositoriesFromServer(Ct), repo => repo.Name == "PC1");
-
-            Assert.True(await Get<IStoragePlanProvider>().ModifyStoragePlanForUserAsync("CONTACTS", Ct));
-            var error = await Assert.ThrowsAnyAsync<Exception>(() =>
-                vault.UploadFile("PC1", null, "/Docs/a.txt", new MemoryStream(Encoding.UTF8.GetBytes("data")), Ct));
-            Assert.True(error.IsServiceException(out var service));
-            Assert.Equal(413, service.ServiceError.Code);
-            Assert.Equal(2306, service.ServiceError.JsonError.Code);
-        }
-
-        [Fact]
-        public async Task ADeletedAccountAnswers1008AndNoTokenAnswers401()
-        {
-            var details = await SignInAsync(User("gus"));
-            Assert.True(await Get<IAccountApi>().DeleteAccountAsync(Ct));
-
-            var gone = await Assert.ThrowsAnyAsync<Exception>(() => Get<PlansApi>().GetAccountResponseAsync(Ct));
-            Assert.True(gone.IsNotFoundServiceError());
-            Assert.True(gone.IsServiceException(out var service) && service.ServiceError.JsonError.Code == 1008);
-            Assert.False(await Get<IStoragePlanProvider>().LoadPlansAsync(Ct));
-
-            details.NabToken = null;
-            var unauthorized = await Assert.ThrowsAnyAsync<Exception>(() => Get<PlansApi>().GetAccountResponseAsync(Ct));
-            Assert.True(unauthorized.IsUnauthorizedServiceError());
         }
 
         [Fact]

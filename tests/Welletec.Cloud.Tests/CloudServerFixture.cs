@@ -6,7 +6,7 @@ namespace Welletec.Cloud.Tests
 {
     /// <summary>
     /// Starts the server stand-in in-process on 127.0.0.1 (a free port) and points the program's
-    /// network-config setting at it. Share it with <c>IClassFixture&lt;CloudServerFixture&gt;</c>.
+    /// network-config and network-check settings at it. Share it with <c>IClassFixture&lt;CloudServerFixture&gt;</c>.
     /// </summary>
     public sealed class CloudServerFixture : IAsyncLifetime
     {
@@ -20,6 +20,7 @@ namespace Welletec.Cloud.Tests
             await _app.StartAsync();
             BaseUrl = _app.Urls.First();
             Environment.SetEnvironmentVariable("WELLETEC_NETWORK_CONFIG_URL", BaseUrl);
+            Environment.SetEnvironmentVariable("WELLETEC_NETWORK_CHECK_URL", BaseUrl + "/");
         }
 
         public async Task DisposeAsync()

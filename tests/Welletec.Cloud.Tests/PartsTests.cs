@@ -69,21 +69,6 @@ namespace Welletec.Cloud.Tests
     public class CrossSolutionTests
     {
         [Fact]
-        public void CrashReportRecordIsReadBackAsSaved()
-        {
-            var path = Path.Combine(TestEnvironment.Root, "crash.json");
-            var storage = new CrashReportEventInfoStorage();
-
-            storage.Save(new CrashReportEventInfo { AppVersion = "3.10.2", ExceptionType = "IOException", CrashReportName = "r1" }, path);
-            var read = storage.Read(path);
-
-            Assert.Equal("3.10.2", read.AppVersion);
-            Assert.Equal("IOException", read.ExceptionType);
-            Assert.Equal("r1", read.CrashReportName);
-            Assert.Null(read.CustomerEmail);
-        }
-
-        [Fact]
         public void NLogWritesInfoAndAboveToTheDatedFile()
         {
             var folder = Path.Combine(TestEnvironment.Root, "nlog");

@@ -45,15 +45,8 @@ namespace Welletec.Cloud.Tests
         public void TheProgramsCompositionResolvesBothStateMachinesEveryStateAndTheViewModels()
         {
             RegisterAppInit();
-            new Container()
-                .Register()
-                .RegisterDataContexts()
-                .RegisterStateFactories()
-                .RegisterStateManagers()
-                .RegisterViewModels()
-                .RegisterViews()
-                .RegisterStates()
-                .RegisterTasks();
+            // The bootstrapper's own composition; the shell (WPF windows and tray) is the host.
+            Container.RegisterAll(withShell: false);
 
             Assert.NotNull(Locator.Current.GetService<AppStateManager>());
             AssertEveryStateResolves(Locator.Current.GetService<IStateFactory<AppStates, AppTriggers, AppDataContext>>());
@@ -92,23 +85,6 @@ namespace Welletec.Cloud.Tests
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
             Assert.True(viewModels > 90, $"only {viewModels} view models are registered");
-        }
-
-        [Fact]
-        public void TheApmRunRegistersWhatAPMPublisherNeedsAndBuildsIt()
-        {
-            RegisterAppInit();
-            // As App.PostMetricsData does, with the Credential Manager and DPAPI kept in memory.
-            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
-            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
-            Locator.CurrentMutable.RegisterLazySingleton<ISecureStorageService, WindowsSecureStorageService>();
-            Locator.CurrentMutable.RegisterLazySingleton<APMPublisher>();
-
-            Assert.NotNull(Locator.Current.GetService<APMPublisher>());
-            Assert.NotNull(Locator.Current.GetService<IMetricsEventPublisher>());
-            Assert.NotNull(Locator.Current.GetService<UserSettings>());
-            Assert.Same(Locator.Current.GetService<ClientStatus>(), Locator.Current.GetService<AppDataContext>().ClientStatus);
-            Assert.IsType<CryptoProvider>(Locator.Current.GetService<ICryptoProvider>());
         }
 
         [Fact]

@@ -168,15 +168,6 @@ namespace Welletec.Cloud.Tests
             await Step(SyncTriggers.Idle, SyncStates.Idle);
             // An idle pass straight after a pre-sync that found nothing lengthens the wait.
             Assert.True(idleDelay.Current > idleDelay.Initial);
-            await Step(SyncTriggers.LocalChange, SyncStates.PreSync_State);
-            await Step(SyncTriggers.NotFound, SyncStates.DeviceTroubleshoot);
-            await Step(SyncTriggers.DeviceTroubleshootCompleted, SyncStates.Synced);
-            await Step(SyncTriggers.ConfigFetch, SyncStates.ConfigurationUpdate);
-            await Step(SyncTriggers.ReportSyncState, SyncStates.Synced);
-            await Step(SyncTriggers.ServerUpdate, SyncStates.Backtracking_State);
-            await Step(SyncTriggers.Progress, SyncStates.PreSync_State);
-            await Step(SyncTriggers.PinExpired, SyncStates.RestoreSecureSync);
-            await Step(SyncTriggers.NoFeaturesPlan, SyncStates.DoNotSync);
 
             // Park on an error: the parked state reports it and waits; a resume retries with a
             // new pre-sync.

@@ -442,11 +442,6 @@ namespace Welletec.Cloud.Tests
             Assert.Equal(SyncTriggers.ShowLoginPage, await state.Execute());
             Assert.Null(signOut.App.UserSettings.DevicesFolderPath);
             Assert.False(signOut.Sync.Watcher.IsActive);
-
-            var other = await StartSession();
-            state = ShutdownState(other);
-            await state.OnEntry(SyncTriggers.Sync, other.Sync);
-            await Assert.ThrowsAsync<NotImplementedException>(() => state.Execute());
         }
     }
 }

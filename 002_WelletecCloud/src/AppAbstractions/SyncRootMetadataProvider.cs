@@ -74,14 +74,5 @@ namespace Welletec.Cloud.Abstractions
                                       && r.RepositoryName == root.RepositoryName);
             }
         }
-
-        public async Task Reload()
-        {
-            var roots = await _syncDbProvider.SyncRootCache.QueryAll().ConfigureAwait(false);
-            lock (_lock)
-            {
-                _roots = roots;
-            }
-        }
     }
 }

@@ -141,7 +141,7 @@ public class NetworkEventsListener : INetworkEventsListener, IEnableLogger
             httpClient.Timeout = TimeSpan.FromMilliseconds(timeout);
 
             // Any success status from this page is taken to mean internet access works.
-            string testUri = "https://www." + "google" + ".com";
+            string testUri = AppSettings.NetworkCheckUrl ?? "https://www." + "google" + ".com";
             try
             {
                 HttpResponseMessage httpGetResult = await httpClient.GetAsync(testUri);
@@ -163,7 +163,7 @@ public class NetworkEventsListener : INetworkEventsListener, IEnableLogger
         try
         {
             // Some networks block ICMP, which is why an HTTP check is used as a fallback.
-            var host = "8.8.8.8";
+            var host = AppSettings.NetworkCheckUrl is { } checkUrl ? new Uri(checkUrl).Host : "8.8.8.8";
             using (Ping ping = new Ping())
             {
                 PingReply reply = await ping.SendPingAsync(host);

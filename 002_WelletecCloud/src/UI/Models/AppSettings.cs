@@ -52,6 +52,13 @@ namespace Welletec.Cloud.UI.Models
         public static string NetworkConfigUrl => ReadHostSetting("NetworkConfigUrl", "WELLETEC_NETWORK_CONFIG_URL");
 
         /// <summary>
+        /// Page the network check loads, whose host it also pings, from the "NetworkCheckUrl" app
+        /// setting or the WELLETEC_NETWORK_CHECK_URL environment variable; null when neither is set
+        /// (the check then uses its own addresses).
+        /// </summary>
+        public static string NetworkCheckUrl => ReadHostSetting("NetworkCheckUrl", "WELLETEC_NETWORK_CHECK_URL");
+
+        /// <summary>
         /// URL of the APM metrics intake, from the "ApmUrl" app setting or the WELLETEC_APM_URL
         /// environment variable; null when neither is set.
         /// </summary>

@@ -14,10 +14,5 @@ namespace Welletec.Cloud.UI.Models
         public string RepositoryName { get; set; }
 
         public string ServerPath { get; set; }
-
-        /// <summary>
-        /// Set for a move: the path the file had before.
-        /// </summary>
-        public string OldClientPath { get; set; }
     }
 }

@@ -412,8 +412,8 @@ namespace Welletec.Cloud.UI.Models
             // If the version doesnt match, Show TNC and continue
             result = StepResult.Update;
 
-            // The terms screen is shown again for as long as onboarding reports Update. Only
-            // Logout or another result leaves the loop.
+            // The terms screen is shown again for as long as onboarding reports Update; any other
+            // result leaves the loop, and Cancel then drops the session and starts again.
             do
             {
                 this.DisplayConductorViewFor<MasterViewModel, ContinueToDalradexViewModel>();

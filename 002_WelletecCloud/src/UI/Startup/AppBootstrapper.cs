@@ -34,16 +34,7 @@ public class AppBootstrapper : BootstrapperBase, IEnableLogger
         }
         // Registration order matters only in that later steps may resolve earlier ones; all of it
         // must precede the tray icon and application lookups below.
-        new Container()
-            .Register()
-            .RegisterShell()
-            .RegisterDataContexts()
-            .RegisterStateFactories()
-            .RegisterStateManagers()
-            .RegisterViewModels()
-            .RegisterViews()
-            .RegisterStates()
-            .RegisterTasks();
+        Container.RegisterAll(withShell: true);
         
         // The tray icon must exist before Start, because the ShutDown callback disposes it without
         // a null check.

@@ -31,6 +31,29 @@ namespace Welletec.Cloud.UI.Startup
     internal class Container
     {
         /// <summary>
+        /// The program's whole composition in the order the bootstrapper makes it (later steps may
+        /// resolve earlier ones); the shell's windows and tray come right after Register() where
+        /// there is a desktop to show them.
+        /// </summary>
+        public static Container RegisterAll(bool withShell)
+        {
+            var container = new Container().Register();
+            if (withShell)
+            {
+                container.RegisterShell();
+            }
+
+            return container
+                .RegisterDataContexts()
+                .RegisterStateFactories()
+                .RegisterStateManagers()
+                .RegisterViewModels()
+                .RegisterViews()
+                .RegisterStates()
+                .RegisterTasks();
+        }
+
+        /// <summary>
         /// Registers core services, settings, feature objects and update components in
         /// Splat's Locator.CurrentMutable. It returns this so the Register* methods can be chained.
         /// </summary>
@@ -460,8 +483,6 @@ namespace Welletec.Cloud.UI.Startup
             ContainerExtensions.Register<DoNotSyncState>(Locator.CurrentMutable);
             ContainerExtensions.Register<AppRunningState>(Locator.CurrentMutable);
             ContainerExtensions.Register<BacktrackState>(Locator.CurrentMutable);
-            ContainerExtensions.Register<ServerTroubleshootState>(Locator.CurrentMutable);
-            ContainerExtensions.Register<ConfigurationUpdateState>(Locator.CurrentMutable);
 
             return this;
         }
