@@ -28,7 +28,7 @@ namespace Welletec.Stubs.CloudServer
             app.MapGet("/nab/account/properties", (HttpRequest r, ServerState s) => With(r, s, a => Results.Json(new
             {
                 isSuccessful = true,
-                betaFeature = string.Empty,
+                betaFeature = string.Join(", ", a.BetaFeatures),
                 apmAuthToken = "apm-intake"
             })));
 

@@ -64,6 +64,8 @@ namespace Welletec.Stubs.CloudServer
         public string Nickname { get; set; }
         public long? ArchivedUsage { get; set; }
         public string AcceptedTermsVersion { get; set; }
+        /// <summary>Beta features switched on for the account, handed out with its properties.</summary>
+        public List<string> BetaFeatures { get; } = new List<string> { "Backtrack", "PlanSelection", "UserManagement" };
         public List<MemberEntry> Members { get; } = new List<MemberEntry>();
         public List<MemberEntry> WirelessLines { get; } = new List<MemberEntry>();
         public string PreferencesJson { get; set; } = "{\"repositories\":[]}";

@@ -212,7 +212,7 @@ namespace Welletec.Cloud.Tests
             Get<BetaService>().Init();
 
             await TestSessions.WaitFor(() => status.ApmKey == "apm-intake");
-            Assert.Equal(BetaFeatures.None, status.BetaFeatures);
+            Assert.Equal(BetaFeatures.Backtrack | BetaFeatures.PlanSelection | BetaFeatures.UserManagement, status.BetaFeatures);
         }
 
         [Fact]

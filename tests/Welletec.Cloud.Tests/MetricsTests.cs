@@ -134,7 +134,7 @@ namespace Welletec.Cloud.Tests
         /// <summary>
         /// The metrics part of the running program's container (Container.Register / RegisterDataContexts), with
         /// the store initialised as AppInitializationState does and the global network configuration loaded from
-        /// the stand-in; the intake URL comes from the app settings (WELLETEC_APM_URL).
+        /// the stand-in, whose intake URL and token the program keeps in the global settings; no setting names the intake.
         /// </summary>
         private async Task RegisterRunningProgram(bool wrongToken, CapturingLogger logger)
         {
@@ -148,7 +148,6 @@ namespace Welletec.Cloud.Tests
                 JsonSettingsManager.SaveSettings(global);
             }
 
-            Environment.SetEnvironmentVariable("WELLETEC_APM_URL", IntakeUrl);
             var resolver = Locator.CurrentMutable;
             resolver.RegisterConstant(HostDouble.Create<ISecureStorageService>());
             resolver.RegisterLazySingleton(() => ClientInfo.Instance);

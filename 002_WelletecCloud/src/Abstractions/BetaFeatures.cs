@@ -10,5 +10,8 @@ namespace Welletec.Cloud.Abstractions
     {
         None = 0,
         PWA = 1,
+        Backtrack = 2,
+        PlanSelection = 4,
+        UserManagement = 8,
     }
 }

@@ -5,16 +5,17 @@ namespace Welletec.Cloud.SharedModel.Services
 {
     /// <summary>
     /// Whether Backtrack (restoring the cloud to an earlier date) is offered; switched by
-    /// "BacktrackFeature" and re-evaluated when the account's beta features are loaded.
+    /// "BacktrackFeature" when the override was read, otherwise by the account's beta features, and
+    /// re-evaluated when they are loaded.
     /// </summary>
     public class BacktrackFeature : FeatureValue
     {
         private bool _showBacktrackFeature;
 
-        public BacktrackFeature(IFeatureValueProvider featureValueProvider)
+        public BacktrackFeature(IFeatureValueProvider featureValueProvider, ClientStatus clientStatus)
             : base(featureValueProvider)
         {
-            _showBacktrackFeature = IsEnabled;
+            ApplyBetaFeatures(clientStatus.BetaFeatures);
         }
 
         public bool ShowBacktrackFeature
@@ -23,12 +24,11 @@ namespace Welletec.Cloud.SharedModel.Services
             private set => this.RaiseAndSetIfChanged(ref _showBacktrackFeature, value);
         }
 
-        /// <summary>
-        /// The beta features carry no Backtrack flag, so only the feature switch decides.
-        /// </summary>
         public bool ApplyBetaFeatures(BetaFeatures betaFeatures)
         {
-            ShowBacktrackFeature = IsEnabled;
+            ShowBacktrackFeature = FeatureValueProvider.IsAvailable
+                ? IsEnabled
+                : betaFeatures.HasFlag(BetaFeatures.Backtrack);
             return ShowBacktrackFeature;
         }
     }

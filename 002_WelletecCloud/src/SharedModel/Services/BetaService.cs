@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using System.Threading;
+using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Abstractions.Nab;
 using Welletec.Cloud.UI.Models;
 using Splat;
@@ -19,6 +20,8 @@ namespace Welletec.Cloud.SharedModel.Services
         private readonly ToolbarFeature _toolbarFeature;
         private readonly PwaFeature _pwaFeature;
         private readonly BacktrackFeature _backtrackFeature;
+        private readonly PlanSelectionFeature _planSelectionFeature;
+        private readonly UserManagementFeature _userManagementFeature;
         /// <summary>
         /// The subscription is held here so it is not lost; nothing in this class disposes it.
         /// </summary>
@@ -29,7 +32,9 @@ namespace Welletec.Cloud.SharedModel.Services
             ClientStatus clientStatus,
             ToolbarFeature toolbarFeature,
             PwaFeature pwaFeature,
-            BacktrackFeature backtrackFeature)
+            BacktrackFeature backtrackFeature,
+            PlanSelectionFeature planSelectionFeature,
+            UserManagementFeature userManagementFeature)
         {
             _appDataContext = appDataContext;
             _nabClient = nabClient;
@@ -37,6 +42,8 @@ namespace Welletec.Cloud.SharedModel.Services
             _toolbarFeature = toolbarFeature;
             _pwaFeature = pwaFeature;
             _backtrackFeature = backtrackFeature;
+            _planSelectionFeature = planSelectionFeature;
+            _userManagementFeature = userManagementFeature;
         }
 
         /// <summary>
@@ -75,6 +82,8 @@ namespace Welletec.Cloud.SharedModel.Services
                     _clientStatus.SetBetaFeatures(accountProperties.BetaFeature);
                     _pwaFeature.ApplyBetaFeatures(_clientStatus.BetaFeatures); 
                     _backtrackFeature.ApplyBetaFeatures(_clientStatus.BetaFeatures);
+                    _planSelectionFeature.ApplyBetaFeatures(_clientStatus.BetaFeatures);
+                    _userManagementFeature.ApplyBetaFeatures(_clientStatus.BetaFeatures);
 
                     // Set ApmAuthToken to ClientStatus
                     _clientStatus.ApmKey = accountProperties.ApmAuthToken;

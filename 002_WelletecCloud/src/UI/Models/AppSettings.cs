@@ -52,18 +52,6 @@ namespace Welletec.Cloud.UI.Models
         public static string NetworkConfigUrl => ReadHostSetting("NetworkConfigUrl", "WELLETEC_NETWORK_CONFIG_URL");
 
         /// <summary>
-        /// URL of the APM metrics intake, from the "ApmUrl" app setting or the WELLETEC_APM_URL
-        /// environment variable; null when neither is set.
-        /// </summary>
-        public static string ApmUrl => ReadHostSetting("ApmUrl", "WELLETEC_APM_URL");
-
-        /// <summary>
-        /// Token of the APM metrics intake, from the "ApmAuthToken" app setting or the
-        /// WELLETEC_APM_AUTH_TOKEN environment variable.
-        /// </summary>
-        public static string ApmAuthToken => ReadHostSetting("ApmAuthToken", "WELLETEC_APM_AUTH_TOKEN");
-
-        /// <summary>
         /// Window over which download progress samples are buffered.
         /// </summary>
         public TimeSpan DownloadProgressBuffer { get; }
