@@ -31,16 +31,12 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// A view without a parameterless constructor is resolved through IoC.
+        /// The container builds a view it has registered (with the constructor parameters it
+        /// hands in); any other view is made with its parameterless constructor.
         /// </summary>
         private static object CreateView(Type viewType)
         {
-            if (viewType.GetConstructor(Type.EmptyTypes) != null)
-            {
-                return Activator.CreateInstance(viewType);
-            }
-
-            return IoC.GetInstance(viewType, null);
+            return IoC.GetInstance(viewType, null) ?? Activator.CreateInstance(viewType);
         }
     }
 }

@@ -133,16 +133,7 @@ namespace Caliburn.Micro
 
         private static void Bind(object model, object view, object context)
         {
-            if (view is FrameworkElement element)
-            {
-                element.DataContext = model;
-                ConventionBinder.BindActions(model, element);
-            }
-
-            if (model is IViewAware viewAware)
-            {
-                viewAware.AttachView(view, context);
-            }
+            ConventionBinder.Bind(model, view, context);
         }
 
         /// <summary>

@@ -16,14 +16,14 @@ namespace Welletec.Cloud.Abstractions
         public static readonly SysTrayToastNotification SyncError = new SysTrayToastNotification(4, nameof(SyncError), 3, ViewPosition.Top, Flags.ErrorIcon);
         public static readonly SysTrayToastNotification CloudIsFull = new SysTrayToastNotification(5, nameof(CloudIsFull), 5, ViewPosition.Top, Flags.ErrorIcon);
         public static readonly SysTrayToastNotification DailyUploadLimitBreached = new SysTrayToastNotification(6, nameof(DailyUploadLimitBreached), 6, ViewPosition.Top, Flags.WarningIcon);
-        public static readonly SysTrayToastNotification MonthlyUploadLimitBreached = new SysTrayToastNotification(7, nameof(MonthlyUploadLimitBreached), 6, ViewPosition.Top, Flags.WarningIcon);
-        public static readonly SysTrayToastNotification DailyUploadLimitWarning = new SysTrayToastNotification(8, nameof(DailyUploadLimitWarning), 7, ViewPosition.Top, Flags.WarningIcon | Flags.DismissOnClose);
-        public static readonly SysTrayToastNotification MonthlyUploadLimitWarning = new SysTrayToastNotification(9, nameof(MonthlyUploadLimitWarning), 7, ViewPosition.Top, Flags.WarningIcon | Flags.DismissOnClose);
-        public static readonly SysTrayToastNotification FileConflict = new SysTrayToastNotification(10, nameof(FileConflict), 8, ViewPosition.Top, Flags.WarningIcon | Flags.DismissOnClose);
+        public static readonly SysTrayToastNotification MonthlyUploadLimitBreached = new SysTrayToastNotification(7, nameof(MonthlyUploadLimitBreached), 6, ViewPosition.Bottom, Flags.WarningIcon);
+        public static readonly SysTrayToastNotification DailyUploadLimitWarning = new SysTrayToastNotification(8, nameof(DailyUploadLimitWarning), 7, ViewPosition.Bottom, Flags.WarningIcon | Flags.DismissOnClose);
+        public static readonly SysTrayToastNotification MonthlyUploadLimitWarning = new SysTrayToastNotification(9, nameof(MonthlyUploadLimitWarning), 7, ViewPosition.Bottom, Flags.WarningIcon | Flags.DismissOnClose);
+        public static readonly SysTrayToastNotification FileConflict = new SysTrayToastNotification(10, nameof(FileConflict), 8, ViewPosition.Bottom, Flags.WarningIcon | Flags.DismissOnClose);
         public static readonly SysTrayToastNotification UnArchiveError = new SysTrayToastNotification(11, nameof(UnArchiveError), 5, ViewPosition.Top, Flags.ErrorIcon);
-        public static readonly SysTrayToastNotification StorageTabErrorNotification = new SysTrayToastNotification(12, nameof(StorageTabErrorNotification), 9, ViewPosition.Top, Flags.ErrorIcon | Flags.RemoveOnClose);
-        public static readonly SysTrayToastNotification FiosUserChangePlanNotification = new SysTrayToastNotification(13, nameof(FiosUserChangePlanNotification), 9, ViewPosition.Top, Flags.RemoveOnClose);
-        public static readonly SysTrayToastNotification MandatoryUpdate = new SysTrayToastNotification(14, nameof(MandatoryUpdate), 2, ViewPosition.Bottom, Flags.Update);
+        public static readonly SysTrayToastNotification StorageTabErrorNotification = new SysTrayToastNotification(12, nameof(StorageTabErrorNotification), 9, ViewPosition.Bottom, Flags.ErrorIcon | Flags.RemoveOnClose);
+        public static readonly SysTrayToastNotification FiosUserChangePlanNotification = new SysTrayToastNotification(13, nameof(FiosUserChangePlanNotification), 9, ViewPosition.Bottom, Flags.RemoveOnClose);
+        public static readonly SysTrayToastNotification MandatoryUpdate = new SysTrayToastNotification(14, nameof(MandatoryUpdate), 2, ViewPosition.Top, Flags.Update);
         public static readonly SysTrayToastNotification UpdateAvailable = new SysTrayToastNotification(15, nameof(UpdateAvailable), 10, ViewPosition.Bottom, Flags.Update | Flags.DismissOnClose);
         public static readonly SysTrayToastNotification UpdateCompleteOrUptoDate = new SysTrayToastNotification(16, nameof(UpdateCompleteOrUptoDate), 10, ViewPosition.Bottom, Flags.Update | Flags.Message | Flags.RemoveOnClose);
         public static readonly SysTrayToastNotification UpdateFailed = new SysTrayToastNotification(17, nameof(UpdateFailed), 10, ViewPosition.Bottom, Flags.Update | Flags.Message | Flags.RemoveOnClose);
@@ -36,12 +36,12 @@ namespace Welletec.Cloud.Abstractions
         public static readonly SysTrayToastNotification RestoreSuccess = new SysTrayToastNotification(24, nameof(RestoreSuccess), 8, ViewPosition.Top, Flags.Message | Flags.RestoreComplete | Flags.RemoveOnClose);
         public static readonly SysTrayToastNotification RestoreError = new SysTrayToastNotification(25, nameof(RestoreError), 8, ViewPosition.Top, Flags.ErrorIcon | Flags.Message | Flags.RestoreComplete);
         public static readonly SysTrayToastNotification RestoreErrorNoDiskSpace = new SysTrayToastNotification(26, nameof(RestoreErrorNoDiskSpace), 8, ViewPosition.Top, Flags.ErrorIcon | Flags.Message | Flags.RestoreComplete);
-        public static readonly SysTrayToastNotification BacktrackComplete = new SysTrayToastNotification(27, nameof(BacktrackComplete), 8, ViewPosition.Top, Flags.RemoveOnClose);
-        public static readonly SysTrayToastNotification BacktrackFailed = new SysTrayToastNotification(28, nameof(BacktrackFailed), 8, ViewPosition.Top, Flags.ErrorIcon | Flags.RemoveOnClose);
-        public static readonly SysTrayToastNotification DownAllInProgress = new SysTrayToastNotification(29, nameof(DownAllInProgress), 9, ViewPosition.Top, Flags.None);
-        public static readonly SysTrayToastNotification DownloadComplete = new SysTrayToastNotification(30, nameof(DownloadComplete), 9, ViewPosition.Top, Flags.DownloadCompleted | Flags.RemoveOnClose);
-        public static readonly SysTrayToastNotification DownloadFailed = new SysTrayToastNotification(31, nameof(DownloadFailed), 9, ViewPosition.Top, Flags.ErrorIcon | Flags.RemoveOnClose);
-        public static readonly SysTrayToastNotification DownAllCancelled = new SysTrayToastNotification(32, nameof(DownAllCancelled), 9, ViewPosition.Top, Flags.RemoveOnClose);
+        public static readonly SysTrayToastNotification BacktrackComplete = new SysTrayToastNotification(27, nameof(BacktrackComplete), 8, ViewPosition.Bottom, Flags.RemoveOnClose);
+        public static readonly SysTrayToastNotification BacktrackFailed = new SysTrayToastNotification(28, nameof(BacktrackFailed), 8, ViewPosition.Bottom, Flags.ErrorIcon | Flags.RemoveOnClose);
+        public static readonly SysTrayToastNotification DownAllInProgress = new SysTrayToastNotification(29, nameof(DownAllInProgress), 9, ViewPosition.Bottom, Flags.None);
+        public static readonly SysTrayToastNotification DownloadComplete = new SysTrayToastNotification(30, nameof(DownloadComplete), 9, ViewPosition.Bottom, Flags.DownloadCompleted | Flags.RemoveOnClose);
+        public static readonly SysTrayToastNotification DownloadFailed = new SysTrayToastNotification(31, nameof(DownloadFailed), 9, ViewPosition.Bottom, Flags.ErrorIcon | Flags.RemoveOnClose);
+        public static readonly SysTrayToastNotification DownAllCancelled = new SysTrayToastNotification(32, nameof(DownAllCancelled), 9, ViewPosition.Bottom, Flags.RemoveOnClose);
 
         private readonly Flags _flags;
 

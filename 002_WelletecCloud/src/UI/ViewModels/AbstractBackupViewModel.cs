@@ -52,9 +52,17 @@ namespace Welletec.Cloud.UI.ViewModels
             AppContext = context.AppDataContext;
             UserName = ClientInfo.ComputerUserName;
             _virtualFileProvider = virtualFileProvider;
+            BackupFolders.Connect().ObserveOnMainScheduler().Bind(out _backupFolderItems).Subscribe().DisposeWith(_subscriptions);
         }
 
         public SourceList<RootDirectoryViewModel> BackupFolders { get; } = new SourceList<RootDirectoryViewModel>();
+
+        private readonly ReadOnlyObservableCollection<RootDirectoryViewModel> _backupFolderItems;
+
+        /// <summary>
+        /// The backup folders as the views list them, on the UI thread.
+        /// </summary>
+        public ReadOnlyObservableCollection<RootDirectoryViewModel> BackupFolderItems => _backupFolderItems;
 
         private ISelectiveSync _selectiveSync;
         private SourceList<DirectoryViewModel> _filesSourceList;
