@@ -5,7 +5,8 @@ using Welletec.Cloud.UI.Models;
 namespace Welletec.Cloud.Core
 {
     /// <summary>
-    /// Refreshes the used space shown for the user from the repositories the server lists.
+    /// Refreshes the used space shown for the user, and whether the user can backtrack, from the
+    /// repositories the server lists.
     /// </summary>
     public class UserInfoTask : IWorkflowTask, IEnableLogger
     {
@@ -30,7 +31,7 @@ namespace Welletec.Cloud.Core
             {
                 TotalUsedSpace = used,
                 PersonalUsedSpace = used,
-                IsBacktrackEnabled = _syncDataContext.ClientStatus.UserInfo.IsBacktrackEnabled
+                IsBacktrackEnabled = repositories.Any(r => r.IsBacktrackEnabled)
             });
             this.Log().Debug($"User info: {repositories.Count} repositories, {used} bytes used");
         }
