@@ -54,6 +54,10 @@ namespace Welletec.Cloud.Tests
             {
                 ((Action)args[0])();
             }
+            if (targetMethod.Name == nameof(IPlatform.IsValidFileName))
+            {
+                return args[0] is string name && name.Trim().Length > 0 && name.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) < 0;
+            }
             return base.Invoke(targetMethod, args);
         }
     }

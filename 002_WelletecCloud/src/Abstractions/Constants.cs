@@ -31,8 +31,8 @@ namespace Welletec.Cloud.Abstractions
         public static string CLOUD_DOWNLOAD_URL { get; set; } = string.Empty;
 
         // Device (repository) types.
-        public const string DEVICE_TYPE_VDRIVE = "VDrive";
-        public const string DEVICE_TYPE_VDRIVE_DISPLAYTEXT = "Cloud Drive";
+        public const string DEVICE_TYPE_VDRIVE = "VDRIVE";
+        public const string DEVICE_TYPE_VDRIVE_DISPLAYTEXT = "V-Drive";
 
         // Known error types and messages.
         public const string ERROR_SERVICE_EXCEPTION = "ServiceException";

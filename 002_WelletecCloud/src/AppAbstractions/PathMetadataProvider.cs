@@ -8,28 +8,32 @@ namespace Welletec.Cloud.Abstractions
 {
     /// <summary>
     /// Maps local paths to repository paths through the sync roots: a file under root R is stored
-    /// at R.ServerPath + its path below R, with "/" separators.
+    /// at R.ServerPath + its path below R, with "/" separators. Below the devices folder,
+    /// &lt;devices folder&gt;/&lt;repository folder&gt;/&lt;path&gt; is the repository's /&lt;path&gt;.
     /// </summary>
     public class PathMetadataProvider : IPathMetadataProvider
     {
         public const string ServerSeparator = "/";
 
         private readonly SyncRootMetadataProvider _syncRoots;
+        private readonly RepoDbProvider _repoDbProvider;
         private readonly ClientInfo _clientInfo;
 
         public PathMetadataProvider(SyncRootMetadataProvider syncRoots, RepoDbProvider repoDbProvider,
             ClientInfo clientInfo, NetworkConfig networkConfig)
         {
             _syncRoots = syncRoots;
+            _repoDbProvider = repoDbProvider;
             _clientInfo = clientInfo;
         }
 
         public ServerPathInfo GetServerPath(string clientPath)
         {
             var root = _syncRoots.FindRoot(clientPath);
-            var repositoryName = root?.RepositoryName ?? _clientInfo.BackupRepositoryName;
+            var (device, belowDevice) = root == null ? FindDevice(clientPath) : (null, null);
+            var repositoryName = root?.RepositoryName ?? device?.Name ?? _clientInfo.BackupRepositoryName;
             var rootServerPath = root?.ServerPath ?? ServerSeparator;
-            var below = root == null ? Path.GetFileName(clientPath) : clientPath.Substring(root.Path.Length);
+            var below = root != null ? clientPath.Substring(root.Path.Length) : device != null ? belowDevice : Path.GetFileName(clientPath);
             var serverPath = Combine(rootServerPath, below);
             return new ServerPathInfo
             {
@@ -47,19 +51,60 @@ namespace Welletec.Cloud.Abstractions
                             || command.ServerPath.StartsWith(r.ServerPath.TrimEnd('/') + ServerSeparator, StringComparison.Ordinal)))
                 .OrderByDescending(r => r.ServerPath.Length)
                 .FirstOrDefault();
-            if (root == null)
+            var clientPath = root == null ? DeviceClientPath(command) : ToClientPath(root, command.ServerPath);
+            if (clientPath == null)
             {
                 return (null, null);
             }
-            var clientPath = ToClientPath(root, command.ServerPath);
             return (clientPath, Path.GetDirectoryName(clientPath));
         }
 
         public (string clientPath, string parentPath) GetDownloadClientPath(string repositoryName, string deviceType,
             string serverPath, SyncRoot syncRoot)
         {
-            var clientPath = ToClientPath(syncRoot, serverPath);
+            // A drive's root has no folder of its own here: its items come into the downloads folder.
+            var root = syncRoot.Path != null ? syncRoot
+                : new SyncRootRecord { Path = _clientInfo.DefaultDownloadsPath, ServerPath = syncRoot.ServerPath };
+            var clientPath = ToClientPath(root, serverPath);
             return (clientPath, Path.GetDirectoryName(clientPath));
+        }
+
+        /// <summary>
+        /// The repository whose folder below the devices folder holds <paramref name="clientPath"/>,
+        /// and the path below that folder; (null, null) elsewhere.
+        /// </summary>
+        private (Repository, string) FindDevice(string clientPath)
+        {
+            if (_syncRoots.DevicesFolder?.Matches(clientPath) != true)
+            {
+                return (null, null);
+            }
+            var parts = Path.GetRelativePath(_syncRoots.DevicesFolder.FolderPath, clientPath).Split(Path.DirectorySeparatorChar, 2);
+            var device = _repoDbProvider.RepositoryCache.All().FirstOrDefault(r => string.Equals(DeviceFolderName(r), parts[0], StringComparison.OrdinalIgnoreCase)
+                                                                                    || string.Equals(r.Name, parts[0], StringComparison.OrdinalIgnoreCase));
+            return (device, parts.Length > 1 ? parts[1] : string.Empty);
+        }
+
+        /// <summary>
+        /// Where the placeholder of another device's item lies below the devices folder; null for
+        /// an item of this machine's own backup or one not listed.
+        /// </summary>
+        private string DeviceClientPath(Command command)
+        {
+            var id = command.ItemUniqueId;
+            var record = id == null ? null : _repoDbProvider.CommandsTable.AsQuery().Where(c => c.ItemUniqueId == id).FirstOrDefaultAsync().GetAwaiter().GetResult();
+            var device = record == null || record.RepositoryName == _clientInfo.BackupRepositoryName ? null : _repoDbProvider.RepositoryCache.Get(record.RepositoryName);
+            var devicesFolder = _syncRoots.DevicesFolder?.FolderPath;
+            return device == null || string.IsNullOrEmpty(devicesFolder) ? null
+                : ToClientPath(new SyncRootRecord { Path = Path.Combine(devicesFolder, DeviceFolderName(device)) }, command.ServerPath);
+        }
+
+        /// <summary>
+        /// The name of a repository's placeholder folder, as the devices folder shows it.
+        /// </summary>
+        private string DeviceFolderName(Repository repository)
+        {
+            return _syncRoots.Platform.IsValidFileName(repository.DisplayName) ? repository.DisplayName : repository.Name;
         }
 
         /// <summary>

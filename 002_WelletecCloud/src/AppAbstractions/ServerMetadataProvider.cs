@@ -114,7 +114,7 @@ namespace Welletec.Cloud.Abstractions
                         ContentToken = item.ContentToken,
                         Size = item.Size,
                         VersionCreated = item.VersionCreated,
-                        FileState = unchanged ? previous.FileState : FileState.Dehydrated,
+                        FileState = unchanged ? previous.FileState : FileState.Listed,
                         PendingRestore = previous?.PendingRestore ?? false
                     };
                 }).ToList();

@@ -8,6 +8,11 @@ namespace Welletec.Cloud.Core
         Dehydrated,
         HydrationRequested,
         Hydrated,
-        Error
+        Error,
+
+        /// <summary>
+        /// Listed from the server and projected as a placeholder; its content has not come down yet.
+        /// </summary>
+        Listed
     }
 }

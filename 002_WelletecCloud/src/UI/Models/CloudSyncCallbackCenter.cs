@@ -287,8 +287,8 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 		Parallel.ForEach(repos, async (repo) =>
 		{
 			var hResult = HRESULT.S_OK;
-			// Existing repository folders are skipped completely, children included, so a rerun
-			// never recreates them.
+			// A rerun never recreates an existing repository folder; it adds only what the last
+			// metadata sync brought and is not on disk yet.
 			if (!Directory.Exists(System.IO.Path.Combine(path, repo.Name)))
 			{
 				var folderEnumerationEventInfo = _enableMetricsEventManager.CreateStartEventInfo(MetricsEvent.DirectoryListing);
@@ -334,11 +334,13 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 				}
 			}
 			else
-				return;
+			{
+				await ProjectNewItems(path, repo).ConfigureAwait(false);
+			}
 
 			if (hResult.Succeeded)
 			{
-				// Child roots are made only when this call just created the repository folder.
+				// Child roots are made for a new repository folder and for new roots of an existing one.
 				var syncRoots = await _remoteServerHandler.LoadSyncRoots(repo.UniqueId).ConfigureAwait(false);
 				foreach (var root in syncRoots)
 				{
@@ -383,6 +385,26 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 		});
 
 		return Task.FromResult(true);
+	}
+
+	/// <summary>
+	/// Projects the items below the top level of an existing repository folder that are not on
+	/// disk yet, where their folder is; the top level is left to the child roots.
+	/// </summary>
+	private async Task ProjectNewItems(string path, ProjectedFileInfo repo)
+	{
+		var repositoryFolder = System.IO.Path.Combine(path, repo.Name);
+		var folderNotify = Locator.Current.GetService<IDownStreamFolderNotify>();
+		var items = await _syncDataContext.ServerMetadata.GetDescendantCommandRecordsByRepositoryPath(repo.RepoName, PathHelper.ServerDirectorySeparator).ConfigureAwait(false);
+		foreach (var item in items.OrderBy(i => i.ServerPath.Length))
+		{
+			var clientPath = System.IO.Path.Combine(repositoryFolder, item.ServerPath.Trim('/').Replace('/', System.IO.Path.DirectorySeparatorChar));
+			var parentPath = System.IO.Path.GetDirectoryName(clientPath);
+			if (parentPath != repositoryFolder && Directory.Exists(parentPath) && !Directory.Exists(clientPath) && !File.Exists(clientPath))
+			{
+				folderNotify.CreateProjectedFolder(clientPath, parentPath, item);
+			}
+		}
 	}
 
 	public void NotifyCloudRequest(NotifyCloud notifyCloudRequest)
@@ -561,7 +583,9 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 							(MetricsEventProperties.CULPRIT, MetricsEventOperationResult.FileNotFound.Name));
 						return;
 					}
-					// The cache path is cleared only after a successful fetch that found the file.
+					// The cached content goes into the transfer this fetch opened, which answers the
+					// request; the cache path is cleared only after that.
+					TransferCachedContent(t.Result.CachePath, requiredOffset, requiredLength);
 					_remoteServerHandler.ClearCachePath(t.Result.CachePath);
 				});
 
@@ -576,6 +600,15 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 
 			CseApi.CfExecute(in operationInfo, ref operationParameters);
 		}
+	}
+
+	private static void TransferCachedContent(string cachePath, long offset, long length)
+	{
+		var hydrationProgress = Locator.Current.GetService<IHydrationProgressService>();
+		var cached = new FileStream(cachePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+		cached.Seek(offset, SeekOrigin.Begin);
+		hydrationProgress.InitializeResources();
+		hydrationProgress.ProcessData(new System.Net.Http.StreamContent(cached), offset, offset + length, CancellationToken.None).GetAwaiter().GetResult();
 	}
 
 	private static async Task WaitToProcessTask(List<ProjectedFileInfo> repos, SafePlaceHolderList infos, CF_OPERATION_INFO opInfo)

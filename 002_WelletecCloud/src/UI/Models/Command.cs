@@ -4,8 +4,8 @@ using Welletec.Cloud.Core;
 namespace Welletec.Cloud.UI.Models
 {
     /// <summary>
-    /// A file or folder of a repository as the server lists it. A folder's server path ends with
-    /// the server directory separator.
+    /// A file or folder of a repository as the server lists it. A folder is listed without a
+    /// checksum, or with a server path that ends with the server directory separator.
     /// </summary>
     public class Command
     {
@@ -31,7 +31,7 @@ namespace Welletec.Cloud.UI.Models
 
         public bool IsFolder()
         {
-            return !string.IsNullOrEmpty(ServerPath) && ServerPath.EndsWith("/", StringComparison.Ordinal);
+            return !string.IsNullOrEmpty(ServerPath) && (Checksum == null || ServerPath.EndsWith("/", StringComparison.Ordinal));
         }
 
         /// <summary>

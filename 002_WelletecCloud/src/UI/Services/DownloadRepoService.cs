@@ -88,6 +88,12 @@ namespace Welletec.Cloud.UI.Services
                     }
                 }
 
+                // A drive keeps files at its top level too, so its root is the repository's own.
+                if (repository.Name.ToUpper() == "VZWEB" || repository.Name.ToUpper() == Constants.DEVICE_TYPE_VDRIVE)
+                {
+                    commandRecords = [new Command { ServerPath = Welletec.CrossCutting.PathHelper.ServerDirectorySeparator }];
+                }
+
                 await Task.WhenAll(
                 commandRecords.Select(async root =>
                 {
