@@ -14,17 +14,25 @@ namespace Welletec.Stubs.CloudServer
             app.MapGet("/network-config/global", (HttpRequest request, string opco) => Results.Json(NetworkConfig(request, opco, "global")));
             app.MapGet("/network-config/local", (HttpRequest request, string opco) => Results.Json(NetworkConfig(request, opco, "local")));
 
+            // Start options: --update-version offers that version; --update-installer names the file the download serves.
+            var updateState = app.Services.GetRequiredService<ServerState>();
+            updateState.UpdateVersion = app.Configuration["update-version"] ?? updateState.UpdateVersion;
+            var installerFile = app.Configuration["update-installer"];
+            var installerName = string.IsNullOrEmpty(installerFile) ? "installer.msi" : Path.GetFileName(installerFile);
+
             app.MapGet("/network-config/update", (HttpRequest request, ServerState state) => Results.Json(new
             {
                 updateVersion = state.UpdateVersion,
                 latestMandatoryVersion = state.LatestMandatoryVersion,
-                updateUrl = $"{CloudServerApp.BaseUrl(request)}/downloads/installer.msi",
+                updateUrl = $"{CloudServerApp.BaseUrl(request)}/downloads/{Uri.EscapeDataString(installerName)}",
                 isMandatory = Version.Parse(state.LatestMandatoryVersion) >= Version.Parse(state.UpdateVersion)
             }));
 
-            app.MapGet("/downloads/installer.msi", (ServerState state) =>
-                Results.File(System.Text.Encoding.UTF8.GetBytes($"Dalradex Cloud installer {state.UpdateVersion}\n"),
-                    "application/x-msi", $"DalradexCloud-{state.UpdateVersion}.msi"));
+            app.MapGet("/downloads/{name}", (string name, ServerState state) => name != installerName ? Results.NotFound()
+                : string.IsNullOrEmpty(installerFile)
+                    ? Results.File(System.Text.Encoding.UTF8.GetBytes($"Dalradex Cloud installer {state.UpdateVersion}\n"),
+                        "application/x-msi", $"DalradexCloud-{state.UpdateVersion}.msi")
+                    : Results.File(Path.GetFullPath(installerFile), "application/octet-stream", installerName));
 
             // Sign-in stand-in: the page asks only for a user name; the session goes to that user.
             app.MapGet("/web/sso-login", (string redirect_url) => Results.Content(
@@ -58,6 +66,10 @@ namespace Welletec.Stubs.CloudServer
                 a.AcceptedTermsVersion = body.version;
                 return Results.Json(new { version = a.AcceptedTermsVersion });
             }));
+
+            // Help articles: the how-to-back-up link gets an article number appended by the client.
+            app.MapGet("/web/help/{**article}", (string article) =>
+                Results.Content($"<html><body><h1>Help: {System.Net.WebUtility.HtmlEncode(article)}</h1></body></html>", "text/html"));
 
             app.MapGet("/web/{page}", (string page) =>
                 Results.Content($"<html><body><h1>{System.Net.WebUtility.HtmlEncode(page)}</h1></body></html>", "text/html"));
@@ -107,6 +119,14 @@ namespace Welletec.Stubs.CloudServer
                     healthPrivacyURL = $"{b}/web/privacy-health",
                     supportUrl = $"{b}/web/support",
                     faqUrl = $"{b}/web/faq",
+                    helpFrequently2 = $"{b}/web/help/frequently-2",
+                    helpFrequently3 = $"{b}/web/help/frequently-3",
+                    helpHowTo1 = $"{b}/web/help/how-to-1",
+                    helpHowTo2 = $"{b}/web/help/how-to-back-up/",
+                    helpHowTo3 = $"{b}/web/help/how-to-3",
+                    helpHowTo4 = $"{b}/web/help/how-to-4",
+                    helpHowTo5 = $"{b}/web/help/how-to-5",
+                    helpEmail = "support@example.org",
                     learnMoreUrl = $"{b}/web/learn-more",
                     gotoMyDalradexURL = $"{b}/web/my-account",
                     vzCloudWebPageUrl = $"{b}/web/cloud",

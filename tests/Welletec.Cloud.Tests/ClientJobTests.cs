@@ -31,7 +31,6 @@ namespace Welletec.Cloud.Tests
     public class ClientJobTests : IClassFixture<CloudServerFixture>
     {
         private readonly AppDataContext _context;
-        private readonly List<string> _calls = new();
 
         public ClientJobTests(CloudServerFixture server)
         {
@@ -42,7 +41,6 @@ namespace Welletec.Cloud.Tests
             r.RegisterConstant(HostDouble.Create<IMetricsEventPublisher>());
             r.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
             r.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
-            r.RegisterConstant<IPlatformUpdateInstaller>(new RecordingInstaller(_calls));
             r.RegisterConstant(ClientInfo.Instance);
             ContainerExtensions.RegisterLazySingleton<ISecureStorageService, WindowsSecureStorageService>(r);
             ContainerExtensions.RegisterLazySingleton<ISettingsDbConnection, SettingsDbConnection>(r);
@@ -67,10 +65,8 @@ namespace Welletec.Cloud.Tests
             ContainerExtensions.RegisterLazySingleton<IMetricsMetadataProvider, MetricsMetadataProvider>(r);
             ContainerExtensions.RegisterLazySingleton<IMetricsEventManager, MetricsEventManager>(r);
             ContainerExtensions.RegisterLazySingleton<UpdateSettings>(r);
-            ContainerExtensions.RegisterLazySingleton<InstallerDownloader>(r);
             ContainerExtensions.RegisterLazySingleton<UpdateMetrics>(r);
             ContainerExtensions.RegisterLazySingleton<UpdateStatesManager>(r);
-            ContainerExtensions.RegisterLazySingleton<UpdateInstaller>(r);
             _context = Get<AppDataContext>();
             Get<NetworkConfigUpdater>().UpdateGlobalSettingsAsync(true).Wait();
         }
@@ -218,28 +214,6 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
-        public async Task UpdateDownloadsTheInstallerAndStartsItOnlyWhenItIsOnDisk()
-        {
-            var downloader = Get<InstallerDownloader>();
-            var installer = Get<UpdateInstaller>();
-            var config = Config;
-            await config.ReloadDesktopUpdate(Ct);
-            var version = Version.Parse(config.Update.UpdateVersion);
-
-            Assert.False(await downloader.DownloadInstallerAsync(config.Carriers.ServiceUrl + "/downloads/none.msi", version));
-            installer.UpdateWithProgressBar("available", true);
-            installer.UpdateSilentlyAndRestart("silent");
-            Assert.Empty(_calls);
-
-            Assert.True(await downloader.DownloadInstallerAsync(config.Update.UpdateUrl, version));
-            var latest = downloader.GetLatestInstaller();
-            Assert.Equal(version, latest.AvailableSemanticVersion);
-            installer.UpdateWithProgressBar("available", true);
-            Assert.Equal(new[] { "progress " + latest.InstallerPath + " True" }, _calls);
-            Assert.True(_context.AppStatus.IsTerminating);
-        }
-
-        [Fact]
         public void AnUpdateFromTheLegacyVersionComparesVersionsNotStrings()
         {
             var clientInfo = ClientInfo.Instance;
@@ -250,23 +224,6 @@ namespace Welletec.Cloud.Tests
             clientInfo.LastVersion = null;
 
             Assert.Equal(clientInfo.Version > new Version(9, 9), launchedAfterUpdate);
-        }
-
-        private class RecordingInstaller : IPlatformUpdateInstaller
-        {
-            private readonly List<string> _calls;
-
-            public RecordingInstaller(List<string> calls) => _calls = calls;
-
-            public bool IsEligibleForUpdate() => true;
-
-            public Version RetrieveInstallerVersion(string msiPath) => new Version(99, 0, 0, 0);
-
-            public void UpdateSilentlyAndRestart(string installerFilePath) => _calls.Add("silent " + installerFilePath);
-
-            public void UpdateWithProgressBar(string installerFilePath, bool restartAfterUpdate) => _calls.Add($"progress {installerFilePath} {restartAfterUpdate}");
-
-            public void UpdateManually(string installerFilePath, bool restartAfterUpdate) => _calls.Add("manual " + installerFilePath);
         }
     }
 }

@@ -77,6 +77,8 @@ namespace Welletec.Cloud.Tests
             Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IWindowViewManager, WindowsDouble>());
             Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
             Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
+            // The Windows installer host: not eligible, so no update check runs beside the machines (see UpdateTests).
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatformUpdateInstaller>());
         }
 
         /// <summary>Initializes the program's app state machine and runs it until it ends.</summary>

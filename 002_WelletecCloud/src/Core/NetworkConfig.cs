@@ -156,6 +156,7 @@ namespace Welletec.Cloud.Core
             var json = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
             var config = JsonConvert.DeserializeObject<NetworkConfig>(json) ?? throw new InvalidDataException("Empty network configuration.");
             config.SourceUrl = url;
+            await config.ReloadDesktopUpdate(cancellationToken).ConfigureAwait(false);
             WriteFile(cacheFile, config);
             if (isGlobal)
             {

@@ -31,7 +31,7 @@ namespace Welletec.CrossCutting
 
         public bool NeedToShowUpdateCard { get; set; }
 
-        public string UpdateCancelledVersion { get; set; }
+        public string UpdateCancelledVersion { get; set; } = string.Empty;
 
         public string UpdateCancelledDate { get; set; }
 

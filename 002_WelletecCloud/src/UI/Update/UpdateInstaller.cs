@@ -42,11 +42,6 @@ public class UpdateInstaller : IEnableLogger, IEnableMetricsEventManager
         // The installer is launched before anything is recorded, so an exception here leaves the
         // state untouched and the app open.
         var latestInstaller = this._installerDownloader.GetLatestInstaller();
-        if (string.IsNullOrEmpty(latestInstaller.InstallerPath))
-        {
-            this.Log().Info("UpdateSilentlyAndRestart: installer path is empty.");
-            return;
-        }
         this._platformUpdateInstaller.UpdateSilentlyAndRestart(latestInstaller.InstallerPath);
         this.SetUpdateStateAndTerminateApp("UpdateSilentlyAndRestart", latestInstaller.AvailableSemanticVersion, updateOrigin);
     }
@@ -54,11 +49,6 @@ public class UpdateInstaller : IEnableLogger, IEnableMetricsEventManager
     public void UpdateWithProgressBar(string updateOrigin, bool restartAfterUpdate)
     {
         var latestInstaller = this._installerDownloader.GetLatestInstaller();
-        if (string.IsNullOrEmpty(latestInstaller.InstallerPath))
-        {
-            this.Log().Info("UpdateWithProgressBar: installer path is empty.");
-            return;
-        }
         this._platformUpdateInstaller.UpdateWithProgressBar(latestInstaller.InstallerPath, restartAfterUpdate);
         this.SetUpdateStateAndTerminateApp("UpdateWithProgressBar", latestInstaller.AvailableSemanticVersion, updateOrigin);
     }

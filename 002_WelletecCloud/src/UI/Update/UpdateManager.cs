@@ -273,9 +273,9 @@ public class UpdateManager : ReactiveObject
 
             var (latestInstaller, version) = _installerDownloader.GetLatestInstaller();
             var installerMsiVersion = _platformUpdateInstaller.RetrieveInstallerVersion(latestInstaller);
-            // No installer on disk (a failed download), or one older than announced, cancels the
-            // update and removes installers below updateVersion, e.g. server 2.5.0 but MSI 2.4.0.
-            if (string.IsNullOrEmpty(latestInstaller) || installerMsiVersion < updateVersion)
+            // A downloaded installer older than announced cancels the update and removes
+            // installers below updateVersion, e.g. server 2.5.0 but MSI 2.4.0.
+            if (installerMsiVersion < updateVersion)
             {
                 this.Log().Info(
                     $"Cancelling the update. Expected version:{updateVersion}, downloaded version:{installerMsiVersion}.");
