@@ -1,5 +1,5 @@
-// Stand-in for the digital vault: repositories (devices) with folders and files that uploads store and downloads
-// return, storage quota by plan (413 with JSON code 2306 / 2307), batch ETags (412), thumbnails, and backtrack
+// Stand-in for the digital vault: repositories (devices) with folders and files that uploads store, moves rename and
+// downloads return, storage quota by plan (413 with JSON code 2306 / 2307), batch ETags (412), thumbnails, and backtrack
 // (history, changes per day, jobs that restore a repository to a date and then complete).
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
@@ -10,6 +10,7 @@ namespace Welletec.Stubs.CloudServer
     {
         public record RepositoryRequest(string Name, Dictionary<string, string> Attributes);
         public record FolderRequest(string Name, string ParentPath, Dictionary<string, string> ClientAttributes);
+        public record MoveRequest(string Path, string NewPath);
         public record BacktrackRequest(DateTime Target, string Timezone);
 
         private static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg", ".gif", ".bmp", ".heic" };
@@ -138,6 +139,39 @@ namespace Welletec.Stubs.CloudServer
                     return Results.Json(new { name = repo.Name, repositoryETag = repo.ETag, contentToken = version.ContentToken });
                 });
             });
+
+            // A move keeps the content: the old path gets a deleted version and the new path a version with the content.
+            app.MapPost("/dv/repositories/{name}/files/move", (string name, MoveRequest body, HttpRequest r, ServerState s) => WithRepo(r, s, name, (a, repo) =>
+            {
+                if (!MatchesBatch(r, repo))
+                {
+                    return CloudServerApp.Error(412, 2412, "Batch ETag does not match");
+                }
+
+                var from = Normalize(body.Path);
+                var to = Normalize(body.NewPath);
+                if (!repo.Files.TryGetValue(from, out var versions) || versions.Last().Content is not byte[] content)
+                {
+                    return CloudServerApp.Error(404, 2404, "File not found");
+                }
+
+                if (!repo.Folders.ContainsKey(Parent(to)))
+                {
+                    return CloudServerApp.Error(404, 2404, "Parent folder not found");
+                }
+
+                if (!repo.Files.TryGetValue(to, out var target))
+                {
+                    target = new List<FileVersion>();
+                    repo.Files[to] = target;
+                }
+
+                var now = DateTime.UtcNow;
+                versions.Add(new FileVersion(Guid.NewGuid().ToString("N"), null, now));
+                target.Add(new FileVersion(Guid.NewGuid().ToString("N"), content, now));
+                repo.Touch();
+                return Results.Json(new { name = repo.Name, repositoryETag = repo.ETag });
+            }));
 
             app.MapGet("/dv/repositories/{name}/files", (string name, string path, HttpRequest r, ServerState s) => WithRepo(r, s, name, (a, repo) =>
                 repo.Files.TryGetValue(Normalize(path), out var versions) && versions.Last().Content is byte[] content

@@ -8,7 +8,8 @@ namespace Welletec.Cloud.Abstractions
 {
     /// <summary>
     /// One <see cref="FileSystemWatcher"/> per watched folder; files created, changed or renamed
-    /// below it are reported on <see cref="Dropped"/>, deleted ones to the first-delete notice.
+    /// below it are reported on <see cref="Dropped"/> (a rename with its old path), deleted ones to
+    /// the first-delete notice.
     /// </summary>
     public class FileDropWatcher : IWatcher, IEnableLogger
     {
@@ -76,7 +77,7 @@ namespace Welletec.Cloud.Abstractions
                 };
                 watcher.Created += (s, e) => OnDropped(e.FullPath);
                 watcher.Changed += (s, e) => OnDropped(e.FullPath);
-                watcher.Renamed += (s, e) => OnDropped(e.FullPath);
+                watcher.Renamed += (s, e) => OnDropped(e.FullPath, e.OldFullPath);
                 // A file deleted from a backed-up folder brings up the first-delete notice.
                 watcher.Deleted += (s, e) => OnDeleted(e.FullPath);
                 watcher.Error += (s, e) => this.Log().Warn(e.GetException(), $"Watcher error on {path}");
@@ -97,13 +98,13 @@ namespace Welletec.Cloud.Abstractions
             }
         }
 
-        private void OnDropped(string fullPath)
+        private void OnDropped(string fullPath, string oldPath = null)
         {
             try
             {
                 if (File.Exists(fullPath))
                 {
-                    _dropped.OnNext(new FileDropped(fullPath, File.GetAttributes(fullPath)));
+                    _dropped.OnNext(new FileDropped(fullPath, File.GetAttributes(fullPath)) { OldPath = oldPath });
                 }
             }
             catch (IOException ex)

@@ -23,6 +23,9 @@ namespace Welletec.Cloud.Abstractions
 
         Task<RepositoryResponse> UploadFile(string repositoryName, string batchETag, string serverPath, Stream content, CancellationToken cancellationToken);
 
+        /// <summary>Moves a stored file to another path of the repository, keeping its content.</summary>
+        Task<RepositoryResponse> MoveFile(string repositoryName, string batchETag, string serverPath, string newServerPath, CancellationToken cancellationToken);
+
         Task<Stream> DownloadFile(string repositoryName, string serverPath, CancellationToken cancellationToken);
 
         Task<List<BacktrackHistoryItem>> GetBacktrackHistory(string ianaTimezoneId, CancellationToken cancellationToken);

@@ -48,7 +48,7 @@ namespace Welletec.Cloud.Abstractions
 
         /// <summary>
         /// The repositories the server lists, as new objects: the stored ones change only when
-        /// synchronized. Known ones keep their local fields (batch ETag).
+        /// synchronized. The batch ETag follows the listed ETag.
         /// </summary>
         public async Task<List<Repository>> GetRepositoriesFromServer(CancellationToken cancellationToken = default)
         {
@@ -64,7 +64,7 @@ namespace Welletec.Cloud.Abstractions
                 repository.TotalUsage = serverRepository.TotalUsage;
                 repository.IsBacktrackEnabled = serverRepository.IsBacktrackEnabled;
                 repository.ETag = serverRepository.ETag;
-                repository.BatchETag ??= serverRepository.ETag;
+                repository.BatchETag = serverRepository.ETag;
                 result.Add(repository);
             }
             return result;
@@ -248,6 +248,22 @@ namespace Welletec.Cloud.Abstractions
                 .ToList();
             records.ForEach(r => r.PendingRestore = false);
             await Commands.UpdateRange(records).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Stores a folder just created on the server, so it is known before the next listing.
+        /// </summary>
+        public Task AddFolder(string repositoryName, string serverPath)
+        {
+            return Commands.AddOrUpdate(new CommandRecord
+            {
+                Key = CommandRecord.MakeKey(repositoryName, serverPath),
+                RepositoryName = repositoryName,
+                ServerPath = serverPath,
+                ItemUniqueId = ItemId(repositoryName, serverPath),
+                ParentUniqueId = ParentId(repositoryName, serverPath),
+                FileState = FileState.Dehydrated
+            });
         }
 
         public static string ItemId(string repositoryName, string serverPath)

@@ -7,7 +7,8 @@ namespace Welletec.Cloud.Abstractions
     /// <summary>
     /// One regular sync pass: upload the queued local changes to the backup repository, then list
     /// the other devices' repositories again so their placeholders under the devices folder
-    /// follow the server.
+    /// follow the server. A backup repository changed on the server since it was last seen (a
+    /// backtrack, another client) is listed again first, so uploads write with its current ETag.
     /// </summary>
     public class Sync
     {
@@ -38,12 +39,16 @@ namespace Welletec.Cloud.Abstractions
 
         public async Task Execute(CancellationToken cancellationToken)
         {
+            var repositories = await _serverMetadata.GetRepositoriesFromServer(cancellationToken).ConfigureAwait(false);
+            var changedBackup = repositories
+                .Where(r => r.Name == _backupRepositoryName && r.ETag != _serverMetadata.GetRepositoryByName(r.Name)?.ETag)
+                .ToList();
+            await _serverMetadata.SynchronizeRepositoriesMetadata(changedBackup, cancellationToken).ConfigureAwait(false);
+
             IsUploadSyncPerformed = await UploadPass.Run(_factory, _clientMetadata, _upstreamLimiter, _transferProgress, cancellationToken)
                 .ConfigureAwait(false);
 
-            var devices = (await _serverMetadata.GetRepositoriesFromServer(cancellationToken).ConfigureAwait(false))
-                .Where(r => r.Name != _backupRepositoryName)
-                .ToList();
+            var devices = repositories.Where(r => r.Name != _backupRepositoryName).ToList();
             await _serverMetadata.SynchronizeRepositoriesMetadata(devices, cancellationToken).ConfigureAwait(false);
             if (_projectedFileSystemEnabled)
             {

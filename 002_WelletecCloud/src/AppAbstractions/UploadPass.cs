@@ -1,4 +1,5 @@
 using System.IO;
+using System.Net;
 using Splat;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.UI.Models;
@@ -7,9 +8,10 @@ using Welletec.CrossCutting;
 namespace Welletec.Cloud.Abstractions
 {
     /// <summary>
-    /// Uploads the queued local changes, oldest first, within the upload limits. A file that
+    /// Uploads (or moves) the queued local changes, oldest first, within the upload limits. A file that
     /// cannot be read is recorded as failed and stays queued; a server-given retry delay holds uploads back; other
-    /// service errors end the pass.
+    /// service errors end the pass. A file that does not fit the cloud's free space ends the pass as the vault ends an
+    /// upload over the quota (413, code 2306), which the parked state reads as a full cloud.
     /// </summary>
     internal static class UploadPass
     {
@@ -19,14 +21,30 @@ namespace Welletec.Cloud.Abstractions
             var uploaded = false;
             var log = LogHost.Default;
             var uploadDelayer = Locator.Current.GetService<IUploadDelayer>();
-            foreach (var change in clientMetadata.GetAllChanges(ChangeType.ClientUpload).OrderBy(c => c.Queued))
+            foreach (var change in clientMetadata.GetAllChanges(ChangeType.ClientUpload, ChangeType.ClientMove).OrderBy(c => c.Queued))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 if (!upstreamLimiter.IsUploadAllowed || uploadDelayer?.IsUploadAllowed == false)
                 {
                     break;
                 }
-                if (!upstreamLimiter.CanUpload(change))
+                bool canUpload;
+                try
+                {
+                    // A move sends no content, so only uploads count against the limits.
+                    canUpload = change.Type != ChangeType.ClientUpload || upstreamLimiter.CanUpload(change);
+                }
+                catch (ServiceException ex) when (ex.ServiceError.ErrorType == ServiceErrorType.AccountOutOfStorageSpace)
+                {
+                    throw new ServiceException(new ServiceException.ServiceErrorInfo
+                    {
+                        Service = ServiceExceptionType.Reinvent,
+                        Code = (int)HttpStatusCode.RequestEntityTooLarge,
+                        ErrorType = ServiceErrorType.AccountOutOfStorageSpace,
+                        JsonError = new ServiceException.JsonErrorInfo { Code = 2306, Message = "Cloud quota exceeded" }
+                    }, ex);
+                }
+                if (!canUpload)
                 {
                     continue;
                 }

@@ -1,9 +1,11 @@
+using System.IO;
 using Welletec.Cloud.UI.Models;
 
 namespace Welletec.CrossCutting
 {
     /// <summary>
-    /// The queue of changes waiting for the next sync pass; one entry per path.
+    /// The queue of changes waiting for the next sync pass; one entry per path. A local change
+    /// whose file is gone leaves the queue when the queue is next read.
     /// </summary>
     public class ChangesProvider
     {
@@ -43,6 +45,7 @@ namespace Welletec.CrossCutting
         {
             lock (_lock)
             {
+                RemoveGone();
                 return _changes.Where(c => types.Length == 0 || types.Contains(c.Type)).ToList();
             }
         }
@@ -51,8 +54,14 @@ namespace Welletec.CrossCutting
         {
             lock (_lock)
             {
+                RemoveGone();
                 return _changes.Any(c => types.Length == 0 || types.Contains(c.Type));
             }
+        }
+
+        private void RemoveGone()
+        {
+            _changes.RemoveAll(c => c.ClientUpload != null && !File.Exists(c.ClientUpload.ClientPath));
         }
 
         public void Clear()

@@ -203,7 +203,7 @@ namespace Welletec.CrossCutting
             }
             foreach (var drop in drops)
             {
-                Enqueue(drop.Path);
+                Enqueue(drop.Path, drop.OldPath);
             }
         }
 
@@ -217,7 +217,7 @@ namespace Welletec.CrossCutting
             }
             foreach (var drop in drops)
             {
-                Enqueue(drop.Path);
+                Enqueue(drop.Path, drop.OldPath);
             }
         }
 
@@ -276,7 +276,7 @@ namespace Welletec.CrossCutting
         }
 
         /// <summary>
-        /// Records a completed upload, so the file is not queued again until it changes.
+        /// Records a completed upload or move, so the file is not queued again until it changes.
         /// </summary>
         public async Task FinalizeUpload(Change change, string checksum)
         {
@@ -293,8 +293,19 @@ namespace Welletec.CrossCutting
             };
             await _syncDbProvider.FinalizedTable.AddOrUpdate(record).ConfigureAwait(false);
             await _syncDbProvider.UploadFailedTable.DeleteWhere(r => r.Path == record.Path).ConfigureAwait(false);
+            if (upload.OldClientPath != null)
+            {
+                // A move: the file is no longer backed up under its old name.
+                var oldPath = upload.OldClientPath;
+                await _syncDbProvider.FinalizedTable.DeleteWhere(r => r.Path == oldPath).ConfigureAwait(false);
+                _finalizeItemChange.OnNext(new FinalizedRecordChange(new FinalizedRecord { Path = oldPath, IsUpload = true, Repository = upload.RepositoryName },
+                    FinalizedAction.Moved));
+            }
             _changesQueue.Remove(change);
-            _limitEnforcer.UploadedBytes(upload.FileSize);
+            if (change.Type == ChangeType.ClientUpload)
+            {
+                _limitEnforcer.UploadedBytes(upload.FileSize);
+            }
             _syncRootStatusCache.SetStatus(record.Path, FileStatus.Synced);
             _finalizeItemChange.OnNext(new FinalizedRecordChange(record, FinalizedAction.Added));
         }
@@ -361,14 +372,16 @@ namespace Welletec.CrossCutting
             _changesQueue.Clear();
         }
 
-        private void Enqueue(string path)
+        private void Enqueue(string path, string oldPath = null)
         {
             var record = _syncDbProvider.FinalizedTable.AsQuery().Where(r => r.Path == path).FirstOrDefaultAsync()
                 .GetAwaiter().GetResult();
-            Enqueue(path, record);
+            var moved = oldPath == null ? null : _syncDbProvider.FinalizedTable.AsQuery().Where(r => r.Path == oldPath && r.IsUpload)
+                .FirstOrDefaultAsync().GetAwaiter().GetResult();
+            Enqueue(path, record, moved);
         }
 
-        private void Enqueue(string path, FinalizedRecord finalized)
+        private void Enqueue(string path, FinalizedRecord finalized, FinalizedRecord moved = null)
         {
             var root = _syncRootMetadataProvider.FindRoot(path);
             if (root == null || !root.Active || root.Frozen || root.TransferMode.HasFlag(TransferMode.Restore))
@@ -383,6 +396,27 @@ namespace Welletec.CrossCutting
             if (!info.Exists || info.Attributes.HasFlag(FileAttributes.Hidden) || info.Attributes.HasFlag(FileAttributes.System))
             {
                 return;
+            }
+            if (moved != null)
+            {
+                // A file renamed from a name it was backed up under moves on the server; it goes up
+                // as well only when it changed since that upload.
+                var movedTo = _pathMetadataProvider.GetServerPath(path);
+                _changesQueue.Enqueue(new Change
+                {
+                    Type = ChangeType.ClientMove,
+                    ClientUpload = new ClientUpload
+                    {
+                        ClientPath = path,
+                        OldClientPath = moved.Path,
+                        OldServerPath = moved.ServerPath,
+                        FileSize = info.Length,
+                        LastWriteTimeUtc = info.LastWriteTimeUtc,
+                        RepositoryName = movedTo.RepositoryName,
+                        ServerPath = movedTo.ServerRelativePath
+                    }
+                });
+                finalized = moved;
             }
             if (finalized != null && finalized.Size == info.Length && finalized.RecordLastModified.UtcDateTime >= info.LastWriteTimeUtc)
             {

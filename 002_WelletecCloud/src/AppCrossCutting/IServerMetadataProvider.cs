@@ -28,6 +28,8 @@ namespace Welletec.CrossCutting
 
         Task UpdateBatchETag(string repositoryName, string batchETag);
 
+        Task AddFolder(string repositoryName, string serverPath);
+
         Task<List<Command>> GetRepositoryRootFolders(RepositoryRecord repository);
 
         Task<List<Command>> GetRepositoryRootFolders(string repositoryName);

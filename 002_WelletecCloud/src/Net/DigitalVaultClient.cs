@@ -58,6 +58,10 @@ namespace Welletec.Cloud.Net
             return await ReadJsonAsync<RepositoryResponse>(response, cancellationToken).ConfigureAwait(false);
         }
 
+        public Task<RepositoryResponse> MoveFile(string repositoryName, string batchETag, string serverPath, string newServerPath, CancellationToken cancellationToken) =>
+            SendJsonAsync<RepositoryResponse>(HttpMethod.Post, $"repositories/{Uri.EscapeDataString(repositoryName)}/files/move",
+                new { path = serverPath, newPath = newServerPath }, batchETag, cancellationToken);
+
         public async Task<Stream> DownloadFile(string repositoryName, string serverPath, CancellationToken cancellationToken)
         {
             using var response = await SendAsync(HttpMethod.Get, FileRoute(repositoryName, serverPath), null, null, cancellationToken).ConfigureAwait(false);

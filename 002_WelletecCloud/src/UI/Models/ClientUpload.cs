@@ -19,5 +19,10 @@ namespace Welletec.Cloud.UI.Models
         /// Set for a move: the path the file had before.
         /// </summary>
         public string OldClientPath { get; set; }
+
+        /// <summary>
+        /// Set for a move: the server path the file was backed up to under its old path.
+        /// </summary>
+        public string OldServerPath { get; set; }
     }
 }

@@ -16,5 +16,10 @@ namespace Welletec.Cloud.UI.ViewModels
         public string Path { get; }
 
         public FileAttributes Attributes { get; }
+
+        /// <summary>
+        /// Set for a rename: the path the file had before.
+        /// </summary>
+        public string OldPath { get; init; }
     }
 }
