@@ -1,5 +1,5 @@
 // Stand-in for the digital vault: repositories (devices) with folders and files that uploads store and downloads
-// return, storage quota by plan (413 with JSON code 2306 / 2307), batch ETags (412), thumbnails, and backtrack
+// return (items list a folder's Is-Root-Backup-Folder client attribute as isRootFolder), storage quota by plan (413 with JSON code 2306 / 2307), batch ETags (412), thumbnails, and backtrack
 // (history, changes per day, jobs that restore a repository to a date and then complete).
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
@@ -146,7 +146,11 @@ namespace Welletec.Stubs.CloudServer
 
             app.MapGet("/dv/repositories/{name}/items", (string name, HttpRequest r, ServerState s) => WithRepo(r, s, name, (a, repo) => Results.Json(
                 repo.Folders.Keys.Where(path => path != "/")
-                    .Select(path => new { serverPath = path, checksum = (string)null, contentToken = (string)null, size = 0L, versionCreated = default(DateTime) })
+                    .Select(path => new
+                    {
+                        serverPath = path, checksum = (string)null, contentToken = (string)null, size = 0L, versionCreated = default(DateTime),
+                        isRootFolder = repo.Folders[path].GetValueOrDefault("Is-Root-Backup-Folder") == "true"
+                    })
                     .Concat(repo.Files.Select(f => (Path: f.Key, Version: f.Value.Last()))
                         .Where(f => f.Version.Content != null)
                         .Select(f => new
@@ -155,7 +159,8 @@ namespace Welletec.Stubs.CloudServer
                             checksum = Convert.ToHexString(SHA256.HashData(f.Version.Content)),
                             contentToken = f.Version.ContentToken,
                             size = (long)f.Version.Content.Length,
-                            versionCreated = f.Version.StoredUtc
+                            versionCreated = f.Version.StoredUtc,
+                            isRootFolder = false
                         }))
                     .ToList())));
 

@@ -114,7 +114,7 @@ namespace Welletec.Cloud.Tests
             var s = await StartSession();
             var other = "OTHER-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             await s.Sync.Client.CreateRepository(other, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
-            await s.Sync.Client.CreateFolder(other, null, "Docs", "/");
+            await s.Sync.Client.CreateFolder(other, null, "Docs", "/", new Dictionary<string, string> { ["Is-Root-Backup-Folder"] = "true" });
             await s.Sync.Client.UploadFile(other, null, "/Docs/r.txt", new MemoryStream("restored"u8.ToArray()), None);
             ((OnBoardingDetails)TestSessions.Internal(s.App, "OnBoardingDetails")).RestoreRepositoryName = other;
             var target = Path.Combine(s.Root, "restore");
@@ -181,7 +181,7 @@ namespace Welletec.Cloud.Tests
             var s = await StartSession();
             var other = "OTHER-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             await s.Sync.Client.CreateRepository(other, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
-            await s.Sync.Client.CreateFolder(other, null, "Pics", "/");
+            await s.Sync.Client.CreateFolder(other, null, "Pics", "/", new Dictionary<string, string> { ["Is-Root-Backup-Folder"] = "true" });
             await s.Sync.Client.UploadFile(other, null, "/Pics/p.txt", new MemoryStream("pixels"u8.ToArray()), None);
             await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
             var target = Path.Combine(s.Root, "downloads");

@@ -13,6 +13,7 @@ namespace Welletec.Cloud.Abstractions
     {
         private readonly IDigitalVaultClient _client;
         private readonly RepoDbProvider _repoDbProvider;
+        private readonly IObserver<ISyncProgressBase> _syncProgress;
 
         private RepositoryCache Repositories => _repoDbProvider.RepositoryCache;
 
@@ -24,6 +25,7 @@ namespace Welletec.Cloud.Abstractions
         {
             _client = client;
             _repoDbProvider = repoDbProvider;
+            _syncProgress = syncProgress;
         }
 
         public List<Repository> GetRepositories()
@@ -113,6 +115,7 @@ namespace Welletec.Cloud.Abstractions
                         Checksum = item.Checksum,
                         ContentToken = item.ContentToken,
                         Size = item.Size,
+                        IsRootFolder = item.IsRootFolder,
                         VersionCreated = item.VersionCreated,
                         FileState = unchanged ? previous.FileState : FileState.Dehydrated,
                         PendingRestore = previous?.PendingRestore ?? false
@@ -134,7 +137,8 @@ namespace Welletec.Cloud.Abstractions
         }
 
         /// <summary>
-        /// The top-level folders of the repository.
+        /// The repository's root backup folders (marked Is-Root-Backup-Folder on the server), at the
+        /// local paths of their device in /drive/path form.
         /// </summary>
         public Task<List<Command>> GetRepositoryRootFolders(RepositoryRecord repository)
         {
@@ -143,8 +147,7 @@ namespace Welletec.Cloud.Abstractions
 
         public Task<List<Command>> GetRepositoryRootFolders(string repositoryName)
         {
-            return Select(repositoryName, c => c.Checksum == null && c.ServerPath != PathMetadataProvider.ServerSeparator
-                                                && PathMetadataProvider.ParentOf(c.ServerPath) == PathMetadataProvider.ServerSeparator);
+            return Select(repositoryName, c => c.IsRootFolder);
         }
 
         public Task<List<Command>> GetChildItems(RepositoryRecord repository, string serverPath)
@@ -239,6 +242,7 @@ namespace Welletec.Cloud.Abstractions
                 .Where(r => keys.Contains(r.Key)).ToList();
             records.ForEach(r => r.PendingRestore = true);
             await Commands.UpdateRange(records).ConfigureAwait(false);
+            await ReportPendingDownloads().ConfigureAwait(false);
         }
 
         public async Task RemovePendingRestoreItems(SyncRoot syncRoot)
@@ -248,6 +252,24 @@ namespace Welletec.Cloud.Abstractions
                 .ToList();
             records.ForEach(r => r.PendingRestore = false);
             await Commands.UpdateRange(records).ConfigureAwait(false);
+            await ReportPendingDownloads().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Reports the files below the folders pending restore as the queued downloads of the sync progress.
+        /// </summary>
+        private async Task ReportPendingDownloads()
+        {
+            var pending = await Commands.AsQuery().Where(c => c.PendingRestore).ToListAsync().ConfigureAwait(false);
+            var files = new List<CommandRecord>();
+            foreach (var repositoryName in pending.Select(p => p.RepositoryName).Distinct())
+            {
+                var folders = pending.Where(p => p.RepositoryName == repositoryName)
+                    .Select(p => p.ServerPath.TrimEnd('/') + PathMetadataProvider.ServerSeparator).ToList();
+                files.AddRange((await Commands.ByRepository(repositoryName).ConfigureAwait(false))
+                    .Where(c => c.Checksum != null && folders.Any(f => c.ServerPath.StartsWith(f, StringComparison.Ordinal))));
+            }
+            _syncProgress.OnNext(new SyncProgressBase(null, null, null, null, files.Count, files.Sum(f => f.Size), 0));
         }
 
         public static string ItemId(string repositoryName, string serverPath)

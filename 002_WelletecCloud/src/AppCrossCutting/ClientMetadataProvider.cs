@@ -23,6 +23,7 @@ namespace Welletec.CrossCutting
         private readonly IPathMetadataProvider _pathMetadataProvider;
         private readonly IUpstreamLimitEnforcer _limitEnforcer;
         private readonly SyncRootStatusCache _syncRootStatusCache;
+        private readonly IObserver<ISyncProgressBase> _syncProgress;
         private readonly ChangesProvider _changesQueue = new ChangesProvider();
         private readonly Subject<FinalizedRecordChange> _finalizeItemChange = new Subject<FinalizedRecordChange>();
         private readonly List<FileDropped> _queuedDrops = new List<FileDropped>();
@@ -48,6 +49,7 @@ namespace Welletec.CrossCutting
             ClientInfo = clientInfo;
             _limitEnforcer = limitEnforcer;
             _syncRootStatusCache = syncRootStatusCache;
+            _syncProgress = syncProgress;
         }
 
         public void Start()
@@ -95,7 +97,9 @@ namespace Welletec.CrossCutting
             var record = ToRecord(syncRoot);
             record.DeviceType = deviceType;
             record.Active = true;
-            record.ServerPath ??= PathMetadataProvider.Combine(PathMetadataProvider.ServerSeparator, Path.GetFileName(record.Path));
+            // The root is stored at its local path in the form the path resolver reads back for restore and
+            // download-all: C:\Users\bob\Docs as /C/Users/bob/Docs.
+            record.ServerPath ??= PathMetadataProvider.Combine(PathMetadataProvider.ServerSeparator, record.Path.Replace(":", string.Empty));
             record.Selections = JsonConvert.SerializeObject(selections ?? new Dictionary<string, bool>());
             await _syncRootMetadataProvider.Save(record).ConfigureAwait(false);
             _isFolderAdded = true;
@@ -205,6 +209,7 @@ namespace Welletec.CrossCutting
             {
                 Enqueue(drop.Path);
             }
+            ReportQueuedUploads();
         }
 
         public void EnqueueQueuedFileDrops()
@@ -219,12 +224,14 @@ namespace Welletec.CrossCutting
             {
                 Enqueue(drop.Path);
             }
+            ReportQueuedUploads();
         }
 
         public Task ProcessFileDrop(FileDropped drop, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             Enqueue(drop.Path);
+            ReportQueuedUploads();
             return Task.CompletedTask;
         }
 
@@ -241,6 +248,7 @@ namespace Welletec.CrossCutting
                     Enqueue(file, record);
                 }
             }
+            ReportQueuedUploads();
         }
 
         public List<Change> GetAllChanges(params ChangeType[] types)
@@ -294,6 +302,7 @@ namespace Welletec.CrossCutting
             await _syncDbProvider.FinalizedTable.AddOrUpdate(record).ConfigureAwait(false);
             await _syncDbProvider.UploadFailedTable.DeleteWhere(r => r.Path == record.Path).ConfigureAwait(false);
             _changesQueue.Remove(change);
+            ReportQueuedUploads();
             _limitEnforcer.UploadedBytes(upload.FileSize);
             _syncRootStatusCache.SetStatus(record.Path, FileStatus.Synced);
             _finalizeItemChange.OnNext(new FinalizedRecordChange(record, FinalizedAction.Added));
@@ -402,6 +411,16 @@ namespace Welletec.CrossCutting
                 }
             });
             _syncRootStatusCache.SetStatus(path, FileStatus.Pending);
+        }
+
+        /// <summary>
+        /// Reports the uploads still queued (count, bytes and paths) to the sync progress the toolbar shows.
+        /// </summary>
+        private void ReportQueuedUploads()
+        {
+            var uploads = _changesQueue.GetAllChanges(ChangeType.ClientUpload).Select(c => c.ClientUpload).ToList();
+            _syncProgress.OnNext(new SyncProgressBase(uploads.Select(u => u.ClientPath).ToList(),
+                uploads.ToDictionary(u => u.ClientPath, u => u.FileSize), uploads.Count, uploads.Sum(u => u.FileSize), null, null, uploads.Count));
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace Welletec.Cloud.Core
         public bool ArchiveFileOnLocalDelete { get; set; }
 
         [Column("ShowFileDeleteDialog")]
-        public bool ShowFileDeleteDialog { get; set; }
+        public bool ShowFileDeleteDialog { get; set; } = true;
 
         [Column("EnableDebugLogging")]
         public bool EnableDebugLogging { get; set; }

@@ -72,10 +72,11 @@ namespace Welletec.Cloud.Net
             SendJsonAsync<List<BacktrackChangeCount>>(HttpMethod.Get,
                 $"repositories/{Uri.EscapeDataString(repositoryName)}/backtrack/changes?timezone={Uri.EscapeDataString(ianaTimezoneId ?? "UTC")}", null, null, cancellationToken);
 
+        /// <summary>Starts a backtrack to <paramref name="target"/>, which the caller gives already turned into UTC.</summary>
         public async Task<string> TriggerBacktrack(string repositoryName, DateTime target, string ianaTimezoneId, CancellationToken cancellationToken)
         {
             var job = await SendJsonAsync<BacktrackJob>(HttpMethod.Post, $"repositories/{Uri.EscapeDataString(repositoryName)}/backtrack",
-                new { target = target.ToUniversalTime(), timezone = ianaTimezoneId }, null, cancellationToken).ConfigureAwait(false);
+                new { target = DateTime.SpecifyKind(target, DateTimeKind.Utc), timezone = ianaTimezoneId }, null, cancellationToken).ConfigureAwait(false);
             return job.JobId;
         }
 

@@ -29,6 +29,11 @@ namespace Welletec.Cloud.UI.Models
 
         public FileState FileState { get; set; }
 
+        /// <summary>
+        /// True for a folder the server marks as a root backup folder (client attribute Is-Root-Backup-Folder).
+        /// </summary>
+        public bool IsRootFolder { get; set; }
+
         public bool IsFolder()
         {
             return !string.IsNullOrEmpty(ServerPath) && ServerPath.EndsWith("/", StringComparison.Ordinal);

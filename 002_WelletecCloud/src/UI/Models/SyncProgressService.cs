@@ -55,11 +55,13 @@ public class SyncProgressService : ReactiveObject, ISyncProgressService
             .Where(x => x.Any())
             .Select(x => Unit.Default)
             .ObserveOn(mainScheduler);
-        // DistinctUntilChanged means the phase is set only when uploads first appear. Nothing in
-        // this class moves the phase back.
+        // DistinctUntilChanged means the phase is set only when uploads first appear. A cycle runs
+        // from ResetBindings to the pass setting Complete: a window buffered before the end lands
+        // after it and is dropped, so a finished pass keeps showing done.
         bufferedAndRecentlyChanged
             .Select(_ => CheckUploadStarted())
             .DistinctUntilChanged()
+            .TakeUntil(this.ObservableForProperty(x => x.SyncingPhase).Where(x => x.Value == SyncingPhases.Complete))
             .Subscribe(isUploadStarted =>
             {
                 if (isUploadStarted)
