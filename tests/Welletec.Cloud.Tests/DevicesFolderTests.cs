@@ -205,6 +205,7 @@ namespace Welletec.Cloud.Tests
     {
         private static readonly CancellationToken None = CancellationToken.None;
         private const string OtherPc = "OTHER-PC";
+        private const string Ann = "/C/Users/ann";
 
         /// <summary>The metrics intake: every event started is an empty one.</summary>
         public class MetricsEventsDouble : SyncJobTests.MetricsDouble
@@ -223,7 +224,20 @@ namespace Welletec.Cloud.Tests
         }
 
         /// <summary>
-        /// Signs in with another device holding Photos/p1.jpg, then joins the devices folder as
+        /// A backup root of the other device as its desktop client creates it: at its local path
+        /// C:\Users\ann\<paramref name="name"/>, marked as the root backup folder.
+        /// </summary>
+        private static async Task CreateBackupRoot(TestSession s, string name)
+        {
+            foreach (var (folder, parent) in new[] { ("C", "/"), ("Users", "/C"), ("ann", "/C/Users") })
+            {
+                await s.Sync.Client.CreateFolder(OtherPc, null, folder, parent);
+            }
+            await s.Sync.Client.CreateFolder(OtherPc, null, name, Ann, new Dictionary<string, string> { ["Is-Root-Backup-Folder"] = "true" });
+        }
+
+        /// <summary>
+        /// Signs in with another device holding C:\Users\ann\Photos\p1.jpg, then joins the devices folder as
         /// <see cref="SyncMetadataState"/> does, with the program's services registered as its container does.
         /// </summary>
         private static async Task<Devices> StartDevicesFolder(Func<TestSession, Task> onServer)
@@ -233,8 +247,8 @@ namespace Welletec.Cloud.Tests
             var s = await TestSessions.Start("dev-", cloudFiles);
             Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IMetricsEventManager, MetricsEventsDouble>());
             await s.Sync.Client.CreateRepository(OtherPc, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
-            await s.Sync.Client.CreateFolder(OtherPc, null, "Photos", "/");
-            await s.Sync.Client.UploadFile(OtherPc, null, "/Photos/p1.jpg", new MemoryStream("p1-pixels"u8.ToArray()), None);
+            await CreateBackupRoot(s, "Photos");
+            await s.Sync.Client.UploadFile(OtherPc, null, Ann + "/Photos/p1.jpg", new MemoryStream("p1-pixels"u8.ToArray()), None);
             await onServer(s);
             await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
 
@@ -271,13 +285,15 @@ namespace Welletec.Cloud.Tests
             var d = await StartDevicesFolder(_ => Task.CompletedTask);
             var photos = Path.Combine(d.Folder, OtherPc, "Photos");
             await TestSessions.WaitFor(() => Directory.Exists(photos));
+            // The device's folder shows its backup roots by name, not the drive path they lie at.
+            Assert.False(Directory.Exists(Path.Combine(d.Folder, OtherPc, "C")));
             CloudFilesHost.Fire(CF_CALLBACK_TYPE.CF_CALLBACK_TYPE_FETCH_PLACEHOLDERS, photos, default);
             Assert.True(File.Exists(Path.Combine(photos, "p1.jpg")));
 
             // Items the server gets later come with the next metadata sync of the pass.
             var s = d.Session;
-            await s.Sync.Client.UploadFile(OtherPc, null, "/Photos/p2.jpg", new MemoryStream("p2"u8.ToArray()), None);
-            await s.Sync.Client.CreateFolder(OtherPc, null, "Videos", "/");
+            await s.Sync.Client.UploadFile(OtherPc, null, Ann + "/Photos/p2.jpg", new MemoryStream("p2"u8.ToArray()), None);
+            await CreateBackupRoot(s, "Videos");
             await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
             await s.Sync.VirtualFilesystem.UpdateBackingDataStore();
             await TestSessions.WaitFor(() => File.Exists(Path.Combine(photos, "p2.jpg")) && Directory.Exists(Path.Combine(d.Folder, OtherPc, "Videos")));
@@ -299,7 +315,7 @@ namespace Welletec.Cloud.Tests
             await TestSessions.WaitFor(() => CloudFilesHost.Answers.ContainsKey(transfer));
             Assert.Equal(0, CloudFilesHost.Answers[transfer]);
             Assert.Equal("p1-pixels", await File.ReadAllTextAsync(p1));
-            Assert.Equal(FileState.Hydrated, (await s.Sync.ServerMetadata.GetStoredItem(OtherPc, "/Photos/p1.jpg")).Item2.FileState);
+            Assert.Equal(FileState.Hydrated, (await s.Sync.ServerMetadata.GetStoredItem(OtherPc, Ann + "/Photos/p1.jpg")).Item2.FileState);
 
             using (var thumbnail = await ThumbnailProviderConnector.Instance.GetThumbnailsAsync(96, p1))
             {
@@ -310,7 +326,7 @@ namespace Welletec.Cloud.Tests
             File.SetLastAccessTime(p1, DateTime.Now.AddDays(-1));
             File.SetLastWriteTime(p1, DateTime.Now.AddDays(-1));
             await d.Dehydration.ClearTempFiles(None);
-            await TestSessions.WaitFor(async () => (await s.Sync.ServerMetadata.GetStoredItem(OtherPc, "/Photos/p1.jpg")).Item2.FileState == FileState.Dehydrated);
+            await TestSessions.WaitFor(async () => (await s.Sync.ServerMetadata.GetStoredItem(OtherPc, Ann + "/Photos/p1.jpg")).Item2.FileState == FileState.Dehydrated);
             Assert.Contains(p1, CloudFilesHost.Dehydrated);
             d.Dehydration.Shutdown();
             s.Sync.Shutdown();

@@ -36,7 +36,6 @@ namespace Welletec.Cloud.Tests
             var s = await TestSessions.Start("progress-", DispatchProxy.Create<IVirtualFilesystem, SyncServiceTests.CloudFilesDouble>());
             var backup = ClientInfo.Instance.BackupRepositoryName;
             await s.Sync.Client.CreateRepository(backup, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
-            await s.Sync.Client.CreateFolder(backup, null, "Docs", "/");
             await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
             var folder = Path.Combine(s.Root, "Docs");
             Directory.CreateDirectory(folder);

@@ -9,7 +9,9 @@ namespace Welletec.Cloud.Abstractions
     /// <summary>
     /// Maps local paths to repository paths through the sync roots: a file under root R is stored
     /// at R.ServerPath + its path below R, with "/" separators. Below the devices folder,
-    /// &lt;devices folder&gt;/&lt;repository folder&gt;/&lt;path&gt; is the repository's /&lt;path&gt;.
+    /// &lt;devices folder&gt;/&lt;repository folder&gt;/&lt;root name&gt;/&lt;path&gt; is the repository's
+    /// root folder's server path + /&lt;path&gt;, a root shown under its last segment as LoadSyncRoots
+    /// projects it; a name no root folder has is /&lt;name&gt;, as the cloud drive lists "/".
     /// </summary>
     public class PathMetadataProvider : IPathMetadataProvider
     {
@@ -18,6 +20,7 @@ namespace Welletec.Cloud.Abstractions
         private readonly SyncRootMetadataProvider _syncRoots;
         private readonly RepoDbProvider _repoDbProvider;
         private readonly ClientInfo _clientInfo;
+        private readonly ServerMetadataProvider _serverMetadata;
 
         public PathMetadataProvider(SyncRootMetadataProvider syncRoots, RepoDbProvider repoDbProvider,
             ClientInfo clientInfo, NetworkConfig networkConfig)
@@ -25,15 +28,17 @@ namespace Welletec.Cloud.Abstractions
             _syncRoots = syncRoots;
             _repoDbProvider = repoDbProvider;
             _clientInfo = clientInfo;
+            // The server side as last listed, read from the same repository database.
+            _serverMetadata = new ServerMetadataProvider(null, repoDbProvider, this, null, null, null);
         }
 
         public ServerPathInfo GetServerPath(string clientPath)
         {
             var root = _syncRoots.FindRoot(clientPath);
-            var (device, belowDevice) = root == null ? FindDevice(clientPath) : (null, null);
+            var (device, deviceServerPath) = root == null ? FindDevice(clientPath) : (null, null);
             var repositoryName = root?.RepositoryName ?? device?.Name ?? _clientInfo.BackupRepositoryName;
             var rootServerPath = root?.ServerPath ?? ServerSeparator;
-            var below = root != null ? clientPath.Substring(root.Path.Length) : device != null ? belowDevice : Path.GetFileName(clientPath);
+            var below = root != null ? clientPath.Substring(root.Path.Length) : device != null ? deviceServerPath : Path.GetFileName(clientPath);
             var serverPath = Combine(rootServerPath, below);
             return new ServerPathInfo
             {
@@ -71,7 +76,7 @@ namespace Welletec.Cloud.Abstractions
 
         /// <summary>
         /// The repository whose folder below the devices folder holds <paramref name="clientPath"/>,
-        /// and the path below that folder; (null, null) elsewhere.
+        /// and the server path of the item there; (null, null) elsewhere.
         /// </summary>
         private (Repository, string) FindDevice(string clientPath)
         {
@@ -82,7 +87,9 @@ namespace Welletec.Cloud.Abstractions
             var parts = Path.GetRelativePath(_syncRoots.DevicesFolder.FolderPath, clientPath).Split(Path.DirectorySeparatorChar, 2);
             var device = _repoDbProvider.RepositoryCache.All().FirstOrDefault(r => string.Equals(DeviceFolderName(r), parts[0], StringComparison.OrdinalIgnoreCase)
                                                                                     || string.Equals(r.Name, parts[0], StringComparison.OrdinalIgnoreCase));
-            return (device, parts.Length > 1 ? parts[1] : string.Empty);
+            var below = parts.Length > 1 ? parts[1].Split(Path.DirectorySeparatorChar, 2) : [string.Empty];
+            var root = device == null ? null : DeviceRoot(device, r => string.Equals(RootName(r), below[0], StringComparison.OrdinalIgnoreCase));
+            return (device, Combine(root?.ServerPath ?? ServerSeparator + below[0], below.Length > 1 ? below[1] : null));
         }
 
         /// <summary>
@@ -95,8 +102,30 @@ namespace Welletec.Cloud.Abstractions
             var record = id == null ? null : _repoDbProvider.CommandsTable.AsQuery().Where(c => c.ItemUniqueId == id).FirstOrDefaultAsync().GetAwaiter().GetResult();
             var device = record == null || record.RepositoryName == _clientInfo.BackupRepositoryName ? null : _repoDbProvider.RepositoryCache.Get(record.RepositoryName);
             var devicesFolder = _syncRoots.DevicesFolder?.FolderPath;
-            return device == null || string.IsNullOrEmpty(devicesFolder) ? null
-                : ToClientPath(new SyncRootRecord { Path = Path.Combine(devicesFolder, DeviceFolderName(device)) }, command.ServerPath);
+            if (device == null || string.IsNullOrEmpty(devicesFolder))
+            {
+                return null;
+            }
+            var folder = Path.Combine(devicesFolder, DeviceFolderName(device));
+            var root = DeviceRoot(device, r => command.ServerPath == r.ServerPath || command.ServerPath.StartsWith(r.ServerPath.TrimEnd('/') + ServerSeparator, StringComparison.Ordinal));
+            return ToClientPath(root == null ? new SyncRootRecord { Path = folder }
+                : new SyncRootRecord { Path = Path.Combine(folder, RootName(root)), ServerPath = root.ServerPath }, command.ServerPath);
+        }
+
+        /// <summary>
+        /// The first of a device's root folders that <paramref name="predicate"/> picks.
+        /// </summary>
+        private Command DeviceRoot(Repository device, Func<Command, bool> predicate)
+        {
+            return _serverMetadata.GetRepositoryRootFolders(device.Name).GetAwaiter().GetResult().FirstOrDefault(predicate);
+        }
+
+        /// <summary>
+        /// The name a root folder is shown under in its device's folder: the last segment of its server path.
+        /// </summary>
+        private static string RootName(Command root)
+        {
+            return Path.GetFileName(root.ServerPath.TrimEnd('/'));
         }
 
         /// <summary>

@@ -388,21 +388,26 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 	}
 
 	/// <summary>
-	/// Projects the items below the top level of an existing repository folder that are not on
-	/// disk yet, where their folder is; the top level is left to the child roots.
+	/// Projects the items below the child roots of an existing repository folder that are not on
+	/// disk yet, where their folder is; the child roots themselves are left to the caller. An item
+	/// lies at its root's folder plus its path below the root's server path.
 	/// </summary>
 	private async Task ProjectNewItems(string path, ProjectedFileInfo repo)
 	{
 		var repositoryFolder = System.IO.Path.Combine(path, repo.Name);
 		var folderNotify = Locator.Current.GetService<IDownStreamFolderNotify>();
-		var items = await _syncDataContext.ServerMetadata.GetDescendantCommandRecordsByRepositoryPath(repo.RepoName, PathHelper.ServerDirectorySeparator).ConfigureAwait(false);
-		foreach (var item in items.OrderBy(i => i.ServerPath.Length))
+		foreach (var root in await _remoteServerHandler.LoadSyncRoots(repo.UniqueId).ConfigureAwait(false))
 		{
-			var clientPath = System.IO.Path.Combine(repositoryFolder, item.ServerPath.Trim('/').Replace('/', System.IO.Path.DirectorySeparatorChar));
-			var parentPath = System.IO.Path.GetDirectoryName(clientPath);
-			if (parentPath != repositoryFolder && Directory.Exists(parentPath) && !Directory.Exists(clientPath) && !File.Exists(clientPath))
+			var items = await _syncDataContext.ServerMetadata.GetDescendantCommandRecordsByRepositoryPath(repo.RepoName, root.ServerPath).ConfigureAwait(false);
+			foreach (var item in items.OrderBy(i => i.ServerPath.Length))
 			{
-				folderNotify.CreateProjectedFolder(clientPath, parentPath, item);
+				var below = item.ServerPath.Substring(root.ServerPath.TrimEnd('/').Length).Trim('/');
+				var clientPath = System.IO.Path.Combine(repositoryFolder, root.Name, below.Replace('/', System.IO.Path.DirectorySeparatorChar));
+				var parentPath = System.IO.Path.GetDirectoryName(clientPath);
+				if (Directory.Exists(parentPath) && !Directory.Exists(clientPath) && !File.Exists(clientPath))
+				{
+					folderNotify.CreateProjectedFolder(clientPath, parentPath, item);
+				}
 			}
 		}
 	}
