@@ -97,6 +97,9 @@ namespace Welletec.Cloud.Tests
             var menus = Get<CommandItemManager>();
             Assert.True(menus.GetCommand("Settings").IsVisible);
             Assert.True(menus.GetCommand("Open_Preferences").IsVisible);
+            // The metadata sync's user-info task learns from the listed repositories that the user can backtrack.
+            await Get<UserInfoTask>().Execute(Ct);
+            await TestSessions.WaitFor(() => menus.IsBacktrackEnabled);
 
             var onboarding = Get<AddDeviceSetup>().Execute(SyncTriggers.AddDeviceSetupPage);
             await TestSessions.WaitFor(() => _shown.Contains(nameof(AddDeviceViewModel)));
