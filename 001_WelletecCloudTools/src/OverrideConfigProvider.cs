@@ -15,10 +15,11 @@ namespace Welletec.Cloud.Tools
         public OverrideConfigProvider(ICryptoProvider cryptoProvider)
         {
             var overrideConfigStorage = new OverrideConfigStorage(cryptoProvider);
-            // The config object is filled even when decryption reports failure, so every key is
-            // present, holding defaults.
+            // Keys come only from a decrypted config: without one no key is present, so every
+            // caller's own fallback applies.
             var isDeploy = overrideConfigStorage.TryDecryptConfig(out OverrideConfig config);
             IsAvailable = isDeploy;
+            if (!isDeploy) return;
 
             foreach (PropertyInfo prop in config.GetType().GetProperties())
             {
@@ -28,7 +29,7 @@ namespace Welletec.Cloud.Tools
         }
 
         /// <summary>
-        /// True only when the override file was decrypted; until then the values are defaults.
+        /// True only when the override file was decrypted; until then no value is overridden.
         /// </summary>
         public bool IsAvailable { get; }
 

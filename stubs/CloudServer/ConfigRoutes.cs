@@ -1,6 +1,6 @@
 // Stand-in for the network configuration service, the update manifest, the installer download and the web pages
-// the configuration links to, with the sign-in page (a plain stand-in: it asks for a user name and hands back
-// a refresh token for that user on the redirect URL as lcid/refresh_token). Every URL in the configuration names this server (taken from the request's host).
+// the configuration links to, with the sign-in page (a plain stand-in: it asks for a user name and answers at the
+// OAuth-response address with the XML reply of a session for that user). Every URL in the configuration names this server (taken from the request's host).
 namespace Welletec.Stubs.CloudServer
 {
     public static class ConfigRoutes
@@ -26,24 +26,30 @@ namespace Welletec.Stubs.CloudServer
                 Results.File(System.Text.Encoding.UTF8.GetBytes($"Dalradex Cloud installer {state.UpdateVersion}\n"),
                     "application/x-msi", $"DalradexCloud-{state.UpdateVersion}.msi"));
 
-            // Sign-in stand-in: the page asks only for a user name; the session goes to that user.
-            app.MapGet("/web/sso-login", (string redirect_url) => Results.Content(
-                "<html><body><form method=\"get\" action=\"/web/sso-signin\">" +
-                $"<input type=\"hidden\" name=\"redirect_url\" value=\"{System.Net.WebUtility.HtmlEncode(redirect_url)}\"/>" +
+            // Sign-in stand-in: the page asks only for a user name; the session goes to that user. The page ends at
+            // the OAuth-response address, with the XML reply the sign-in view reads there.
+            app.MapGet("/web/sso-login", () => Results.Content(
+                "<html><body><form method=\"get\" action=\"/web/oauth-response\">" +
                 "<label>User <input name=\"user\"/></label> <button type=\"submit\">Sign in</button></form></body></html>", "text/html"));
 
-            app.MapGet("/web/sso-signin", (string user, string redirect_url, HttpRequest request, ServerState state) =>
+            app.MapGet("/web/oauth-response", (string user, HttpRequest request, ServerState state) =>
             {
                 if (string.IsNullOrWhiteSpace(user))
                 {
-                    return Results.Redirect($"{redirect_url}?status=400");
+                    return Results.Content("<response><status><code>400</code><msg>user is required</msg></status></response>",
+                        "text/xml", statusCode: 400);
                 }
+
+                static System.Xml.Linq.XElement E(string name, params object[] content) => new(name, content);
 
                 lock (state.Sync)
                 {
                     state.GetOrCreateAccount(user);
-                    var refreshToken = state.IssueToken("rt", user);
-                    return Results.Redirect($"{redirect_url}?lcid={Uri.EscapeDataString(user)}&refresh_token={refreshToken}");
+                    var reply = E("response", new System.Xml.Linq.XAttribute("userid", user), new System.Xml.Linq.XAttribute("type", "MDN"),
+                        E("lob", "wireless"), E("lcid", user), E("refreshtoken", state.IssueToken("rt", user)),
+                        E("nabtoken", state.IssueToken("nab", user)), E("dvtoken", state.IssueToken("dv", user)),
+                        E("locationuri", CloudServerApp.BaseUrl(request)), E("status", E("code", 0), E("msg", "success")));
+                    return Results.Content(reply.ToString(), "text/xml");
                 }
             });
 

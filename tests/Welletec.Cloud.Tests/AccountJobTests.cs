@@ -37,7 +37,7 @@ namespace Welletec.Cloud.Tests
         }
 
         /// <summary>What the program's bootstrapper registers, minus the shell; the hosts are doubles.</summary>
-        private static void BuildContainer()
+        internal static void BuildContainer()
         {
             Locator.SetLocator(new ModernDependencyResolver());
             Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
@@ -56,24 +56,14 @@ namespace Welletec.Cloud.Tests
 
         private static T Get<T>() => Locator.Current.GetService<T>();
 
-        /// <summary>Signs a new user in as the sign-in and post-login states do, then builds the per-user sync stack and loads the plans.</summary>
-        private static async Task<SyncDataContext> SignInAsync(string name)
+        /// <summary>Signs a new user in (<see cref="TestSessions.SignIn"/>), then builds the per-user sync stack and loads the plans.</summary>
+        internal static async Task<SyncDataContext> SignInAsync(string name)
         {
             await Get<NetworkConfigUpdater>().UpdateGlobalSettingsAsync(true);
             var app = Get<AppDataContext>();
-            var config = (NetworkConfig)typeof(AppDataContext).GetProperty("NetworkConfig", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app);
-            var user = name + "-" + Guid.NewGuid().ToString("N")[..8];
-            var headers = ClientInfo.Instance.DefaultRequestHeaders;
-            var granted = await AtpOAuthClient.RequestTokenAsync(config.Carriers.AtpUrl, user, "sign-in", headers, Ct);
-            var details = AuthenticationDetails.Empty(Get<ISecureStorageService>());
-            details.UserId = user;
-            details.RefreshToken = granted.refresh_token;
-            typeof(AppDataContext).GetProperty("AuthenticationDetails", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app, details);
-            await app.LoadUserSettings();
-            details.Update(await Get<IAccountApi>().GetTokensAsync(Ct));
-            var session = AtpOAuthClient.CreateSession(config.Carriers.AtpUrl, user, details.RefreshToken, details.DvToken, details.LocationUri, details, headers, Ct);
-            app.SetAuthenticatedSession(session);
-            Get<IDigitalVaultClient>().Init(config.Carriers.ServiceUrl, config.Config.DvEndpointPrefix, session, headers);
+            var user = (await TestSessions.SignIn(app, name + "-")).UserId;
+            Get<IDigitalVaultClient>().Init(app.NetworkConfig.Carriers.ServiceUrl, app.NetworkConfig.Config.DvEndpointPrefix, app.AuthenticatedSession,
+                ClientInfo.Instance.DefaultRequestHeaders);
 
             var sync = Get<SyncDataContext>();
             var folder = Path.Combine(TestEnvironment.Root, user);

@@ -83,27 +83,13 @@ namespace Welletec.Cloud.Tests
 
         private static CancellationToken Ct => CancellationToken.None;
 
-        /// <summary>Sign-in stand-in, then the post-login token check of LoggedInState: account tokens are got with a refreshed access token and stored.</summary>
-        private async Task<AuthenticationDetails> SignInAsync(string user)
-        {
-            var granted = await AtpOAuthClient.RequestTokenAsync(Config.Carriers.AtpUrl, user, "sign-in", ClientInfo.Instance.DefaultRequestHeaders, Ct);
-            var details = AuthenticationDetails.Empty(Get<ISecureStorageService>());
-            details.UserId = user;
-            details.RefreshToken = granted.refresh_token;
-            Internal("AuthenticationDetails").SetValue(_context, details);
-            var tokens = await Get<IAccountApi>().GetTokensAsync(Ct);
-            Assert.True(tokens.IsSuccessful);
-            details.Update(tokens);
-            return details;
-        }
-
-        private static string User(string name) => name + "-" + Guid.NewGuid().ToString("N")[..8];
+        private Task<AuthenticationDetails> SignInAsync(string name) => TestSessions.SignIn(_context, name + "-");
 
         [Fact]
         public async Task SignInWithAStoredSessionRefreshesTheAccessToken()
         {
-            var user = User("ann");
-            var signedIn = await SignInAsync(user);
+            var signedIn = await SignInAsync("ann");
+            var user = signedIn.UserId;
 
             var stored = await AuthenticationDetails.Load(user, Get<ISecureStorageService>(), false);
             Assert.False(stored.AreTokensMissing);
@@ -117,7 +103,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task PlansLoadAndAPaidPlanAnswersUnpaid()
         {
-            await SignInAsync(User("ben"));
+            await SignInAsync("ben");
             var plans = Get<IStoragePlanProvider>();
 
             Assert.True(await plans.LoadPlansAsync(Ct));
@@ -129,7 +115,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task InviteResendAndCancelAMemberUpToTheSeatLimit()
         {
-            await SignInAsync(User("cat"));
+            await SignInAsync("cat");
             var invites = Get<IInviteService>();
 
             Assert.True(await invites.SendInviteAsync(AccountType.Dalradex, "m1@example.org", "M1", Ct));
@@ -152,7 +138,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task ContactEmailIsCheckedThenCaptured()
         {
-            await SignInAsync(User("dan"));
+            await SignInAsync("dan");
             var capture = Get<ICaptureEmailService>();
 
             Assert.False("not-an-email".ValidateEmail());
@@ -160,14 +146,14 @@ namespace Welletec.Cloud.Tests
             Assert.True("dan@example.org".ValidateEmail());
             Assert.Equal(APIConstants.ApiResult.Success, await capture.ValidateEmailAsync("dan@example.org", Ct));
 
-            await SignInAsync(User("eve"));
+            await SignInAsync("eve");
             Assert.Equal(APIConstants.ApiResult.EmailExists, await capture.ValidateEmailAsync("dan@example.org", Ct));
         }
 
         [Fact]
         public async Task PreferencesKeepThisComputersVersion()
         {
-            await SignInAsync(User("ida"));
+            await SignInAsync("ida");
             var preferences = Get<IUserPreferencesServices>();
             preferences.Init();
 
@@ -182,7 +168,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task VaultCreatesARepositoryAndAFolderAndRefusesUploadsPastTheQuota()
         {
-            var details = await SignInAsync(User("fay"));
+            var details = await SignInAsync("fay");
             var session = AtpOAuthClient.CreateSession(Config.Carriers.AtpUrl, details.UserId, details.RefreshToken, details.DvToken,
                 details.LocationUri, details, ClientInfo.Instance.DefaultRequestHeaders, Ct);
             var vault = DigitalVaultClient.Create();
@@ -204,7 +190,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task ADeletedAccountAnswers1008AndNoTokenAnswers401()
         {
-            var details = await SignInAsync(User("gus"));
+            var details = await SignInAsync("gus");
             Assert.True(await Get<IAccountApi>().DeleteAccountAsync(Ct));
 
             var gone = await Assert.ThrowsAnyAsync<Exception>(() => Get<PlansApi>().GetAccountResponseAsync(Ct));

@@ -20,6 +20,9 @@ namespace Welletec.Cloud.Tests
             await _app.StartAsync();
             BaseUrl = _app.Urls.First();
             Environment.SetEnvironmentVariable("WELLETEC_NETWORK_CONFIG_URL", BaseUrl);
+            // A new stand-in is a new server: the client starts fresh (the program's --reset), so nothing that an
+            // earlier stand-in's address left on disk is read.
+            Welletec.Cloud.Net.ClientInfo.Instance.Reset();
         }
 
         public async Task DisposeAsync()

@@ -53,13 +53,12 @@ namespace Welletec.Cloud.Tests
     public class OverrideConfigProviderTests
     {
         [Fact]
-        public void EveryOverridePropertyIsAKeyAndTheOverrideStaysOff()
+        public void WithoutAnOverrideNoKeyIsOverridden()
         {
             var provider = new OverrideConfigProvider(new CryptoProvider());
 
             Assert.False(provider.IsAvailable);
-            Assert.Equal(typeof(OverrideConfig).GetProperties().Select(p => p.Name).OrderBy(n => n),
-                provider.Features.Keys.OrderBy(n => n));
+            Assert.Empty(provider.Features);
             Assert.False(provider.GetFeatureValue<bool>(nameof(OverrideConfig.ToolbarFeature)));
             Assert.Equal("fallback", provider.GetFeatureValue("NoSuchFeature", "fallback"));
             Assert.Equal(0, provider.GetFeatureValue<int>("NoSuchFeature"));

@@ -60,7 +60,7 @@ namespace Welletec.Cloud.Tests
         /// <summary>
         /// What AppBootstrapper.OnStartup and App.Init register, minus the shell and views (windows).
         /// </summary>
-        private static void BuildContainer()
+        internal static void BuildContainer()
         {
             Locator.SetLocator(new ModernDependencyResolver());
             Locator.CurrentMutable.RegisterLazySingleton<IReportHandler, Welletec.Cloud.Metrics.ReportHandler>();
@@ -80,7 +80,7 @@ namespace Welletec.Cloud.Tests
         }
 
         /// <summary>Initializes the program's app state machine and runs it until it ends.</summary>
-        private static async Task<Task<AppTriggers>> StartApp()
+        internal static async Task<Task<AppTriggers>> StartApp()
         {
             var app = Locator.Current.GetService<AppStateManager>();
             await app.Initialize();
@@ -88,7 +88,7 @@ namespace Welletec.Cloud.Tests
         }
 
         /// <summary>Keeps every app state the status publishes, in order.</summary>
-        private static System.Collections.Concurrent.ConcurrentQueue<AppStates> RecordAppStates(AppStatus appStatus)
+        internal static System.Collections.Concurrent.ConcurrentQueue<AppStates> RecordAppStates(AppStatus appStatus)
         {
             var published = new System.Collections.Concurrent.ConcurrentQueue<AppStates>();
             appStatus.PropertyChanged += (_, e) =>
@@ -241,25 +241,13 @@ namespace Welletec.Cloud.Tests
             // The network settings, which the update check loads in the background at start.
             await Locator.Current.GetService<NetworkConfigUpdater>().Execute();
             var carriers = context.NetworkConfig.Carriers;
-            // The session an earlier sign-in stored: tokens the server issued, terms accepted.
-            var user = "state-" + Guid.NewGuid().ToString("N");
-            var session = await AtpOAuthClient.RequestTokenAsync(carriers.AtpUrl, user, "refresh-" + user, null, CancellationToken.None);
+            // The session an earlier sign-in stored, terms accepted.
+            await TestSessions.SignIn(context, "state-");
             using var http = new System.Net.Http.HttpClient();
-            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", session.access_token);
-            var nab = Newtonsoft.Json.JsonConvert.DeserializeObject<NabTokens>(await http.GetStringAsync(carriers.NabUrl + "/tokens"));
+            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", context.AuthenticationDetails.DvToken);
             (await http.PostAsync(carriers.TermsAndConditionUrl + "/accepted", new System.Net.Http.StringContent(
                 "{\"version\":\"1\"}", System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
-            JsonSettingsManager.SaveSettings(new JsonLISettings { UserId = user });
-            var stored = AuthenticationDetails.Empty(Locator.Current.GetService<ISecureStorageService>());
-            stored.UserId = user;
-            stored.RefreshToken = session.refresh_token;
-            stored.DvToken = session.access_token;
-            stored.NabToken = nab.NabToken;
-            stored.LocationUri = session.locationuri;
-            stored.KeepMeLoggedIn = true;
-            stored.Store();
             // A returning user: e-mail collected, device onboarding skipped, walk-through dismissed.
-            await context.UserSettings.LoadAsync(user);
             context.UserSettings.HasCollectedEmail = true;
             context.UserSettings.OnBoardingStatus = OnBoardingStatus.Skipped;
             Locator.Current.GetService<TooltipManager>().DismissTooltip();

@@ -1,8 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net.Http;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.Core;
 using Welletec.Cloud.Net;
@@ -54,31 +58,63 @@ namespace Welletec.Cloud.Tests
             }
         }
 
-        /// <summary>Signs a new user in and builds the per-user stack the way the sync states do.</summary>
+        /// <summary>
+        /// Acts as the sign-in window (a WPF host) on the program's sign-in screen: opens the screen's page at the
+        /// server stand-in, signs the user in there and hands the reply shown at the OAuth-response address to the
+        /// screen, read as the window's parser reads it.
+        /// </summary>
+        public static async Task SignInOn(SsoWebViewModel screen, string user)
+        {
+            using var http = new HttpClient();
+            var page = new Uri(screen.LoginUrl);
+            var action = Regex.Match(await http.GetStringAsync(page), "action=\"([^\"]*)\"").Groups[1].Value;
+            var response = await http.GetAsync(new Uri(page, action + "?user=" + Uri.EscapeDataString(user)));
+            Assert.True(screen.IsAuthResponseUrl(response.RequestMessage.RequestUri.AbsoluteUri));
+            var shown = await response.Content.ReadAsStringAsync();
+            var reply = XDocument.Parse(shown.Substring(shown.IndexOf('<')));
+            string Value(string name) => reply.Descendants(name).FirstOrDefault()?.Value;
+            screen.CompleteAuthentication(Value("lcid"), Value("refreshtoken"), Value("locationuri"), (string)reply.Root.Attribute("userid"),
+                (string)reply.Root.Attribute("type"), Value("lob"), Value("nabtoken"), Value("dvtoken"));
+        }
+
+        /// <summary>
+        /// Signs a new user in on the program's sign-in screen (<see cref="SignInOn"/>), stores the details as the
+        /// authentication state does once the screen completes, then opens the session and loads the user's settings
+        /// as the logged-in state does.
+        /// </summary>
+        public static async Task<AuthenticationDetails> SignIn(AppDataContext app, string userPrefix)
+        {
+            var user = userPrefix + Guid.NewGuid().ToString("N")[..8];
+            var screen = new SsoWebViewModel(app, InlineUiPlatform.Create(), Locator.Current.GetService<UpdateStatesManager>(),
+                Locator.Current.GetService<IWindowViewManager>(), new NetworkConfigUpdater(app));
+            await SignInOn(screen, user);
+            var details = app.AuthenticationDetails;
+            Assert.Equal(AuthenticationDetails.AuthenticationCompleteResult.Success, await details.GetAuthenticationCompleteAwaiter(None));
+            details.Store();
+            app.SetAuthenticatedSession(AtpOAuthClient.CreateSession(app.NetworkConfig.Carriers.AtpUrl, user, details.RefreshToken,
+                details.DvToken, details.LocationUri, details, app.ClientInfo.DefaultRequestHeaders, None));
+            await app.LoadUserSettings();
+            return details;
+        }
+
+        /// <summary>Signs a new user in (<see cref="SignIn"/>) and builds the per-user stack the way the sync states do.</summary>
         public static async Task<TestSession> Start(string userPrefix, IVirtualFilesystem cloudFiles = null)
         {
             Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IMetricsEventManager, SyncJobTests.MetricsDouble>());
-            var user = userPrefix + Guid.NewGuid().ToString("N");
-            var root = Path.Combine(TestEnvironment.Root, user);
-            Directory.CreateDirectory(root);
             var clientInfo = ClientInfo.Instance;
-            var userSettings = await new UserSettings(new SettingsDbConnection()).LoadAsync(user);
-            userSettings.DevicesFolderPath = Path.Combine(root, "Devices");
+            var userSettings = new UserSettings(new SettingsDbConnection());
             var appStatus = new AppStatus();
             var clientStatus = new ClientStatus(userSettings, clientInfo);
-            clientStatus.UserInfo.AllowedSpace = 1L << 30;
             var app = new AppDataContext(userSettings, appStatus, clientStatus, clientInfo, null);
             await new NetworkConfigUpdater(app).UpdateGlobalSettingsAsync(true);
-            var session = new TestSession { Root = root, User = user, App = app };
-            var carriers = session.Config.Carriers;
-
-            var tokens = await AtpOAuthClient.RequestTokenAsync(carriers.AtpUrl, user, "refresh", clientInfo.DefaultRequestHeaders, None);
-            var authenticated = AtpOAuthClient.CreateSession(carriers.AtpUrl, user, tokens.refresh_token, tokens.access_token,
-                tokens.locationuri, null, clientInfo.DefaultRequestHeaders, None);
-            app.SetAuthenticatedSession(authenticated);
-            session.Authenticated = authenticated;
+            var user = (await SignIn(app, userPrefix)).UserId;
+            var root = Path.Combine(TestEnvironment.Root, user);
+            Directory.CreateDirectory(root);
+            userSettings.DevicesFolderPath = Path.Combine(root, "Devices");
+            clientStatus.UserInfo.AllowedSpace = 1L << 30;
+            var session = new TestSession { Root = root, User = user, App = app, Authenticated = app.AuthenticatedSession };
             var client = DigitalVaultClient.Create();
-            client.Init(carriers.ServiceUrl, session.Config.Config.DvEndpointPrefix, authenticated, clientInfo.DefaultRequestHeaders);
+            client.Init(session.Config.Carriers.ServiceUrl, session.Config.Config.DvEndpointPrefix, session.Authenticated, clientInfo.DefaultRequestHeaders);
 
             var appSettings = new AppSettings();
             session.Sync = new SyncDataContext(app, appStatus, clientStatus, InlineUiPlatform.Create(), appSettings, client, new DummyBlacklistProvider(),

@@ -13,7 +13,7 @@ namespace Welletec.Cloud.Abstractions
 
         public string ApplicationGuid { get; set; }
 
-        public bool LaunchOnStartup { get; set; }
+        public bool LaunchOnStartup { get; set; } = true;
 
         public string BetaFeaturesValue { get; set; }
 

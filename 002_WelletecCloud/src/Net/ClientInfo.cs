@@ -11,16 +11,19 @@ namespace Welletec.Cloud.Net
     /// What the client tells about itself: version, platform, identifiers, the request headers it sends to the
     /// service, and the build configuration of the environment it talks to. The address of the network
     /// configuration service is not part of the build: it comes from the <c>AppSettings.NetworkConfigUrl</c> setting.
+    /// The client's own settings (<see cref="JsonClientSettings"/>) are loaded when it is built and saved when one changes.
     /// </summary>
     public class ClientInfo
     {
         private static readonly Lazy<ClientInfo> _instance = new Lazy<ClientInfo>(() => new ClientInfo());
         private SncConfig _buildConfig;
+        private JsonClientSettings _settings = (JsonClientSettings)JsonSettingsManager.LoadSettings(typeof(JsonClientSettings));
 
         protected ClientInfo()
         {
             LoadBuildConfig(new AppEnvironment.Production.ClientInfoConfig().GetBuildConfig());
-            Reset();
+            AppSessionId = Guid.NewGuid();
+            SessionStartupTime = DateTime.UtcNow;
         }
 
         public static ClientInfo Instance => _instance.Value;
@@ -34,21 +37,21 @@ namespace Welletec.Cloud.Net
         public Action SystemWokenUp;
 
         public Version Version { get; } = Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0, 0, 0);
-        public string LastVersion { get; set; }
+        public string LastVersion { get => _settings.LastVersion; set => Save(() => _settings.LastVersion = value); }
         public Guid AppSessionId { get; set; }
         public string AppGlobalId { get; set; }
         public DateTime SessionStartupTime { get; set; }
         public bool IsAutoStart { get; set; }
         public bool IsCleanupOnlyMode { get; set; }
         public bool IsAPMPublishOnlyMode { get; set; }
-        public bool LaunchOnStartup { get; set; } = true;
-        public bool ShowInDock { get; set; }
+        public bool LaunchOnStartup { get => _settings.LaunchOnStartup; set => Save(() => _settings.LaunchOnStartup = value); }
+        public bool ShowInDock { get => _settings.ShowInDock; set => Save(() => _settings.ShowInDock = value); }
         public bool ProjectedFileSystemEnabled { get; set; } = true;
-        public int BetaFeaturesValue { get; set; }
+        public int BetaFeaturesValue { get => int.TryParse(_settings.BetaFeaturesValue, out var value) ? value : 0; set => Save(() => _settings.BetaFeaturesValue = value.ToString()); }
         public string DataCenterLocation { get; set; }
 
-        public string BackupRepositoryName { get; set; } = Environment.MachineName;
-        public string BackupRepositoryDisplayName { get; set; } = Environment.MachineName;
+        public string BackupRepositoryName { get => _settings.BackupRepositoryName ?? Environment.MachineName; set => Save(() => _settings.BackupRepositoryName = value); }
+        public string BackupRepositoryDisplayName { get => _settings.BackupRepositoryDisplayName ?? Environment.MachineName; set => Save(() => _settings.BackupRepositoryDisplayName = value); }
         public string LastDisplayName { get; set; }
         public string DeviceType { get; } = "DESKTOP";
         public string DeviceFolderName { get; } = "Devices";
@@ -100,11 +103,19 @@ namespace Welletec.Cloud.Net
             _buildConfig = buildConfig;
         }
 
-        /// <summary>Starts a new session: new session id and start time.</summary>
+        /// <summary>
+        /// Forgets what the client keeps on disk (settings, databases, caches; the logs stay), so the next start is
+        /// that of a fresh client.
+        /// </summary>
         public void Reset()
         {
-            AppSessionId = Guid.NewGuid();
-            SessionStartupTime = DateTime.UtcNow;
+            _settings = new JsonClientSettings();
+            var appData = new DirectoryInfo(CrossSolutionSettings.AppDataPath);
+            foreach (var entry in appData.Exists ? appData.GetFileSystemInfos() : Array.Empty<FileSystemInfo>())
+            {
+                if (entry is DirectoryInfo folder && folder.FullName != CrossSolutionSettings.LogPath) folder.Delete(true);
+                else if (entry is FileInfo) entry.Delete();
+            }
         }
 
         /// <summary>The default folder for devices in the user's directory, created when missing.</summary>
@@ -113,6 +124,12 @@ namespace Welletec.Cloud.Net
             var path = Path.Combine(UserDirectoryPath, _buildConfig.AppName);
             Directory.CreateDirectory(path);
             return path;
+        }
+
+        private void Save(Action change)
+        {
+            change();
+            JsonSettingsManager.SaveSettings(_settings);
         }
 
         private static string CombineUrl(string baseUrl, string path) =>

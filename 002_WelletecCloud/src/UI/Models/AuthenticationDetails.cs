@@ -183,17 +183,20 @@ namespace Welletec.Cloud.UI.Models
         }
 
         /// <summary>
-        /// Writes the details to the login record and the tokens to secure storage.
+        /// Writes the details to the login record, the tokens to secure storage and the user as the one signed in,
+        /// where the next start looks for them.
         /// </summary>
         public void Store()
         {
-            if (string.IsNullOrEmpty(UserId))
+            // Read once: a sign-out or quit may reset the details while they are stored.
+            if (UserId is not { Length: > 0 } userId)
             {
                 return;
             }
 
             SaveTokens();
             SaveRecord();
+            JsonSettingsManager.SaveSettings(JsonLiSettings = new JsonLISettings { UserId = userId });
             IsFirstAuthentication = false;
         }
 

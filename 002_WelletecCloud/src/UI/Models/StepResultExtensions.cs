@@ -17,6 +17,8 @@ namespace Welletec.Cloud.UI.Models
                 case StepResult.RestoreFromDevice:
                     return OnBoardingStatus.Complete;
                 case StepResult.Skip:
+                case StepResult.DeviceTypeAndName:
+                case StepResult.ChoosePlan:
                     return OnBoardingStatus.Skipped;
                 default:
                     return OnBoardingStatus.NotStarted;
@@ -33,6 +35,8 @@ namespace Welletec.Cloud.UI.Models
                 case StepResult.RestoreFromDevice:
                     return DeviceStatus.Restore;
                 case StepResult.Skip:
+                case StepResult.DeviceTypeAndName:
+                case StepResult.ChoosePlan:
                     return DeviceStatus.New;
                 default:
                     return DeviceStatus.Unknown;

@@ -234,8 +234,9 @@ namespace Welletec.Cloud.UI.Platform
         }
 
         /// <summary>
-        /// Adds the program to, or removes it from, the user's Run key. Returns false when the
-        /// registry cannot be written; <paramref name="isEnabled"/> tells what the Run key holds.
+        /// Adds the program, started with --boot so the start counts as automatic, to the user's Run key, or removes
+        /// it. Returns false when the registry cannot be written; <paramref name="isEnabled"/> tells what the Run key
+        /// holds.
         /// </summary>
         public bool TryEnableLaunchAtLogon(bool enable, out bool isEnabled)
         {
@@ -244,7 +245,7 @@ namespace Welletec.Cloud.UI.Platform
                 using var key = Registry.CurrentUser.CreateSubKey(RunKeyPath);
                 if (enable)
                 {
-                    key.SetValue(AppName, $"\"{ExecutablePath}\"");
+                    key.SetValue(AppName, $"\"{ExecutablePath}\" --boot");
                 }
                 else
                 {
