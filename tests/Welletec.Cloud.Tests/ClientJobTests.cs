@@ -79,27 +79,13 @@ namespace Welletec.Cloud.Tests
 
         private static CancellationToken Ct => CancellationToken.None;
 
-        /// <summary>Sign-in stand-in, then the post-login token check of LoggedInState: account tokens are got with a refreshed access token and stored.</summary>
-        private async Task<AuthenticationDetails> SignInAsync(string user)
-        {
-            var granted = await AtpOAuthClient.RequestTokenAsync(Config.Carriers.AtpUrl, user, "sign-in", ClientInfo.Instance.DefaultRequestHeaders, Ct);
-            var details = AuthenticationDetails.Empty(Get<ISecureStorageService>());
-            details.UserId = user;
-            details.RefreshToken = granted.refresh_token;
-            Internal("AuthenticationDetails").SetValue(_context, details);
-            var tokens = await Get<IAccountApi>().GetTokensAsync(Ct);
-            Assert.True(tokens.IsSuccessful);
-            details.Update(tokens);
-            return details;
-        }
-
-        private static string User(string name) => name + "-" + Guid.NewGuid().ToString("N")[..8];
+        private Task<AuthenticationDetails> SignInAsync(string name) => TestSessions.SignIn(_context, name + "-");
 
         [Fact]
         public async Task SignInWithAStoredSessionRefreshesTheAccessToken()
         {
-            var user = User("ann");
-            var signedIn = await SignInAsync(user);
+            var signedIn = await SignInAsync("ann");
+            var user = signedIn.UserId;
 
             var stored = await AuthenticationDetails.Load(user, Get<ISecureStorageService>(), false);
             Assert.False(stored.AreTokensMissing);
@@ -113,7 +99,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task PlansLoadAndAPaidPlanAnswersUnpaid()
         {
-            await SignInAsync(User("ben"));
+            await SignInAsync("ben");
             var plans = Get<IStoragePlanProvider>();
 
             Assert.True(await plans.LoadPlansAsync(Ct));
@@ -125,7 +111,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task InviteResendCancelAndRemoveAMember()
         {
-            await SignInAsync(User("cat"));
+            await SignInAsync("cat");
             var invites = Get<IInviteService>();
 
             Assert.True(await invites.SendInviteAsync(AccountType.Dalradex, "m1@example.org", "M1", Ct));
@@ -142,7 +128,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task PreferencesKeepThisComputersVersion()
         {
-            await SignInAsync(User("ida"));
+            await SignInAsync("ida");
             var preferences = Get<IUserPreferencesServices>();
             preferences.Init();
 
@@ -157,7 +143,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task VaultCreatesARepositoryAndAFolder()
         {
-            var details = await SignInAsync(User("fay"));
+            var details = await SignInAsync("fay");
             var session = AtpOAuthClient.CreateSession(Config.Carriers.AtpUrl, details.UserId, details.RefreshToken, details.DvToken,
                 details.LocationUri, details, ClientInfo.Instance.DefaultRequestHeaders, Ct);
             var vault = DigitalVaultClient.Create();
