@@ -26,52 +26,16 @@ namespace Welletec.Cloud.Tests
     [Collection("Locator")]
     public class AccountJobTests : IClassFixture<CloudServerFixture>
     {
-        private static readonly Type ContainerType = typeof(AppDataContext).Assembly.GetType("Welletec.Cloud.UI.Startup.Container");
         private static CancellationToken Ct => CancellationToken.None;
         private readonly CloudServerFixture _server;
 
         public AccountJobTests(CloudServerFixture server)
         {
             _server = server;
-            BuildContainer();
-        }
-
-        /// <summary>What the program's bootstrapper registers, minus the shell; the hosts are doubles.</summary>
-        internal static void BuildContainer()
-        {
-            Locator.SetLocator(new ModernDependencyResolver());
-            Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
-            var container = Activator.CreateInstance(ContainerType, true);
-            foreach (var step in new[] { "Register", "RegisterDataContexts", "RegisterViewModels", "RegisterToolbarViewModels", "RegisterTasks" })
-            {
-                ContainerType.GetMethod(step).Invoke(container, null);
-            }
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<ICloudSyncProvider>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IVirtualFilesystem>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IWindowViewManager>());
-            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
-            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
+            TestSessions.BuildContainer();
         }
 
         private static T Get<T>() => Locator.Current.GetService<T>();
-
-        /// <summary>Signs a new user in (<see cref="TestSessions.SignIn"/>), then builds the per-user sync stack and loads the plans.</summary>
-        internal static async Task<SyncDataContext> SignInAsync(string name)
-        {
-            await Get<NetworkConfigUpdater>().UpdateGlobalSettingsAsync(true);
-            var app = Get<AppDataContext>();
-            var user = (await TestSessions.SignIn(app, name + "-")).UserId;
-            Get<IDigitalVaultClient>().Init(app.NetworkConfig.Carriers.ServiceUrl, app.NetworkConfig.Config.DvEndpointPrefix, app.AuthenticatedSession,
-                ClientInfo.Instance.DefaultRequestHeaders);
-
-            var sync = Get<SyncDataContext>();
-            var folder = Path.Combine(TestEnvironment.Root, user);
-            Directory.CreateDirectory(folder);
-            await sync.Initialize(Path.Combine(folder, "devices"), folder, Get<IUpstreamLimitEnforcer>());
-            Assert.True(await Get<IStoragePlanProvider>().LoadPlansAsync(Ct));
-            return sync;
-        }
 
         private static Task Repository(SyncDataContext sync, string name, string deviceType, string displayName = null) =>
             sync.Client.CreateRepository(name, new Dictionary<string, string>
@@ -88,7 +52,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task ThePlanListOffersTheStoragePlansOfANormalAccount()
         {
-            await SignInAsync("pia");
+            await TestSessions.SignInAsync("pia");
             var plans = Get<IStoragePlanProvider>();
 
             Assert.Equal(new[] { "CLOUD_5GB", "CLOUD_500GB", "CLOUD_UNLIMITED" }, plans.GetChoosablePlans().Select(p => p.PlanCode));
@@ -98,7 +62,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task AddThisDeviceCountsTheOtherDevicesAndOffersRestoreFromARecoverableOne()
         {
-            var sync = await SignInAsync("abe");
+            var sync = await TestSessions.SignInAsync("abe");
             await Repository(sync, Environment.MachineName, "DESKTOP");
             await Repository(sync, "OTHER-PC", "DESKTOP", "Office");
             await Repository(sync, "WEB", "VZWEB");
@@ -117,7 +81,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task NameThisDeviceRefusesReservedCharactersAndANameInUseThenRenamesOnTheServer()
         {
-            var sync = await SignInAsync("cy");
+            var sync = await TestSessions.SignInAsync("cy");
             var clientInfo = ClientInfo.Instance;
             var displayName = clientInfo.BackupRepositoryDisplayName;
             await Repository(sync, clientInfo.BackupRepositoryName, "DESKTOP", "Old name");
@@ -153,7 +117,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task StorageUsageShowsThePlanQuotaAndWhatEachDeviceUses()
         {
-            var sync = await SignInAsync("dee");
+            var sync = await TestSessions.SignInAsync("dee");
             await Repository(sync, "OTHER-PC", "DESKTOP");
             await sync.Client.CreateFolder("OTHER-PC", null, "Docs", "/", null, Ct);
             await sync.Client.UploadFile("OTHER-PC", null, "/Docs/a.txt", new MemoryStream(new byte[4096]), Ct);
@@ -172,7 +136,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task FeedbackIsSentToTheMetricsIntakeAsAUserFeedbackEvent()
         {
-            var sync = await SignInAsync("eli");
+            var sync = await TestSessions.SignInAsync("eli");
             var app = sync.AppDataContext;
             app.ClientStatus.UserInfo.ContactEmail = "eli@example.org";
             var screen = Get<FeedbackViewModel>();
@@ -195,10 +159,10 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task AContactEmailInUseIsRefusedOnTheCaptureAndEditScreensAndAFreeOneIsTaken()
         {
-            await SignInAsync("gil");
+            await TestSessions.SignInAsync("gil");
             Assert.Equal(APIConstants.ApiResult.Success, await Get<ICaptureEmailService>().ValidateEmailAsync("gil@example.org", Ct));
-            BuildContainer();
-            var app = (await SignInAsync("hal")).AppDataContext;
+            TestSessions.BuildContainer();
+            var app = (await TestSessions.SignInAsync("hal")).AppDataContext;
 
             var capture = Get<CaptureEmailViewModel>();
             capture.DisplayMemberEmail = "gil@example.org";

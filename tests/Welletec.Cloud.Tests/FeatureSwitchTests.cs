@@ -25,7 +25,6 @@ namespace Welletec.Cloud.Tests
     [Collection("Locator")]
     public class FeatureSwitchTests : IClassFixture<CloudServerFixture>, IEnableMetricsEventManager
     {
-        private static readonly Type ContainerType = typeof(AppDataContext).Assembly.GetType("Welletec.Cloud.UI.Startup.Container");
         private static CancellationToken Ct => CancellationToken.None;
         private readonly CloudServerFixture _server;
         private readonly ConcurrentQueue<string> _shown = new();
@@ -33,48 +32,17 @@ namespace Welletec.Cloud.Tests
         public FeatureSwitchTests(CloudServerFixture server)
         {
             _server = server;
-            Locator.SetLocator(new ModernDependencyResolver());
-            Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
-            var container = Activator.CreateInstance(ContainerType, true);
-            foreach (var step in new[] { "Register", "RegisterDataContexts", "RegisterStateFactories", "RegisterViewModels", "RegisterToolbarViewModels", "RegisterStates", "RegisterTasks" })
-            {
-                ContainerType.GetMethod(step).Invoke(container, null);
-            }
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<ICloudSyncProvider>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IVirtualFilesystem>());
+            TestSessions.BuildContainer();
             WindowsDouble.Shown = m => _shown.Enqueue(m.IsGenericMethod ? m.GetGenericArguments().Last().Name : m.Name);
-            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IWindowViewManager, WindowsDouble>());
-            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
-            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
         }
 
         private static T Get<T>() => Locator.Current.GetService<T>();
 
-        /// <summary>Signs a new user in as the sign-in and post-login states do and enters the logged-in state.</summary>
+        /// <summary>Signs a new user in (<see cref="TestSessions.SignInAsync"/>) and enters the logged-in state.</summary>
         private static async Task<SyncDataContext> SignInAsync(string name)
         {
-            await Get<NetworkConfigUpdater>().UpdateGlobalSettingsAsync(true);
-            var app = Get<AppDataContext>();
-            var config = (NetworkConfig)TestSessions.Internal(app, "NetworkConfig");
-            var user = name + "-" + Guid.NewGuid().ToString("N")[..8];
-            var headers = ClientInfo.Instance.DefaultRequestHeaders;
-            var granted = await AtpOAuthClient.RequestTokenAsync(config.Carriers.AtpUrl, user, "sign-in", headers, Ct);
-            var details = AuthenticationDetails.Empty(Get<ISecureStorageService>());
-            details.UserId = user;
-            details.RefreshToken = granted.refresh_token;
-            typeof(AppDataContext).GetProperty("AuthenticationDetails", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app, details);
-            await app.LoadUserSettings();
-            details.Update(await Get<IAccountApi>().GetTokensAsync(Ct));
-            var session = AtpOAuthClient.CreateSession(config.Carriers.AtpUrl, user, details.RefreshToken, details.DvToken, details.LocationUri, details, headers, Ct);
-            app.SetAuthenticatedSession(session);
-            Get<IDigitalVaultClient>().Init(config.Carriers.ServiceUrl, config.Config.DvEndpointPrefix, session, headers);
-
-            var sync = Get<SyncDataContext>();
-            var folder = Path.Combine(TestEnvironment.Root, user);
-            Directory.CreateDirectory(folder);
-            await sync.Initialize(Path.Combine(folder, "devices"), folder, Get<IUpstreamLimitEnforcer>());
-            Assert.True(await Get<IStoragePlanProvider>().LoadPlansAsync(Ct));
+            var sync = await TestSessions.SignInAsync(name);
+            var app = sync.AppDataContext;
             var states = Get<IStateFactory<AppStates, AppTriggers, AppDataContext>>();
             states.Initialize();
             await states.GetStateInstance(AppStates.LoggedIn).OnEntry(AppTriggers.AuthenticationCompleted, app);

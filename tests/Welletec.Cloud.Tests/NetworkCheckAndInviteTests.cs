@@ -32,16 +32,7 @@ namespace Welletec.Cloud.Tests
         public NetworkCheckAndInviteTests(CloudServerFixture server)
         {
             _server = server;
-            Locator.SetLocator(new ModernDependencyResolver());
-            Locator.CurrentMutable.RegisterLazySingleton<IReportHandler, Welletec.Cloud.Metrics.ReportHandler>();
-            Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
-            Container.RegisterAll(withShell: false);
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<ICloudSyncProvider>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IVirtualFilesystem>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IWindowViewManager>());
-            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
-            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
+            TestSessions.BuildContainer();
         }
 
         private static T Get<T>() => Locator.Current.GetService<T>();
@@ -59,16 +50,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task TheInviteDialogSendsOnlyWithANameAndAnEmailAndListsTheInvitation()
         {
-            // Signed in as the sign-in and post-login states leave it: tokens and account tokens stored.
-            await Get<NetworkConfigUpdater>().UpdateGlobalSettingsAsync(true);
-            var app = Get<AppDataContext>();
-            var user = "inv-" + Guid.NewGuid().ToString("N")[..8];
-            var granted = await AtpOAuthClient.RequestTokenAsync(app.NetworkConfig.Carriers.AtpUrl, user, "sign-in", ClientInfo.Instance.DefaultRequestHeaders, Ct);
-            var details = AuthenticationDetails.Empty(Get<ISecureStorageService>());
-            details.UserId = user;
-            details.RefreshToken = granted.refresh_token;
-            app.AuthenticationDetails = details;
-            details.Update(await Get<IAccountApi>().GetTokensAsync(Ct));
+            await TestSessions.SignInAsync("inv");
 
             var screen = Get<UserManagementViewModel>();
             screen.InviteUserCommand.Execute().Subscribe();

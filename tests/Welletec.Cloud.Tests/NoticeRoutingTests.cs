@@ -18,25 +18,10 @@ namespace Welletec.Cloud.Tests
     [Collection("Locator")]
     public class NoticeRoutingTests
     {
-        private static readonly Type ContainerType = typeof(AppDataContext).Assembly.GetType("Welletec.Cloud.UI.Startup.Container");
-
-        private static void BuildContainer()
-        {
-            Locator.SetLocator(new ModernDependencyResolver());
-            Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
-            var container = Activator.CreateInstance(ContainerType, true);
-            foreach (var step in new[] { "Register", "RegisterDataContexts", "RegisterViewModels" })
-            {
-                ContainerType.GetMethod(step).Invoke(container, null);
-            }
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IWindowViewManager>());
-        }
-
         [Fact]
         public async Task EachNoticeReachesTheSlotWhoseViewModelShowsIt()
         {
-            BuildContainer();
+            TestSessions.BuildContainer();
             var notices = Locator.Current.GetService<ClientStatus>().SysTrayNotifications;
             var toolbar = Locator.Current.GetService<ToolbarContentManager>();
             // The main content is showing, so each slot shows only its own notices.

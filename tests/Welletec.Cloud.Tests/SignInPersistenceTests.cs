@@ -52,7 +52,7 @@ namespace Welletec.Cloud.Tests
         /// </summary>
         private static async Task<bool> StartSignedInAndQuit(MemoryCredentialStore credentials, string user)
         {
-            StateMachineTests.BuildContainer();
+            TestSessions.BuildContainer();
             Locator.CurrentMutable.RegisterConstant<ICredentialStore>(credentials);
             await Get<NetworkConfigUpdater>().Execute();
             var appStatus = Get<AppStatus>();
@@ -89,13 +89,13 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task LaunchAtLogonTurnedOffInTheSettingsStaysOffAtTheNextStart()
         {
-            StateMachineTests.BuildContainer();
+            TestSessions.BuildContainer();
             Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IPlatform, LaunchAtLogonDouble>());
             Locator.CurrentMutable.RegisterConstant(NewClient());
             Get<OtherSettingsViewModel>().StartOnStartUpEnabled = false;
             LaunchAtLogonDouble.Requests.Clear();
 
-            StateMachineTests.BuildContainer();
+            TestSessions.BuildContainer();
             Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IPlatform, LaunchAtLogonDouble>());
             Locator.CurrentMutable.RegisterConstant(NewClient());
             var appStatus = Get<AppStatus>();
@@ -111,11 +111,11 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task NotNowOnTheAddDeviceScreenSkipsOnboardingWithoutAddingADevice()
         {
-            AccountJobTests.BuildContainer();
+            TestSessions.BuildContainer();
             Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IWindowViewManager, WindowsDouble>());
             var shown = false;
             WindowsDouble.Shown = m => shown |= m.IsGenericMethod && m.GetGenericArguments().Last() == typeof(AddDeviceViewModel);
-            var sync = await AccountJobTests.SignInAsync("later");
+            var sync = await TestSessions.SignInAsync("later");
             var screen = Get<AddDeviceViewModel>();
 
             var run = Get<AddDeviceSetup>().Execute(SyncTriggers.AddDeviceSetupPage);
@@ -134,7 +134,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public void WithoutAnOverrideTheCpuMonitorsMeasureAsTheAppSettingsSay()
         {
-            StateMachineTests.BuildContainer();
+            TestSessions.BuildContainer();
             var settings = Get<AppSettings>();
             var monitor = (CpuUsageMonitor)Get<ICpuUsageMonitor>();
             var high = (HighCpuUsageMonitor)Get<IHighCpuUsageMonitor>();

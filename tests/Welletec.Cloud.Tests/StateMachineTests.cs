@@ -54,33 +54,6 @@ namespace Welletec.Cloud.Tests
     [Collection("Locator")]
     public class StateMachineTests : IClassFixture<CloudServerFixture>
     {
-        private static readonly Type ContainerType =
-            typeof(AppStateManager).Assembly.GetType("Welletec.Cloud.UI.Startup.Container");
-
-        /// <summary>
-        /// What AppBootstrapper.OnStartup and App.Init register, minus the shell and views (windows).
-        /// </summary>
-        internal static void BuildContainer()
-        {
-            Locator.SetLocator(new ModernDependencyResolver());
-            Locator.CurrentMutable.RegisterLazySingleton<IReportHandler, Welletec.Cloud.Metrics.ReportHandler>();
-            Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
-            var container = Activator.CreateInstance(ContainerType, true);
-            foreach (var step in new[] { "Register", "RegisterDataContexts", "RegisterStateFactories", "RegisterStateManagers", "RegisterViewModels", "RegisterStates", "RegisterTasks" })
-            {
-                ContainerType.GetMethod(step).Invoke(container, null);
-            }
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<ICloudSyncProvider>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IVirtualFilesystem>());
-            WindowsDouble.Shown = null;
-            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IWindowViewManager, WindowsDouble>());
-            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
-            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
-            // The Windows installer host: not eligible, so no update check runs beside the machines (see UpdateTests).
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatformUpdateInstaller>());
-        }
-
         /// <summary>Initializes the program's app state machine and runs it until it ends.</summary>
         internal static async Task<Task<AppTriggers>> StartApp()
         {
@@ -108,7 +81,7 @@ namespace Welletec.Cloud.Tests
             Environment.SetEnvironmentVariable("WELLETEC_NETWORK_CONFIG_URL", null);
             try
             {
-                BuildContainer();
+                TestSessions.BuildContainer();
                 var appStatus = Locator.Current.GetService<AppStatus>();
                 var published = RecordAppStates(appStatus);
                 var run = await StartApp();
@@ -136,7 +109,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task SyncMachineRunsThroughItsStatesPausesResumesParksRetriesAndShutsDownOnQuit()
         {
-            BuildContainer();
+            TestSessions.BuildContainer();
             // Signed in: the network settings come from the server stand-in.
             await Locator.Current.GetService<NetworkConfigUpdater>().Execute();
             var context = Locator.Current.GetService<SyncDataContext>();
@@ -202,7 +175,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task SignInOnTheSignInScreenUpdatesNetworkSettingsBeforeThePostLoginChecks()
         {
-            BuildContainer();
+            TestSessions.BuildContainer();
             var context = Locator.Current.GetService<AppDataContext>();
             await Locator.Current.GetService<NetworkConfigUpdater>().Execute();
             // The sign-in screen reports success as the web view does once the user signed in.
@@ -229,7 +202,7 @@ namespace Welletec.Cloud.Tests
         [Fact]
         public async Task AppSignsInWithAStoredSessionRunsTheSyncMachineAndEndsOnQuit()
         {
-            BuildContainer();
+            TestSessions.BuildContainer();
             var context = Locator.Current.GetService<AppDataContext>();
             // The network settings, which the update check loads in the background at start.
             await Locator.Current.GetService<NetworkConfigUpdater>().Execute();

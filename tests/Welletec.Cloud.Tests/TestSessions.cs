@@ -12,7 +12,10 @@ using Welletec.Cloud.Core;
 using Welletec.Cloud.Net;
 using Welletec.Cloud.SharedModel.Services;
 using Welletec.Cloud.UI.Devices.CpuUsage;
+using Welletec.Cloud.Abstractions.Plans;
 using Welletec.Cloud.UI.Models;
+using Welletec.Cloud.UI.Platform;
+using Welletec.Cloud.UI.Update;
 using Welletec.Cloud.UI.Services;
 using Welletec.Cloud.UI.ViewModels;
 using Welletec.CrossCutting;
@@ -56,6 +59,47 @@ namespace Welletec.Cloud.Tests
                 Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for the program.");
                 await Task.Delay(50);
             }
+        }
+
+        /// <summary>
+        /// What AppBootstrapper.OnStartup and App.Init register (the program's own Container.RegisterAll), minus the
+        /// shell; the hosts are doubles. The Windows installer host answers not eligible, so no update check runs
+        /// beside the jobs (UpdateTests registers its own).
+        /// </summary>
+        public static void BuildContainer()
+        {
+            Locator.SetLocator(new ModernDependencyResolver());
+            Locator.CurrentMutable.RegisterLazySingleton<IReportHandler, Welletec.Cloud.Metrics.ReportHandler>();
+            Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
+            Welletec.Cloud.UI.Startup.Container.RegisterAll(withShell: false);
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<ICloudSyncProvider>());
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IVirtualFilesystem>());
+            WindowsDouble.Shown = null;
+            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IWindowViewManager, WindowsDouble>());
+            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
+            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
+            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatformUpdateInstaller>());
+        }
+
+        /// <summary>
+        /// In the container (<see cref="BuildContainer"/>): signs a new user in (<see cref="SignIn"/>), then builds the
+        /// per-user sync stack and loads the plans.
+        /// </summary>
+        public static async Task<SyncDataContext> SignInAsync(string name)
+        {
+            await Locator.Current.GetService<NetworkConfigUpdater>().UpdateGlobalSettingsAsync(true);
+            var app = Locator.Current.GetService<AppDataContext>();
+            var user = (await SignIn(app, name + "-")).UserId;
+            Locator.Current.GetService<IDigitalVaultClient>().Init(app.NetworkConfig.Carriers.ServiceUrl, app.NetworkConfig.Config.DvEndpointPrefix,
+                app.AuthenticatedSession, ClientInfo.Instance.DefaultRequestHeaders);
+
+            var sync = Locator.Current.GetService<SyncDataContext>();
+            var folder = Path.Combine(TestEnvironment.Root, user);
+            Directory.CreateDirectory(folder);
+            await sync.Initialize(Path.Combine(folder, "devices"), folder, Locator.Current.GetService<IUpstreamLimitEnforcer>());
+            Assert.True(await Locator.Current.GetService<IStoragePlanProvider>().LoadPlansAsync(None));
+            return sync;
         }
 
         /// <summary>

@@ -24,22 +24,11 @@ namespace Welletec.Cloud.Tests
     [Collection("Locator")]
     public class UpdateTests
     {
-        private static readonly Type ContainerType = typeof(AppDataContext).Assembly.GetType("Welletec.Cloud.UI.Startup.Container");
         private readonly List<string> _installerStarts = new();
 
         public UpdateTests()
         {
-            Locator.SetLocator(new ModernDependencyResolver());
-            Locator.CurrentMutable.RegisterLazySingleton(() => ClientInfo.Instance);
-            var container = Activator.CreateInstance(ContainerType, true);
-            foreach (var step in new[] { "Register", "RegisterDataContexts", "RegisterViewModels", "RegisterToolbarViewModels", "RegisterTasks" })
-            {
-                ContainerType.GetMethod(step).Invoke(container, null);
-            }
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IPlatform>());
-            Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IWindowViewManager>());
-            Locator.CurrentMutable.RegisterConstant<ICredentialStore>(new MemoryCredentialStore());
-            Locator.CurrentMutable.RegisterConstant<IDeviceProtector>(new PlainDeviceProtector());
+            TestSessions.BuildContainer();
             Locator.CurrentMutable.RegisterConstant<IPlatformUpdateInstaller>(new RecordingInstaller(_installerStarts));
         }
 
