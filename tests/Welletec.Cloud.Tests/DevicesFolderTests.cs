@@ -207,15 +207,6 @@ namespace Welletec.Cloud.Tests
         private const string OtherPc = "OTHER-PC";
         private const string Ann = "/C/Users/ann";
 
-        /// <summary>The metrics intake: every event started is an empty one.</summary>
-        public class MetricsEventsDouble : SyncJobTests.MetricsDouble
-        {
-            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
-                targetMethod.ReturnType == typeof(IMetricsEventInfo)
-                    ? HostDouble.Create<IMetricsEventInfo>()
-                    : base.Invoke(targetMethod, args);
-        }
-
         private sealed class Devices
         {
             public TestSession Session;
@@ -245,7 +236,6 @@ namespace Welletec.Cloud.Tests
             var cloudFiles = (IVirtualFilesystem)Activator.CreateInstance(typeof(SyncDataContext).Assembly.GetType("Welletec.Cloud.UI.Models.VirtualFilesystem"),
                 new object[] { HostDouble.Create<ICloudSyncProvider>() });
             var s = await TestSessions.Start("dev-", cloudFiles);
-            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IMetricsEventManager, MetricsEventsDouble>());
             await s.Sync.Client.CreateRepository(OtherPc, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
             await CreateBackupRoot(s, "Photos");
             await s.Sync.Client.UploadFile(OtherPc, null, Ann + "/Photos/p1.jpg", new MemoryStream("p1-pixels"u8.ToArray()), None);

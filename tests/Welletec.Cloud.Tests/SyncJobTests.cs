@@ -27,7 +27,10 @@ namespace Welletec.Cloud.Tests
     [Collection("Locator")]
     public class SyncJobTests : IClassFixture<CloudServerFixture>
     {
-        /// <summary>Stands in for the metrics intake (<see cref="IMetricsEventManager"/>): keeps the events raised.</summary>
+        /// <summary>
+        /// Stands in for the metrics intake (<see cref="IMetricsEventManager"/>): keeps the events raised; every event
+        /// started is an empty one.
+        /// </summary>
         public class MetricsDouble : HostDouble
         {
             public static readonly List<MetricsEvent> Raised = new List<MetricsEvent>();
@@ -38,7 +41,7 @@ namespace Welletec.Cloud.Tests
                 {
                     Raised.AddRange(args.OfType<MetricsEvent>());
                 }
-                return base.Invoke(targetMethod, args);
+                return targetMethod.ReturnType == typeof(IMetricsEventInfo) ? Create<IMetricsEventInfo>() : base.Invoke(targetMethod, args);
             }
         }
 

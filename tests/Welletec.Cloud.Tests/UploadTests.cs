@@ -41,20 +41,12 @@ namespace Welletec.Cloud.Tests
             }
         }
 
-        /// <summary>Stands in for the metrics intake: the sync event the states report to takes what they record.</summary>
-        public class MetricsDouble : HostDouble
-        {
-            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
-                targetMethod.ReturnType == typeof(IMetricsEventInfo) ? Create<IMetricsEventInfo>() : base.Invoke(targetMethod, args);
-        }
-
         private static string Backup => ClientInfo.Instance.BackupRepositoryName;
 
         /// <summary>A new user who picked the folder Docs to back up, as the backup screen stores the choice.</summary>
         private static async Task<(TestSession, string)> StartWithDocs()
         {
             var s = await TestSessions.Start("upload-", HostDouble.Create<IVirtualFilesystem>());
-            Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IMetricsEventManager, MetricsDouble>());
             var docs = Path.Combine(s.Root, "Docs");
             Directory.CreateDirectory(Path.Combine(docs, "Sub"));
             await File.WriteAllTextAsync(Path.Combine(docs, "a.txt"), "hello");
