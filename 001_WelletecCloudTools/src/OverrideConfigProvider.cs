@@ -19,7 +19,10 @@ namespace Welletec.Cloud.Tools
             // caller's own fallback applies.
             var isDeploy = overrideConfigStorage.TryDecryptConfig(out OverrideConfig config);
             IsAvailable = isDeploy;
-            if (!isDeploy) return;
+            if (!isDeploy)
+            {
+                return;
+            }
 
             foreach (PropertyInfo prop in config.GetType().GetProperties())
             {

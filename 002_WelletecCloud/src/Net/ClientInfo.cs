@@ -113,8 +113,14 @@ namespace Welletec.Cloud.Net
             var appData = new DirectoryInfo(CrossSolutionSettings.AppDataPath);
             foreach (var entry in appData.Exists ? appData.GetFileSystemInfos() : Array.Empty<FileSystemInfo>())
             {
-                if (entry is DirectoryInfo folder && folder.FullName != CrossSolutionSettings.LogPath) folder.Delete(true);
-                else if (entry is FileInfo) entry.Delete();
+                if (entry is DirectoryInfo folder && folder.FullName != CrossSolutionSettings.LogPath)
+                {
+                    folder.Delete(true);
+                }
+                else if (entry is FileInfo)
+                {
+                    entry.Delete();
+                }
             }
         }
 

@@ -610,7 +610,7 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 	private static void TransferCachedContent(string cachePath, long offset, long length)
 	{
 		var hydrationProgress = Locator.Current.GetService<IHydrationProgressService>();
-		var cached = new FileStream(cachePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+		using var cached = new FileStream(cachePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
 		cached.Seek(offset, SeekOrigin.Begin);
 		hydrationProgress.InitializeResources();
 		hydrationProgress.ProcessData(new System.Net.Http.StreamContent(cached), offset, offset + length, CancellationToken.None).GetAwaiter().GetResult();
