@@ -84,12 +84,14 @@ namespace Welletec.Cloud.Tests
             var sync = await TestSessions.SignInAsync("cy");
             var clientInfo = ClientInfo.Instance;
             var displayName = clientInfo.BackupRepositoryDisplayName;
-            await Repository(sync, clientInfo.BackupRepositoryName, "DESKTOP", "Old name");
-            await Repository(sync, "OTHER-PC", "DESKTOP", "Office");
-            var screen = Get<DeviceNameViewModel>();
-            await TestSessions.WaitFor(() => screen.DisplayDeviceName == "Old name");
             try
             {
+                // This device was added under its old name: the first pass created its repository.
+                clientInfo.BackupRepositoryDisplayName = "Old name";
+                await TestSessions.AddBackupFolder(sync, Get<IUpstreamLimiter>(), Path.Combine(TestEnvironment.Root, "cy-" + Guid.NewGuid().ToString("N"), "Docs"), null);
+                await Repository(sync, "OTHER-PC", "DESKTOP", "Office");
+                var screen = Get<DeviceNameViewModel>();
+                await TestSessions.WaitFor(() => screen.DisplayDeviceName == "Old name");
                 screen.DisplayDeviceName = "a/b";
                 screen.SaveCommandAsync.Execute().Subscribe();
                 await TestSessions.WaitFor(() => screen.HasErrors);

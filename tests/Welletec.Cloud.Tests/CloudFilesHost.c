@@ -26,3 +26,13 @@ CLOUD_FILES_FUNCTION(CfUpdatePlaceholder, 9)
 CLOUD_FILES_FUNCTION(CfOpenFileWithOplock, 10)
 CLOUD_FILES_FUNCTION(CfCloseHandle, 11)
 CLOUD_FILES_FUNCTION(CfReportProviderProgress, 12)
+
+/* shell32's SHGetKnownFolderPath for the tests: answered by the handler the tests set. */
+typedef int32_t (*known_folder_handler)(const void *id, uint32_t flags, void *token, void **path);
+
+static known_folder_handler shell;
+
+void ShellHostSet(known_folder_handler h) { shell = h; }
+
+int32_t SHGetKnownFolderPath(const void *id, uint32_t flags, void *token, void **path)
+{ return shell ? shell(id, flags, token, path) : (int32_t)0x80004001; }

@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using Welletec.Cloud.Abstractions;
 using Welletec.Cloud.UI.Platform;
+using Welletec.CrossCutting;
 
 namespace Welletec.Cloud.Tests
 {
@@ -54,11 +58,47 @@ namespace Welletec.Cloud.Tests
             {
                 ((Action)args[0])();
             }
+            if (targetMethod.Name == nameof(IPlatform.GetExclusions))
+            {
+                return new FolderExclusions();
+            }
             if (targetMethod.Name == nameof(IPlatform.IsValidFileName))
             {
                 return args[0] is string name && name.Trim().Length > 0 && name.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) < 0;
             }
             return base.Invoke(targetMethod, args);
+        }
+    }
+
+    /// <summary>
+    /// The shell's known folders (shell32, the host), from CloudFilesHost.c: each is the folder of its name in the
+    /// test's home, as Documents is in a Windows profile.
+    /// </summary>
+    internal static class ShellHost
+    {
+        private delegate int Handler(nint id, uint flags, nint token, nint path);
+
+        private static readonly Handler Entry = KnownFolderPath;
+
+        [DllImport("libcloudfileshost.so")]
+        private static extern void ShellHostSet(Handler handler);
+
+        static ShellHost()
+        {
+            var library = Path.Combine(AppContext.BaseDirectory, "libcloudfileshost.so");
+            NativeLibrary.SetDllImportResolver(typeof(KnownFolders).Assembly,
+                (name, assembly, path) => name == "shell32.dll" ? NativeLibrary.Load(library) : IntPtr.Zero);
+            ShellHostSet(Entry);
+        }
+
+        public static string PathOf(KnownFolder folder) => Path.Combine(TestEnvironment.Root, folder.ToString());
+
+        private static int KnownFolderPath(nint id, uint flags, nint token, nint path)
+        {
+            var ids = (Dictionary<KnownFolder, Guid>)typeof(KnownFolders).GetField("FolderIds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var folder = ids.Single(known => known.Value == Marshal.PtrToStructure<Guid>(id)).Key;
+            Marshal.WriteIntPtr(path, Marshal.StringToCoTaskMemUni(PathOf(folder)));
+            return 0;
         }
     }
 

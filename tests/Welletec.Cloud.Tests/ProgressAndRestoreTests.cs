@@ -34,12 +34,7 @@ namespace Welletec.Cloud.Tests
         public async Task TheToolbarProgressFollowsAnUploadPassAndShowsDoneAfterIt()
         {
             var s = await TestSessions.Start("progress-", DispatchProxy.Create<IVirtualFilesystem, SyncServiceTests.CloudFilesDouble>());
-            var backup = ClientInfo.Instance.BackupRepositoryName;
-            await s.Sync.Client.CreateRepository(backup, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
-            await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
-            var folder = Path.Combine(s.Root, "Docs");
-            Directory.CreateDirectory(folder);
-            await s.Sync.ClientMetadata.AddSyncRoot(new SyncRoot { Path = folder, ServerPath = "/Docs", RepositoryName = backup, Active = true }, "DESKTOP", null);
+            var folder = await TestSessions.AddBackupFolder(s, "Docs");
             await File.WriteAllTextAsync(Path.Combine(folder, "a.txt"), "aaaaa");
             await File.WriteAllBytesAsync(Path.Combine(folder, "b.bin"), new byte[150_000]);
             var queued = new List<int>();

@@ -59,19 +59,6 @@ namespace Welletec.Cloud.Tests
 
         private static Task<TestSession> StartSession() => TestSessions.Start("sync-");
 
-        /// <summary>Creates a repository with one root folder on the server and a local backup root bound to it.</summary>
-        private static async Task<string> AddBackupFolder(TestSession s, string repositoryName, string folderName)
-        {
-            await s.Sync.Client.CreateRepository(repositoryName, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
-            await s.Sync.Client.CreateFolder(repositoryName, null, folderName, "/");
-            var local = Path.Combine(s.Root, folderName);
-            Directory.CreateDirectory(local);
-            await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
-            await s.Sync.ClientMetadata.AddSyncRoot(new SyncRoot { Path = local, ServerPath = "/" + folderName, RepositoryName = repositoryName, Active = true },
-                "DESKTOP", null);
-            return local;
-        }
-
         /// <summary>One pass as the syncing state runs it: poll the backup roots, then the sync engine.</summary>
         private static async Task<bool> RunPass(TestSession s)
         {
@@ -90,7 +77,7 @@ namespace Welletec.Cloud.Tests
         {
             var s = await StartSession();
             var backup = ClientInfo.Instance.BackupRepositoryName;
-            var folder = await AddBackupFolder(s, backup, "Documents");
+            var folder = await TestSessions.AddBackupFolder(s, "Documents");
             var file = Path.Combine(folder, "a.txt");
             await File.WriteAllTextAsync(file, "one");
 
@@ -155,7 +142,7 @@ namespace Welletec.Cloud.Tests
         {
             var s = await StartSession();
             var backup = ClientInfo.Instance.BackupRepositoryName;
-            var folder = await AddBackupFolder(s, backup, "Documents");
+            var folder = await TestSessions.AddBackupFolder(s, "Documents");
             await File.WriteAllTextAsync(Path.Combine(folder, "a.txt"), "one");
             await RunPass(s);
             var service = new BacktrackService(s.App.AppStatus, s.Sync.Client, s.App.UserSettings, null, new DeviceStorageCalculator(s.Sync));
@@ -245,8 +232,7 @@ namespace Welletec.Cloud.Tests
         public async Task ParkingOnAFullCloudLeavesAtOnceWithAFreshToken()
         {
             var s = await StartSession();
-            var backup = ClientInfo.Instance.BackupRepositoryName;
-            await AddBackupFolder(s, backup, "Documents");
+            var folder = await TestSessions.AddBackupFolder(s, "Documents");
             using (var http = new System.Net.Http.HttpClient())
             using (var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Put, s.Config.Carriers.NabUrl + "/plans")
                    { Content = new System.Net.Http.StringContent("{\"planCode\":\"CONTACTS\"}", System.Text.Encoding.UTF8, "application/json") })
@@ -254,8 +240,8 @@ namespace Welletec.Cloud.Tests
                 request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", s.Authenticated.AuthenticationToken);
                 (await http.SendAsync(request)).EnsureSuccessStatusCode();
             }
-            s.App.ClientStatus.LastError = await Assert.ThrowsAsync<ServiceException>(() =>
-                s.Sync.Client.UploadFile(backup, null, "/Documents/a.txt", new MemoryStream(new byte[10]), None));
+            await File.WriteAllBytesAsync(Path.Combine(folder, "a.txt"), new byte[10]);
+            s.App.ClientStatus.LastError = await Assert.ThrowsAsync<ServiceException>(() => RunPass(s));
             var appSettings = new AppSettings();
             var state = new ParkedState(InlineUiPlatform.Create(), s.Limiter, appSettings,
                 new RecentFileListService(s.App, s.Sync, s.Sync.SyncProgress, new UploadDelayer(s.App)));

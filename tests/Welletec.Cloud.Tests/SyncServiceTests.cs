@@ -64,19 +64,6 @@ namespace Welletec.Cloud.Tests
             return TestSessions.Start("svc-", cloudFiles);
         }
 
-        private static async Task<string> AddBackupFolder(TestSession s, string folderName)
-        {
-            var backup = ClientInfo.Instance.BackupRepositoryName;
-            await s.Sync.Client.CreateRepository(backup, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
-            await s.Sync.Client.CreateFolder(backup, null, folderName, "/");
-            var local = Path.Combine(s.Root, folderName);
-            Directory.CreateDirectory(local);
-            await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
-            await s.Sync.ClientMetadata.AddSyncRoot(new SyncRoot { Path = local, ServerPath = "/" + folderName, RepositoryName = backup, Active = true },
-                "DESKTOP", null);
-            return local;
-        }
-
         /// <summary>The first pass after sign-in, as <see cref="SetupSyncState"/> runs it.</summary>
         private static async Task<bool> RunSetupUploads(TestSession s)
         {
@@ -93,7 +80,7 @@ namespace Welletec.Cloud.Tests
         public async Task InitialSyncUploadsOnlyTheFilesPickedDuringOnboarding()
         {
             var s = await StartSession();
-            var folder = await AddBackupFolder(s, "Documents");
+            var folder = await TestSessions.AddBackupFolder(s, "Documents");
             var picked = Path.Combine(folder, "picked.txt");
             var other = Path.Combine(folder, "other.txt");
             await File.WriteAllTextAsync(picked, "picked");
@@ -122,7 +109,7 @@ namespace Welletec.Cloud.Tests
         public async Task AServerRetryAfterHoldsUploadsBackUntilTheDelayIsCleared()
         {
             var s = await StartSession();
-            var folder = await AddBackupFolder(s, "Documents");
+            var folder = await TestSessions.AddBackupFolder(s, "Documents");
             await File.WriteAllTextAsync(Path.Combine(folder, "a.txt"), "one");
             await s.Sync.ClientMetadata.PollExisting(new List<string> { folder }, None);
 
@@ -177,7 +164,7 @@ namespace Welletec.Cloud.Tests
             Assert.Equal(0, progress.CurrentProgress);
 
             // A pass reports each upload it makes.
-            var folder = await AddBackupFolder(s, "Documents");
+            var folder = await TestSessions.AddBackupFolder(s, "Documents");
             var file = Path.Combine(folder, "a.txt");
             await File.WriteAllTextAsync(file, "one");
             await s.Sync.ClientMetadata.PollExisting(new List<string> { folder }, None);
@@ -297,14 +284,15 @@ namespace Welletec.Cloud.Tests
         {
             var s = await StartSession();
             var backup = ClientInfo.Instance.BackupRepositoryName;
-            var folder = await AddBackupFolder(s, "Documents");
+            var folder = await TestSessions.AddBackupFolder(s, "Documents");
             var idle = Path.Combine(folder, "idle.txt");
             var used = Path.Combine(folder, "used.txt");
             foreach (var path in new[] { idle, used })
             {
                 await File.WriteAllTextAsync(path, "content");
-                await s.Sync.Client.UploadFile(backup, null, "/Documents/" + Path.GetFileName(path), new MemoryStream("content"u8.ToArray()), None);
             }
+            await s.Sync.ClientMetadata.PollExisting(new List<string> { folder }, None);
+            Assert.True(await RunSetupUploads(s));
             File.SetLastAccessTime(idle, DateTime.Now.AddDays(-1));
             File.SetLastWriteTime(idle, DateTime.Now.AddDays(-1));
             await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
@@ -359,8 +347,7 @@ namespace Welletec.Cloud.Tests
                 calls.Clear();
             }
 
-            // What SaveAsync does for an added folder (its view model loads known folders through shell32 when the
-            // type is first used, so it cannot be built here).
+            // What SaveAsync does for an added folder (the folder screen itself is driven in AddDeviceTests).
             var selectiveSync = new SelectiveSync(s.Sync);
             await selectiveSync.LoadIncludedPathCache();
             var added = await s.Sync.ClientMetadata.AddSyncRoot(directory.ToSyncRoot(), "DESKTOP", directory.Selections);

@@ -141,6 +141,37 @@ namespace Welletec.Cloud.Tests
             return details;
         }
 
+        /// <summary>
+        /// Chooses a folder for backup as the folder screen records it (AbstractBackupViewModel: the backup repository's
+        /// record, then the root), then runs the first pass (<see cref="SetupSync"/>), which creates the repository on
+        /// the server.
+        /// </summary>
+        public static async Task AddBackupFolder(SyncDataContext sync, IUpstreamLimiter limiter, string local, string serverPath)
+        {
+            var clientInfo = ClientInfo.Instance;
+            Directory.CreateDirectory(local);
+            var repository = sync.ServerMetadata.GetOrCreateRepositoryByName(clientInfo.BackupRepositoryName);
+            if (!repository.IsStored())
+            {
+                repository.DeviceType = clientInfo.DeviceType;
+                repository.DisplayName = clientInfo.BackupRepositoryDisplayName;
+                repository.Platform = clientInfo.OsFamily;
+                await sync.RepoDbProvider.RepositoryCache.GetOrCreateRepositoryRecord(repository);
+            }
+            await sync.ClientMetadata.AddSyncRoot(new SyncRoot { Path = local, ServerPath = serverPath, RepositoryName = repository.Name, Active = true },
+                repository.DeviceType, null);
+            await new SetupSync(sync.ServerMetadata, sync.ClientMetadata, limiter, sync.CloudFileVerifier, sync.CreateSyncServiceFactory(),
+                sync.SyncProgressProxy.TransferProgressObserver, repository.Name).Execute(None);
+        }
+
+        /// <summary><see cref="AddBackupFolder(SyncDataContext, IUpstreamLimiter, string, string)"/> for the folder of that name in the user's folder, at /name on the server.</summary>
+        public static async Task<string> AddBackupFolder(TestSession s, string folderName)
+        {
+            var local = Path.Combine(s.Root, folderName);
+            await AddBackupFolder(s.Sync, s.Limiter, local, "/" + folderName);
+            return local;
+        }
+
         /// <summary>Signs a new user in (<see cref="SignIn"/>) and builds the per-user stack the way the sync states do.</summary>
         public static async Task<TestSession> Start(string userPrefix, IVirtualFilesystem cloudFiles = null)
         {

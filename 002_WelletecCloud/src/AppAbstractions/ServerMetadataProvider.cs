@@ -128,6 +128,17 @@ namespace Welletec.Cloud.Abstractions
             }
         }
 
+        /// <summary>
+        /// Creates the repository on the server with its client attributes, then keeps it with the ETag the server
+        /// gave and lists it.
+        /// </summary>
+        public async Task CreateRepository(Repository repository, CancellationToken cancellationToken)
+        {
+            var response = await _client.CreateRepository(repository.Name, repository.GetDvAttributes(), cancellationToken).ConfigureAwait(false);
+            repository.ETag = repository.BatchETag = response.RepositoryETag;
+            await SynchronizeRepositoriesMetadata(new List<Repository> { repository }, cancellationToken).ConfigureAwait(false);
+        }
+
         public async Task UpdateBatchETag(string repositoryName, string batchETag)
         {
             var repository = GetOrCreateRepositoryByName(repositoryName);

@@ -26,6 +26,8 @@ namespace Welletec.CrossCutting
 
         Task SynchronizeRepositoriesMetadata(List<Repository> repositories, CancellationToken cancellationToken);
 
+        Task CreateRepository(Repository repository, CancellationToken cancellationToken);
+
         Task UpdateBatchETag(string repositoryName, string batchETag);
 
         Task AddFolder(string repositoryName, string serverPath);
