@@ -90,6 +90,7 @@ namespace Welletec.Stubs.CloudServer
         public Dictionary<string, string> Attributes { get; set; } = new Dictionary<string, string>();
         public string ETag { get; set; } = NewETag();
         public Dictionary<string, Dictionary<string, string>> Folders { get; } = new Dictionary<string, Dictionary<string, string>>(StringComparer.Ordinal) { ["/"] = new Dictionary<string, string>() };
+        public Dictionary<string, DateTime> FoldersCreated { get; } = new Dictionary<string, DateTime>(StringComparer.Ordinal);
         public Dictionary<string, List<FileVersion>> Files { get; } = new Dictionary<string, List<FileVersion>>(StringComparer.Ordinal);
         public List<DateTime> ChangeTimes { get; } = new List<DateTime>();
         public DateTime? LastBacktrack { get; set; }

@@ -86,6 +86,7 @@ namespace Welletec.Stubs.CloudServer
                 {
                     attributes = new Dictionary<string, string>();
                     repo.Folders[path] = attributes;
+                    repo.FoldersCreated[path] = DateTime.UtcNow;
                 }
 
                 foreach (var attribute in body.ClientAttributes ?? new Dictionary<string, string>())
@@ -183,7 +184,7 @@ namespace Welletec.Stubs.CloudServer
                 repo.Folders.Keys.Where(path => path != "/")
                     .Select(path => new
                     {
-                        serverPath = path, checksum = (string)null, contentToken = (string)null, size = 0L, versionCreated = default(DateTime),
+                        serverPath = path, checksum = (string)null, contentToken = (string)null, size = 0L, versionCreated = repo.FoldersCreated[path],
                         isRootFolder = repo.Folders[path].GetValueOrDefault("Is-Root-Backup-Folder") == "true"
                     })
                     .Concat(repo.Files.Select(f => (Path: f.Key, Version: f.Value.Last()))

@@ -270,7 +270,7 @@ namespace Welletec.Cloud.Tests
         };
 
         [Fact]
-        public async Task ADevicesFoldersAreBrowsedAsFoldersAndItemsAddedLaterAppear()
+        public async Task ADevicesFoldersAreBrowsedAsFoldersAndFilesAddedLaterAppearAsFilesThatOpen()
         {
             var d = await StartDevicesFolder(_ => Task.CompletedTask);
             var photos = Path.Combine(d.Folder, OtherPc, "Photos");
@@ -286,7 +286,11 @@ namespace Welletec.Cloud.Tests
             await CreateBackupRoot(s, "Videos");
             await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
             await s.Sync.VirtualFilesystem.UpdateBackingDataStore();
-            await TestSessions.WaitFor(() => File.Exists(Path.Combine(photos, "p2.jpg")) && Directory.Exists(Path.Combine(d.Folder, OtherPc, "Videos")));
+            var p2 = Path.Combine(photos, "p2.jpg");
+            await TestSessions.WaitFor(() => File.Exists(p2) && Directory.Exists(Path.Combine(d.Folder, OtherPc, "Videos")));
+            var transfer = CloudFilesHost.Fire(CF_CALLBACK_TYPE.CF_CALLBACK_TYPE_FETCH_DATA, p2, Fetch(2), 2);
+            await TestSessions.WaitFor(() => CloudFilesHost.Answers.ContainsKey(transfer));
+            Assert.Equal("p2", await File.ReadAllTextAsync(p2));
             d.Dehydration.Shutdown();
             s.Sync.Shutdown();
         }

@@ -112,33 +112,6 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
-        public async Task BacktrackTargetsTheEndOfTheChosenLocalDay()
-        {
-            var zone = Environment.GetEnvironmentVariable("TZ");
-            Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
-            TimeZoneInfo.ClearCachedData();
-            try
-            {
-                Assert.NotEqual(TimeSpan.Zero, TimeZoneInfo.Local.GetUtcOffset(DateTime.Now));
-                var s = await TestSessions.Start("backtrack-");
-                var other = "OTHER-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                await s.Sync.Client.CreateRepository(other, new Dictionary<string, string> { ["deviceType"] = "DESKTOP" }, None);
-                var service = new BacktrackService(s.App.AppStatus, s.Sync.Client, s.App.UserSettings, null, new DeviceStorageCalculator(s.Sync));
-
-                var day = new DateTime(2024, 7, 10, 0, 0, 0, DateTimeKind.Local);
-                Assert.True(await service.WaitForCompletion(other, await service.TriggerBacktrack(other, day)));
-                var history = Assert.Single(await s.Sync.Client.GetBacktrackHistory(TimeZoneInfo.Local.Id, None), h => h.RepositoryName == other);
-                Assert.Equal(day.AddDays(1).AddMilliseconds(-1).ToUniversalTime(), history.RestoreToTime.Value.ToUniversalTime());
-                s.Sync.Shutdown();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("TZ", zone);
-                TimeZoneInfo.ClearCachedData();
-            }
-        }
-
-        [Fact]
         public async Task TheFirstDeleteNoticeShowsForANewUserUntilAnswered()
         {
             Locator.CurrentMutable.RegisterConstant(DispatchProxy.Create<IWindowViewManager, SyncServiceTests.WindowManagerDouble>());

@@ -185,7 +185,9 @@ namespace Welletec.Cloud.Tests
             var user = (await SignIn(app, userPrefix)).UserId;
             var root = Path.Combine(TestEnvironment.Root, user);
             Directory.CreateDirectory(root);
-            userSettings.DevicesFolderPath = Path.Combine(root, "Devices");
+            // The devices folder the program chooses at a Windows start (SyncInitializationState), empty as on a new profile.
+            Directory.Delete(clientInfo.GetUserAvailableDefaultDevicesPath(), true);
+            userSettings.DevicesFolderPath = clientInfo.GetUserAvailableDefaultDevicesPath();
             clientStatus.UserInfo.AllowedSpace = 1L << 30;
             var session = new TestSession { Root = root, User = user, App = app, Authenticated = app.AuthenticatedSession };
             var client = DigitalVaultClient.Create();

@@ -10,6 +10,10 @@ using Welletec.Cloud.Core;
 using Welletec.Cloud.Net;
 using Welletec.Cloud.UI.Localization;
 using Welletec.Cloud.UI.Models;
+using Welletec.Cloud.UI.Services;
+using Welletec.Cloud.UI.ViewModels;
+using Caliburn.Micro;
+using System.Reactive.Linq;
 using Welletec.CrossCutting;
 using Splat;
 using Xunit;
@@ -135,17 +139,44 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
-        public async Task AfterABacktrackANewEditStillGoesUp()
+        public async Task EastOfUtcADayPickedOnTheBacktrackScreenRestoresToItsLocalEndAndALaterEditStillGoesUp()
         {
-            var (s, docs) = await StartWithDocs();
-            await UploadDocs(s);
-            var job = await s.Sync.Client.TriggerBacktrack(Backup, DateTime.Now, "UTC", None);
-            Assert.True(await s.Sync.Client.WaitForBacktrackCompletion(Backup, job, None));
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.True(TimeZoneInfo.Local.GetUtcOffset(DateTime.Now) > TimeSpan.Zero);
+                var (s, docs) = await StartWithDocs();
+                await UploadDocs(s);
+                Locator.CurrentMutable.RegisterConstant(HostDouble.Create<IWindowViewManager>());
+                var service = new BacktrackService(s.App.AppStatus, s.Sync.Client, s.App.UserSettings, null, new DeviceStorageCalculator(s.Sync));
+                s.App.BacktrackDetails.RepositoryName = Backup;
 
-            await Edit(Path.Combine(docs, "a.txt"), "after backtrack");
-            Assert.Equal(SyncTriggers.VersionIsUpToDate, await Sync(s));
-            Assert.Equal("after backtrack"u8.ToArray(), await Download(s, ServerPath(s, docs, "a.txt")));
-            s.Sync.Shutdown();
+                // The screen shows the days of changes the server counts in this time zone; the user picks the last.
+                var selection = new BacktrackSelectionViewModel(s.App, HostDouble.Create<IWindowViewManager>(), service, InlineUiPlatform.Create());
+                await ((IActivate)selection).ActivateAsync(None);
+                await TestSessions.WaitFor(() => selection.IsLoaded);
+                var day = selection.TrackDataFor30Days.Last().Date;
+                selection.SelectionCommand.Execute(selection.TrackDataFor30Days.Last()).Subscribe();
+                selection.ContinueCommand.Execute().Subscribe();
+                selection.SelectionConfirmDialogueConfirmCommand.Execute().Subscribe();
+                await ((IActivate)new BacktrackInProgressViewModel(s.App, service, InlineUiPlatform.Create(), HostDouble.Create<IWindowViewManager>())).ActivateAsync(None);
+                await TestSessions.WaitFor(() => s.App.BacktrackStatus == BacktrackStatusEnum.Completed);
+                var history = Assert.Single(await s.Sync.Client.GetBacktrackHistory(TimeZoneInfo.Local.Id, None), h => h.RepositoryName == Backup);
+                var endOfDay = TimeZoneInfo.ConvertTimeToUtc(new DateTime(day.Year, day.Month, day.Day, 23, 59, 59, 999), TimeZoneInfo.Local);
+                Assert.Equal(endOfDay, history.RestoreToTime.Value.ToUniversalTime());
+
+                await Edit(Path.Combine(docs, "a.txt"), "after backtrack");
+                Assert.Equal(SyncTriggers.VersionIsUpToDate, await Sync(s));
+                Assert.Equal("after backtrack"u8.ToArray(), await Download(s, ServerPath(s, docs, "a.txt")));
+                s.Sync.Shutdown();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

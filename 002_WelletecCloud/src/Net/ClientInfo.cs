@@ -54,7 +54,7 @@ namespace Welletec.Cloud.Net
         public string BackupRepositoryDisplayName { get => _settings.BackupRepositoryDisplayName ?? Environment.MachineName; set => Save(() => _settings.BackupRepositoryDisplayName = value); }
         public string LastDisplayName { get; set; }
         public string DeviceType { get; } = "DESKTOP";
-        public string DeviceFolderName { get; } = "Devices";
+        public string DeviceFolderName => _buildConfig.AppName;
 
         public string OperatingSystem => RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "Windows" : RuntimeInformation.OSDescription;
         public string OsFamily => RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? "MAC" : "WINDOWS";

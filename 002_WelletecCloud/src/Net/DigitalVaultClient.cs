@@ -72,9 +72,15 @@ namespace Welletec.Cloud.Net
         public Task<List<BacktrackHistoryItem>> GetBacktrackHistory(string ianaTimezoneId, CancellationToken cancellationToken) =>
             SendJsonAsync<List<BacktrackHistoryItem>>(HttpMethod.Get, $"backtrack/history?timezone={Uri.EscapeDataString(ianaTimezoneId ?? "UTC")}", null, null, cancellationToken);
 
-        public Task<List<BacktrackChangeCount>> GetBacktrackChangeCounts(string repositoryName, string ianaTimezoneId, CancellationToken cancellationToken) =>
-            SendJsonAsync<List<BacktrackChangeCount>>(HttpMethod.Get,
-                $"repositories/{Uri.EscapeDataString(repositoryName)}/backtrack/changes?timezone={Uri.EscapeDataString(ianaTimezoneId ?? "UTC")}", null, null, cancellationToken);
+        /// <summary>The changes per day; each day is a day of the time zone asked for, read as a local date.</summary>
+        public async Task<List<BacktrackChangeCount>> GetBacktrackChangeCounts(string repositoryName, string ianaTimezoneId, CancellationToken cancellationToken)
+        {
+            var counts = await SendJsonAsync<List<BacktrackChangeCount>>(HttpMethod.Get,
+                $"repositories/{Uri.EscapeDataString(repositoryName)}/backtrack/changes?timezone={Uri.EscapeDataString(ianaTimezoneId ?? "UTC")}", null, null, cancellationToken)
+                .ConfigureAwait(false);
+            counts?.ForEach(count => count.Date = DateTime.SpecifyKind(count.Date, DateTimeKind.Local));
+            return counts;
+        }
 
         /// <summary>Starts a backtrack to <paramref name="target"/>, which the caller gives already turned into UTC.</summary>
         public async Task<string> TriggerBacktrack(string repositoryName, DateTime target, string ianaTimezoneId, CancellationToken cancellationToken)
