@@ -75,18 +75,19 @@ namespace Welletec.Cloud.Core
         public async Task MigrateRemoteSyncRoots(CancellationToken cancellationToken)
         {
             // Takes only roots stored under a repository other than the current one. When
-            // _repository is null, this call throws before any root is read.
+            // _repository is null, no root is read.
+            if (_repository is null) return;
+
             var syncRoots = _clientMetadataProvider.GetSyncRoots((s) => !s.RepositoryName.Equals(_repository.Name, StringComparison.InvariantCultureIgnoreCase));
             var syncRootsToUpdate = new List<SyncRootRecord>();
 
             foreach (var sr in syncRoots)
             {
-                if (!sr.Path.Contains(_devicesFolderPath))
+                if (!sr.Path.Contains(_devicesFolderPath) && _userDirectoryPath.Length + 1 < sr.Path.Length)
                 {
                     // Skips the user directory path plus one separator, so the first element of
-                    // dirArray is the old top-level folder under the user directory. Substring
-                    // throws if the path is shorter than that prefix, and unlike the local
-                    // migration there is no length check here.
+                    // dirArray is the old top-level folder under the user directory. Paths not
+                    // longer than that prefix are skipped, as in the local migration.
                     int len = _userDirectoryPath.Length + 1;
                     var dirArray = sr.Path.Substring(len).Split(PathHelper.DirectorySeparatorChar);
                     // A path with a single segment has no folder below the top level to carry
