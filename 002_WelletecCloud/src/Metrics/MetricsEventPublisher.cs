@@ -150,7 +150,7 @@ namespace Welletec.Cloud.Metrics
                     }
 
                     // Events left over after the last full batch are sent here. The timer path in
-                    // OnNotify has no equivalent step.
+                    // OnNotify does the same after its loop.
                     if (payload.Events.Count != 0)
                     {
                         await PostPendingPayload(payload).ConfigureAwait(false);
@@ -209,8 +209,8 @@ namespace Welletec.Cloud.Metrics
 
                     foreach (var metric in data)
                     {
-                        // Only batches for which IsReady returns true are posted here. Events not
-                        // posted this tick stay stored and are read again later.
+                        // Batches for which IsReady returns true are posted here; the remainder is
+                        // posted after the loop. Events not posted this tick stay stored and are read again later.
                         if (payload.IsReady(metric))
                         {
                             var finalJson = payload.ToJson();
@@ -224,6 +224,18 @@ namespace Welletec.Cloud.Metrics
 
                             payload.Clear();
                         }
+                    }
+
+                    if (payload.Events.Count != 0)
+                    {
+                        var finalJson = payload.ToJson();
+                        var result = await InvokePostToApmServer(finalJson).ConfigureAwait(false);
+                        if (!result)
+                            return;
+
+                        await _metricsMetadataProvider.Remove(payload.Events).ConfigureAwait(false);
+
+                        payload.Clear();
                     }
                 }
             }
