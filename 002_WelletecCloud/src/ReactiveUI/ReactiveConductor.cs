@@ -81,13 +81,12 @@ namespace ReactiveUI
 
         /// <summary>
         /// After the base activation, DisplayScreen lets a subclass present the item. This method
-        /// always reports completion at once.
+        /// completes once the base activation and DisplayScreen have finished.
         /// </summary>
-        public override Task ActivateItemAsync(ReactiveScreen item, CancellationToken cancellationToken = default)
+        public override async Task ActivateItemAsync(ReactiveScreen item, CancellationToken cancellationToken = default)
         {
-            base.ActivateItemAsync(item, cancellationToken);
+            await base.ActivateItemAsync(item, cancellationToken);
             DisplayScreen(item);
-            return Task.CompletedTask;
         }
 
         /// <summary>
