@@ -184,7 +184,16 @@ public class WindowViewManager : ReactiveObject, IWindowViewManager
     public void DisplayorHideOverlay<TParentViewModel>(bool isDisplay)
          where TParentViewModel : ReactiveViewModel
     {
+        var dispatcher = Application.Current?.Dispatcher;
+        if (dispatcher is not null && !dispatcher.CheckAccess())
+        {
+            dispatcher.Invoke(() => DisplayorHideOverlay<TParentViewModel>(isDisplay), DispatcherPriority.Normal);
+            return;
+        }
+
         var parentWindow = GetWindow<TParentViewModel>(w => w.DataContext is TParentViewModel) ;
+        if (parentWindow is null)
+            return;
         // The parent window's content must be a StackPanel; any other content throws an
         // InvalidCastException here.
         var parentPanel = ((StackPanel)parentWindow.Content);
@@ -233,6 +242,10 @@ public class WindowViewManager : ReactiveObject, IWindowViewManager
 
     public bool? DisplayPositionalModalDialog<TParentViewModel, TDialogViewModel>(double verticalOffset, double horizontalOffset, CancellationToken cancellationToken) where TDialogViewModel : ReactiveViewModel
     {
+        var dispatcher = Application.Current.Dispatcher;
+        if (!dispatcher.CheckAccess())
+            return dispatcher.Invoke(() => DisplayPositionalModalDialog<TParentViewModel, TDialogViewModel>(verticalOffset, horizontalOffset, cancellationToken), DispatcherPriority.Normal, cancellationToken);
+
         var viewModel = Locator.Current.GetService<TDialogViewModel>();
 
         var parentWindow = GetWindow<TParentViewModel>(w =>
