@@ -187,6 +187,11 @@ namespace Welletec.Cloud.SharedModel.Services
 
 
             foreach (var file in hydratedFiles) {
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    break;
+                }
+
                 var clientPath = string.Empty;
                 string parentPath = string.Empty;
                 FileInfo fileInfo;
