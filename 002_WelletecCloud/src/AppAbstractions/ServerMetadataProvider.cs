@@ -258,8 +258,9 @@ namespace Welletec.Cloud.Abstractions
 
         public async Task RemovePendingRestoreItems(SyncRoot syncRoot)
         {
+            var prefix = (syncRoot.ServerPath ?? string.Empty).TrimEnd('/') + PathMetadataProvider.ServerSeparator;
             var records = (await Commands.ByRepository(syncRoot.RepositoryName).ConfigureAwait(false))
-                .Where(r => r.PendingRestore && r.ServerPath.StartsWith(syncRoot.ServerPath ?? PathMetadataProvider.ServerSeparator, StringComparison.Ordinal))
+                .Where(r => r.PendingRestore && (r.ServerPath == syncRoot.ServerPath || r.ServerPath.StartsWith(prefix, StringComparison.Ordinal)))
                 .ToList();
             records.ForEach(r => r.PendingRestore = false);
             await Commands.UpdateRange(records).ConfigureAwait(false);

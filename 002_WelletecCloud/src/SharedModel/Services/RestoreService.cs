@@ -141,8 +141,8 @@ namespace Welletec.Cloud.SharedModel.Services
 
             // Each root folder's descendant command records are fetched in parallel, and only
             // records without a checksum (folders) are kept for the pending restore items.
-            var subfolders = await Task.WhenAll((await Context.ServerMetadata.GetRepositoryRootFolders(repository)).Select(x => Context.ServerMetadata.GetDescendantCommandRecordsByRepositoryPath(repository, x.ServerPath)));
-            var allFolders = subfolders.SelectMany(x => x).Where(x => x.Checksum == null).ToList();
+            var rootFolders = (await Context.ServerMetadata.GetRepositoryRootFolders(repository)).ToList();
+            var subfolders = await Task.WhenAll(rootFolders.Select(x => Context.ServerMetadata.GetDescendantCommandRecordsByRepositoryPath(repository, x.ServerPath)));
             List<SyncRootRecord> syncRoots = await CreateSyncRoots(repository);
             foreach (var syncRoot in syncRoots)
             {
@@ -156,9 +156,11 @@ namespace Welletec.Cloud.SharedModel.Services
 
             foreach (var enqueued in syncRoots)
             {
-                // This is a case-sensitive substring match, so a folder whose server path contains
-                // the root's path anywhere, not only as a prefix, is attached to that root.
-                IEnumerable<Command> subfoldersOfEnqueued = allFolders.Where(x => x.ServerPath.IndexOf(enqueued.ServerPath) > -1).ToList();
+                // Only the folders fetched as descendants of the root with the same server path
+                // are attached to that root.
+                IEnumerable<Command> subfoldersOfEnqueued = rootFolders.Zip(subfolders, (r, s) => new { r.ServerPath, Records = s })
+                    .Where(p => string.Equals(p.ServerPath, enqueued.ServerPath, StringComparison.Ordinal))
+                    .SelectMany(p => p.Records).Where(x => x.Checksum == null).ToList();
                 // The sync root is added before its pending items are recorded, and each root is
                 // finished before the next one starts.
                 await Context.ClientMetadata.AddRestoreSyncRoot(enqueued, repository.DeviceType);
