@@ -783,13 +783,14 @@ namespace Welletec.Cloud.SharedModel
 				_appDataContext.ClientStatus.DeviceStatus = DeviceStatus.Unknown;
 			}
 
-			// Plans are reloaded on a pool thread and waited for synchronously, so
-			// AppStatus.PlanChanged below is raised only after CurrentUserPlan and the plan list
+			// Plans are reloaded on a pool thread without blocking the caller, and
+			// AppStatus.PlanChanged is raised only after CurrentUserPlan and the plan list
 			// match the server.
-			Task<bool> getPlan = Task.Run(async () =>
-				await LoadPlansAsync(_appDataContext.LogInCancellationToken).ConfigureAwait(false));
-			Task.WaitAll(getPlan);
-			_appDataContext.AppStatus.PlanChanged(result);
+			_ = Task.Run(async () =>
+			{
+				await LoadPlansAsync(_appDataContext.LogInCancellationToken).ConfigureAwait(false);
+				_appDataContext.AppStatus.PlanChanged(result);
+			});
 		}
 
 		bool IsCurrentPlan2TBAndNoUnlimtedIndividual()
