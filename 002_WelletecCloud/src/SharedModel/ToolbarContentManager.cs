@@ -186,6 +186,7 @@ public class ToolbarContentManager : ReactiveObject
         // RestoreContent re-derives content from login status when the banner clears.
         if (_sysTrayNotifications.FullViewNotification.IsInitialBackUp)
         {
+            _contentCache.Remove(nameof(Content));
             return;
         }
 
