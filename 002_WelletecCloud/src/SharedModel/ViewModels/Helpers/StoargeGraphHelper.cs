@@ -75,12 +75,11 @@ namespace Welletec.Cloud.SharedModel.ViewModels.Helpers
                     if (!unlimitedStorage)
                     {
                         // Fills the rest of the ring in gray up to 360 so the unused part of the
-                        // plan shows; if usage is over the plan this arc runs backwards until the
-                        // normalize step shifts it.
+                        // plan shows; if usage is over the plan this arc has zero length.
                         arcs.Add(new()
                         {
                             StartAngle = arcs.LastOrDefault().EndAngle,
-                            EndAngle = 360,
+                            EndAngle = arcs.LastOrDefault().EndAngle > 360 ? arcs.LastOrDefault().EndAngle : 360,
                             Color = "StorageBarGray"
                         });
                     }
