@@ -81,7 +81,7 @@ public partial class DirectoriesTree : UserControl
     {
         DirectoriesTree tree = (DirectoriesTree)d;
         tree.UserNameItem.Items.Clear();
-        foreach (var directory in tree.Directories)
+        foreach (var directory in tree.Directories ?? new List<string>())
         {
             // Each string becomes a plain header; duplicate strings give duplicate items.
             TreeViewItem item = new() { Header = directory };
