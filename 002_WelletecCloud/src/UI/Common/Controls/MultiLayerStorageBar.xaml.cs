@@ -107,6 +107,10 @@ public partial class MultiLayerStorageBar
             case nameof(RightLabelText):
                 RightLabel.Text = RightLabelText;
                 return;
+            case nameof(TotalStorage):
+            case nameof(StorageBarWidth):
+            case nameof(IsUnlimitedStorage):
+            case nameof(IsStorageFull):
             case nameof(DeviceStorageList):
                 // A null or empty list keeps whatever was last drawn.
                 if (DeviceStorageList != null && DeviceStorageList.Count > 0)
