@@ -108,9 +108,12 @@ public partial class StorageBarWithUsageDetails : UserControl
     public static readonly DependencyProperty SBBarStateProperty =
         DependencyProperty.Register(nameof(SBBarState), typeof(StorageBarState), typeof(StorageBarWithUsageDetails), new PropertyMetadata(StorageBarState.None, Refresh));
 
+    private System.Windows.Media.Brush _defaultStorageBarFill;
+
     public StorageBarWithUsageDetails()
     {
         InitializeComponent();
+        _defaultStorageBarFill = CloudStorageBar.Fill;
     }
 
     protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
@@ -191,6 +194,7 @@ public partial class StorageBarWithUsageDetails : UserControl
     {
         // With nothing used yet the label shows only the required amount, e.g. used 0 and required
         // 5 gives 5; used 3 and required 5 gives 8.
+        CloudStorageBar.Fill = _defaultStorageBarFill;
         RightLabel.Text = StorageBarHelper.GetUnlimitedText(SBUsedStorage == 0.0 ? SBRequiredStorage : SBUsedStorage + SBRequiredStorage);
     }
 
@@ -220,6 +224,7 @@ public partial class StorageBarWithUsageDetails : UserControl
 
     private void StorageStatusState()
     {
+        CloudStorageBar.Fill = _defaultStorageBarFill;
         var actualWidth = StorageBarContainer.ActualWidth;
         if (actualWidth == 0.0)
         {
