@@ -27,12 +27,12 @@ namespace Welletec.Cloud.UI.Common.Controls
 
         /// <summary>
         /// The dependency property is registered as ToastNotificationType, so only enum values are
-        /// stored, and the getter's cast to string throws on any non-null value.
+        /// stored; this wrapper reads and writes them by their names.
         /// </summary>
         public string ToastMessageType
         {
-            get => (string)GetValue(ToastMessageTypeProperty);
-            set => SetValue(ToastMessageTypeProperty, value);
+            get => GetValue(ToastMessageTypeProperty)?.ToString();
+            set => SetValue(ToastMessageTypeProperty, Enum.Parse(typeof(ToastNotificationType), value));
         }
 
         /// <summary>
