@@ -59,7 +59,7 @@ namespace Welletec.Cloud.UI.Common.Converters
                 // Fall back to a default thumbnail
                 var defaultThumbnail = new BitmapImage();
                 defaultThumbnail.BeginInit();
-                defaultThumbnail.UriSource = new Uri("pack://application:,,/Resources/Images/thumb-image-grey.png");
+                defaultThumbnail.UriSource = new Uri("pack://application:,,,/Resources/Images/thumb-image-grey.png");
                 // Only the width is set, so the image decodes at 50 pixels wide and its height
                 // keeps the aspect ratio.
                 defaultThumbnail.DecodePixelWidth = 50;
