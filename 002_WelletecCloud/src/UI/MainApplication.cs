@@ -32,8 +32,26 @@ public class MainApplication : IEnableLogger
             .ContinueWith(
                 t =>
                 {
-                    // Execute starts once Initialize has finished in any state, because the
-                    // outcome of t is never inspected.
+                    if (t.IsFaulted || t.IsCanceled)
+                    {
+                        this.Log()
+                            .Error(
+                                t.Exception?.InnerException,
+                                "State manager initialization did not complete: " + t.Status
+                            );
+                        if (t.IsFaulted)
+                        {
+                            this._crashReporter.CreateCrashDumpAndLaunchCrashReport(
+                                t.Exception?.InnerException,
+                                "UnobservedTaskException"
+                            );
+                        }
+
+                        Locator.Current.GetService<IPlatform>().BeginOnUIThread(shutDown);
+                        return;
+                    }
+
+                    // Execute starts only once Initialize has completed successfully.
                     _ = this
                         ._stateManager.Execute()
                         .ContinueWith(
