@@ -261,7 +261,7 @@ namespace Welletec.Cloud.UI.Models
         private bool CheckIfStorageFull((DeviceStatus Item1, long Item2, UsersInfo Item3, bool Item4, SyncError Item5) info)
         {
             // An unlimited plan is never full, whatever the usage or error.
-            if (info.Item4) return false;
+            if (info.Item4) { IsStorageFull = false; return false; }
 
             var usages = info.Item3.Usages;
 
