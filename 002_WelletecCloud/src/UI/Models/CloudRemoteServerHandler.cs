@@ -184,15 +184,17 @@ public class CloudRemoteServerHandler : IEnableLogger, ICloudRemoteServerHandler
     
     private Task<bool> WaitForCacheContentReady(Command command)
     {
-        // Already cached content returns at once without registering an awaiter.
+        // Each waiter takes one reference and the continuation releases it, so the entry is
+        // removed once the last waiter finishes.
+        var contentAwaiter = GetContentAwaiter(command.Checksum);
+        // Already cached content releases its reference and returns at once.
         if (IsContentCached(command.Checksum, command.Size))
         {
+            ReleaseContentAwaiter(command.Checksum);
             return Task.FromResult(true);
         }
             
-        // Each waiter takes one reference and the continuation releases it, so the entry is
-        // removed once the last waiter finishes.
-        return GetContentAwaiter(command.Checksum).Task
+        return contentAwaiter.Task
             .ContinueWith(t =>
             {
                 ReleaseContentAwaiter(command.Checksum);
