@@ -42,9 +42,9 @@ namespace Welletec.Cloud.UI.Models
 
         public async Task<List<FinalizedRecord>> GetPage(int fromDays, int pageIndex, int count)
         {
-            // The offset always uses the fixed page size of 100, even when a different count is
-            // passed; page 2 with count 30 starts at 200, not 60.
-            var offset = pageIndex * _pageLimit;
+            // The offset uses the requested count as the page size; page 2 with count 30 starts
+            // at 60.
+            var offset = pageIndex * count;
             return await GetFew(fromDays, offset, count);
         }
 
