@@ -282,15 +282,16 @@ namespace Welletec.Cloud.Tests
 
             // Items the server gets later come with the next metadata sync of the pass.
             var s = d.Session;
-            await s.Sync.Client.UploadFile(OtherPc, null, Ann + "/Photos/p2.jpg", new MemoryStream("p2"u8.ToArray()), None);
+            // Larger than one transfer chunk, so the placeholder is filled in several pieces.
+            var content = Enumerable.Range(0, DataInfo.GetChunkSize() + 3).Select(i => (byte)(i % 251)).ToArray();
+            await s.Sync.Client.UploadFile(OtherPc, null, Ann + "/Photos/p2.jpg", new MemoryStream(content), None);
             await CreateBackupRoot(s, "Videos");
             await s.Sync.ServerMetadata.SynchronizeRepositoriesMetadata(await s.Sync.ServerMetadata.GetRepositoriesFromServer(None), None);
             await s.Sync.VirtualFilesystem.UpdateBackingDataStore();
             var p2 = Path.Combine(photos, "p2.jpg");
             await TestSessions.WaitFor(() => File.Exists(p2) && Directory.Exists(Path.Combine(d.Folder, OtherPc, "Videos")));
-            var transfer = CloudFilesHost.Fire(CF_CALLBACK_TYPE.CF_CALLBACK_TYPE_FETCH_DATA, p2, Fetch(2), 2);
-            await TestSessions.WaitFor(() => CloudFilesHost.Answers.ContainsKey(transfer));
-            Assert.Equal("p2", await File.ReadAllTextAsync(p2));
+            CloudFilesHost.Fire(CF_CALLBACK_TYPE.CF_CALLBACK_TYPE_FETCH_DATA, p2, Fetch(content.Length), content.Length);
+            await TestSessions.WaitFor(() => File.ReadAllBytes(p2).SequenceEqual(content));
             d.Dehydration.Shutdown();
             s.Sync.Shutdown();
         }

@@ -73,6 +73,7 @@ namespace Welletec.Cloud.UI.Models
             // endRange.
             long _firstRangeStart = 0;
             int readLength;
+            int lastReadLength = 0;
             byte[] transferData;            
             Stream contentStream = null;            
             try
@@ -95,7 +96,7 @@ namespace Welletec.Cloud.UI.Models
                     {                        
                         try
                         {
-                            contentStream.Seek(((rangeStart - _firstRangeStart)), SeekOrigin.Begin);
+                            contentStream.Seek(0, SeekOrigin.Current);
                             // The total is the bytes left from the starting offset: a start of 100
                             // and an end of 1100 gives 1000.
                             fileBlobLength = (_firstRangeStart + endRange) - rangeStart;
@@ -125,12 +126,13 @@ namespace Welletec.Cloud.UI.Models
                     }
                     // Advances the file offset so the next chunk is written right after this one.
                     rangeStart += readLength;
-                    // A short read is taken as the end of the stream, so a stream that returns
-                    // partial reads early would stop hydration before the end.
-                    if (readLength < transferData.Length)
+                    // Only an empty read marks the end of the stream; partial reads keep the loop going.
+                    if (readLength == 0)
                     {
+                        readLength = lastReadLength;
                         break;
                     }
+                    lastReadLength = readLength;
                 }
 
                 return readLength;
