@@ -112,7 +112,7 @@ public class PwaFeature : FeatureValue
         // from the current network config, or null if none is loaded.
         var pwaUrlKey = FeatureValueProvider.GetFeatureValue<string>(PWA_URL_KEY);
 
-        PwaUrl = string.IsNullOrEmpty(pwaUrlKey) ? _appDataContext.NetworkConfig?.Carriers.PwaUrl : pwaUrlKey;
+        PwaUrl = string.IsNullOrEmpty(pwaUrlKey) ? _appDataContext.NetworkConfig?.Carriers?.PwaUrl : pwaUrlKey;
 
         return newIsPwaEnabled;
     }
