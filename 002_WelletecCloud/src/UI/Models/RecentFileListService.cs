@@ -455,14 +455,14 @@ namespace Welletec.Cloud.UI.Models
         {
             var queryItems = await _finalizedItems.GetAll(RecordsFromDays).ConfigureAwait(false);
             var queuedItems = GetQueuedFiles(0);
-            // With no finalized records, the failed-items lookup is skipped, so failed uploads are
-            // not shown and AnyItemFailed keeps its previous value.
-            if (!queryItems.Any())
+            // With no finalized records, only the queued items are kept, and the failed-items
+            // lookup below still runs.
+            var mergedQueuedAndFinalized = queuedItems;
+            if (queryItems.Any())
             {
-                return queuedItems;
+                mergedQueuedAndFinalized = MergeFinalizedWithQueued(queuedItems, queryItems);
             }
 
-            var mergedQueuedAndFinalized = MergeFinalizedWithQueued(queuedItems, queryItems);
             var mergedQueuedFinalizedWithFailed = mergedQueuedAndFinalized;
             
             var (anyItemFailed, failedItems) = await _syncDataContext.ClientMetadata.GetAllUploadFailedItems()
