@@ -119,6 +119,7 @@ namespace Welletec.Cloud.UI.Models
                 catch (OperationCanceledException)
                 {
                     this.Log().Info("Restore was cancelled.");
+                    errorShown = true;  // suppress success toast in caller
                 }
                 catch (IOException ioException)
                 {
@@ -198,8 +199,8 @@ namespace Welletec.Cloud.UI.Models
             externalException = null;
             try
             {
-                // A cancelled restore still reaches this point and shows success, because
-                // cancellation does not set errorShown.
+                // A cancelled restore still reaches this point, but cancellation sets errorShown,
+                // so no success toast is shown.
                 ShowSysTrayMenu();
                 Context.SyncProgress.SyncingPhase = SyncingPhases.Complete;
                 if (!errorShown)
