@@ -101,7 +101,7 @@ namespace Welletec.Cloud.UI.Models
             try
             {
                 // Initialize runs before Setups and is awaited in full. Setups waits on
-                // _waitForDvInit, which Initialize sets only once the vault client is initialized.
+                // _waitForDvInit, which Initialize sets once vault client initialization has ended.
                 SyncTriggers initTask = await Initialize(exitTrigger).ConfigureAwait(false);
                 SyncTriggers setupTask = await Setups(exitTrigger).ConfigureAwait(false);
 
@@ -296,7 +296,10 @@ namespace Welletec.Cloud.UI.Models
 
             SyncTriggers nextTrigger = await InitializeDvClient(exitTrigger).ConfigureAwait(false);
             if (nextTrigger != exitTrigger)
+            {
+                _waitForDvInit.Set();
                 return nextTrigger;
+            }
             // Setting the event lets Setups continue on to device setup.
             _waitForDvInit.Set();
 
@@ -375,7 +378,7 @@ namespace Welletec.Cloud.UI.Models
             if (nextTrigger != exitTrigger)
                 return nextTrigger;
             exitTrigger = SyncTriggers.AddDeviceSetupPage;
-            // Blocks until Initialize has initialized the vault client, or throws if the login
+            // Blocks until Initialize has finished initializing the vault client, or throws if the login
             // token is cancelled.
             _waitForDvInit.Wait(Context.LogInCancellationToken);
             nextTrigger = await _addDeviceSetup.Execute(exitTrigger).ConfigureAwait(false);
