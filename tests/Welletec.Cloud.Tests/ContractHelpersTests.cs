@@ -66,6 +66,13 @@ namespace Welletec.Cloud.Tests
             Assert.True(restored.Any(n => n == SysTrayToastNotification.UnArchiveError && !n.IsDismissed));
             Assert.True(restored.Any(n => n == SysTrayToastNotification.SyncPaused && n.IsDismissed));
 
+            // With nothing dismissed, the saved notification still comes back.
+            var undismissed = new UserSettings(null);
+            new SysTrayNotifications(undismissed).ShowAndSave(SysTrayToastNotification.UnArchiveError);
+            var reloaded = new SysTrayNotifications(undismissed);
+            reloaded.Load();
+            Assert.True(reloaded.Any(n => n == SysTrayToastNotification.UnArchiveError));
+
             settings.CurrentToastNotifications = "not json";
             var fallback = new SysTrayNotifications(settings);
             fallback.Load();

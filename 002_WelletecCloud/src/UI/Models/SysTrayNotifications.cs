@@ -208,14 +208,9 @@ namespace Welletec.Cloud.UI.Models
                     isNullDetails.Add(new KeyValuePair<string, bool>(nameof(_notifications), _notifications == null));
                     isNullDetails.Add(new KeyValuePair<string, bool>(nameof(_settings), _settings == null));
 
-                    // Clears before reading, so empty dismissed settings leave no notifications at
-                    // all; current notifications are not loaded either in that case.
+                    // Clears before reading; empty dismissed settings mean nothing was dismissed,
+                    // and current notifications are still loaded in that case.
                     _notifications.Clean();
-                    if (string.IsNullOrEmpty(_settings.DismissedToastNotifications))
-                    {
-                        return;
-                    }
-
                     var dismissedNotifications = JsonConvertEx.DeserializeObject(_settings.DismissedToastNotifications,
                         new List<SysTrayToastNotification>(), new EnumerationJsonConverter<SysTrayToastNotification>());
                     isNullDetails.Add(new KeyValuePair<string, bool>(nameof(dismissedNotifications), dismissedNotifications == null));
