@@ -54,10 +54,12 @@ namespace Welletec.Cloud.UI.Models
             get
             {
                 // Migration: a record still carrying the old completed flag is reported as Skipped
-                // and the flag is cleared. This happens in memory only, so the database keeps the
-                // old flag until OnBoardingStatus is set.
+                // and the flag is cleared. Both columns are written to the database as well, so the
+                // migration runs only once.
                 if (_settings.OnBoardingCompleted) //migrating onboarding complete to onBoarding status
                 {
+                    this.Save(nameof(OnBoardingStatus), (int)OnBoardingStatus.Skipped);
+                    this.Save(nameof(UserSettingsRecord.OnBoardingCompleted), false);
                     _settings.OnBoardingStatus = (int)OnBoardingStatus.Skipped; ;
                     _settings.OnBoardingCompleted = false;
                 }
