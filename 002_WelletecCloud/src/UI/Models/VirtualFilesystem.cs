@@ -152,6 +152,8 @@ namespace Welletec.Cloud.UI.Models
 
         Task IVirtualFilesystem.UpdateBackingDataStore()
         {
+            if (_appDataContext == null)
+                return Task.CompletedTask;
             if (_cloudEngineCallbackCenter == null)
                 _cloudEngineCallbackCenter = Locator.Current.GetService<ICloudSyncCallbackCenter>();
             Task t = _cloudEngineCallbackCenter.CreateReposAndRootFolders(_appDataContext.UserSettings.DevicesFolderPath, _appDataContext.ClientInfo.BackupRepositoryName);
