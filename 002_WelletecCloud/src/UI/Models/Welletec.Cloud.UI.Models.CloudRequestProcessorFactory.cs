@@ -306,12 +306,13 @@ public static class CloudRequestProcessorFactory
                                                           notifyCloud.RepoName,
                                                           command);
             var placeholderCreateInfo = CreatePlaceholderInfo(projectedFileInfo);
-            // The result is discarded: an already-existing item (code 183) still continues to the
-            // cleanup below.
-            _ = CreatePlaceholders(path,
+            // An already-existing item (code 183) still continues to the cleanup below; any other
+            // failure stops here so nothing is removed.
+            var hr = CreatePlaceholders(path,
                                    [placeholderCreateInfo],
                                    1,
                                    CF_CREATE_FLAGS.CF_CREATE_FLAG_NONE);
+            if (hr.Failed && hr.Code != 183) return;
             // Removes the item at NewPath after the placeholder is recreated at the original
             // location; folders are deleted recursively with their contents.
             if (!string.IsNullOrEmpty(notifyCloud.NewPath))
