@@ -59,9 +59,12 @@ namespace Welletec.Cloud.UI.Platform
                 // attempts.
                 while (attempt++ < maxRetries)
                 {
-                    // Merging runs only when overwrite is set and both folders exist. In every
-                    // other case the whole file or folder goes through a single MoveFileEx call.
-                    if (overwrite == true && Directory.Exists(sourcePath) && Directory.Exists(vDrivePath))
+                    // Merging runs when overwrite is set and both folders exist, or when a folder
+                    // moves to a new destination on another volume. In every other case the whole
+                    // file or folder goes through a single MoveFileEx call.
+                    if ((overwrite == true && Directory.Exists(sourcePath) && Directory.Exists(vDrivePath))
+                        || (Directory.Exists(sourcePath) && !Directory.Exists(vDrivePath)
+                            && !string.Equals(Path.GetPathRoot(Path.GetFullPath(sourcePath)), Path.GetPathRoot(Path.GetFullPath(vDrivePath)), StringComparison.OrdinalIgnoreCase)))
                     {
                         MergeFolders(sourcePath, vDrivePath, overwrite);
                         break;
