@@ -126,14 +126,13 @@ namespace Welletec.Cloud.UI.Platform
                     }
                     else
                     {
-                        // look up a known child whose path contains this folder
-                        var childPath = _children.Where(s => s.Path.Contains(dirPath ?? "")).FirstOrDefault();
+                        // look up a known child whose path is this folder
+                        var childPath = _children.Where(s => s.Path == dirPath).FirstOrDefault();
 
                         // If the child is in the list AND it's NOT dirty, exclude just that child
                         if (childPath is not null && !childPath.IsAnyDirtyRecursive)
                         {
-                            // The entry unsubscribed is the first whose path contains dirPath as a
-                            // substring, which can be a descendant instead of dirPath itself.
+                            // The entry unsubscribed is the one whose path equals dirPath exactly.
                             _virtualFilesystem.IncludeExcludeFolder(childPath.Path, NotifyCloudAction.UnSubscribe);
                         }
                         else
