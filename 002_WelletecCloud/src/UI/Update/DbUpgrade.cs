@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -94,9 +95,11 @@ public class DbUpgrade : IUpgrade, IEnableLogger
                 var repoRootsUpdated = repoRoots
                     .Select(root =>
                     {
-                        // Replace changes every occurrence of the name in the path, not just the
-                        // folder segment.
-                        root.Path = root.Path.Replace(repo.Name, repo.DisplayName);
+                        // Only the device's folder right under the devices path is renamed;
+                        // other occurrences of the same text in the path stay as they are.
+                        var deviceFolder = PathHelper.MakeTerminated(Path.Combine(_devicesPath, repo.Name));
+                        if (PathHelper.MakeTerminated(root.Path).StartsWith(deviceFolder, StringComparison.OrdinalIgnoreCase))
+                            root.Path = Path.Combine(_devicesPath, repo.DisplayName) + root.Path.Substring(deviceFolder.Length - 1);
                         return root;
                     })
                     .ToList();
