@@ -53,6 +53,10 @@ namespace Welletec.Cloud.Tests
             var updates = Get<UpdateManager>();
             var toolbar = Get<ToolbarContentManager>();
             var installers = Get<InstallerDownloader>();
+            // A download of this version that was cut off left its part behind; that part is no installer.
+            var installersFolder = Path.Combine(Welletec.CrossSolution.CrossSolutionSettings.AppDataPath, "Installers");
+            Directory.CreateDirectory(installersFolder);
+            File.WriteAllText(Path.Combine(installersFolder, $"Dalradex Cloud Setup {offered}.tmp"), "inst");
 
             // The named installer is not there yet: the download fails, and the update still goes ahead, as the host
             // answers a high version for a package it cannot read.

@@ -29,7 +29,8 @@ namespace Welletec.Cloud.UI.Update
         public (string InstallerPath, Version AvailableSemanticVersion) GetLatestInstaller()
         {
             (string, Version) latestVersion = GetFilesFromInstallerFolder()
-                .Where(x => x.Item2 != null && x.Item2 > new Version("0.0.0.0"))
+                .Where(x => x.Item2 != null && x.Item2 > new Version("0.0.0.0")
+                    && !x.Item1.EndsWith(TMP_EXTENSION, StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(x => x.Item2).FirstOrDefault();
 
             if (latestVersion.Item2 == null)
