@@ -10,6 +10,7 @@ using Welletec.CrossCutting;
 using Splat;
 using System;
 using System.Reactive;
+using System.Threading.Tasks;
 
 namespace Welletec.Cloud.UI.ViewModels {
 
@@ -133,7 +134,7 @@ namespace Welletec.Cloud.UI.ViewModels {
             RestoreDeviceCommand = ReactiveCommand.Create(RestoreDevice);
             // Only this command names the main thread scheduler for its output, because its
             // handler closes the window and presents plans.
-            SeePlansCommand = ReactiveCommand.Create(SeePlansCommandImpl, outputScheduler: RxApp.MainThreadScheduler);
+            SeePlansCommand = ReactiveCommand.CreateFromTask(SeePlansCommandImpl, outputScheduler: RxApp.MainThreadScheduler);
 
             // Allows this window to be hidden instead of closed, which the non-Windows branch of
             // NotNow relies on.
@@ -261,10 +262,10 @@ namespace Welletec.Cloud.UI.ViewModels {
 
 
         /// <summary>
-        /// Async void, so an exception thrown by the plans dialog is not observed by the command
-        /// and the rest of this method does not run.
+        /// An exception thrown by the plans dialog is observed by the command, and the rest of
+        /// this method does not run.
         /// </summary>
-        private async void SeePlansCommandImpl()
+        private async Task SeePlansCommandImpl()
         {
             Splat.LogHost.Log(this).Info("Presenting plans to users [See Plans]. " + GetType().Name);
             // The close is not awaited, so the plans dialog may open before this window has
