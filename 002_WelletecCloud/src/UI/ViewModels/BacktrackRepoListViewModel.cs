@@ -116,15 +116,21 @@ public class BacktrackRepoListViewModel : BacktrackChildViewBase
         ShowGlobalSpinner(true);
         await CreateUnifiedRepoList();
         SelectedRepoIndex = -1;
+        SelectedRepo = null;
         ShowGlobalSpinner(false);
     }
 
     /// <summary>
     /// Copies the chosen repository into the shared context that the date-selection screen reads
-    /// from. This assumes SelectedRepo has been set.
+    /// from. Nothing happens while no repository is selected.
     /// </summary>
     private void ContinueImpl()
     {
+        if (SelectedRepo == null)
+        {
+            return;
+        }
+
         _appDataContext.BacktrackDetails.RepositoryName = SelectedRepo.RepoName;
         _appDataContext.BacktrackDetails.RepositoryDisplayName = SelectedRepo.DisplayName;
         _appDataContext.BacktrackDetails.RepositoryDescription = SelectedRepo.RepositoryType();
