@@ -145,6 +145,10 @@ public class BacktrackSelectionViewModel : BacktrackChildViewBase
         try
         {
             _trackDataFor30Days = new List<DayPoint>();
+            daysUpload = 0;
+            UnavailableDays = 0;
+            fileCount = 0;
+            _maxSizeBackTrack = 0;
             var result = await _backtrackService.LoadChangeCounts(SelectedRepoName);
 
             // Only the first 30 entries are kept. Days before onboarding are stored with Count -1
@@ -168,8 +172,8 @@ public class BacktrackSelectionViewModel : BacktrackChildViewBase
 
                 _trackDataFor30Days.Add(new DayPoint(change.Date, change.Count));
 
-                // daysUpload and UnavailableDays are fields and are never reset, so a second
-                // activation adds to the totals from the first.
+                // daysUpload and UnavailableDays are fields and are reset at the start of each
+                // load, so a second activation starts from zero.
                 if (daysUpload == 30)
                 {
                     break;
