@@ -245,9 +245,9 @@ public class CaptureEmailViewModel : ReactiveViewModel, INotifyDataErrorInfo, IE
             {
                 AddErrors(Strings.GenericErrorMessage, nameof(DisplayMemberNickname));
             }
-            // ConfigureAwait(false) means the code after this await, including property setters
-            // and ErrorsChanged, may run off the UI thread.
-            var validEmailResult = await VerifyEmailAsync(DisplayMemberEmail,ct).ConfigureAwait(false);
+            // ConfigureAwait(true) means the code after this await, including property setters
+            // and ErrorsChanged, resumes on the captured UI context.
+            var validEmailResult = await VerifyEmailAsync(DisplayMemberEmail,ct).ConfigureAwait(true);
 
             switch (validEmailResult)
             {
