@@ -5,6 +5,7 @@ using Welletec.Cloud.UI.Models;
 using Splat;
 using ReactiveUI;
 using System;
+using System.Globalization;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -109,7 +110,7 @@ public class ContinueToDalradexViewModel : ReactiveViewModel, IEnableMetricsEven
         {
             // Date is stored as month/day/year text, for example "03/07/2024" style, before the
             // store call reads the context.
-            _context.AuthenticationDetails.TermsAndConditionsDate = DateTime.Now.ToString("MM/dd/yyyy");
+            _context.AuthenticationDetails.TermsAndConditionsDate = DateTime.Now.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
             isSuccessful = await _termsAndConditions.StoreTermsConditionsInfo(_context.AppCancellationToken);
         }
         catch (Exception ex)
