@@ -75,10 +75,10 @@ public class DeviceNameViewModel : ReactiveViewModel, ICanSetup, INotifyDataErro
     private async void SaveAsync()
     {
         this.DeleteAndCreateStartEventInfo(MetricsEvent.OnBoardingSetBackupFoldersLoadTime);
-        // Throws if DisplayDeviceName is still null, which can happen before the initial load
-        // finishes.
-        string displayName = DisplayDeviceName.Trim();
-        await ValidateAsync(displayName).ConfigureAwait(false);
+        // DisplayDeviceName can still be null before the initial load finishes; that counts as an
+        // empty name.
+        string displayName = DisplayDeviceName?.Trim();
+        await ValidateAsync(displayName);
         // HasErrors reflects only the validation just run, because ValidateAsync clears earlier
         // errors first.
         if (!HasErrors)
