@@ -59,15 +59,18 @@ namespace Welletec.Cloud.UI.ViewModels
         }
 
         /// <summary>
-        /// Any assignment, even false, first restores the nickname to the value loaded on entry, so
-        /// opening or closing the prompt discards the unsaved edit.
+        /// Closing the prompt (assigning false) first restores the nickname to the value loaded on
+        /// entry, discarding the unsaved edit; opening it keeps the edit for Save.
         /// </summary>
         public bool ShowConfirmDialog
         {
             get => _showConfirmDialog;
             set
             {
-                this.DisplayMemberNickname = this._displayMemberNicknameOldValue;
+                if (!value)
+                {
+                    this.DisplayMemberNickname = this._displayMemberNicknameOldValue;
+                }
                 this.RaiseAndSetIfChanged(ref _showConfirmDialog, value);
             }
         }
