@@ -35,7 +35,7 @@ public class LargeFileMessageViewModel : ReactiveViewModel
                 x => x._sysTrayNotifications.ActiveMessageNotification,
                 (syncState, transfers, time, msgNotification) => (syncState, transfers, time, msgNotification))
             .Where(x => (x.syncState == SyncStates.Up && x.transfers > 0) || (x.syncState == SyncStates.Downloading) )
-            .SubscribeOn(RxApp.MainThreadScheduler)
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(x => ShowMessageWhenEstimationOverXMin(x.time))
             .DisposeWith(_subscriptions);
 
