@@ -385,7 +385,17 @@ public class MyDevicesViewModel : ReactiveViewModel, IEnableMetricsEventManager,
             attachcount = 1;
         }
         myEventInfo.AddProperty(MetricsEventProperties.MY_DEVICES_CLICKS, attachcount);
-        var devices = await _deviceStorageCalculator.GetDevices();
+        IList<DeviceViewModel> devices;
+        try
+        {
+            devices = await _deviceStorageCalculator.GetDevices();
+        }
+        catch (Exception exp)
+        {
+            this.Log().Error(exp, "Exception occurred while fetching devices");
+            ShowGlobalSpinner(isShow: false);
+            return;
+        }
         var selectedDevice = Context.SelectedDownloadDevice;
         var isDownloadInprogress = Context.DownloadStatus == DownloadStatus.DownloadInprogress || Context.DownloadStatus == DownloadStatus.DownloadCancellationInProgress;
         foreach (var device in devices)
@@ -431,9 +441,9 @@ public class MyDevicesViewModel : ReactiveViewModel, IEnableMetricsEventManager,
         {
             var clientStatus = _syncDataContext.AppDataContext.ClientStatus;
             var storageBarValues = new List<StorageBarModel>();
-            // This count reads the bound list as it stands before UpdateCache below replaces its
-            // contents.
-            var cloudSyncStorageRootCount = DeviceList.Count(d => d.DeviceType == "VZWEB" || d.DeviceType == "SYNC");
+            // This count reads the freshly fetched devices that UpdateCache below puts in the
+            // bound list.
+            var cloudSyncStorageRootCount = devices.Count(d => d.DeviceType == "VZWEB" || d.DeviceType == "SYNC");
             ColorPartition = ColorPartitionMode.Single;
             if (cloudSyncStorageRootCount > 0)
             {
@@ -743,8 +753,8 @@ public class MyDevicesViewModel : ReactiveViewModel, IEnableMetricsEventManager,
             var selDownloadDevice = Context.SelectedDownloadDevice;
             if (selDownloadDevice is not null)
             {
-                var selDevice = _deviceListCache.Items.FirstOrDefault(d => d.Name == selDownloadDevice.Name && d.DeviceName == selDownloadDevice.DeviceName);
-                SelectedDevicePosition = _deviceListCache.Items.IndexOf(selDevice);
+                var selDevice = _deviceList.FirstOrDefault(d => d.Name == selDownloadDevice.Name && d.DeviceName == selDownloadDevice.DeviceName);
+                SelectedDevicePosition = _deviceList.IndexOf(selDevice);
             }
         }
         catch (Exception ex)
