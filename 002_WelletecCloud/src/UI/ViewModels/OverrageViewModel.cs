@@ -6,6 +6,7 @@ using Welletec.Cloud.UI.Models;
 using System;
 using System.Collections.Generic;
 using System.Reactive;
+using System.Threading.Tasks;
 
 namespace Welletec.Cloud.UI.ViewModels
 {
@@ -36,7 +37,7 @@ namespace Welletec.Cloud.UI.ViewModels
             // If no plan is recommended, the null price formats as an empty string instead of
             // throwing.
             SubheaderTextLine2 = string.Format(Strings.OverrageViewUpgradationText, storagePlanProvider.GetRecommendedPlan()?.Price);
-            UpgradePlanCommand = ReactiveCommand.Create(ShowUpgradePlan);
+            UpgradePlanCommand = ReactiveCommand.CreateFromTask(ShowUpgradePlan);
         }
 
         public ReactiveCommand<Unit, Unit> UpgradePlanCommand { get; }
@@ -75,7 +76,7 @@ namespace Welletec.Cloud.UI.ViewModels
         //what to backup
         public ReactiveViewModel ParentWindow;
 
-        private async void ShowUpgradePlan()
+        private async Task ShowUpgradePlan()
         {
             ChangeUpgradePlanStatus();
             // The plan picker is awaited first so the parent window reopens only after it closes.
