@@ -233,7 +233,7 @@ namespace Welletec.Cloud.UI.ViewModels
                     // Lists every other plan with a larger quota than the selection, joined in
                     // list order. For example, with quotas A=100, B=500 and C=1000 and A selected,
                     // the text is "B or C".
-                    var higherPlans = _storagePlansSourceList.Items.Where(x => x != SelectedPlan && x.Quota > SelectedPlan.Quota).Select(b => b.Name).Aggregate((current, next) => current + " or " + next);
+                    var higherPlans = string.Join(" or ", _storagePlansSourceList.Items.Where(x => x != SelectedPlan && x.Quota > SelectedPlan.Quota).Select(b => b.Name));
                     return string.Format(SelectedPlan.IsBackupAllowed ? Strings.PlanSelectionCloudArchiveLimitBackupExceededText : Strings.PlanSelectionCloudArchiveLimitExceededText, higherPlans);
                 }).ToProperty(this, x => x.ArchiveText, scheduler: RxApp.MainThreadScheduler);
 
@@ -635,6 +635,8 @@ namespace Welletec.Cloud.UI.ViewModels
             catch (Exception ex)
             {
                 LogHost.Log(this).Error(ex, $"Exception occurred while Getting Account Response");
+                ShowHideSpinner(false);
+                _windowsManager.DisplayModalDialog<PlanSelectionViewModel, GenericErrorViewModel>(ct);
             }
         }
 
