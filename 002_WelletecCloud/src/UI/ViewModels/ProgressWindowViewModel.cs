@@ -32,10 +32,13 @@ public class ProgressWindowViewModel : ReactiveViewModel
 
     protected override void OnDeactivate(bool close)
     {
-        // Clear disposes the held subscription before Dispose, and this happens ahead of the base
+        // On close, Clear disposes the held subscription before Dispose, and this happens ahead of the base
         // deactivation.
-        _subscriptions.Clear();
-        _subscriptions.Dispose();
+        if (close)
+        {
+            _subscriptions.Clear();
+            _subscriptions.Dispose();
+        }
 
         base.OnDeactivate(close);
     }
