@@ -49,6 +49,7 @@ namespace Welletec.Cloud.UI.ViewModels
                 Process.Start(new ProcessStartInfo()
                 {
                     FileName = registerOttResult.TempHtmlFile,
+                    UseShellExecute = true,
                 });
                 // Once the Register-OTT is launched without ERROR close the RegisterPopup.
                 _ = TryCloseAsync();
