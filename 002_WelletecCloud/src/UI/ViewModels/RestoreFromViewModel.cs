@@ -213,9 +213,13 @@ public class RestoreFromViewModel : ReactiveViewModel,
     private void Initialize()
     {
         IList<DeviceDescriptionViewModel> devices = _devicesHelper.EligibleDevices;
-        // Only recoverable devices enter the list, largest total usage first. Each activation adds
-        // the helper's devices again, and nothing here clears the list first.
-        _availableDevices.AddRange(devices.Where(o => o.IsRecoverable).OrderByDescending(o => o.TotalUsage));
+        // Only recoverable devices enter the list, largest total usage first. Each activation
+        // replaces the list contents with the helper's current devices.
+        _availableDevices.Edit(list =>
+        {
+            list.Clear();
+            list.AddRange(devices.Where(o => o.IsRecoverable).OrderByDescending(o => o.TotalUsage));
+        });
         // This count covers every eligible device, recoverable or not, except the two excluded
         // device types. It can therefore differ from EligibleDevicesNumber, which counts only
         // recoverable items in the list.
