@@ -267,9 +267,19 @@ namespace Welletec.Cloud.UI.ViewModels
 
             // ConfigureAwait(false) means the property sets below may run off the UI thread and
             // raise change notifications there. Because the method is async void, an exception or
-            // cancellation from ClearTempFiles is not observed by the command and leaves
-            // IsClearingTempFiles true.
-            await _dehydrationService.ClearTempFiles(cancellationToken: _appDataContext.LogInCancellationToken).ConfigureAwait(false);
+            // cancellation from ClearTempFiles is handled here and clears IsClearingTempFiles.
+            try
+            {
+                await _dehydrationService.ClearTempFiles(cancellationToken: _appDataContext.LogInCancellationToken).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                this.Log().Warn(ex, "Clearing temp files did not complete");
+
+                IsClearingTempFiles = false;
+
+                return;
+            }
 
             IsClearingTempFiles = false;
 
