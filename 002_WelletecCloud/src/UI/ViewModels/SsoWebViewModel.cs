@@ -198,24 +198,31 @@ namespace Welletec.Cloud.UI.ViewModels
         }
         private async void CheckServerValidation(string filePath)
         {
-            // Setting a blank page first makes sure the final assignment differs from the current
-            // value and so goes through OnSsoUrlChanged. A blank page carries no result
-            // parameters, so it is ignored.
-            SsoUrl = "about:blank";
-            File.Delete(filePath);
-            ShowSpinner(true);
-            // The same id is sent to the microsite and appended to the QR page, which ties the two
-            // together.
-            Guid verifyId = Guid.NewGuid();
-            string loginUrl = _context.NetworkConfig.Carriers.MicrositeLoginUrl + verifyId.ToString();
-            _platform.OpenWebPage(loginUrl);
-            // The wait can be cancelled by the sign-in token. If it is cancelled, the rest of this
-            // method does not run and SsoUrl stays blank.
-            await Task.Delay(TimeSpan.FromSeconds(2), _context.LogInCancellationToken).ConfigureAwait(false);
-            ShowSpinner(false);
-            //Load Sso page with new guid
-            string ssoPagebaseUrl = _context.NetworkConfig.Carriers.QrLoginUrl;
-            SsoUrl = new Uri(Path.Combine(ssoPagebaseUrl, verifyId.ToString())).AbsoluteUri;
+            try
+            {
+                // Setting a blank page first makes sure the final assignment differs from the current
+                // value and so goes through OnSsoUrlChanged. A blank page carries no result
+                // parameters, so it is ignored.
+                SsoUrl = "about:blank";
+                File.Delete(filePath);
+                ShowSpinner(true);
+                // The same id is sent to the microsite and appended to the QR page, which ties the two
+                // together.
+                Guid verifyId = Guid.NewGuid();
+                string loginUrl = _context.NetworkConfig.Carriers.MicrositeLoginUrl + verifyId.ToString();
+                _platform.OpenWebPage(loginUrl);
+                // The wait can be cancelled by the sign-in token. If it is cancelled, the rest of this
+                // method does not run and SsoUrl stays blank.
+                await Task.Delay(TimeSpan.FromSeconds(2), _context.LogInCancellationToken).ConfigureAwait(false);
+                ShowSpinner(false);
+                //Load Sso page with new guid
+                string ssoPagebaseUrl = _context.NetworkConfig.Carriers.QrLoginUrl;
+                SsoUrl = new Uri(Path.Combine(ssoPagebaseUrl, verifyId.ToString())).AbsoluteUri;
+            }
+            catch (Exception ex)
+            {
+                this.Log().Error(ex, "Failed to auto-login");
+            }
         }
 
         private async void Cancel()
