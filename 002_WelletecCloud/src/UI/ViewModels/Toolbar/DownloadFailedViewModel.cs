@@ -18,12 +18,12 @@ namespace Welletec.Cloud.UI.ViewModels.Toolbar
              Abstractions.IPlatform platform) : base(toolbarManager, appDataContext, platform)
         {
             _windowViewManager = windowViewManager;
+            RetryCommand = new CommandItem(Localization.Strings.ToolbarTryAgainText, Localization.Strings.ToolbarTryAgainText, OnFailedRetry);
         }
 
         protected override void OnActivated(CompositeDisposable disposables)
         {
             base.OnActivated(disposables);
-            RetryCommand = new CommandItem(Localization.Strings.ToolbarTryAgainText, Localization.Strings.ToolbarTryAgainText, OnFailedRetry);
         }
 
         /// <summary>
