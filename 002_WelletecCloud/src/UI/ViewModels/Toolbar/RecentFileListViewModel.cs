@@ -205,7 +205,7 @@ namespace Welletec.Cloud.UI.ViewModels.Toolbar
 			// Steps back a full page size while moving forward steps only 90, so going forward
 			// then back may not return to the same start.
 			int pageStartIndex = _currentStartIndex - PageSize;
-			if (pageStartIndex < 0)
+			if (_currentStartIndex <= 0)
 			{
 				return;
 			}
