@@ -43,11 +43,11 @@ public class RecentViewModel : BaseRecentViewModel
                         case SyncStates.BackedUp:
                         case SyncStates.ConfigurationChanged: 
                         case SyncStates.BackedUpWithErrors: 
-                            return true;
+                            return uploadCollectionCount == 0;
                         // Uploading with zero transfers is treated like a backed-up state, so the
                         // list can still show as empty while nothing is moving.
                         case SyncStates.Uploading when transfers == 0:
-                            return true;
+                            return uploadCollectionCount == 0;
                         default: return false;
                     }
                 })
