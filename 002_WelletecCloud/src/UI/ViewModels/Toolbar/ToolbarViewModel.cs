@@ -70,9 +70,9 @@ public class ToolbarViewModel : BaseToolbarViewModel
 
         _toolbarManager.OnToolbarClose();
         _toolbarContentManager.OnToolbarClose();
-        // Disposing a CompositeDisposable is permanent: anything later added to _subscriptions is
-        // disposed at once, so a second activation of this instance would not keep its bindings.
-        _subscriptions.Dispose();
+        // Clearing disposes the current bindings but keeps _subscriptions usable, so a second
+        // activation of this instance can add its bindings again.
+        _subscriptions.Clear();
     }
 
     public override Task<bool> CanCloseAsync(CancellationToken cancellationToken = default)
