@@ -23,15 +23,15 @@ public class UpdateNotificationViewModel : BaseUpdateNotificationViewModel
     }
 
     /// <summary>
-    /// The getter reads from the states manager while the setter compares against a local field, so
-    /// the first set can call EnableSilentUpdate even when the stored value already matches.
+    /// The getter reads from the states manager and the setter compares against that stored value,
+    /// so EnableSilentUpdate is only called when the stored value differs.
     /// </summary>
     public bool SilentAutoUpdateEnabled
     {
         get => _updateStatesManager.IsSilentUpdateEnabled();
         set
         {
-            if (_silentAutoUpdateEnabled != value)
+            if (SilentAutoUpdateEnabled != value)
             {
                 _silentAutoUpdateEnabled = value;
                 _updateStatesManager.EnableSilentUpdate(value);
