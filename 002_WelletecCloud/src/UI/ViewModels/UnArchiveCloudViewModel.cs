@@ -68,13 +68,26 @@ namespace Welletec.Cloud.UI.ViewModels
         }
 
         /// <summary>
-        /// Async void: a throwing RestoreAccount is not caught here and the spinner stays on.
+        /// Async void: a cancelled RestoreAccount stops the flow, and any other exception counts as a failed restore.
         /// </summary>
         private async void UnArchive()
         {
             this.ShowGlobalSpinner(true);
             CancellationToken ct = _appDataContext.LogInCancellationToken;
-            var result = await this._storagePlanProvider.RestoreAccount(this.StoragePlan, ct);
+            bool result;
+            try
+            {
+                result = await this._storagePlanProvider.RestoreAccount(this.StoragePlan, ct);
+            }
+            catch (OperationCanceledException)
+            {
+                ShowGlobalSpinner(false);
+                return;
+            }
+            catch (Exception)
+            {
+                result = false;
+            }
            
             ShowGlobalSpinner(false);
             if (result == false)
