@@ -487,6 +487,7 @@ public class UserManagementViewModel : ReactiveViewModel, INotifyDataErrorInfo, 
         }
         catch(Exception ex)
         {
+            ShowGlobalSpinner(false);
             ToastMsgType = ToastNotificationType.Error;
             ToastMsgTitle = Strings.GenericErrorTitle;
             ToastMsgDesc = Strings.GenericErrorDescription;
@@ -524,7 +525,7 @@ public class UserManagementViewModel : ReactiveViewModel, INotifyDataErrorInfo, 
     /// When fromInvite is true, the toast text is set but not shown. The calling SendInvite shows
     /// it in its own finally block.
     /// </summary>
-    private async void ResendInvite(User selectedUser, bool fromInvite)
+    private async Task ResendInvite(User selectedUser, bool fromInvite)
     {
         try
         {
@@ -688,7 +689,7 @@ public class UserManagementViewModel : ReactiveViewModel, INotifyDataErrorInfo, 
                         DisplayName = DisplayUserName
                     },
                 };
-                ResendInvite(selectedUser, true);
+                await ResendInvite(selectedUser, true);
                 await FetchUserList();
             }
             else
