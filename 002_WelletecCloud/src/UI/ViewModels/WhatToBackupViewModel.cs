@@ -167,29 +167,33 @@ namespace Welletec.Cloud.UI.ViewModels
                     _storageVM.IsCalculating = true;
                     // Each enabled top-level folder is processed in parallel. Required storage is
                     // not computed per item because it is summed once after the loop.
-                    Parallel.ForEach(Files.Where(x => x.IsEnabled), item =>
+                    await Task.WhenAll(Files.Where(x => x.IsEnabled).Select(item => Task.Run(async () =>
                     {
                         item.SetIsChecked(SelectAll, includeChildren: true, isFileBackupEnabled: false, calculateRequiredStorage: false, calculateAvailableStorage: true, baseEnabledState: false);
                         if (SelectAll)
                         {
                             var files = DirectoryHelpers.GetBackupDirectorySize(item.Path, new HashSet<string>());
-                            item.CalculateDirectorySize(files);
+                            await item.CalculateDirectorySize(files);
                         }
 
                         // Update selections for backup folder
-                        BackupFolders.Items.Where(f => f.Path == item.Path).SingleOrDefault().UpdateSelectionsAsync(item);
+                        await BackupFolders.Items.Where(f => f.Path == item.Path).SingleOrDefault().UpdateSelectionsAsync(item);
 
                         SyncIsDirty(item);
-                    });
+                    })));
 
                     // The total is the sum of the top-level folder sizes. Deselecting all sets it
                     // to 0.
                     _storageVM.RequiredStorage = SelectAll ? Files.Sum(f => f.Size) : 0;
-                    _storageVM.IsCalculating = false;
+                }
+                catch (Exception ex)
+                {
+                    this.Log().Error(ex, "Error while selecting all folders");
                 }
                 finally
                 {
                     // Set in finally so the flag is raised even if selecting fails.
+                    _storageVM.IsCalculating = false;
                     IsSelectingAllDone = true;
                 }
             }
@@ -508,7 +512,7 @@ namespace Welletec.Cloud.UI.ViewModels
                 {
                     // During first-time setup the display name must reach the server. If it fails,
                     // an error is shown and nothing is saved.
-                    isUpdatedInRepository = await _devicesHelper.UpdateDisplayNameToServer().ConfigureAwait(false);
+                    isUpdatedInRepository = await _devicesHelper.UpdateDisplayNameToServer().ConfigureAwait(true);
 
                 }
                 if (!isUpdatedInRepository)
