@@ -21,7 +21,7 @@ namespace Welletec.Cloud.UI.Views
             image.DecodePixelWidth = 42;
             image.DecodePixelHeight = 42;
             image.BeginInit();
-            image.UriSource = new Uri("pack://application:,,/Resources/Animations/spinner-light.gif");
+            image.UriSource = new Uri("pack://application:,,,/Resources/Animations/spinner-light.gif");
             image.EndInit();
         }
         private void LoadGifImage()
