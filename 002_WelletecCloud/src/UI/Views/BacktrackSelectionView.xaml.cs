@@ -106,6 +106,7 @@ public partial class BacktrackSelectionView : UserControl, IViewFor<BacktrackSel
 
 	private void LoadGraph()
 	{
+		_items = [];
 		_numberOfDays = ViewModel.TotalBackTrackDays();
 		ViewModel.Graph.CreateNewStartPoint();
 		bool hasActawtate, isLessthanUnavailableDays, isHighActivity;
