@@ -58,9 +58,9 @@ namespace Welletec.Cloud.UI.Views.Pwa
             try
             {
                 _browser = (WebView2)sender;
-                // The user data folder is shared by every user of the machine, because it sits
-                // under CommonApplicationData.
-                string appDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "JaltaDex\\PWA");
+                // The user data folder is kept per user, because it sits under
+                // LocalApplicationData.
+                string appDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JaltaDex\\PWA");
                 Directory.CreateDirectory(appDataFolder);
                 // Passing a null browser folder makes CreateAsync use the installed WebView2
                 // runtime. BrowserProcessExited is hooked on the environment so that exits after
