@@ -63,7 +63,7 @@ namespace Welletec.Cloud.UI.Views
                 _browser = (WebView2)sender; // sender == WebView2 object.
 
                 // Get or create a temporary folder for WebView2 support files.
-                string tempPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"JaltaDex\ReleaseNotes");
+                string tempPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), @"JaltaDex\ReleaseNotes");
                 // Does nothing if the folder already exists, so repeat openings reuse it.
                 Directory.CreateDirectory(tempPath);
 

@@ -256,9 +256,9 @@ namespace Welletec.Cloud.UI.Views
             try
             {
                 _browser = (Microsoft.Web.WebView2.Wpf.WebView2)sender;
-                // The user data folder sits under CommonApplicationData and is created first,
-                // because environment creation needs the path.
-                var webBrowserSettingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"JaltaDex\Login");
+                // The user data folder sits under LocalApplicationData, so each user keeps their
+                // own, and is created first, because environment creation needs the path.
+                var webBrowserSettingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"JaltaDex\Login");
 
                 Directory.CreateDirectory(webBrowserSettingsPath);
                 var env = await CoreWebView2Environment.CreateAsync(null, webBrowserSettingsPath);
