@@ -107,7 +107,7 @@ namespace Welletec.Cloud.Tests
             Assert.Equal(new[] { false }, LaunchAtLogonDouble.Requests);
         }
 
-        /// <summary>Passes with plan selection on; until issue 21 turns it on from the server, onboarding is not reached.</summary>
+        /// <summary>Onboarding is reached with plan selection on, which the account's properties turn on after the sign-in.</summary>
         [Fact]
         public async Task NotNowOnTheAddDeviceScreenSkipsOnboardingWithoutAddingADevice()
         {
@@ -116,6 +116,9 @@ namespace Welletec.Cloud.Tests
             var shown = false;
             WindowsDouble.Shown = m => shown |= m.IsGenericMethod && m.GetGenericArguments().Last() == typeof(AddDeviceViewModel);
             var sync = await TestSessions.SignInAsync("later");
+            // As the logged-in state does: the account's properties turn plan selection on.
+            Get<BetaService>().Init();
+            await TestSessions.WaitFor(() => Get<PlanSelectionFeature>().IsEnabled);
             var screen = Get<AddDeviceViewModel>();
 
             var run = Get<AddDeviceSetup>().Execute(SyncTriggers.AddDeviceSetupPage);
