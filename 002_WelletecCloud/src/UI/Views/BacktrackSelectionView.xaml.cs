@@ -109,7 +109,7 @@ public partial class BacktrackSelectionView : UserControl, IViewFor<BacktrackSel
 		_items = [];
 		_numberOfDays = ViewModel.TotalBackTrackDays();
 		ViewModel.Graph.CreateNewStartPoint();
-		bool hasActawtate, isLessthanUnavailableDays, isHighActivity;
+		bool isActivityRequired, isLessthanUnavailableDays, isHighActivity;
 		float XPathThickness;
 		// Days at the start of the range beyond this count are shown as unavailable; e.g. 30 days
 		// with 5 unavailable leaves 25 showing.
@@ -131,7 +131,7 @@ public partial class BacktrackSelectionView : UserControl, IViewFor<BacktrackSel
 			XPathThickness = ViewModel.Graph.AverageLineYPoint;
 			// True for the last numberOfShowingDays entries: with 30 days and 25 showing, i = 5
 			// gives 25 <= 25, so days 5 to 29 qualify.
-			hasActawtate = isLessthanUnavailableDays = _numberOfDays - i <= numberOfShowingDays;
+			isActivityRequired = isLessthanUnavailableDays = _numberOfDays - i <= numberOfShowingDays;
 			isHighActivity = ViewModel.Graph.IsHighActivity(i);
 
 			Point fromPoint = new(0, 0);
@@ -151,7 +151,7 @@ public partial class BacktrackSelectionView : UserControl, IViewFor<BacktrackSel
 				new PointCollection([new((double)fromPoint.X, ViewModel.Graph.BarHeight - (double)fromPoint.Y), new((double)toPoint.X, ViewModel.Graph.BarHeight - (double)toPoint.Y)]),
 				new(0, ViewModel.Graph.BarHeight - pointZ.Y - 6, 0, 0),
 				new(0, ViewModel.Graph.BarHeight - XPathThickness, 0, 0),
-				hasActawtate,
+				isActivityRequired,
 				daypoint.Date.ToString("MMM dd"),
 				daypoint,
 				isHighActivity,
