@@ -47,16 +47,24 @@ namespace Welletec.Cloud.Tests
             var marker = Guid.NewGuid().ToString("N");
 
             this.CreateSingleEventInfo(MetricsEvent.OverrideSettings, (MetricsEventProperties.REASON, marker));
-            // An event inside a started one goes out too, although it fills no batch.
-            this.GetOrCreateStartEventInfo(MetricsEvent.OnBoarding);
-            var inner = Guid.NewGuid().ToString("N");
-            this.CreateSingleEventInfo(MetricsEvent.OnBoardingEmail, (MetricsEventProperties.REASON, inner));
 
             var lines = await WaitForIntakeLines(marker);
             var index = Array.FindIndex(lines, l => l.Contains(marker));
             Assert.Equal("Override Settings", (string)JObject.Parse(lines[index])["transaction"]["name"]);
             Assert.Equal("metadata", Kind(lines.Take(index).Last(l => Kind(l) != "transaction")));
-            await WaitForIntakeLines(inner);
+            await TestSessions.WaitFor(async () => (await Locator.Current.GetService<IMetricsMetadataProvider>().GetAll()).Count == 0);
+        }
+
+        [Fact]
+        public async Task EventInsideAStartedOneIsPostedAlthoughItFillsNoBatch()
+        {
+            await RegisterRunningProgram(wrongToken: false, new CapturingLogger());
+            this.GetOrCreateStartEventInfo(MetricsEvent.OnBoarding);
+            var marker = Guid.NewGuid().ToString("N");
+
+            this.CreateSingleEventInfo(MetricsEvent.OnBoardingEmail, (MetricsEventProperties.REASON, marker));
+
+            await WaitForIntakeLines(marker);
             await TestSessions.WaitFor(async () => (await Locator.Current.GetService<IMetricsMetadataProvider>().GetAll()).Count == 0);
         }
 
