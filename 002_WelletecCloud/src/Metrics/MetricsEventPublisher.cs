@@ -150,7 +150,7 @@ namespace Welletec.Cloud.Metrics
                     }
 
                     // Events left over after the last full batch are sent here. The timer path in
-                    // OnNotify does the same after its loop.
+                    // OnNotify sends them with the group's last event.
                     if (payload.Events.Count != 0)
                     {
                         await PostPendingPayload(payload).ConfigureAwait(false);
@@ -209,9 +209,9 @@ namespace Welletec.Cloud.Metrics
 
                     foreach (var metric in data)
                     {
-                        // Batches for which IsReady returns true are posted here; the remainder is
-                        // posted after the loop. Events not posted this tick stay stored and are read again later.
-                        if (payload.IsReady(metric))
+                        // Batches for which IsReady returns true are posted here, and so is what is
+                        // left at the group's last event. Events not posted this tick stay stored and are read again later.
+                        if (payload.IsReady(metric) || metric == data[^1])
                         {
                             var finalJson = payload.ToJson();
                             var result = await InvokePostToApmServer(finalJson).ConfigureAwait(false);
@@ -224,18 +224,6 @@ namespace Welletec.Cloud.Metrics
 
                             payload.Clear();
                         }
-                    }
-
-                    if (payload.Events.Count != 0)
-                    {
-                        var finalJson = payload.ToJson();
-                        var result = await InvokePostToApmServer(finalJson).ConfigureAwait(false);
-                        if (!result)
-                            return;
-
-                        await _metricsMetadataProvider.Remove(payload.Events).ConfigureAwait(false);
-
-                        payload.Clear();
                     }
                 }
             }
