@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Welletec.Cloud.Tests
 {
+    [Collection("Locator")]
     public class SupportDumpTests
     {
         [Fact]

@@ -15,6 +15,7 @@ namespace Welletec.Cloud.Tests
     /// program's WPF assembly attributes. The classes that read them in their constructors (the
     /// settings window, the invite form, the sync progress service) are therefore not built here.
     /// </summary>
+    [Collection("Locator")]
     public class UiRuleTests
     {
         private static AppDataContext NewAppDataContext()
