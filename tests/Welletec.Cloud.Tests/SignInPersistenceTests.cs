@@ -81,7 +81,9 @@ namespace Welletec.Cloud.Tests
 
             Assert.True(await StartSignedInAndQuit(credentials, user));
             Assert.False(await StartSignedInAndQuit(credentials, user));
-            // --reset: the next start is that of a fresh client, which asks for a sign-in.
+            // --reset: the next start is that of a fresh client, which asks for a sign-in. The reset comes at a start,
+            // after the plan load that the quit left running (it stores the session) has ended, as a new process would.
+            await Task.Delay(TimeSpan.FromSeconds(2));
             ClientInfo.Instance.Reset();
             Assert.True(await StartSignedInAndQuit(credentials, user));
         }
