@@ -96,6 +96,8 @@ namespace Welletec.Cloud.UI.Models
                     {                        
                         try
                         {
+                            // Leaves the stream where the read ended; a stream that cannot seek
+                            // is reported below.
                             contentStream.Seek(0, SeekOrigin.Current);
                             // The total is the bytes left from the starting offset: a start of 100
                             // and an end of 1100 gives 1000.
