@@ -89,12 +89,8 @@ namespace Welletec.Cloud.Tests
                 // waits logged out until the user asks to sign in.
                 await TestSessions.WaitFor(() => appStatus.CurrentAppState == AppStates.LoggedOut);
                 Assert.Equal(LoginStatus.LoggedOut, appStatus.LoginStatus);
-                // Asked again until taken: a request made before the logged-out state waits for it is not kept.
-                await TestSessions.WaitFor(() =>
-                {
-                    appStatus.SignIn();
-                    return published.Count(x => x == AppStates.Authentication) == 2;
-                });
+                appStatus.SignIn();
+                await TestSessions.WaitFor(() => published.Count(x => x == AppStates.Authentication) == 2);
 
                 await TestSessions.WaitFor(() => appStatus.CurrentAppState == AppStates.LoggedOut);
                 appStatus.Terminate();
