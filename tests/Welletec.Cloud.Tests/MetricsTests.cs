@@ -84,11 +84,14 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
-        public async Task LoggedErrorBecomesCloudErrorEventAndReachesTheMainLog()
+        public async Task LoggedErrorBecomesCloudErrorEventAndReachesTheMainLogWhileInfoBelowTheSwitchDoesNot()
         {
             await RegisterRunningProgram(wrongToken: false, new CapturingLogger());
             var marker = Guid.NewGuid().ToString("N");
             LogModule.Load();
+            var level = LogModule.AppLoggingLevel.MinimumLevel;
+            // Debug logging off in the settings.
+            LogModule.AppLoggingLevel.MinimumLevel = Serilog.Events.LogEventLevel.Error;
             try
             {
                 this.Log().Info("Sync step started " + marker);
@@ -102,9 +105,12 @@ namespace Welletec.Cloud.Tests
             finally
             {
                 Serilog.Log.CloseAndFlush();
+                LogModule.AppLoggingLevel.MinimumLevel = level;
             }
 
-            Assert.Contains(Directory.GetFiles(CrossSolutionSettings.LogPath, "MainAppLog_*.txt"), f => File.ReadAllText(f).Contains("Sync step started " + marker));
+            var log = string.Concat(Directory.GetFiles(CrossSolutionSettings.LogPath, "MainAppLog_*.txt").Select(File.ReadAllText));
+            Assert.Contains("disk gone " + marker, log);
+            Assert.DoesNotContain("Sync step started " + marker, log);
         }
 
         [Fact]

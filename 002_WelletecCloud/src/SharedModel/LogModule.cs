@@ -32,21 +32,18 @@ public static class LogModule
     /// </summary>
     public static void Load()
     {
-        //Default file sink
+        //Default file sink, wrapped by the sink that turns log entries into metrics events
         LoggerConfiguration finalConfiguration = new LoggerConfiguration()
-            .WriteTo.Logger(lc => lc
+            .MinimumLevel
+            .Debug()
+            .WriteTo
+            .FileSink(sink => sink.Logger(lc => lc
                 .Filter.ByExcluding(Matching.FromSource<IMetricsEventPublisher>())
                 .WriteTo
                 .File(CrossSolutionSettings.LogPath + "/MainAppLog_.txt", LogEventLevel.Debug, "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", fileSizeLimitBytes: 1073741824,
                     rollingInterval: RollingInterval.Day, retainedFileCountLimit: 2)
                 .MinimumLevel
-                .ControlledBy(AppLoggingLevel), LogEventLevel.Verbose, null)
-            .MinimumLevel
-            .Debug()
-            .WriteTo
-            .FileSink(sink => sink
-                .File(CrossSolutionSettings.LogPath + "/MainAppLog_.txt", LogEventLevel.Verbose, "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", fileSizeLimitBytes: 1073741824,
-                    rollingInterval: RollingInterval.Day, retainedFileCountLimit: 31));
+                .ControlledBy(AppLoggingLevel), LogEventLevel.Verbose, null));
 
         //Debug sink
         if (Debugger.IsAttached)
