@@ -263,16 +263,15 @@ namespace Welletec.Cloud.UI
 
         private void OnCrash(Exception ex, string message)
         {
-            // Cleanup runs even for exceptions that are filtered out below. Its guard makes
-            // repeated calls cheap.
-            Cleanup();
-
             // A "pipe has been ended" error from an unobserved task produces no crash report.
             if (ex.Message.Contains("The pipe has been ended.") && message == "UnobservedTaskException")
             {
                 // ignore irrelevant exceptions
                 return;
             }
+
+            // Its guard makes repeated calls cheap.
+            Cleanup();
 
             var crashReporter = new CrashReporter(_reportHandler);
             crashReporter.CreateCrashDumpAndLaunchCrashReport(ex, message);
