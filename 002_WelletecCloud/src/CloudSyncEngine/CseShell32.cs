@@ -111,11 +111,22 @@ namespace Welletec.Cloud.CloudSyncEngine
         }
 
         /// <summary>
-        /// The selection an Explorer command is invoked on; passed through, never read.
+        /// The selection an Explorer command is invoked on; the verb reads its items' paths.
         /// </summary>
         [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("b63ea76d-1f85-456f-a19c-48159efa858b")]
         public interface IShellItemArray
         {
+            void BindToHandler([MarshalAs(UnmanagedType.Interface)] object pbc, in Guid bhid, in Guid riid, out IntPtr ppvOut);
+
+            void GetPropertyStore(int flags, in Guid riid, out IntPtr ppv);
+
+            void GetPropertyDescriptionList(IntPtr keyType, in Guid riid, out IntPtr ppv);
+
+            uint GetAttributes(int attribFlags, uint sfgaoMask);
+
+            uint GetCount();
+
+            IShellItem GetItemAt(uint index);
         }
 
         /// <summary>

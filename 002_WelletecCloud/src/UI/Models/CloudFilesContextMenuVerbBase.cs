@@ -23,7 +23,7 @@ namespace Welletec.Cloud.UI.Models
         public int GetTitle(IShellItemArray itemArray, out string title)
         {
             title = null;
-            // The item array is not read. Overrides always receive an empty sequence of paths.
+            // The item array is not read here; only Invoke passes the selected paths on.
             IEnumerable<string> filesPath = Enumerable.Empty<string>();
             try
             {
@@ -48,9 +48,14 @@ namespace Welletec.Cloud.UI.Models
 
         public int Invoke(IShellItemArray itemArray, object bindCtx)
         {
-            IEnumerable<string> filesPath = Enumerable.Empty<string>();
+            var filesPath = new List<string>();
             try
             {
+                for (uint i = 0; i < itemArray.GetCount(); i++)
+                {
+                    filesPath.Add(itemArray.GetItemAt(i).GetDisplayName(SIGDN.SIGDN_FILESYSPATH));
+                }
+
                 // Blocks the calling thread until the command finishes, including any awaited
                 // storage calls.
                 InvokeMenuCommandAsync(filesPath).GetAwaiter().GetResult();
