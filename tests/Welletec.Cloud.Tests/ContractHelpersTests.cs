@@ -81,6 +81,27 @@ namespace Welletec.Cloud.Tests
         }
 
         [Fact]
+        public void APathAddedByManyThreadsAtOnceIsNewToOneOfThemAndRemovedOnce()
+        {
+            int Count(Func<bool> call)
+            {
+                var start = new Barrier(4);
+                var results = new System.Collections.Concurrent.ConcurrentBag<bool>();
+                var threads = Enumerable.Range(0, 4).Select(_ => new Thread(() => { start.SignalAndWait(); results.Add(call()); })).ToList();
+                threads.ForEach(t => t.Start());
+                threads.ForEach(t => t.Join());
+                return results.Count(done => done);
+            }
+
+            for (var round = 0; round < 300; round++)
+            {
+                var path = "/devices/pc-" + Guid.NewGuid().ToString("N");
+                Assert.Equal(1, Count(() => VirtualizationPathCache.AddToCache(path)));
+                Assert.Equal(1, Count(() => VirtualizationPathCache.RemoveFromCache(path)));
+            }
+        }
+
+        [Fact]
         public void StorageBarMarksOnlyAFullAccountAsOverage()
         {
             using var full = new StorageViewModel { TotalStorage = 100, RequiredStorage = 10, UsedStorage = 100 };

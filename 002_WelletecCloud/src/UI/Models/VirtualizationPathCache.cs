@@ -11,18 +11,18 @@ namespace Welletec.Cloud.UI.Models
         static object _pathLock = new object();
 
         /// <summary>
-        /// Returns true only on first sight of a path. The lookup happens outside the lock, so two
-        /// threads adding the same path at once can make Add throw on the duplicate key.
+        /// Returns true only on first sight of a path. The lookup and the add happen under one lock,
+        /// so of two threads adding the same path at once only one sees it first.
         /// </summary>
         static bool FetchFromCache(string path)
         {
-            if (!_pathCache.TryGetValue(path, out var isDir))
+            lock (_pathLock)
             {
-                lock (_pathLock)
+                if (!_pathCache.TryGetValue(path, out var isDir))
                 {
                     _pathCache.Add(path, true);
+                    return true;
                 }
-                return true;
             }
             return false;
         }
@@ -38,21 +38,23 @@ namespace Welletec.Cloud.UI.Models
         /// </summary>
         public static bool RemoveFromCache(string path)
         {
-            _pathCache.TryGetValue(path, out var isDir);
-            if (isDir)
+            lock (_pathLock)
             {
-                lock (_pathLock)
+                _pathCache.TryGetValue(path, out var isDir);
+                if (isDir)
                 {
                     _pathCache.Remove(path);
                 }
+                return isDir;
             }
-            return isDir;
         }
 
         public static void ClearCache()
         {
-            // Clear does not take the lock.
-            _pathCache.Clear();
+            lock (_pathLock)
+            {
+                _pathCache.Clear();
+            }
         }
     }
 }
