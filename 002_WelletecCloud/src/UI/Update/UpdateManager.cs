@@ -89,16 +89,13 @@ public class UpdateManager : ReactiveObject
     {
         _updateCheckType = UpdateCheckType.Wakeup;
         _hasSystemWokenUp = true;
-        _isStarted = false;
-        // Clearing _isStarted here lets a following StartCheckingForUpdates call pass the guard
-        // even while the old loop is still running.
+        // The running loop takes the cancel and checks again; _isStarted stays set while it runs.
         _cancellationSource?.Cancel();
     }
 
     public void StartCheckingUpdateManually()
     {
         _updateCheckType = UpdateCheckType.Menu;
-        _isStarted = false;
         _cancellationSource?.Cancel();
     }
 
@@ -106,7 +103,6 @@ public class UpdateManager : ReactiveObject
     {
         _updateCheckType = UpdateCheckType.About;
         CurrentUpdaterStatus = UpdateStatus.CheckingUpdate;
-        _isStarted = false;
         _cancellationSource?.Cancel();
     }
 
@@ -263,7 +259,6 @@ public class UpdateManager : ReactiveObject
                 // Once a check ends, the type falls back to AppStart so later periodic passes do
                 // not reshow the menu card.
                 _updateCheckType = UpdateCheckType.AppStart;
-                _isStarted = false;
                 return;
             }
 
@@ -282,7 +277,6 @@ public class UpdateManager : ReactiveObject
                 CurrentUpdaterStatus = UpdateStatus.UpToDate;
                 _updateCheckType = UpdateCheckType.AppStart;
                 _installerDownloader.RemoveOldInstallers(updateVersion);
-                _isStarted = false;
                 UpdateAvailable = false;
                 return;
             }
@@ -314,7 +308,6 @@ public class UpdateManager : ReactiveObject
         {
             this.Log().Error(ex);
         }
-        _isStarted = false;
     }
 
     /// <summary>
