@@ -34,12 +34,17 @@ namespace Welletec.Cloud.Tests
         public class NoticePlatform : InlineUiPlatform
         {
             public readonly List<string> Errors = new List<string>();
+            public readonly List<string> BacktrackNotices = new List<string>();
 
             protected override object Invoke(MethodInfo targetMethod, object[] args)
             {
                 if (targetMethod.Name == nameof(IPlatform.NotifyError))
                 {
                     Errors.Add((string)args[1]);
+                }
+                if (targetMethod.Name == nameof(IPlatform.ShowSystemNotificationForBacktrack))
+                {
+                    BacktrackNotices.Add((string)args[0]);
                 }
                 return base.Invoke(targetMethod, args);
             }
@@ -166,6 +171,15 @@ namespace Welletec.Cloud.Tests
                 var history = Assert.Single(await s.Sync.Client.GetBacktrackHistory(TimeZoneInfo.Local.Id, None), h => h.RepositoryName == Backup);
                 var endOfDay = TimeZoneInfo.ConvertTimeToUtc(new DateTime(day.Year, day.Month, day.Day, 23, 59, 59, 999), TimeZoneInfo.Local);
                 Assert.Equal(endOfDay, history.RestoreToTime.Value.ToUniversalTime());
+
+                // A backtrack the server does not start ends on the failed screen, with its notice shown once.
+                var refused = DispatchProxy.Create<IPlatform, NoticePlatform>();
+                s.App.BacktrackDetails.RepositoryName = "no-such-device";
+                await ((IActivate)new BacktrackInProgressViewModel(s.App, service, refused, HostDouble.Create<IWindowViewManager>())).ActivateAsync(None);
+                await TestSessions.WaitFor(() => ((NoticePlatform)(object)refused).BacktrackNotices.Count > 0);
+                await Task.Delay(500);
+                Assert.Equal(new[] { Strings.BacktrackToolbarBarFailedHeaderText1 }, ((NoticePlatform)(object)refused).BacktrackNotices);
+                s.App.BacktrackDetails.RepositoryName = Backup;
 
                 await Edit(Path.Combine(docs, "a.txt"), "after backtrack");
                 Assert.Equal(SyncTriggers.VersionIsUpToDate, await Sync(s));

@@ -43,14 +43,15 @@ public class BacktrackInProgressViewModel : BacktrackChildViewBase
 
     /// <summary>
     /// The two awaits run in order: the status check needs the id that TriggerBacktrack stores in
-    /// _guid.
+    /// _guid. A start that failed has no id and has already shown the failed screen.
     /// </summary>
     protected override async void OnActivate()
     {
         base.OnActivate();
         this.CreateStartEventInfo(MetricsEvent.BacktrackInProgress);
         await TriggerBacktrack();
-        await CheckBacktrackStatus();
+        if (_guid != null)
+            await CheckBacktrackStatus();
     }
 
     private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
