@@ -357,15 +357,16 @@ namespace Welletec.Cloud.UI.ViewModels
 
             _syncDataContext.AppDataContext.IsEditNickNameSuccess = null;
 
-            // The continuation runs on a thread-pool thread and reads t.Result, so a faulted
-            // GetDevices task rethrows here and IsLoadingDevices stays true. The list itself is
-            // mutated in place, so bindings see the added total only if they re-read
-            // DeviceStorageList.
+            // The continuation runs on a thread-pool thread. A new list is set, so bindings see
+            // the total; a failed fetch is logged and still ends the loading.
             deviceStorageCalculator.GetDevices().ContinueWith(
                 (t) => {
-                    // Adds a single entry, the sum of all device storage; with no devices the sum
-                    // is 0 and one zero entry is still added.
-                    DeviceStorageList.Add(t.Result.Sum(r => r.Storage));
+                    // A single entry, the sum of all device storage; with no devices the sum
+                    // is 0 and one zero entry is still set.
+                    if (t.IsFaulted)
+                        this.Log().Error(t.Exception, "Exception occurred while fetching devices");
+                    else
+                        DeviceStorageList = new List<double> { t.Result.Sum(r => r.Storage) };
                     IsLoadingDevices = false;
                 });
           
@@ -450,9 +451,9 @@ namespace Welletec.Cloud.UI.ViewModels
             // Must run before anything reads UserName, MyAccountDisplayText or AccountDisplayName,
             // because it creates their property helpers.
             WhenFirstNameLastNamePhoneThenUpdateUserName();
-            // Counts as backed up while sync is actively working (syncing, scanning or indexing),
-            // or when idle with no transfers pending. Idle with transfers still queued counts as
-            // not backed up, and that blocks plan upgrade.
+            // Counts as not backed up while sync is actively working (syncing, scanning or
+            // indexing); only idle with no transfers pending counts as backed up. Not backed up
+            // blocks plan upgrade.
             _isbackedUp = this
                 .WhenAnyValue(x => x._context.ClientStatus.CurrentSyncState,
                     x => x._syncDataContext.SyncProgress.TotalTransfers,
@@ -463,7 +464,7 @@ namespace Welletec.Cloud.UI.ViewModels
                             case SyncStates.Syncing:
                             case SyncStates.Scanning:
                             case SyncStates.Indexing:
-                                return true;
+                                return false;
                             case SyncStates.Idle when transfers == 0:
                                 return true;
                         }
