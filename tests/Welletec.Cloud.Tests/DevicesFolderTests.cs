@@ -274,7 +274,8 @@ namespace Welletec.Cloud.Tests
         {
             var d = await StartDevicesFolder(_ => Task.CompletedTask);
             var photos = Path.Combine(d.Folder, OtherPc, "Photos");
-            await TestSessions.WaitFor(() => Directory.Exists(photos));
+            // The folders are there once the store update has ended.
+            Assert.True(Directory.Exists(photos));
             // The device's folder shows its backup roots by name, not the drive path they lie at.
             Assert.False(Directory.Exists(Path.Combine(d.Folder, OtherPc, "C")));
             CloudFilesHost.Fire(CF_CALLBACK_TYPE.CF_CALLBACK_TYPE_FETCH_PLACEHOLDERS, photos, default);

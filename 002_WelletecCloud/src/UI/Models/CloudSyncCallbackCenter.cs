@@ -279,12 +279,12 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 		CseApi.CfExecute(in operationInfo, ref operationParameters);
 	}
 
-	public Task CreateReposAndRootFolders(string path, string currentDeviceName)
+	public async Task CreateReposAndRootFolders(string path, string currentDeviceName)
 	{
 		var repos = _remoteServerHandler.LoadRootRepositories(currentDeviceName);
-		// Parallel.ForEach with an async lambda does not await the body, so this method returns
-		// while repositories are still being created; the returned task does not mean completion.
-		Parallel.ForEach(repos, async (repo) =>
+		// The returned task completes once every repository and its roots are made, and carries
+		// their failures.
+		await Task.WhenAll(repos.Select(async (repo) =>
 		{
 			var hResult = HRESULT.S_OK;
 			// A rerun never recreates an existing repository folder; it adds only what the last
@@ -382,9 +382,7 @@ public class CloudSyncCallbackCenter : ICloudSyncCallbackCenter, IEnableLogger, 
 					}
 				}
 			}
-		});
-
-		return Task.FromResult(true);
+		})).ConfigureAwait(false);
 	}
 
 	/// <summary>
