@@ -57,6 +57,13 @@ namespace Welletec.Cloud.Tests
 
             Assert.Equal(new[] { "CLOUD_5GB", "CLOUD_500GB", "CLOUD_UNLIMITED" }, plans.GetChoosablePlans().Select(p => p.PlanCode));
             Assert.True(plans.CurrentUserPlan.IsBackupAllowed);
+
+            // Upgrading waits while a backup is syncing.
+            var account = Get<MyAccountViewModel>();
+            Get<AppDataContext>().ClientStatus.CurrentSyncState = SyncStates.Syncing;
+            account.UpgradeCommand.Execute().Subscribe();
+            Assert.True(account.ShowToastNotification);
+            Assert.Equal(Strings.StillBackingUpWarningMessage, account.ToastMsgTitle);
         }
 
         [Fact]
@@ -141,6 +148,9 @@ namespace Welletec.Cloud.Tests
             var sync = await TestSessions.SignInAsync("eli");
             var app = sync.AppDataContext;
             app.ClientStatus.UserInfo.ContactEmail = "eli@example.org";
+            // A dismissed prompt stays dismissed once it has a date.
+            Get<FeedbackProvider>().CancelFeedback();
+            Assert.Equal(FeedbackStatus.Dismissed, app.UserSettings.FeedbackStatus);
             var screen = Get<FeedbackViewModel>();
             app.SettingsSelectedTemplate = SettingsTemplateEnum.Feedback;
             screen.FeedbackRatings = 4;

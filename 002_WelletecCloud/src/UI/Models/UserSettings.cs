@@ -348,11 +348,11 @@ namespace Welletec.Cloud.UI.Models
             get
             {
                 //setting it if not set(migration step)
-                if (_settings.HasFeedbackSubmitted)
+                if (_settings.FeedbackStatus == (int)FeedbackStatus.None && _settings.HasFeedbackSubmitted)
                 {
                     _settings.FeedbackStatus = (int)FeedbackStatus.Submitted;
                 }
-                else if (!_settings.HasFeedbackSubmitted && _settings.FeedbackDate != DateTime.MinValue)
+                else if (_settings.FeedbackStatus == (int)FeedbackStatus.None && !_settings.HasFeedbackSubmitted && _settings.FeedbackDate != DateTime.MinValue)
                 {
                     _settings.FeedbackStatus = (int)FeedbackStatus.Given;
                 }
@@ -367,9 +367,8 @@ namespace Welletec.Cloud.UI.Models
                 this.RaisePropertyChanging(nameof(FeedbackStatus));
                 this.Save(nameof(FeedbackStatus), status);
                 _settings.FeedbackStatus = status;
-                // Keeps the obsolete flag in step for readers that still use it. Because the
-                // getter gives that flag priority, the status cannot move away from Submitted once
-                // it is set.
+                // Keeps the obsolete flag in step for readers that still use it. The getter reads
+                // that flag only while no status is stored.
                 if (value == FeedbackStatus.Submitted) HasFeedbackSubmitted = true;
 
                 this.RaisePropertyChanged(nameof(FeedbackStatus));
