@@ -270,7 +270,7 @@ namespace Welletec.Cloud.UI
                 return;
             }
 
-            // Its guard makes repeated calls cheap.
+            // Cleanup's guard makes repeated calls cheap.
             Cleanup();
 
             var crashReporter = new CrashReporter(_reportHandler);
